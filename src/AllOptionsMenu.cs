@@ -1,0 +1,59 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// Options menu root: picks the first active entry for controller focus and handles cancel.
+/// </summary>
+public class AllOptionsMenu : MonoBehaviour
+{
+	public GameObject[] firstSelectedObjets;
+
+	private bool lastFrameControllerMapperOpen;
+
+	private void OnEnable()
+	{
+		GameObject gameObject = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
+		if ((bool)gameObject)
+		{
+			EventSystem.current.SetSelectedGameObject(null);
+			EventSystem.current.SetSelectedGameObject(gameObject);
+		}
+		PlayerUI playerUI = PlayerUI.GetPlayerUI();
+		// Adds to the cancel override on enable and removes it on disable so only open menus
+		// receive cancel.
+		playerUI.OverrideOnCancelInMenu = (System.Action)System.Delegate.Combine(playerUI.OverrideOnCancelInMenu, new System.Action(CancelButtonPressed));
+	}
+
+	private void OnDisable()
+	{
+		PlayerUI playerUI = PlayerUI.GetPlayerUI();
+		playerUI.OverrideOnCancelInMenu = (System.Action)System.Delegate.Remove(playerUI.OverrideOnCancelInMenu, new System.Action(CancelButtonPressed));
+	}
+
+	public void Update()
+	{
+		// Remembered per frame because the cancel that closes the control mapper would otherwise
+		// also close this menu.
+		lastFrameControllerMapperOpen = PlayerUI.GetPlayerUI().controlMapper != null && PlayerUI.GetPlayerUI().controlMapper.isOpen;
+	}
+
+	public void CancelButtonPressed()
+	{
+		if ((PlayerUI.GetPlayerUI().controlMapper == null || !PlayerUI.GetPlayerUI().controlMapper.isOpen) && !lastFrameControllerMapperOpen)
+		{
+			// In-game, cancel returns to the previous menu and resumes play; elsewhere it opens
+			// the pause menu.
+			if (CustomSceneManager.currentMapType == CustomSceneManager.CurrentMap.Game)
+			{
+				PlayerUI.GetPlayerUI().menuManager.ShowLastMenu();
+				PauseManager.ResumeGame(true);
+			}
+			else
+			{
+				PlayerUI.GetPlayerUI().menuManager.ShowMenu(PlayerUI.GetPlayerUI().pauseMenu);
+			}
+		}
+	}
+}

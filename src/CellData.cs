@@ -1,0 +1,7 @@
+using UnityEngine;
+using Magic.Visual;
+
+[System.Serializable]
+public class CellData {
+    public UpdateOnVisible[] updateOnVisibles;
+}

@@ -1,0 +1,6 @@
+public class ChangeController
+{
+
+   public PlayerControllerCustom from;
+   public PlayerControllerCustom to;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+using Magic.Helpers;
+
+public class EditorHandleEvent : MonoBehaviour
+{
+}

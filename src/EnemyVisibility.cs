@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using Magic.Helpers;
+using UnityEngine;
+
+/// <summary>
+/// Keeps a list of other objects with a HealthManager currently inside this trigger, excluding the
+/// attached enemy itself.
+/// </summary>
+public class EnemyVisibility : MonoBehaviour
+{
+	private void Start()
+	{
+		if (!this.attachedEnemy)
+		{
+			MagicDebug.DebugLog("Missing attachedEnemy in EnemyVisibility", null);
+		}
+		this.VisibleObjects = new List<VisibleObjectAndEnemyFight>();
+	}
+
+	private void Update()
+	{
+		// Entries whose object or EnemyFight was destroyed are dropped, and the index steps back
+		// so the next entry is not skipped. Objects without an EnemyFight are therefore removed on
+		// the next frame.
+		for (int i = 0; i < this.VisibleObjects.Count; i++)
+		{
+			if (!(this.VisibleObjects[i].enemy == null))
+			{
+				if (!(this.VisibleObjects[i].enemyFight == null))
+				{
+					continue;
+				}
+			}
+			this.VisibleObjects.RemoveAt(i);
+			i--;
+		}
+	}
+
+	private void OnTriggerEnter2D(Collider2D other)
+	{
+		this.VisibilityEnter(other);
+	}
+
+	private void OnTriggerExit2D(Collider2D other)
+	{
+		this.VisibilityExit(other);
+	}
+
+	private void VisibilityEnter(Collider2D other)
+	{
+		// The HealthManager is searched upward from the collider, so several colliders of one
+		// object map to one entry, and duplicates are refused.
+		HealthManager componentInParents = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
+		if (componentInParents && !this.IsInVisibleObjectAndEnemyFightList(componentInParents.gameObject) && componentInParents.gameObject != this.attachedEnemy)
+		{
+			VisibleObjectAndEnemyFight item = new VisibleObjectAndEnemyFight
+			{
+				enemy = componentInParents.gameObject
+			};
+			item.enemyFight = item.enemy.GetComponent<EnemyFight>();
+			this.VisibleObjects.Add(item);
+		}
+	}
+
+	private bool IsInVisibleObjectAndEnemyFightList(GameObject obj)
+	{
+		foreach (VisibleObjectAndEnemyFight visibleObjectAndEnemyFight in this.VisibleObjects)
+		{
+			if (visibleObjectAndEnemyFight.enemy == obj)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private VisibleObjectAndEnemyFight GetVisibleObjectAndEnemyFightList(GameObject obj)
+	{
+		foreach (VisibleObjectAndEnemyFight result in this.VisibleObjects)
+		{
+			if (result.enemy == obj)
+			{
+				return result;
+			}
+		}
+		// When nothing matches this returns a default entry, and Remove of it then normally
+		// removes nothing.
+		return default(VisibleObjectAndEnemyFight);
+	}
+
+	private void VisibilityExit(Collider2D other)
+	{
+		HealthManager componentInParents = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
+		if (componentInParents)
+		{
+			this.VisibleObjects.Remove(this.GetVisibleObjectAndEnemyFightList(componentInParents.gameObject));
+		}
+	}
+
+	public GameObject attachedEnemy;
+
+	public List<VisibleObjectAndEnemyFight> VisibleObjects;
+}

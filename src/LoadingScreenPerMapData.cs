@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class LoadingScreenPerMapData
+{
+    public LoadingScreen.LoadingScreenParamExterior newParams;
+}

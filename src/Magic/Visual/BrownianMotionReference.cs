@@ -1,0 +1,16 @@
+using Magic.Combat;
+using Magic.Common;
+using Magic.Data;
+using Magic.Unity.GameData;
+using UnityEngine;
+
+namespace Magic.Visual
+{
+    public class BrownianMotionReference : MonoBehaviour
+    {
+        /// <summary>
+        /// Holds a reference for other components to read.
+        /// </summary>
+        public BrownianMotion brownianMotion;
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Magic.Visual
+{
+public class UpdateOnVisibleFixedUpdate : UpdateOnVisibleUpdater
+{
+    private void FixedUpdate()
+    {
+        // Skips the update while the owner component is disabled, even if this updater is enabled.
+        if (this.link.enabled)
+        {
+            this.link.UpdateVisible();
+        }
+    }
+}
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Rule with no behaviour of its own in any hook.
+/// </summary>
+public class NoControlledOnRespawnSpecialRule : SpecialRules.SpecialRule
+{
+    public override void OnApplyRule(SpecialRules.SpecialRuleParameters parameters)
+    {
+    }
+
+    public override void OnDisableRule(SpecialRules.SpecialRuleParameters parameters)
+    {
+    }
+
+    public override void OnUpdate()
+    {
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using Magic;
+using Magic.Helpers;
+using Magic.StateMachine;
+using UnityEngine;
+
+[Serializable]
+public class PlayerState_Tiger_Run : State
+{
+	private PlayerStateMachine_Generic playerStatemachine;
+
+	protected MagicTimer dashTimer;
+
+	public float dashCooldown = 0.5f;
+
+	private float direction = 1f;
+
+	private bool needToResetStickForNewDash = true;
+
+	public override void Init()
+	{
+		playerStatemachine = (PlayerStateMachine_Generic)StateMachine;
+		// The dash cooldown timer is created once here, so changing dashCooldown later has no
+		// effect on it.
+		dashTimer = MagicTimer.Init(playerStatemachine, dashCooldown, true, dashTimer);
+		base.Init();
+	}
+
+	public override void Enter()
+	{
+		playerStatemachine.controller.CanPerformUturn = true;
+		playerStatemachine.controller.CanFlipCharacter = true;
+		// The stick must fall below 0.65 before a new dash; without that a held stick would dash
+		// again after every cooldown.
+		needToResetStickForNewDash = true;
+		playerStatemachine.controller.PerformUturn = 0f;
+		base.Enter();
+	}
+
+	public override void UpdateState()
+	{
+		playerStatemachine.controller.UpdateJump(1f);
+		if (playerStatemachine.controller.EnableInputs)
+		{
+			float num = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.dash : 0f);
+			if (needToResetStickForNewDash && Mathf.Abs(num) < 0.65f)
+			{
+				needToResetStickForNewDash = false;
+			}
+			// Dash needs a deflection above 0.8, a finished or unstarted cooldown, and either
+			// ground or an air dash. maxAirDashPerJump <= 0 means unlimited air dashes.
+			if (!needToResetStickForNewDash && (dashTimer.IsElapsed() || !dashTimer.IsTimerStarted()) && Mathf.Abs(num) > 0.8f && (playerStatemachine.controller.IsGrounded || (playerStatemachine.controller.canAirDash && (playerStatemachine.controller.AvailableAirDash > 0 || playerStatemachine.controller.maxAirDashPerJump <= 0))))
+			{
+				playerStatemachine.TransitionTo("Dash");
+			}
+			else if ((playerStatemachine.controller.IsGrounded || playerStatemachine.controller.AvailableJumps > 0) && playerStatemachine.controller.inputHandler.GetInputValue(InputType.jump, DisabledType.none))
+			{
+				playerStatemachine.controller.PerformJump();
+			}
+			else
+			{
+				base.UpdateState();
+			}
+		}
+		else
+		{
+			base.UpdateState();
+		}
+	}
+
+	public override void FixedUpdateState()
+	{
+		float num = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
+		int layerGround = (1 << playerStatemachine.controller.groundLayer) | (1 << LayerMask.NameToLayer("OnlyPlayerGround"));
+		if (!playerStatemachine.controller.EnableInputs)
+		{
+			num = 0f;
+		}
+		else
+		{
+			playerStatemachine.controller.MeshDirectionChoose(num);
+		}
+		// With no input the character keeps facing its sprite direction and keeps running.
+		direction = ((num != 0f) ? Mathf.Sign(num) : playerStatemachine.controller.GetSpriteDirection());
+		AlwaysRunMovement(direction, layerGround);
+		base.FixedUpdateState();
+	}
+
+	private void AlwaysRunMovement(float horizontal, int layerGround)
+	{
+		bool run = true;
+		MovementUtility.MouvementParameters parameters = new MovementUtility.MouvementParameters
+		{
+			horizontal = direction,
+			run = run,
+			controller = playerStatemachine.controller,
+			rigidB2D = playerStatemachine.controller.RigidB2D,
+			maxSlopeAngle = playerStatemachine.controller.maxSlopeAngle,
+			direction = playerStatemachine.controller.Direction,
+			isJumping = playerStatemachine.controller.IsJumping,
+			xDirectionChangeMalusRatioInJump = playerStatemachine.controller.xDirectionChangeMalusRatioJumps,
+			runSpeed = playerStatemachine.controller.RunSpeed,
+			maxRunSpeedX = playerStatemachine.controller.MaxRunSpeedX,
+			maxSpeedY = playerStatemachine.controller.maxSpeedY,
+			maxWalkSpeedX = playerStatemachine.controller.MaxWalkSpeedX,
+			walkSpeed = playerStatemachine.controller.WalkSpeed,
+			useRaycast = true,
+			compensateSlopeRatio = playerStatemachine.controller.compensateSlopeRatio,
+			compensateSlopeYRatio = playerStatemachine.controller.compensateSlopeYRatio,
+			slopeChecks = playerStatemachine.controller.slopeChecks,
+			slopeRatioPerAngle = playerStatemachine.controller.slopeRatioPerAngle
+		};
+		MovementUtility.AddForceX(ref parameters, playerStatemachine.controller.debugDraws, layerGround, playerStatemachine.controller.IsGrounded);
+		playerStatemachine.controller.DesiredSpeedX = 1f;
+	}
+
+	public override void Exit()
+	{
+		base.Exit();
+	}
+
+	public override void ReceiveMessage(Enum enumValue, object value)
+	{
+		// The enum's default (zero) value resets the dash cooldown.
+		if ((PlayerStateMachineMessage)enumValue == default(PlayerStateMachineMessage))
+		{
+			dashTimer.ResetTimer();
+		}
+		base.ReceiveMessage(enumValue);
+	}
+}
