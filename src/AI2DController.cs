@@ -5,11 +5,8 @@ using Magic;
 using Magic.Helpers;
 using System;
 using Magic.StateMachine;
-using ActionsAI;
-using States;
 using System.Reflection;
 using Magic.Visual;
-using CoopExMechanic;
 
 /// <summary>
 /// Enemy controller driven by its state machine: tracks a target point, moves toward it, handles
@@ -436,7 +433,7 @@ public class AI2DController : Custom2DController {
             float dir = GetDirectionToFaceTarget();
             if (IsGrounded || canUturnInAir)
             {
-                MeshDirectionChoose(dir, false, false, dontUpdateMaxSlopeAngle: true);
+                MeshDirectionChoose(dir, false, false);
             }
             BackwardWalk = (!characterCollider && Direction != dir);
         }
@@ -444,7 +441,7 @@ public class AI2DController : Custom2DController {
         {
             if (IsGrounded || canUturnInAir)
             {
-                MeshDirectionChoose(Direction, false, false, dontUpdateMaxSlopeAngle: true);
+                MeshDirectionChoose(Direction, false, false);
             }
             BackwardWalk = (!characterCollider && Direction != GetSpriteDirection());
         }
@@ -647,7 +644,7 @@ public class AI2DController : Custom2DController {
         }
 
         if (IsAnimatorStateWithTagActive("Hit") || IsAnimatorStateWithTagActive("Defend") 
-            || IsAnimatorStateWithTagActive("Atack")) {
+            || IsAnimatorStateWithTagActive("Attack")) {
             shouldNotMove = true;
         }
         if (IsAnimatorStateWithNameActive("Ready") || IsAnimatorStateWithNameActive("Alive")){
@@ -685,7 +682,7 @@ public class AI2DController : Custom2DController {
             {
                 if (GetIsGrounded() && !IsJumping && AvailableJumps > 0)
                 {
-                    PerformJump(jumpAtNearCliffIndex);
+                    PerformJump(jumpAtNearCliffIndex, jumpAtNearCliffIndex);
                 }
                 else if (stopNearCliff && !IsJumping && GetIsGrounded())
                 {

@@ -1,6 +1,5 @@
 using System;
 using DarkTonic.MasterAudio;
-using HutongGames.PlayMaker;
 using Magic.Helpers;
 using UnityEngine;
 

@@ -240,7 +240,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		// Exit restores both.
 		PauseManager.PauseGame();
 		PlayerUI.GetPlayerUI().HideUI();
-		ArtSettingManager.singleton.SetAnimateShadowUnscaledTimeUse(useUnscaledTime: true);
+		ArtSettingManager.singleton.SetAnimateShadowUnscaledTimeUse(true);
 		PlayerCamera.singleton.UpdateWhenGameInPause = true;
 		PlayerNetSpawner.UnspawnAllPlayers();
 		CinematicManager.CameraSwitching.ResetChangesFromTrigger(0f);
@@ -292,14 +292,14 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 	{
 		ArtSettingManager.singleton.RemoveEffectOfArtSetting(phase2ArtSettings);
 		PlayerCamera.singleton.UpdateWhenGameInPause = false;
-		ArtSettingManager.singleton.SetAnimateShadowUnscaledTimeUse(useUnscaledTime: false);
+		ArtSettingManager.singleton.SetAnimateShadowUnscaledTimeUse(false);
 		base.Exit();
 	}
 
 	public void EnableContinueOnPhase1()
 	{
 		canContinue = true;
-		MagicAnimation.CrossFadeAlphaCanvasGroup(this, continuePanel, 1f, 0.25f, useUnscaledDeltaTime: true);
+		MagicAnimation.CrossFadeAlphaCanvasGroup(this, continuePanel, 1f, 0.25f, unscaleTime: true);
 	}
 
 	public void EffectiveChangeToPhase2()
@@ -325,8 +325,8 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		{
 			fadeOnExit = false;
 			Exit();
-			StatisticsManager.ResetAllHardwarePerMapData(resetCheckPointCount: true);
-			PauseManager.ResumeGame(enableMenu: true);
+			StatisticsManager.ResetAllHardwarePerMapData(true);
+			PauseManager.ResumeGame(true);
 			ScenesLoader.ReturnToMainMenu();
 			return;
 		}
@@ -340,11 +340,11 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 				MagicDebug.DebugLog("Override found, Wanted level :" + descriptorLinker.descriptor.forcedNextLevel);
 				fadeOnExit = false;
 				Exit();
-				PauseManager.ResumeGame(enableMenu: true);
+				PauseManager.ResumeGame(true);
 				if (descriptorLinker.descriptor.forcedNextLevel == "MainMenu")
 				{
 					ScenesLoader.ReturnToMainMenu();
-					StatisticsManager.ResetAllHardwarePerMapData(resetCheckPointCount: true);
+					StatisticsManager.ResetAllHardwarePerMapData(true);
 				}
 				else
 				{
@@ -354,15 +354,15 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 					{
 						checkpointID = 0,
 						scene = descriptorLinker.descriptor.forcedNextLevel
-					}, saveAndBackup: true);
+					}, true);
 					PlayerNetSpawner.LoadLastCheckPoint();
-					StatisticsManager.ResetAllHardwarePerMapData(resetCheckPointCount: true);
+					StatisticsManager.ResetAllHardwarePerMapData(true);
 				}
 				return;
 			}
 		}
 		Exit();
-		StatisticsManager.ResetAllHardwarePerMapData(resetCheckPointCount: true);
+		StatisticsManager.ResetAllHardwarePerMapData(true);
 		// The skin selector is opened first only while its tutorial is pending and the cartoon
 		// subtype rule is off; otherwise the map selector opens.
 		if (SaveManager.GetSavedData().savedGameValues.needToDisplaySkinTutorial && !isCharacterChild)

@@ -45,7 +45,7 @@ public class AllOptionsMenu : MonoBehaviour
 		{
 			// In-game, cancel returns to the previous menu and resumes play; elsewhere it opens
 			// the pause menu.
-			if (CustomSceneManager.currentMapType == CustomSceneManager.CurrentMap.Game)
+			if (CustomSceneManager.currentMapType == CustomSceneManager.MapType.GameMap)
 			{
 				PlayerUI.GetPlayerUI().menuManager.ShowLastMenu();
 				PauseManager.ResumeGame(true);

@@ -8,7 +8,7 @@ using DarkTonic.MasterAudio;
 
 using Magic.Helpers;
 using Magic;
-using ShakeCam;
+using static ShakeCam;
 
 /// <summary>
 /// This class is attached ontop of any skeleton prefab the Spine animation data is attached to.

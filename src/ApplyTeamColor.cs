@@ -1,8 +1,6 @@
-using Magic.Clock;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Facepunch.Steamworks;
 
 /// <summary> Applies team colours to something. Currently just images. </summary>
 public class ApplyTeamColor : MonoBehaviour, INeedController

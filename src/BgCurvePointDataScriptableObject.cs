@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Magic.Helpers;
-using Magic.Helpers.GizmoExtension;
 using UnityEngine;
-using Plugins.BGCurve.Example.Spline_Road;
 using Random = UnityEngine.Random;
 
 /// <summary>

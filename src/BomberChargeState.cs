@@ -377,7 +377,7 @@ public class BomberChargeState : State, IBundleReferences
 
                 if (allSpawnedProjectiles[index].flipDependingOnDirection)
                 {
-                    if (projectileScript.projectileType == Projectile.ProjectileMovementType.Raycast ||
+                    if (projectileScript.projectileType == Projectile.ProjectileMovementType.NeedTarget ||
                         projectileScript.projectileType == Projectile.ProjectileMovementType.InitialForce)
                     {
                         // Flips the projectile's scale so its facing matches the horizontal side

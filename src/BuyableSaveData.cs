@@ -21,7 +21,7 @@ public class BuyableSaveData
 			// One locked entry per buyable across every directory; cost-zero items are still
 			// treated as unlocked by IsUnlocked.
 			this.buyablesActivated = new List<BuyableSaveData.BuyableItem>();
-			using (IEnumerator<BuyableDataDirectory> enumerator = GlobalParam.BuyableList.AllBuyableData.GetEnumerator())
+			using (IEnumerator<BuyableDataDirectory> enumerator = ((IEnumerable<BuyableDataDirectory>)GlobalParam.BuyableList.AllBuyableData).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BS;
 
 [ExecuteInEditMode]
 public class CameraPath : PlayerPath

@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using Spine.Unity;
 using Magic.Helpers;
-using Magic.Helpers.MagicLinq;
+using static Magic.Helpers.MagicLinq;
 
 /// <summary>
 /// Parent fight state for the tail boss. It flips the sprite when the tail points left and starts

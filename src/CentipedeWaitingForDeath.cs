@@ -171,7 +171,7 @@ public class CentipedeWaitingForDeath : State
             neededInputGraphicPosition = null
         }, CustomMessage.InputFromEveryOneNeeded);
 
-        FightZoom.PerformZoom(zoomTarget, zoomTargetOffset, zoomSpeed, zoomZValue);
+        FightZoom.PerformZoom(zoomTarget, zoomTargetOffset, zoomSpeed, zoomZValue, Mathf.Infinity);
     }
 
 

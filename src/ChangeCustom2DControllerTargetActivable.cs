@@ -183,9 +183,8 @@ public class ChangeCustom2DControllerTargetActivable : ReferenceActivable
 		{
 			if (activable.newPhysicColliders)
 			{
-				// ignoreConditions forces every physics collider on regardless of the controller's
-				// own conditions.
-				toChange.EnableAllPhysCol(ignoreConditions: true);
+				// Every physics collider is turned on.
+				toChange.EnableAllPhysCol(true);
 			}
 			else
 			{

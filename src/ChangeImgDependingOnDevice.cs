@@ -1,7 +1,6 @@
 using System;
 using VelveTec;
 using Rewired;
-using Rewired.Demos;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -88,22 +88,22 @@ public class ChangeLavaMonsterTargetActivable : ReferenceActivable
 				Transform transform = MagicGameObject.FindChildRecursive(transformFromObjectParameter, boneName);
 				if ((bool)transform)
 				{
-					reference.SetPlayerAlly(value: false);
+					reference.SetPlayerAlly(false);
 					reference.target = transform;
 				}
 			}
 			break;
 		}
 		case TargetType.FollowPlayers:
-			reference.SetPlayerAlly(value: false);
+			reference.SetPlayerAlly(false);
 			reference.targetPlayer = true;
 			break;
 		case TargetType.FollowPlayersAsAlly:
-			reference.SetPlayerAlly(value: true);
+			reference.SetPlayerAlly(true);
 			reference.targetPlayer = true;
 			break;
 		case TargetType.Transform:
-			reference.SetPlayerAlly(value: false);
+			reference.SetPlayerAlly(false);
 			reference.targetPlayer = false;
 			// A null result clears the target.
 			reference.target = GetTransformFromObjectParameter(newTarget);

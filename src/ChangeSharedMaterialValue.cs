@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Magic.Clock;
 
 /// <summary>
 /// Each enable blends a float on a shared material toward desiredValue; every renderer using that

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using CreativeSpore.SuperTilemapEditor;
 using System;
 using static FightCollider;
 using static FightComponent;

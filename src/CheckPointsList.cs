@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Magic.Helpers;
-using Magic.Clock;
 
 [Serializable]
 public class Destination

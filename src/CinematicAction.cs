@@ -1,5 +1,4 @@
 using UnityEngine;
-using Magic.Gameplay;
 using Magic.Helpers;
 using VelveTec;
 using Magic.Visual;

@@ -1,5 +1,4 @@
 using System.Collections;
-using CYVATRA;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1272,7 +1272,7 @@ public class Controller2DFightComponent : FightComponent
                     {
                         int jumpIndex = (controller.GetSpriteDirection() < 0) ? controller.FightE.jumpIndexLeft : controller.FightE.jumpIndexRight;
 
-                        controller.PerformJump(jumpIndex);
+                        controller.PerformJump(jumpIndex, jumpIndex);
 
                         return true;
                     }
@@ -1355,7 +1355,7 @@ public class Controller2DFightComponent : FightComponent
             {
                 // Heavy, special, second special and fury-wave attack sets count as heavy. Any
                 // other set index is absorbed by the guard.
-                bool heavyAttack = attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)CharacterState.HeavyAttack) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)CharacterState.SpecialAttack) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)CharacterState.SpecialAttack2) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)CharacterState.FireWaveAttackFury);
+                bool heavyAttack = attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)Custom2DController.CharacterState.HeavyAttack) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)Custom2DController.CharacterState.SpecialAttack) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)Custom2DController.CharacterState.SpecialAttack2) || attackerFightCompParam.CurrentAnimAttackSetIndex == ((int)Custom2DController.CharacterState.FireWaveAttackFury);
 
                 breakingDefend = heavyAttack;
             }

@@ -103,7 +103,7 @@ public class CreditsMenuUI : AdditionalMenuUI {
 
     void EffectiveGoToEndOfLevelMenu()
     {
-        SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.DisplayEndOfLevelMenu();
+        SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.DisplayEndOfLevelMenu(null);
     }
     
     public void EndOfCredit()

@@ -265,7 +265,7 @@ public partial class Custom2DController
         else
         {
             lastScaleUpCoroutine = StartCoroutine(MagicAnimation.ChangeValueTo(
-                sizeBonusRatio, bonusValue, duration: 0.5f));
+                sizeBonusRatio, bonusValue, 0.5f));
         }
 
         if (sizeBonus != null)
@@ -301,7 +301,7 @@ public partial class Custom2DController
 
         lastScaleUpCoroutine = StartCoroutine(MagicAnimation.ChangeValueTo(
             sizeBonusRatio,
-            1, duration: 0.5f));
+            1, 0.5f));
         // The cape comes back after the 0.5 s shrink, and only if the player is alive.
         if (PlayerController.IsDead == false)
         {

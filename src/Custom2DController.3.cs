@@ -1,14 +1,9 @@
-using Electra.Runtime;
-using Facepunch.Steamworks;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Magic;
-using Magic.Forces;
 using Magic.Helpers;
 using Magic.Visual;
 using Photon;
-using Shapes;
-using Spine.Unity.Examples;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +16,6 @@ using UnityStandardAssets.ImageEffects;
 
 public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IPunObservable
 {
-    public delegate void AnimCustomEventHandler(string e);
 
     #region Animator
     public event AnimCustomEventHandler AnimEvent;
@@ -397,7 +391,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
     /// Runs only once per life, because IsDead blocks repeated calls until ResetAll clears it. The
     /// killer is stored before the Dead transition, so that state can read it.
     /// </summary>
-    public override void Death(GameObject killer)
+    public override void Death(GameObject killer = null)
     {
         if (canDie && !IsDead)
         {

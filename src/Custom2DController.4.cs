@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Magic.Game;
 using Magic.Helpers;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using Kyub.Extensions.Linq;
 using Magic.StateMachine;
-using Magic.Tweens;
 using I2.Loc;
 using HutongGames.PlayMaker;
 

@@ -148,16 +148,16 @@ public partial class Custom2DController
                 jumpDurationTimer =
                     MagicTimer.Init(this,
                         jumpValues[0].jumpMaximumDuration,
-                        isPreparationTimer: false,
-                        timeToStart: jumpDurationTimer);
+                        false,
+                        jumpDurationTimer);
             }
             else
             {
                 jumpDurationTimer =
                     MagicTimer.Init(this,
                         0.5f,
-                        isPreparationTimer: false,
-                        timeToStart: jumpDurationTimer);
+                        false,
+                        jumpDurationTimer);
             }
         }
 
@@ -515,7 +515,7 @@ public partial class Custom2DController
         jumpDuration = jumpValues[jumpIndex].jumpMinimumDuration;
         jumpDurationTimer.ResetTimer(jumpValues[jumpIndex].jumpMaximumDuration,
             null,
-            resetElapsedTime: true);
+            true);
         jumpDurationTimer.ResetElapsedTime();
         IsJumping = true;
 

@@ -5,28 +5,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using Play.Public.Input;
 
-using MonkeyMath;
 using VelveTec;
 
-using GlobalParam;
+using static GlobalParam;
 
-using Magic.Advanced;
-using Play.Public.Monkey.Energy;
 using Magic.Helpers;
-using PhotonMessages;
 using Spine.Unity;
-using Holoville.HOTween;
-using GlobalQTETemplate;
-using Wealth.Interactions;
-using Wealth.GameElements;
-using Wealth.Constants;
-using Play.Public.Interfaces;
-using MonkeyObjectives;
-using Play.CheatTools.CheckSumProtection;
-using Play.CheatTools.AntiCheatState;
-using Cutscenes;
 using System.Runtime.CompilerServices;
 
 public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IPunObservable
@@ -163,7 +148,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
             // The current animator speed is saved so the coroutine can restore it. A second
             // trigger before the restore would save the slowed speed instead.
             oldAnimSpeed = Animator.speed;
-            Animator.speed = onlineAnimSpeedMo;
+            Animator.speed = onlineSlowMotionSpeed;
             lastOnlineSlowMotion = Time.time;
             if (SlowMotionAttackCoroutine != null)
             {
@@ -293,7 +278,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
                 // replaced. The body snaps to the network position while the graphics and bone
                 // followers stay at the old on-screen spot and are eased back by
                 // UpdateNetworkErrorGraphicsOffset.
-                positionDifference += (Vector2)Transform.position - data.pos;
+                positionDifference += (Vector2)Transform.position - (Vector2)data.pos;
                 // The offset is divided by lossyScale because localPosition is expressed in the
                 // parent's scaled space. A negative x scale from flipping therefore keeps the
                 // visual offset pointing the right way in world space.
@@ -1145,8 +1130,8 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
                 }
             }
         }
-        bool isAnAttackState = stateMachine.IsStateActive(Fight2DState.AttackState);
-        bool animatorInAttack = IsAnimatorStateWithTagActive(EnumsScripts.TAG_ANIMATORSTATE_ATTACK);
+        bool isAnAttackState = stateMachine.IsStateActive(Magic.StateMachine.StateNames.Attack);
+        bool animatorInAttack = IsAnimatorStateWithTagActive("Attack");
 
 
         // Holding down past -0.8 for longer than delayBeforeFastFall scales gravity up. Dividing a
@@ -1187,7 +1172,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
             }
             else
             {
-                if (stateMachine.IsStateActive(Play.Public.Interfaces.PlayerState.StickOnWallState) && !IsJumping && RigidB2D.velocity.y < 0)
+                if (stateMachine.IsStateActive(Magic.StateMachine.StateNames.StickOnWall) && !IsJumping && RigidB2D.velocity.y < 0)
                 {
                     gravityFactor *= GlobalParam.GlobalGameParam.ratioGravityStickOnWall;
                 }
@@ -1211,7 +1196,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
         }
         else
         {
-            if (stateMachine.IsStateActive(EnumsScripts.STATE_STUN))
+            if (stateMachine.IsStateActive(Magic.StateMachine.StateNames.Stun))
             {
                 gravityFactor = 0;
             }
@@ -1295,7 +1280,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
     {
         // A player sticking to a wall in the air is treated as standing on the wall's registered
         // platform.
-        bool onBottomGround = GetIsPlayer() && WallBackComp && !IsGrounded && stateMachine.IsStateActive(GlobalParam.EnumsScripts.STATE_STICKONWALL) && WallBackComp.lastWallRegister != null;
+        bool onBottomGround = GetIsPlayer() && WallBackComp && !IsGrounded && stateMachine.IsStateActive(Magic.StateMachine.StateNames.StickOnWall) && WallBackComp.lastWallRegister != null;
         GroundCheck.ColliderInfo col = null;
 
         bool groundHitANonRegistered = false;
@@ -1356,7 +1341,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
         {
             // Leaving the ground drops all registrations, except while grabbing a corner, where
             // the platform link is kept.
-            if (lastGround && !stateMachine.IsStateActive(GlobalParam.EnumsScripts.STATE_GABBEDCORNER))
+            if (lastGround && !stateMachine.IsStateActive(Magic.StateMachine.StateNames.GrabCorner))
             {
                 EventManager.SendMessage(this, CustomMessage.RemoveFromAllRegisterController);
                 lastGround = null;

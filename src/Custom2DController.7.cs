@@ -4,15 +4,11 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using Magic;
 using Magic.Helpers;
-using MonkeyCore;
-using VelleZoAnimation;
 using Rewired;
 using Spine;
 using Spine.Unity;
 using Spine.Unity.Modules;
-using SpawnPool = PrefabPool.PoolPrefabSpawn;
 using VelveTec;
-using VelleZoButton;
 
 /// <summary>
 /// Custom2 D controller. Could be used by any controllable entity, be player, hero, villain, pet... as long as it is a platformer character

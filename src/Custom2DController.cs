@@ -8,7 +8,6 @@ using UnityEngine;
 using Spine.Unity;
 using Rewired;
 using System.Linq;
-using Magic.Testing;
 
 public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IPunObservable
 {
@@ -697,7 +696,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
     public bool isInSlowMotionOnline = false;
     WaitForSeconds slowAnimOnHitWait;
     public const float onlineSlowMotionSpeed = .1f;
-    private const float onlineSlowMotionDuration = .1f;
+    private const float onlineSlowMoDuration = .1f;
     private const float onlineSlowMoCooldown = .35f;
     private float lastOnlineSlowMotion = 0;
 

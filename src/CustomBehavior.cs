@@ -278,7 +278,7 @@ public abstract class CustomBehavior : MonoBehaviour, IWindPushable
 
     #region Abstracts
 
-    public abstract void Death(GameObject killer);
+    public abstract void Death(GameObject killer = null);
 
     public abstract void InitSpawning(Vector3 spawnTarget, float speed,
                                       bool spawnWithoutCollider, EnemySpawnerActivable.EnemiesModifiers enemiesModifier,
@@ -374,7 +374,7 @@ public abstract class CustomBehavior : MonoBehaviour, IWindPushable
     }
 
 
-    public void AnimatorCrossFade(string state, float time)
+    public void AnimatorCrossFade(string state, float time = 0.1f)
     {
         // With the new animation system a crossfade becomes an instant play and the blend time is
         // ignored.

@@ -951,7 +951,7 @@ public class CustomNetworkManager : SingletonNoEdit<CustomNetworkManager> {
 				MasterAudio.FireCustomEventOnMasterAudio (PlayerUI.GetPlayerUI ().UI_PlayerInfo_Select);
 				break;
 			case (byte)NetworkGameEventsCode.SpawnBeam:
-				PlayerNetSpawner.InstanciateSpawnFX ((Vector2)(Vector3)content);
+				PlayerNetSpawner.InstanciateSpawnFX ((Vector2)(Vector3)content, null);
 				break;
 			case (byte)NetworkGameEventsCode.InstantiateOnNetwork:
 				ExitGames.Client.Photon.Hashtable spawnInfos = (ExitGames.Client.Photon.Hashtable)content;

@@ -1,5 +1,4 @@
 using Magic;
-using Magic.Helpers.CodingHelpers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

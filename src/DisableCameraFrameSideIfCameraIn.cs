@@ -1,5 +1,4 @@
 using Magic.Helpers;
-using Magic.UsualMonoBehaviours;
 using Rewired;
 
 using System;

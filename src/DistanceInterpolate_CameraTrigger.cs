@@ -123,7 +123,7 @@ public class DistanceInterpolate_CameraTrigger : DistanceInterpolate
         // position.
         if (PlayerNetSpawner.SpawnedPlayers.Count > 0)
         {
-            playerRelativePosInZones = PlayerCamera.FindCurrentPlayersCenterPoint(real: true, zPos: true);
+            playerRelativePosInZones = PlayerCamera.FindCurrentPlayersCenterPoint(true, true);
 
             containCenter = centerCollider.OverlapPoint(playerRelativePosInZones);
             containExterior = exteriorCollider.OverlapPoint(playerRelativePosInZones);

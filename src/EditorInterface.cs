@@ -1,7 +1,6 @@
 using Magic.Helpers;
 using UnityEngine;
 using HutongGames.PlayMaker;
-using Steamworks;
 using UnityEngine.SceneManagement;
 
 #if UNITY_EDITOR

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SpecialRules;
+using static SpecialRules;
 
 public class EnemiesPassivityRule : SpecialRule
 {

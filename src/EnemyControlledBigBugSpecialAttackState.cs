@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using UnityEngine;
-using Magic.Helpers.MagicLinq;
+using static Magic.Helpers.MagicLinq;
 using Magic.Helpers;
-using Magic.Values.ColorData;
-using Magic.Rewired;
 using Spine.Unity;
 
 

@@ -773,7 +773,7 @@ public class EnemyFight : Controller2DFightComponent
             {
                 if (controller.MyPhotonView.isMine)
                 {
-                    spawnedProjectile = PrefabPool.Instantiate(controller.FightE.CurrentEnemyAttack.ProjectileToSpawn, bonePosition, boneRotation, data: new object[] { OnlineSpawnID.WolfSpear, controller.MyPhotonView.viewID });
+                    spawnedProjectile = PrefabPool.Instantiate(controller.FightE.CurrentEnemyAttack.ProjectileToSpawn, bonePosition, boneRotation, additionalParams: new object[] { OnlineSpawnID.WolfSpear, controller.MyPhotonView.viewID });
                 }
             }
             else
@@ -832,7 +832,7 @@ public class EnemyFight : Controller2DFightComponent
                         }
                     }
 
-                    if (proj.projectileType == Projectile.ProjectileMovementType.Parabole || proj.projectileType == Projectile.ProjectileMovementType.InitialForce)
+                    if (proj.projectileType == Projectile.ProjectileMovementType.NeedTarget || proj.projectileType == Projectile.ProjectileMovementType.InitialForce)
                     {
                         // Curved projectiles are flipped so their sprite faces the target.
                         if (Mathf.Sign(toTargetVect.x - spawnedProjectile.transform.position.x) != Mathf.Sign(spawnedProjectile.transform.localScale.x))

@@ -41,7 +41,7 @@ public class EnemyFlyControlledNormalMovement : State
 
 		if (dashCooldown > 0)
 		{
-			dashTimer = MagicTimer.Init (controller, dashCooldown, additionalTime:true, timer:dashTimer);
+			dashTimer = MagicTimer.Init (controller, dashCooldown, true, timer:dashTimer);
 		}
 
 		base.Init ();
@@ -148,7 +148,7 @@ public class EnemyFlyControlledNormalMovement : State
 	{
 		switch ((PlayerStateMachineMessage)enumValue) 
 		{
-		case PlayerStateMachineMessage.ResetDashTimer:
+		case PlayerStateMachineMessage.dashResetTimer:
 			{
 				dashTimer.ResetTimer ();
 				break;

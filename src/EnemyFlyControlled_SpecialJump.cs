@@ -54,7 +54,7 @@ public class EnemyFlyControlled_SpecialJump : Magic.StateMachine.State
 	{
 		controller = StateMachine.controllerAI;
 		// The timer runs for duration seconds and is restarted on every Enter.
-		timer = MagicTimer.Init (controller, duration, additionalTime:false, timer:timer);
+		timer = MagicTimer.Init (controller, duration, false, timer:timer);
 
 		base.Init ();
 	}

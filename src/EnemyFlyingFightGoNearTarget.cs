@@ -4,8 +4,6 @@ using System.Linq;
 using Magic.Helpers;
 using Magic.StateMachine;
 using VelveTec;
-using VelveTec.Action;
-using Rewired.Utils.Libraries.TinyJson;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Magic.StateMachine;
 using VelveTec;
-using VelveTec.Action;
 using UnityEngine;
 using UnityEngine.Serialization;
 

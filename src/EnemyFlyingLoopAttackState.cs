@@ -4,7 +4,6 @@ using System.Linq;
 using Magic.Helpers;
 using Magic.StateMachine;
 using VelveTec;
-using Rewired.Utils.Libraries.TinyJson;
 using UnityEngine;
 using UnityEngine.Serialization;
 

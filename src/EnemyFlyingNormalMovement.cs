@@ -1,8 +1,6 @@
 using System;
 using Magic.StateMachine;
-using Magic.Strategy;
 using VelveTec;
-using VelveTec.Action;
 using UnityEngine;
 using UnityEngine.Serialization;
 

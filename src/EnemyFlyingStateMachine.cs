@@ -1,5 +1,4 @@
 using Magic.StateMachine;
-using Rewired.Utils.Libraries.TinyJson;
 using UnityEngine;
 using UnityEngine.Serialization;
 

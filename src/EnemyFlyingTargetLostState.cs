@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Magic.StateMachine;
-using VelveTec.Action;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using MagicTriggerList;
 using Magic.StateMachine;
 using System.Collections.Generic;
 using UnityEngine;

@@ -205,7 +205,7 @@ public class EnemyGroundControlledBaseState : State {
         }
 
         //transfer bonus
-        controller.TransferBonusToOtherController(enemyStatemachine.playerController, bonusIcon: true);
+        controller.TransferBonusToOtherController(enemyStatemachine.playerController, true);
 
         if(loopState != null)
         {

@@ -370,7 +370,7 @@ public class EnemyGroundControlledWaitControl: State
                     if (UIHandler && !PlayerUI.GetPlayerUI().alwaysHideUI && playersList != null && playersList.Count > 0)
                     {
                         // The glyph is taken from the first remaining local player's input map.
-                        InputVisual.GetGlyph(glyph, playersList.FirstOrDefault().PlayerInput, actionNeeded);
+                        InputVisual.GetGlyph(glyph, playersList.FirstOrDefault().PlayerInput, actionNeeded, InputHandler.IsAxisInput(actionNeeded));
                         InputVisual.ChangeSpriteAndSize(glyph, UIHandler, UITextHandler);
                         alphaRun = InputVisual.ChangeImageSpriteAndTextAlpha(alphaRun, UIHandler, UITextHandler, 10, 1);
                         // Once DesactivateUIButton has arrived the sprite is not re-enabled,

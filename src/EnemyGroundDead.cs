@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using GlobalParam;
+using static GlobalParam;
 
 /// <summary>
 /// Death state: pushes and spins the body away from the killer while fading it out, drops lume
@@ -218,15 +218,15 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
                     case LumeSpawnType.LifeAndMana:
                         if (UnityEngine.Random.value < powerUpLumeRatio)
                         {
-                            FxSpawner.SpawnFx(FxList.fxReferences.lumePowerup, controller.transform.position, default(Quaternion), true);
+                            FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.lumePowerup, controller.transform.position, default(Quaternion), true);
                         }
                         else
                         {
-                            FxSpawner.SpawnFx(FxList.fxReferences.lumeLife, controller.transform.position, default(Quaternion), true);
+                            FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.lumeLife, controller.transform.position, default(Quaternion), true);
                         }
                         break;
                     case LumeSpawnType.Checkpoint:
-                        GameObject gameObject = FxSpawner.SpawnFx(FxList.fxReferences.lumeCheckpoint, controller.transform.position, default(Quaternion), true);
+                        GameObject gameObject = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.lumeCheckpoint, controller.transform.position, default(Quaternion), true);
                         if (gameObject)
                         {
                             CheckPointLumeOnEnable checkPointLumeOnEnable = gameObject.GetComponent<CheckPointLumeOnEnable>();

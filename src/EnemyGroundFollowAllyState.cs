@@ -159,7 +159,7 @@ public class EnemyGroundFollowAllyState : Magic.StateMachine.State
                 Mathf.Abs(fastRunTransitionParam.followOffset.x))
             {
                 Vector3 sessionTarget =
-                    fastRunTransitionParam.followTarget.position + fastRunTransitionParam.followOffset;
+                    fastRunTransitionParam.followTarget.position + (Vector3)fastRunTransitionParam.followOffset;
                 controller.SetTarget(sessionTarget);
                 controller.SetFaceTarget(sessionTarget);
                 controller.NormalMovement(layerMask, Mathf.Abs(direction));

@@ -166,7 +166,7 @@ public class EnemyGroundNearlyDead : State
 		controlledStateMachine = controller.GetComponent<ControllableEnemy> ().controlledGameObject.GetComponent<StateMachine> ();
 		// AddUniqueList keeps the enemy in the waiting list only once, even after repeated
 		// entries.
-		MagicGameObject.AddUniqueList (PlayerNetSpawner.EmptyControlledAndWaitingControllableControllers, controller);
+		MagicGameObject.AddUniqueList (PlayerNetSpawner.EmptyControlledAndWaitingControllableControllers, (Custom2DController)controller);
 		EventManager.SendMessage (StateMachine.gameObject, CustomMessage.EnemyUnspawned);
 		base.Enter ();
 	}

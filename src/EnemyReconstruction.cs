@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using System.Linq;
-using Magic.Helpers.MagicLinq;
+using static Magic.Helpers.MagicLinq;
 using Spine.Unity;
 
 /// <summary>

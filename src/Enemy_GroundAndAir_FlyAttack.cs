@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Magic.Helpers;
 using Magic.StateMachine;
 using VelveTec;
-using Pathfinding.Util;
 using UnityEngine;
 
 /// <summary>

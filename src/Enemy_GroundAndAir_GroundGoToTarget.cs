@@ -1,4 +1,3 @@
-using MagicTriggerList;
 using UnityEngine;
 using System.Collections.Generic;
 using Magic.StateMachine;
@@ -6,7 +5,6 @@ using Magic.Visual;
 using Magic.Helpers;
 using VelveTec;
 using System;
-using Magic.Physics;
 
 /// <summary>
 /// Ground chase state: runs the enemy toward a free fight zone beside a hero, takes to the air at

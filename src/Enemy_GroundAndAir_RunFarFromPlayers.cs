@@ -1,4 +1,3 @@
-using MagicTriggerList;
 using UnityEngine;
 using System.Collections.Generic;
 using Magic.StateMachine;

@@ -70,7 +70,7 @@ public class FightCollider : MonoBehaviour
     // Use this for initialization
     private void Start()
     {
-        levelDesignLayer = LayerMask.NameToLayer("LevelDesign");
+        levelDesignLayer = LayerMask.NameToLayer("Level Design");
         myCol            = GetComponent<Collider2D>();
 
         // A cooldown of 0 or below would re-hit every physics tick, so it defaults to 0.33

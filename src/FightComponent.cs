@@ -1,10 +1,8 @@
 using UnityEngine;
-using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine.Serialization;
 using Magic;
 using Magic.Helpers;
-using Magic.Data;
 using JetBrains.Annotations;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using Codeplay.Fox.Visibility.Cover;
-using Codeplay.Fox.Visibility.Target;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Puppeteer;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gamelogic.Behaviours;
 using System.Collections.Generic;
 using System.Linq;
 using Magic.Helpers;

@@ -142,7 +142,7 @@ public class GenericMenuCustom : MonoBehaviour {
                 }
                 // Almost any gameplay button, cancel included, counts as validation here, so the
                 // menu cannot tell confirm from cancel.
-                if (player.GetButtonDown("MenuValidate") || player.GetButtonDown("MenuCancel") || player.GetButtonDown("Jump") || player.GetButtonDown("Attack") || player.GetButtonDown("Grab") || player.GetButtonDown("SpecialAttack") || player.GetButtonDown("Heavy Attack") || player.GetButtonDown("Start") || player.GetButtonDown("PowerUp") || player.GetButtonDown("Select") || player.GetButtonDown("Change Player") || player.GetButtonDown("Change Player Left"))
+                if (player.GetButtonDown("MenuValidate") || player.GetButtonDown("MenuCancel") || player.GetButtonDown("Jump") || player.GetButtonDown("Attack") || player.GetButtonDown("Grab") || player.GetButtonDown("Special Attack") || player.GetButtonDown("Heavy Attack") || player.GetButtonDown("Start") || player.GetButtonDown("PowerUp") || player.GetButtonDown("Select") || player.GetButtonDown("Change Player") || player.GetButtonDown("Change Player Left"))
                 {
                     foreach (Activable activable in toActivateOnAnyValidation)
                     {

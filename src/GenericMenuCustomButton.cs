@@ -135,7 +135,7 @@ public class GenericMenuCustomButton : MonoBehaviour {
                 }
                 // Any of these buttons, including cancel, triggers the shared event and the
                 // current entry's validate event.
-                if (player.GetButtonDown("MenuValidate") || player.GetButtonDown("MenuCancel") || player.GetButtonDown("Jump") || player.GetButtonDown("Attack") || player.GetButtonDown("Grab") || player.GetButtonDown("SpecialAttack") || player.GetButtonDown("Heavy Attack") || player.GetButtonDown("Start") || player.GetButtonDown("PowerUp") || player.GetButtonDown("Select") || player.GetButtonDown("Change Player") || player.GetButtonDown("Change Player Left"))
+                if (player.GetButtonDown("MenuValidate") || player.GetButtonDown("MenuCancel") || player.GetButtonDown("Jump") || player.GetButtonDown("Attack") || player.GetButtonDown("Grab") || player.GetButtonDown("Special Attack") || player.GetButtonDown("Heavy Attack") || player.GetButtonDown("Start") || player.GetButtonDown("PowerUp") || player.GetButtonDown("Select") || player.GetButtonDown("Change Player") || player.GetButtonDown("Change Player Left"))
                 {
                     toActivateOnAnyValidation.Invoke();
                     ActivateThis(menuFieldData[currentIndex].toActivateOnValidate);

@@ -1,5 +1,4 @@
 using DarkTonic.MasterAudio;
-using Magic.AudioManager;
 using Magic.Helpers;
 using Magic.Visual;
 using System;
@@ -9,6 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using HutongGames.PlayMaker;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
 
 
 /// <summary>

@@ -3,9 +3,7 @@ using UnityEngine;
 using System.Collections;
 using Magic;
 using Magic.Helpers;
-using DG.Tweening;
 using UnityEngine.UI;
-using Magic.Data;
 
 /// <summary>
 /// Steers a Rigidbody2D toward a target using torque and forward force. On arrival it spawns an

@@ -1,4 +1,5 @@
 using Magic.StateMachine;
+using Magic.Helpers;
 using UnityEngine;
 using Spine.Unity;
 using Spine.Unity.Modules;

@@ -1,7 +1,6 @@
 using Magic;
 using Magic.Helpers;
 using Rewired;
-using SpriterDotNet;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -285,7 +285,7 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 			OnTriggerEnter2D(raycastHit2D.collider);
 		}
 		// The owner is always included, so it is healed even outside its own trigger.
-		controllerToHeal.AddUniqueList(myController);
+		controllerToHeal.AddUniqueList((CustomBehavior)myController);
 		if ((bool)myAnimator)
 		{
 			myAnimator.Play("HealZoneOn");

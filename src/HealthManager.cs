@@ -10,7 +10,6 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Event = UnityEngine.Event;
 using Object = UnityEngine.Object;
-using Magic.MovementPatterns;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -334,9 +333,9 @@ public class HealthManager : HealthManagerGeneric
 
     private void StartLowLife(Custom2DController controller2D)
     {
-        // AI players in arcade training mode never flash.
+        // AI players in PvP never flash.
         if (controller2D.GetIsPlayerIA() && SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() ==
-            GlobalGameplayManager.GlobalGameModes.ModeArcadeTrainning)
+            GlobalGameplayManager.GameMode.PvP)
             return;
 
         // Flash durations come from curves evaluated at 1 - ratio/threshold: 0 at the threshold, 1

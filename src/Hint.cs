@@ -2,10 +2,8 @@ using UnityEngine;
 using Magic.Helpers;
 using Rewired;
 using Rewired.Data.Mapping;
-using Rewired.Integration.TextMeshPro;
 using Rewired.Integration.UnityUI;
 using Rewired.UI.ControlMapper;
-using Rewired.Utils;
 using Spine;
 using Spine.Unity;
 using TMPro;
@@ -16,7 +14,7 @@ using UnityEngine.UI;
 /// optional separator, and an optional static or Spine-animated image.
 /// </summary>
 [System.Serializable]
-public class Hint
+public partial class Hint
 {
     public enum HintImageType
     {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Magic.Datas;
 
 /// <summary>
 /// Named folder of hints, used only to organise them in the inspector.

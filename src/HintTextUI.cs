@@ -221,7 +221,7 @@ public class HintTextUI : MonoBehaviour {
                     imageSeparator.gameObject.SetActive(false);
                     textSeparator.sizeDelta = new Vector2(hint.imageSeparatorSize,50);
                 }
-                if (hint.imagePosition == Hint.HintImagePosition.Left)
+                if (hint.imagePosition == Hint.HintImagePosition.Center)
                 {
                     hintAddiotianalImageRight.gameObject.SetActive(false);
                     hintAddiotianalImage.gameObject.SetActive(true);

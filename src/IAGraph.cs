@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Magic.Visual;
 using Magic.Helpers;
-using FMODUnity;
 
 [ExecuteInEditMode]
 [HelpURL("http://wiki.studio.example/w/page/116864805/HOW%20TO%20-%20Player%20AI")]

@@ -1,5 +1,4 @@
 using DarkTonic.MasterAudio;
-using Facepunch.Steamworks;
 using Magic.Helpers;
 using Rewired;
 using UnityEngine;

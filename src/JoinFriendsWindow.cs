@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using GlobalParam;
-using MagicGameMode;
-using Magic.Core;
-using Magic.Core.Maps;
+using static GlobalParam;
 using Magic.Helpers;
 using Rewired.UI;
-using UIComponents;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Events;

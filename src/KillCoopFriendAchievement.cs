@@ -4,7 +4,7 @@ class KillCoopFriendAchievement : Achievement
 {
     public override bool CheckIsCompleted()
     {
-        if(SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameModeType.Adventure)
+        if(SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure)
         {
             if(PlayerNetSpawner.SpawnedPlayers.Count > 0)
             {

@@ -40,7 +40,7 @@ public class LavaToStoneFan : MonoBehaviour {
                     if(!lavaToStoneController[j]) {
                         continue;
                     }
-                    lavaToStoneController[j].lavaToStoneGroup.statemachine.SendMessageToStateMachine(LavaToStoneGroupMessage.Stoned);
+                    lavaToStoneController[j].lavaToStoneGroup.statemachine.SendMessageToStateMachine(LavaToStoneGroupMessage.Treatment);
                 }
                 continue;
             }

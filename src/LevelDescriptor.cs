@@ -6,7 +6,7 @@ using Magic.Helpers;
 /// Describe a level as want we need to know for loading and in game.
 /// </summary>
 [CreateAssetMenu(menuName = "Magic/Level settings")]
-public class LevelDescriptor : ScriptableObject
+public partial class LevelDescriptor : ScriptableObject
 {
     public LevelType levelType;
     public PlayerSubType playerType;

@@ -1,4 +1,3 @@
-using Magic.Core;
 using Magic.Helpers;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,14 +1,11 @@
-using Magic.Core.Maps;
 using Magic.Helpers;
-using UIComponents;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Rewired.UI;
 using UnityEngine.UI;
-using GlobalParam;
-using MagicGameMode;
+using static GlobalParam;
 
 using Rewired;
 

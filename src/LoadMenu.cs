@@ -1,5 +1,3 @@
-using Magic.Core;
-using Magic.Core.Maps;
 using Magic.Helpers;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +52,7 @@ public class LoadMenu : MonoBehaviour
 
     public void OnEnable()
     {
-        Destination[] checkpoints = GlobalParam.GlobalParam.CheckPointsList.checkPoints.ToArray();
+        Destination[] checkpoints = GlobalParam.CheckPointsList.checkPoints.ToArray();
 
         // With no checkpoints the buttons from the last opening stay as they were.
         if (checkpoints.Length == 0)

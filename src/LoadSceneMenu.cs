@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Magic.Helpers;
-using FMODUnity;
 
 /// <summary>
 /// Handle the loading of a new scene, leave the current scene for a new one, Open transition, and back.

@@ -1,7 +1,5 @@
 using Facepunch.Steamworks;
-using Magic.Enums;
 using Magic.Helpers;
-using Magic.Managers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -371,7 +369,7 @@ public class LoaderPc : PlatformLoaderBase
             yield return null;
         }
 
-        if(CustomSceneManager.currentMapType != MapType.MainMenu)
+        if(CustomSceneManager.currentMapType != CustomSceneManager.MapType.MainMenu)
         {
             if (PlayerUI.GetPlayerUI().IsOptionsShown())
             {

@@ -252,7 +252,7 @@ public class Lume : MonoBehaviour, IFxReferences
 			var contr = closestPlayer.GetComponent<Custom2DController>();
 			if (contr)
 			{
-				contr.ReceiveBonus(LumeToBonus(lumeType), value);
+				contr.ReceiveBonus(LumeToBonus(lumeType), value, 0f);
 
 				StatisticsManager.OrbCollected(contr);
 			}

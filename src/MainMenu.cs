@@ -28,7 +28,7 @@ public class MainMenu : MonoBehaviour
 				{
 					Player p = ReInput.players.AllPlayers[i];
 					if (p.GetButtonDown("MenuValidate") || p.GetButtonDown("MenuCancel") || p.GetButtonDown("Jump") || p.GetButtonDown("Attack") || p.GetButtonDown("Grab")
-						|| p.GetButtonDown("SpecialAttack") || p.GetButtonDown("Heavy Attack") || p.GetButtonDown("Start")
+						|| p.GetButtonDown("Special Attack") || p.GetButtonDown("Heavy Attack") || p.GetButtonDown("Start")
 						|| p.GetButtonDown("PowerUp") || p.GetButtonDown("Select") || p.GetButtonDown("Change Player") || p.GetButtonDown("Change Player Left"))
 					{
 						// Set before the platform check, so a press while the platform is not

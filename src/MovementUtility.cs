@@ -1,7 +1,6 @@
 using Magic.Helpers;
 using System.Collections.Generic;
 using UnityEngine;
-using Magic.Controls;
 
 /// <summary>
 /// Move moveParam.controller methods out of Custom2dController class.
@@ -702,7 +701,7 @@ public static class MovementUtility
         }
 
         RaycastHit2D hit = new RaycastHit2D();
-        bool wallDetected = !VisibilityUtility.IsTargetVisible(raycastsOrigin, raycastsOrigin + (Vector2.right * wallDetectionDistance * direction), wallDetectionDistance, layerGround, out hit);
+        bool wallDetected = !VisibilityUtility.IsTargetVisible(raycastsOrigin, raycastsOrigin + (Vector2.right * wallDetectionDistance * direction), wallDetectionDistance, layerGround, ref hit);
         if (wallDetected && hit && hit.transform)
         {
             // The angle between the reversed normal and up; an upright wall gives 90, so only hits

@@ -53,12 +53,12 @@ public class MultiplayerSpecialBehaviors : SingletonNoEdit<MultiplayerSpecialBeh
     }
 
     /// <summary>
-    /// Multiplayer mode only, with at least one active device, and only after the first players
+    /// Adventure (co-op) mode only, with at least one active device, and only after the first players
     /// have spawned.
     /// </summary>
     public static bool ShouldUpdateMultiPowerup()
     {
-        return SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GameMode.Multiplayer
+        return SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure
             && PlayerNetSpawner.ActiveHardwareCount > 0
             && PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned;
     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Magic.Gameplay;
 using Magic.Helpers;
 using VelveTec;
 

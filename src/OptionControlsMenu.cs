@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Magic.Helpers;
 
 /// <summary>
 /// Adds the input help prefab for the running platform and shows the multiplayer section only in

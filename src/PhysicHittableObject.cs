@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using In = Magic.Helpers.MagicInterpolations;
 using Magic.Helpers;
 using System;
 

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using Magic.Managers;
-using Magic.Enums;
 using Magic.Helpers;
 
 public abstract class PlatformLoaderBase : MonoBehaviour

@@ -3,7 +3,6 @@ using Rewired;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using static Magic.Helpers.TranslationHelper;
 
 /// <summary>
 /// Plays the startup logo video once, freezes game time while it runs, lets any player skip it with

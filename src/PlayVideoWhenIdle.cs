@@ -4,7 +4,6 @@ using Rewired;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using static Magic.Helpers.TranslationHelper;
 
 /// <summary>
 /// Attract-mode video that starts after the menus sit idle for idleTime real seconds. It asks for
@@ -90,7 +89,7 @@ public class PlayVideoWhenIdle : MonoBehaviour
 
         try
         {
-            skipWindow = InGameConfirmWindow.InstantiateConfirmWindow(confirmationWindowPrefab);
+            skipWindow = InGameConfirmWindow.InstantiateConfirmWindow(confirmationWindowPrefab, null);
         }
         catch (System.Exception e)
         {

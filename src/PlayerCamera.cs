@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Magic.Helpers;
 using Magic.Visual;
-using GlobalParam;
+using static GlobalParam;
 using VelveTec;
 
 public class PlayerCamera : SingletonNoEdit<PlayerCamera>
@@ -2436,7 +2436,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 			MagicUtility.RunAfter(this, () =>
 			{
 				System.GC.Collect(System.GC.MaxGeneration, System.GCCollectionMode.Forced);
-			}, GlobalParam.GlobalGameParam.singleton.loadingFadeTime * 1);
+			}, GlobalGameParam.singleton.loadingFadeTime * 1);
 		}
 	}
 
@@ -2571,7 +2571,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
                     if (MultiPlayerZOffsetOverrideFromTrigger >= 0 && !float.IsNaN(MultiPlayerZOffsetOverrideFromTrigger))
                         multiPlayerZOffset = MultiPlayerZOffsetOverrideFromTrigger;
                     else
-                        multiPlayerZOffset = GlobalGameParam.zOffsetWhenPlayersFarFromEachOther;
+                        multiPlayerZOffset = GlobalGameParam.singleton.zOffsetWhenPlayersFarFromEachOther;
                 }
                 else if (Mathf.Abs(minX1 - maxX1) < screenRatioMultiplayerZoom * Mathf.Abs(ViewportSize.x) && Mathf.Abs(minY1 - maxY1) < screenRatioMultiplayerZoom * Mathf.Abs(ViewportSize.y))
                 {
@@ -2836,7 +2836,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
         }
     }
 
-    public void LerpFollowYToFull(float time)
+    public void LerpFollowYToFull(float time = 0f)
 	{
 		// Keeping the time above zero prevents a zero-duration blend from dividing by zero in
 		// UpdateLerpFollow.
@@ -2847,7 +2847,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 		followYValueWhenLerpStarted = followY;
 	}
 
-	public void LerpFollowXToFull(float time)
+	public void LerpFollowXToFull(float time = 0f)
 	{
 		time = Mathf.Max(Mathf.Epsilon, time);
 		timeSinceStartedLerpFollowX = 0f;

@@ -5,7 +5,6 @@ using UnityEngine;
 using Spine.Unity;
 using Rewired;
 using VelveTec;
-using RewiredConsts;
 using Magic.Helpers;
 using System.Collections;
 using System.Reflection;
@@ -591,7 +590,7 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
     }
     private void EffectiveEmptyControlledHandling()
     {
-        if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GameMode.Adventure && PlayerNetSpawner.EmptyControlledAndWaitingControllableControllers.Count > 0)
+        if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure && PlayerNetSpawner.EmptyControlledAndWaitingControllableControllers.Count > 0)
         {
             PlayerNetSpawner.CleanEmptyControlled();
             Custom2DController farthestController = null;
@@ -1625,7 +1624,7 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
         HollywoodMode = false;
         DisabledGravity = false;
     }
-    public override void Death(GameObject killer)
+    public override void Death(GameObject killer = null)
     {
         if (IsDead)
             return;
@@ -1974,6 +1973,22 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
         nextFadeOut -= Time.deltaTime;
 
         underworldSoul.soulModeStopMove -= Time.deltaTime;
+    }
+    /// <summary>
+    /// Reads the move stick for the soul: untouchedDir is the raw stick, dir the same clamped to
+    /// length 1 and normalizedDir the aimed direction. A neutral stick keeps the last aimed
+    /// direction (the facing side at first). The shoot arrow is turned to the aimed direction.
+    /// </summary>
+    private void GetSoulDir(SoulReferences soul, out Vector2 dir, out Vector2 normalizedDir, out Vector2 untouchedDir, float timeSinceInState)
+    {
+        untouchedDir = new Vector2(inputHandler.data.horizontal, inputHandler.data.vertical);
+        dir = Vector2.ClampMagnitude(untouchedDir, 1f);
+        if (untouchedDir.sqrMagnitude > 0f)
+            soul.lastShootingDir = untouchedDir.normalized;
+        else if (soul.lastShootingDir == Vector2.zero)
+            soul.lastShootingDir = new Vector2(GetSpriteDirection(), 0f);
+        normalizedDir = soul.lastShootingDir;
+        soul.shootArrow.transform.rotation = Quaternion.Euler(0, 0, MagicGeometry.AngleFromVector2(normalizedDir));
     }
     private void UpdateSoulForcesFromPlayer(SoulReferences soul)
     {

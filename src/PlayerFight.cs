@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using GlobalParam;
+using static GlobalParam;
 
 public class PlayerFight : Controller2DFightComponent 
 {
@@ -322,7 +322,7 @@ public class PlayerFight : Controller2DFightComponent
         {
             if (!heavyAttack || controller.IsAbilityAvailable(AbilityType.HeavyAttack))
             {
-                if (PlayerNetSpawner.GetHardWareFromPlayer(controller).playerSubTypeIndex != HardWaresMain.PlayerSubType.Child)
+                if (PlayerNetSpawner.GetHardWareFromPlayer(controller).playerSubTypeIndex != PlayerSubType.Child)
                 {
                     float horizontal = PauseManager.IsTimePaused ? 0.0f : controller.inputHandler.data.horizontal;
                     float vertical = PauseManager.IsTimePaused || noY ? 0.0f : controller.inputHandler.data.vertical;
@@ -358,7 +358,7 @@ public class PlayerFight : Controller2DFightComponent
     /// </summary>
     public bool CanPerformHeavyAttack()
     {
-		return controller.inputHandler.GetInputValue(PlayerInput.InputType.heavyAttack, PlayerInput.DisabledType.none) &&
+		return controller.inputHandler.GetInputValue(InputType.heavyAttack, DisabledType.none) &&
             !PauseManager.IsTimePaused && controller.PVPCanMoveHit
 				&& (!GlobalGameParam.singleton.chargedAttackAvailable ||  //No charged attack Condition
 				controller.inputHandler.data.horizontal >= 0.9f || controller.inputHandler.data.horizontal <= -0.75f || //Horizontal Move or Down Attack (no down attack for aerial)
@@ -606,7 +606,7 @@ public class PlayerFight : Controller2DFightComponent
 	/// </summary>
 	IEnumerator ResetAttacks()
 	{
-        yield return new WaitForSeconds(GlobalGameParam.timeBeforeResetCombo + CurrentAttack.duration);
+        yield return new WaitForSeconds(GlobalGameParam.singleton.timeBeforeResetCombo + CurrentAttack.duration);
         EffectiveResetAttacks();
         lastResetCoroutine = null;
     }

@@ -954,7 +954,7 @@ public partial class PlayerNetSpawner : MonoBehaviour
     /// <summary>
     /// Update the list of players when a new one is spawned or the player's controller changed
     /// </summary>
-    public void UpdatePlayerList(object param)
+    public void UpdatePlayerList(object param = null)
     {
         // Rebuilds every list from objects tagged Player. Slots are cleared first and only
         // refilled by a visible controller whose input id matches, or any matching controller
@@ -1065,7 +1065,7 @@ public partial class PlayerNetSpawner : MonoBehaviour
         }
 
         if (SingletonMagic<EnemiesManager>.singleton)
-            SingletonMagic<EnemiesManager>.singleton.UpdatePlayerListAndFightZones();
+            SingletonMagic<EnemiesManager>.singleton.UpdatePlayerListAndFightZones(null);
     }
 
     public static bool isOnline;
@@ -1264,7 +1264,7 @@ public partial class PlayerNetSpawner : MonoBehaviour
             StatisticsManager.ResetAllHardwarePerMapData(SaveManager.GetSavedData().savedGameValues.checkPointID == 0);
             StatisticsManager.LoadStatsFromLastCheckpointIfNeeded();
 
-            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GameValues.GameMode.Adventure)
+            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure)
             {
                 SingletonMagic<GlobalGameplayManager>.singleton.InitGameMode();
                 SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.LoadLastCheckpointStatistic();
@@ -1911,6 +1911,24 @@ public partial class PlayerNetSpawner : MonoBehaviour
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// Checks the slot's skin against every other active slot; when it is taken, the slot (only
+    /// this one, as exception says) moves on to the next free skin of its character, wrapping round.
+    /// </summary>
+    public static void CheckSkinIdAllPlayers(HardwareControllerAndInfo hardware, SkinChangeException exception)
+    {
+        if (hardware.playerprefabIndex < 0)
+        {
+            return;
+        }
+
+        int skinCount = GetMaxSkinCount(hardware);
+        for (int i = 0; i < skinCount && !CheckAvailableSkin(hardware.playerprefabIndex, (int)hardware.playerSubTypeIndex, hardware.pvpData.skinId, hardware.index); i++)
+        {
+            hardware.pvpData.skinId = (hardware.pvpData.skinId + 1) % skinCount;
+        }
     }
 
     public static void UpdateHardwareWithSavedSkin()

@@ -43,7 +43,7 @@ public class HardwareControllerAndInfo //info per hardware controller
 		perMapStatistics												= new StatisticsManager.PerMapStatistics();
 	}
 
-	public void SetActive(bool active)
+	public void SetActive(bool active = true)
 	{
 		// The event fires only on a real change, so setting the same value twice does not notify
 		// listeners.

@@ -139,7 +139,7 @@ public class PlayerState_Attack : State, IFxReferences
 		// SlowAttackAnimationTime.
 		if (PlayerNetSpawner.isOnline && playerStatemachine.controller.MyPhotonView.isMine && playerStatemachine.controller.isPlayer)
 		{
-			playerStatemachine.controller.Fight.AttackColliderOn(synch: false, registerOnline: false);
+			playerStatemachine.controller.Fight.AttackColliderOn(false, false);
 			playerStatemachine.controller.SetAnimatorSpeed(currentAttack.animatorSpeed * GlobalNetworkParam.instance.ownerAttackSpeed);
 		}
 		else

@@ -177,7 +177,7 @@ public class PlayerState_BaseState : State
 
 									if (go)
 									{
-										playerStatemachine.controller.ReceiveBonusControlled(go);
+										playerStatemachine.controller.ReceiveBonusControlled(go, Mathf.Infinity);
 									}
 
 									UnrulyAnalytics.OnChangePlayer();

@@ -10,9 +10,7 @@ using Rewired;
 
 using Magic.Visual;
 
-using Magic.Audio;
 
-using Magic.DataIntegrity;
 
 
 /// <summary>
@@ -332,7 +330,7 @@ public class PlayerState_ChoosePlayer : State
         // already confirmed or unavailable.
         if(choosePlayerIndex == -1)
         {
-            choosePlayerIndex = PlayerNetSpawner.GetNextAvailable();
+            choosePlayerIndex = PlayerNetSpawner.GetNextAvailable(-1);
             if (choosePlayerIndex != -1  && PlayerNetSpawner.availablePlayers[choosePlayerIndex].choosed == false && PlayerNetSpawner.availablePlayers[choosePlayerIndex].Available == true)
             {
                 PlayerNetSpawner.PreChooseThisPlayer(choosePlayerIndex, hardInfo.index, true);

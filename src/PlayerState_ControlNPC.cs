@@ -1,4 +1,3 @@
-using Magic.Collections;
 
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using ArabicSupport;
 using DarkTonic.MasterAudio;
 using Magic.Helpers;
 using Magic.StateMachine;
@@ -123,7 +122,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 		if (!controllerPlayer.isTransformation)
 		{
 			controllerPlayer.colliders.SetActive(false);
-			BoxCollider2D physCol = controllerPlayer.GetPhysCol();
+			Collider2D physCol = controllerPlayer.GetPhysCol();
 			((Behaviour)physCol).enabled = false;
 		}
 		if ((bool)controllerPlayer.underworldSoul)

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Magic.Eventer;
 using Magic.Helpers;
 using Magic.StateMachine;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using static ActionManager;
 using Random = UnityEngine.Random;
 
 // ReSharper disable once CheckNamespace

@@ -462,7 +462,7 @@ public class PlayerState_Grab : Magic.StateMachine.State {
         if (!StateMachine.controller.GetIsPlayerIA() && grabbed && temp != null)
         {
             // Si je suis dans un mode pvp je ne valide pas l'achievement si la cible etait un joueur
-            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GameMode.pvp && temp.isPlayer)
+            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.PvP && temp.isPlayer)
             {
 
             }

@@ -16,7 +16,7 @@ using MagicMath = Magic.Helpers.MagicMath;
         {
             get
             {
-                Vector2 check = MagicMath.Multiply(offsetFromCorner,MagicMath.SetSign(playerStatemachine.controller.GetScale(),1));
+                Vector2 check = MagicMath.Multiply(offsetFromCorner,(Vector2)MagicMath.SetSign(playerStatemachine.controller.GetScale(),1));
                 return check;
             }
             set { offsetFromCorner = value; }
@@ -25,7 +25,7 @@ using MagicMath = Magic.Helpers.MagicMath;
         {
             get
             {
-                Vector2 check = MagicMath.Multiply(offsetFromHandle, MagicMath.SetSign(playerStatemachine.controller.GetScale(), 1));
+                Vector2 check = MagicMath.Multiply(offsetFromHandle, (Vector2)MagicMath.SetSign(playerStatemachine.controller.GetScale(), 1));
                 return check;
             }
             set { offsetFromHandle = value; }
@@ -260,7 +260,7 @@ using MagicMath = Magic.Helpers.MagicMath;
                         playerStatemachine.controller.NoStickOnWall = EffectiveNoStickOnWallAfterClimb;
                         playerStatemachine.controller.IsJumping = true;
                         playerStatemachine.controller.Animator.SetBool("IsJumping", true);
-                        playerStatemachine.controller.PerformJump(3);
+                        playerStatemachine.controller.PerformJump(3, 3);
                         playerStatemachine.controller.NoGravityNextFrame = true;
                         playerStatemachine.controller.DisabledGravity = false;
                         StateMachine.TransitionTo("NormalMovement");

@@ -62,7 +62,7 @@ public class PlayerState_GrabIdle : State
 		initTimeDone = false;
 		if ((bool)spawnedAimingUI)
 		{
-			PrefabPool.Release(spawnedAimingUI, retIfNotFromPool: false);
+			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
 		}
 		// The last aim angle is kept across grabs, but it resets if the player now faces the other
@@ -144,7 +144,7 @@ public class PlayerState_GrabIdle : State
 			}
 			bool flag = playerStatemachine.controller.IsGrounded && !PauseManager.IsTimePaused && playerStatemachine.controller.inputHandler.GetInputValue(InputType.jump);
 			// The jump counts only if PerformJump accepts it; otherwise the grab goes on.
-			flag = flag && playerStatemachine.controller.PerformJump(Quaternion.identity, forceJumpIA: true);
+			flag = flag && playerStatemachine.controller.PerformJump(Quaternion.identity, true);
 			if (flag)
 			{
 				EndOfGrab(grabLoose: false);
@@ -216,7 +216,7 @@ public class PlayerState_GrabIdle : State
 			{
 				if (!PlayerNetSpawner.isOnline)
 				{
-					playerStatemachine.controller.MeshDirectionChoose(playerStatemachine.controller.inputHandler.data.horizontal, audio: true, instant: true);
+					playerStatemachine.controller.MeshDirectionChoose(playerStatemachine.controller.inputHandler.data.horizontal, true, true);
 				}
 				else if (horizontal != 0f)
 				{
@@ -226,7 +226,7 @@ public class PlayerState_GrabIdle : State
 					flag = flag || (playerStatemachine.controller.GetSpriteDirection() < 0f && horizontal > 0f);
 					if (flag)
 					{
-						playerStatemachine.controller.FlipCharacter(soundEffect: false);
+						playerStatemachine.controller.FlipCharacter(false);
 					}
 				}
 			}
@@ -240,7 +240,7 @@ public class PlayerState_GrabIdle : State
 			startedThrowing = true;
 			if ((bool)spawnedAimingUI)
 			{
-				PrefabPool.Release(spawnedAimingUI, retIfNotFromPool: false);
+				PrefabPool.Release(spawnedAimingUI, false);
 				spawnedAimingUI = null;
 			}
 			if (PlayerNetSpawner.isOnline)
@@ -314,7 +314,7 @@ public class PlayerState_GrabIdle : State
 		lastDir = playerStatemachine.controller.GetSpriteDirection();
 		if ((bool)spawnedAimingUI)
 		{
-			PrefabPool.Release(spawnedAimingUI, retIfNotFromPool: false);
+			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
 		}
 		base.Exit();
@@ -343,7 +343,7 @@ public class PlayerState_GrabIdle : State
 		}
 		if ((bool)spawnedAimingUI)
 		{
-			PrefabPool.Release(spawnedAimingUI, retIfNotFromPool: false);
+			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
 		}
 	}

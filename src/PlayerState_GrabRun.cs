@@ -35,7 +35,7 @@ public class PlayerState_GrabRun : State
 	{
 		grabState = (PlayerState_Grab)base.ParentState;
 		playerStatemachine = (PlayerStateMachine_Generic)base.StateMachine;
-		grabRunTimer = MagicTimer.Init(playerStatemachine, grabRunDuration, autoRestart: false, grabRunTimer);
+		grabRunTimer = MagicTimer.Init(playerStatemachine, grabRunDuration, false, grabRunTimer);
 		base.Init();
 	}
 
@@ -65,8 +65,8 @@ public class PlayerState_GrabRun : State
 		playerStatemachine.controller.FightP.SetCurrentAttackValue(attackValue);
 		playerStatemachine.controller.FightP.SetCurrentForceValue(attackForceValue);
 		// The player takes no damage during the run; Exit turns damage back on.
-		playerStatemachine.controller.DesactivateDamageReceiver(desactivateShields: true);
-		playerStatemachine.controller.FightP.AttackColliderOn(Bitten: false, GetHitOnTriggeringCollider: false);
+		playerStatemachine.controller.DesactivateDamageReceiver(true);
+		playerStatemachine.controller.FightP.AttackColliderOn(false, false);
 		lastSpriteFlip = 0f;
 		playerStatemachine.controller.CanPerformUturn = false;
 		startedThrowing = false;
@@ -111,7 +111,7 @@ public class PlayerState_GrabRun : State
 			grabRunDirection = ((!(Mathf.Abs(num) > 0.3f)) ? playerStatemachine.controller.GetSpriteDirection() : ((int)Mathf.Sign(num)));
 			if (num != 0f && grabRunDirection != playerStatemachine.controller.GetSpriteDirection())
 			{
-				playerStatemachine.controller.FlipCharacter(soundEffect: false);
+				playerStatemachine.controller.FlipCharacter(false);
 				// After a flip, turning again is blocked for 0.25 seconds so the held target can
 				// flip too.
 				lastSpriteFlip = 0.25f;

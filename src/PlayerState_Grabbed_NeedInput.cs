@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Magic.Helpers;
 using Magic.StateMachine;
-using GameExtensions;
 
 [System.Serializable]
 public class PlayerState_Grabbed_NeedInput : State

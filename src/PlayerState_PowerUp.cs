@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Magic.Helpers;
 using Magic.StateMachine;
 using UnityEngine;
-using static FightReceiver_2D;
 
 [System.Serializable]
 public partial class PlayerState_PowerUp : State
@@ -567,6 +566,57 @@ public partial class PlayerState_PowerUp : State
         // Restores the gravity values saved in Enter_Healzone.
         playerStatemachine.controller.CustomGravity = lastGrav;
         playerStatemachine.controller.maxSpeedRatio_GravityInertia = lastMaxSpeedRatio_GravityInertia;
+    }
+
+    #endregion
+
+    #region TouchEveryOne Powerup
+
+    /// <summary>
+    /// Played like the classic move but writes no damages of its own: the meter cost is paid once,
+    /// and inputs and damage stay off while the PowerUp animation runs.
+    /// </summary>
+    private void Enter_TouchEveryOne()
+    {
+        fxPowerUpAnimStarted = false;
+        playerStatemachine.controller.FightP.CurrentPowerUpRessource -= playerStatemachine.controller.FightP.powerUpUseRessource;
+        playerStatemachine.controller.AnimatorCrossFade("PowerUp", .15f);
+        playerStatemachine.controller.Animator.SetBool("PowerUp", true);
+        playerStatemachine.controller.EnableInputs = false;
+        playerStatemachine.controller.DesactivateDamageReceiver(true);
+        playerStatemachine.controller.CanPerformUturn = false;
+        playerStatemachine.controller.CanFlipCharacter = false;
+        playerStatemachine.controller.FightP.StartPowerUpFx();
+    }
+
+    private void Update_TouchEveryOne()
+    {
+        // Same end rule as the classic move: once the PowerUp-tagged animation has been seen, the
+        // state leaves at 90% of the clip or when the animator has moved off it.
+        if (!fxPowerUpAnimStarted)
+        {
+            fxPowerUpAnimStarted = playerStatemachine.controller.IsAnimatorStateWithTagActive("PowerUp");
+        }
+        else if (!playerStatemachine.controller.IsAnimatorStateWithTagActive("PowerUp") || playerStatemachine.controller.GetAnimatorStateTime() >= .9f)
+        {
+            playerStatemachine.controller.FightP.TurnOffAllPowerUpFx();
+            StateMachine.TransitionTo("NormalMovement");
+        }
+    }
+
+    private void FixedUpdate_TouchEveryOne()
+    {
+
+    }
+
+    private void Exit_TouchEveryOne()
+    {
+        playerStatemachine.controller.Animator.SetBool("PowerUp", false);
+        playerStatemachine.controller.ActivateDamageReceiver();
+        playerStatemachine.controller.EnableInputs = true;
+        playerStatemachine.controller.CanPerformUturn = true;
+        playerStatemachine.controller.CanFlipCharacter = true;
+        playerStatemachine.controller.FightP.TurnOffAllPowerUpFx();
     }
 
     #endregion

@@ -158,7 +158,7 @@ public class PlayerState_Pushed : Magic.StateMachine.State
         base.GetTransitionParam(param);
 
         // Save track param
-        if (param is Magic.Helpers.FastRunTransitionParam)
+        if (param is FastRunTransitionParam)
         {
             this.fastRunTransitionParam = (FastRunTransitionParam)param;
         }

@@ -202,7 +202,7 @@ public class PlayerState_Thrown : State {
 		controller.Fight2D.canBeGrabbed = true;
 		controller.CustomGravity = lastCustomGravity;
 		controller.alignToGround = lastAlignToGround;
-		Destroy(leaveOnCol);
+		MagicGameObject.Destroy(leaveOnCol);
 		// Character collider stays off until it is clear of player and character collision layers,
 		// so bodies are not pushed apart on exit.
 		controller.EnableCharacterCollider(false);

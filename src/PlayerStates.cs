@@ -7,8 +7,6 @@ using Magic;
 using Magic.StateMachine;
 using Magic.Helpers;
 using Rewired;
-using DG.Tweening;
-using GlobalGameStatistics;
 
 #region Generic
 #region BaseState
@@ -775,6 +773,19 @@ public class PlayerStateMachine_Generic : StateMachine
     public PlayerState_Dead dead;
     public PlayerState_Grabbed grabbed;
     #endregion
+
+    /// <summary>
+    /// The feet: the body's position, which the visual center offset lies above.
+    /// </summary>
+    public Vector2 FootPos { get { return controller.GetPosition(); } }
+
+    /// <summary>
+    /// Length of the ground raycasts, the same as the player's movement uses (raycastDist 10).
+    /// </summary>
+    public float GetRaycastDist()
+    {
+        return 10f;
+    }
 
     public override void DoItOnlyOnce()
     {

@@ -18,7 +18,7 @@ public class PlayersReference : Reference
     public PlayerPrefabType playerPrefabType;
     [Space]
     public bool onlyInTrigger;
-    [ShowOnConditionAttribute("onlyInTrigger", false)]
+    [ShowOnCondition("onlyInTrigger", false)]
     public Collider2D trigger;
 
     public override IEnumerable<UnityEngine.Object> References
@@ -54,7 +54,7 @@ public class PlayersReference : Reference
 
                 // A controller failing several filters is listed more than once in toRemove.
                 controllers.RemoveFrom(toRemove);
-                objList = controllers.Where(contr => contr != null).Select(contr => contr.gameObject).ToList();
+                objList = controllers.Where(contr => contr != null).Select(contr => (UnityEngine.Object)contr.gameObject).ToList();
             }
             else
             {
@@ -77,7 +77,7 @@ public class PlayersReference : Reference
                 }
 
                 controllers.RemoveFrom(toRemove);
-                objList = controllers.Where(contr => contr != null).Select(contr => contr.gameObject).ToList();
+                objList = controllers.Where(contr => contr != null).Select(contr => (UnityEngine.Object)contr.gameObject).ToList();
             }
 
             if (emptyControlledToo)

@@ -41,7 +41,7 @@ public class PreLoadingDataPerMap : ScriptableObject
 		{
 			var selectedMapping = currentNameMapping.FirstOrDefault();
 			var levelDesc = GlobalParam.LevelDescriptorList.levels.First((desc)=>desc.name == sceneName);
-			DescriptorLinker.LevelDescriptor levelDescriptor = levelDesc.descriptor;
+			LevelDescriptor levelDescriptor = levelDesc.descriptor;
 			// The loading screen parameters are set only when the screen exists and is not set to
 			// override the next loading.
 			if (PlayerUI.GetPlayerUI().loadingScreen && !PlayerUI.GetPlayerUI().loadingScreen.overrideNextLoading)

@@ -9,7 +9,6 @@ using Magic.Helpers;
 using I2.Loc;
 
 using UnityEngine.EventSystems;
-using UnityEngine.UI.Extensions;
 
 public class PvP_LevelChoose : MonoBehaviour
 {
@@ -1334,7 +1333,7 @@ public class PvP_LevelChoose : MonoBehaviour
 
     void SetFreeForAllArenaByteSettingsValue()
     {
-        settingValuesBits = (short)GameSettingsGameObject.GameSettingsBits.FreeForAllArena;
+        settingValuesBits = (short)(1 << (int)OnlineGameModes.ArenaFFA);
     }
         
     void ComputeByteSettingsValue()
@@ -1368,9 +1367,9 @@ public class PvP_LevelChoose : MonoBehaviour
 
     void OnReceiveRaiseEvent(byte eventcode, object content, int senderid)
     {
-        switch ((RaiseEventManager.EventData)eventcode)
+        switch ((NetworkGameEventsCode)eventcode)
         {
-            case RaiseEventManager.EventData.EventMatchmakingDone:
+            case NetworkGameEventsCode.StartMatch:
                 MagicDebug.DebugLogError("LEVEL CHOOSE MATCHMAKING DONE");
                 matchmakingDone = true;
                 LoadPlayerChoose(false, true);

@@ -821,7 +821,7 @@ public class PvP_PlayerChooser : MonoBehaviour
                 if (!PlayerNetSpawner.isOnline && ply.GetButtonDown("Select") && GlobalGameParam.singleton.pvpOptions)
                 {
                     MasterAudio.FireCustomEventOnMasterAudio(GlobalGameParam.singleton.menu_validateMediumSoundEvent);
-                    pvpMenu.ActivatePvpOptionMenu(canvasGroup, SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode());
+                    pvpMenu.ActivatePvpOptionMenu(canvasGroup, SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode(), true);
                 }
             }
             else

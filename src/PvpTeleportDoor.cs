@@ -1,5 +1,4 @@
 using UnityEngine;
-using In = Magic.Helpers.MagicInterpolations;
 using Magic.Helpers;
 using Magic;
 

@@ -1,10 +1,7 @@
-using FMODUnity;
 using Magic;
 using Magic.Helpers;
 using Magic.StateMachine;
-using MonkeyCode;
 using VelveTec;
-using PhysicObjectType2D;
 using Rewired;
 using System.Collections.Generic;
 using UnityEngine;
@@ -94,7 +91,7 @@ public class RollingAttackState : State
             if (timeSinceInState > preparationDuration)
             {
                 controller.FightE.ChooseAttack(attackIndexIn, (int)attackSetIn);
-                controller.FightE.InitAttack(fromState: false);
+                controller.FightE.InitAttack(false);
                 controller.FightE.AttackColliderOn(false, false); //Force attack collider enabled
                 moveStarted = true;
                 // Capture before overriding, so Exit restores the pre-roll values. If the state is

@@ -1,5 +1,4 @@
 using Magic.StateMachine;
-using MonkeyCode;
 
 /// <summary>
 /// Exposes the serialized RollingAttackState to the state machine and forwards its fx names through

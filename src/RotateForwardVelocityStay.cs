@@ -1,4 +1,3 @@
-using Magic.Unity;
 using UnityEngine;
 
 public class RotateForwardVelocityStay : MonoBehaviour

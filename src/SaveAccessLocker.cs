@@ -16,7 +16,7 @@ public struct SavePaths
     /// A prefix of "p" with index 2 gives "/p_save_game_2.gd", "/p_TEMP_2.gd" and
     /// "/p_CompleteSavesTemp_2", using the platform separator.
     /// </summary>
-    public SavePaths(string prefix, int index)
+    public SavePaths(string prefix, int index = 0)
     {
         pathSave =          System.IO.Path.DirectorySeparatorChar + prefix + "_save_game_" + index + ".gd";
         pathTemp =          System.IO.Path.DirectorySeparatorChar + prefix + "_TEMP_"      + index + ".gd";

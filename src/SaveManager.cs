@@ -1,5 +1,4 @@
 using Magic.Helpers;
-using Magic.MagicUI;
 using System;
 using System.Collections;
 using System.Runtime.Serialization;

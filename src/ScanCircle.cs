@@ -1,4 +1,4 @@
-using PrefabPool;
+using static PrefabPool;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -7,14 +7,12 @@ using System.IO;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using ExitGames.Client.Photon;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using Magic.Helpers;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UObject = UnityEngine.Object;
-using MonkeyKing.Netcode;
-using Magic.IK;
+using static LevelDescriptor;
 
 public class ScenesLoader : SingletonNoEdit<ScenesLoader>
 {

@@ -1,7 +1,6 @@
 using Magic;
 using Magic.Helpers;
 using Magic.StateMachine;
-using MonkeyCode;
 using VelveTec;
 using System.Collections.Generic;
 using UnityEngine;

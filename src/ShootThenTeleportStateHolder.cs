@@ -1,5 +1,4 @@
 using Magic.StateMachine;
-using MonkeyCode;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using FMODUnity;
 using Magic.Helpers;
 using Magic.StateMachine;
 using System.Collections;

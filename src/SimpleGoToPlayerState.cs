@@ -4,10 +4,8 @@ using Magic.StateMachine;
 using UnityEngine;
 
 using VelveTec;
-using VelveTec.SaveXML;
 
 using Magic.Helpers;
-using VelveTec.AI2DController;
 
 /// <summary>
 /// Chases the closest player, holding a horizontal gap of xOffset, and attacks when the visibility

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Magic;
-using Magic.Geometry;
 using Magic.Helpers;
 using Magic.Visual;
 using Rewired;
@@ -151,7 +150,7 @@ public class SkinSelectorUI : AdditionalMenuUI
 		// closes.
 		lastCameraMovementBehaviourValue = SingletonNoEdit<PlayerCamera>.singleton.EnabledMovementBehavior;
 		SingletonNoEdit<PlayerCamera>.singleton.EnabledMovementBehavior = false;
-		CinematicManager.CameraSwitching.ResetChangesFromTrigger();
+		CinematicManager.CameraSwitching.ResetChangesFromTrigger(0f);
 
 		SingletonMagic<ArtSettingManager>.singleton.SetAnimateShadowUnscaledTimeUse(true);
 

@@ -1,6 +1,5 @@
 using System;
 using Magic.Helpers;
-using Source.Extensions.Support;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Magic.Helpers;
 using UnityEngine;
-using FMODUnity;
 
 [Serializable]
 public class SoundBank

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Magic.StateMachine;
+using Magic.Helpers;
 using VelveTec;
 using UnityEngine;
 

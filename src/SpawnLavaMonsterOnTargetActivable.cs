@@ -1,5 +1,4 @@
 using Magic.Helpers;
-using Magic.Spawning;
 using Spine.Unity;
 using System;
 using System.Linq;

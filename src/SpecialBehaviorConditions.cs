@@ -1,6 +1,4 @@
-using Assets.Scripts.ScriptableObjectExtensions;
 using UnityEngine;
-using Xft;
 
 //BL_SpecialBehavior
 [System.Serializable]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Magic.Clock;
 using UnityEngine;
 
 /// <summary>

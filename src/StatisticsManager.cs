@@ -167,7 +167,7 @@ public class StatisticsManager : SingletonNoEdit<StatisticsManager>
         {
             currentCharacterIndex = characterIndex;
 
-            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.ADVENTURE)
+            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure)
             {
                 currentCharacterBeginTime = SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.GetElapsedTime();
             }
@@ -175,7 +175,7 @@ public class StatisticsManager : SingletonNoEdit<StatisticsManager>
 
         public void StopTimerForCharacter()
         {
-            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.ADVENTURE && currentCharacterIndex != -1 )
+            if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure && currentCharacterIndex != -1 )
             {
                 // Adds the adventure time elapsed since the start. A stop with no start running
                 // (index -1) adds nothing.

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Alia.CSharpLibExtensions;
+using Magic.Helpers;
 using UnityEngine.UI;
 using I2.Loc;
 using Rewired;

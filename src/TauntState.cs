@@ -3,7 +3,6 @@ using Magic.StateMachine;
 using UnityEngine;
 
 using VelveTec;
-using VelveTec.SaveXML;
 
 using Magic.Helpers;
 

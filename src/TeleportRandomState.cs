@@ -5,7 +5,6 @@ using Magic.StateMachine;
 using UnityEngine;
 
 using VelveTec;
-using VelveTec.SaveXML;
 
 using Magic.Helpers;
 

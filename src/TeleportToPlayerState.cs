@@ -4,10 +4,8 @@ using Magic.StateMachine;
 using UnityEngine;
 
 using VelveTec;
-using VelveTec.SaveXML;
 
 using Magic.Helpers;
-using VelveTec.AI2DController;
 
 /// <summary>
 /// Two-part attack: it performs the first attack, hides, then reappears under the ground below the

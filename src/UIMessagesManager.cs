@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Incantation;
 using System.Collections;
 using System.Linq;
-using sk;
 using I2.Loc;
 
 public class UIMessagesManager : SingletonNoEdit<UIMessagesManager>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Magic.Save;
 using Rewired;
 using Rewired.Platforms.XboxOne;
 using UnityEngine;

@@ -746,7 +746,7 @@ public static class VisibilityUtility
 		return false;
 	}
 
-	public static void OmnipotentAttackPlayerCheck(AI2DController controller, ref float attackWaitTime, string state, object param)
+	public static void OmnipotentAttackPlayerCheck(AI2DController controller, ref float attackWaitTime, string stateMachine, object param = null)
 	{
 		if (!controller.GetIsGrounded() || controller.enemyFight.minAttackCooldown < 0f || controller.enemyFight.maxAttackCooldown < 0f || !controller.FightE.CanChooseToAttack)
 		{
@@ -755,7 +755,7 @@ public static class VisibilityUtility
 		if (attackWaitTime <= 0f)
 		{
 			attackWaitTime = UnityEngine.Random.Range(controller.enemyFight.minAttackCooldown, controller.enemyFight.maxAttackCooldown);
-			controller.stateMachine.TransitionTo(state, param);
+			controller.stateMachine.TransitionTo(stateMachine, param);
 		}
 		else
 		{

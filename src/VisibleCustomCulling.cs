@@ -24,7 +24,7 @@ public class VisibleCustomCulling : MonoBehaviour, IExcludes_UpdateOnVisibleComp
 		Camera cullingCamera;
 
 		switch (SingletonMagic<ArtSettingManager>.singleton.quality) {
-		case ArtSettingManager.eQualitySetting.AllHightDef:
+		case ArtSettingManager.eQualitySetting.Full:
 			cullingCamera = ArtSettingManager.mainCameraComponent;
 			break;
 		case ArtSettingManager.eQualitySetting.EverythingButNotBlur:

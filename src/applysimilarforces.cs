@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Magic.Helpers;
 using UnityEngine;
-using Magic.Managers;
 
 /// <summary>
 /// Pushes riders and rigidbodies registered on this platform with forces scaled to follow its point

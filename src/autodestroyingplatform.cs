@@ -1,7 +1,6 @@
 using System.Collections;
 using DarkTonic.MasterAudio;
 using Klak.Math;
-using Magic.Optimisation;
 using Magic.Visual;
 using UnityEngine;
 

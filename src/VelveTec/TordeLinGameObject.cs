@@ -20,7 +20,7 @@ namespace VelveTec
         /// Walks toLink and all descendants depth-first, giving each matching component the same
         /// controller and offset.
         /// </summary>
-        public static void RecursiveLink(Transform toLink, CustomBehavior myController, Vector3 offset)
+        public static void RecursiveLink(this Transform toLink, CustomBehavior myController, Vector3 offset)
         {
             toLink.gameObject.GetComponents<Component>(componentBuffer);
             for (int i = 0; i < componentBuffer.Count; i++)

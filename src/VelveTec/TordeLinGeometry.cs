@@ -68,7 +68,7 @@ namespace VelveTec {
             }
         }
 
-        public static Custom2DController GetClosestController(List<Custom2DController> controllerList, Vector2 position) {
+        public static Custom2DController GetClosestController(this List<Custom2DController> controllerList, Vector2 position) {
             float minDist = float.MaxValue;
             Custom2DController closestController = null;
 
@@ -150,7 +150,7 @@ namespace VelveTec {
             return closestController;
         }
 
-        public static Custom2DController GetClosestControllerPVP(List<Custom2DController> controllerList, Vector2 position, Custom2DController myController) {
+        public static Custom2DController GetClosestControllerPVP(this List<Custom2DController> controllerList, Vector2 position, Custom2DController myController) {
             float minDist = float.MaxValue;
             Custom2DController closestController = null;
 
@@ -169,7 +169,7 @@ namespace VelveTec {
             return closestController;
         }
 
-        public static List<Custom2DController> GetAllEnemyControllersPVP(List<Custom2DController> controllerList, Custom2DController myController) {
+        public static List<Custom2DController> GetAllEnemyControllersPVP(this List<Custom2DController> controllerList, Custom2DController myController) {
             List<Custom2DController> lstControl = new List<Custom2DController>();
             
             foreach (var contr in controllerList) {

@@ -50,7 +50,7 @@ namespace Magic.Helpers
 		}
 
 
-		public static Component GetComponentInParents<ComponentType>(Transform objectToAnalyse) {
+		public static ComponentType GetComponentInParents<ComponentType>(Transform objectToAnalyse) where ComponentType : Component {
 			Component resultComponent = null;
 			Transform currentParentToAnalyse = objectToAnalyse;
 			// The search checks the object itself first, then each parent. It returns null once
@@ -64,7 +64,7 @@ namespace Magic.Helpers
 						break;
 					}
 			}
-			return resultComponent;
+			return (ComponentType)resultComponent;
 		}
 
 		public static Transform FindChildRecursive(this Transform me, string name)
@@ -163,7 +163,7 @@ namespace Magic.Helpers
 
 
 
-		public static void Destroy(GameObject go,bool allowDestroyingAsset = false){
+		public static void Destroy(this GameObject go,bool allowDestroyingAsset = false){
 			GameObject.Destroy (go);
 		}
 
@@ -216,7 +216,7 @@ namespace Magic.Helpers
 			return IsGameObjectPrefab (go);
 		}
 
-		public static bool IsPrefabV2(GameObject go) {
+		public static bool IsPrefabV2(this GameObject go) {
 			// A null scene name marks an object that belongs to no loaded scene.
 			return go && go.scene.name == null;
 		}
@@ -234,7 +234,7 @@ namespace Magic.Helpers
 			toChange.localScale = newScale;
 		}
 
-		public static void Destroy(UnityEngine.Object go){
+		public static void Destroy(this UnityEngine.Object go){
 			if (Application.isPlaying) {
 				GameObject.Destroy (go);
 			} else {
@@ -283,7 +283,7 @@ namespace Magic.Helpers
 			col.gameObject.SetActive(true);
 		}
 
-		public static IEnumerator ApplyActionIfCollisionIfNotTouchingLayer(Collider2D col, LayerMask layer,Action toApply)
+		public static IEnumerator ApplyActionIfCollisionIfNotTouchingLayer(this Collider2D col, LayerMask layer,Action toApply)
 		{
 			var lastStatus = col.enabled;
 			// The collider is briefly enabled because the bounds of a disabled collider read as
@@ -331,7 +331,14 @@ namespace Magic.Helpers
 				Physics2D.IgnoreCollision (col, col2, ignoreValue);
 		}
 
-		public static T GetAddComponent<T>(GameObject go) where T : Component {
+		/// <summary>
+		/// The object's own active flag, the one SetActive writes (activeSelf).
+		/// </summary>
+		public static bool GetActive(this GameObject go) {
+			return go.activeSelf;
+		}
+
+		public static T GetAddComponent<T>(this GameObject go) where T : Component {
 			T component = go.GetComponent<T> ();
 			if (component == null) {
 				component = go.AddComponent<T> ();

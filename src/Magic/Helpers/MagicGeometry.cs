@@ -29,7 +29,12 @@ namespace Magic.Helpers
 			return point;
 		}
 
-		public static Vector2 Rotate(Vector2 point, float rotation)
+		public static Vector3 ToVector3(this Vector2 v)
+		{
+			return new Vector3(v.x, v.y, 0f);
+		}
+
+		public static Vector2 Rotate(this Vector2 point, float rotation)
 		{
 			return Quaternion.Euler(0, 0, rotation) * point;
 		}
@@ -591,7 +596,7 @@ namespace Magic.Helpers
 		}
 		
 		//https://docs.unity3d.com/ScriptReference/Vector2.Angle.html
-		public static float AngleFromVector2(Vector2 v, bool normalize360 = true)
+		public static float AngleFromVector2(this Vector2 v, bool normalize360 = true)
 		{
 			// Atan2 gives (-180,180]. With normalize360, negatives are shifted into [0,360).
 			float angle = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;

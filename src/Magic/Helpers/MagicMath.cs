@@ -67,7 +67,7 @@ namespace Magic.Helpers
         /// Returns -1 for a null or empty list, and also when no element is below float.MaxValue,
         /// e.g. all NaN. Strict &lt; keeps the first of equal minima.
         /// </summary>
-        public static int GetMinIndex(List<float> listToCheck)
+        public static int GetMinIndex(this List<float> listToCheck)
         {
             if (listToCheck == null || listToCheck.Count < 1)
                 return -1;
@@ -123,12 +123,20 @@ namespace Magic.Helpers
             return value = value < 0 ? value * (-Mathf.Sign(sign)) : value * Mathf.Sign(sign);
         }
 
-        public static float SetSign(float value, int sign)
+        /// <summary>
+        /// Mathf.Sign in extension form: 1 for zero and above, -1 below.
+        /// </summary>
+        public static float Sign(this float value)
+        {
+            return Mathf.Sign(value);
+        }
+
+        public static float SetSign(this float value, int sign)
         {
             return value < 0 ? value * (-Mathf.Sign(sign)) : value * Mathf.Sign(sign);
         }
 
-        public static float SetSign(float value, float sign)
+        public static float SetSign(this float value, float sign)
         {
             return value < 0 ? value * (-Mathf.Sign(sign)) : value * Mathf.Sign(sign);
         }

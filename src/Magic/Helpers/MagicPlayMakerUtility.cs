@@ -9,7 +9,7 @@ namespace Magic.Helpers
         /// <summary>
         /// An unbound variable always passes. A bound one must be set and hold a non-null value.
         /// </summary>
-        public static bool IsSafe(NamedVariable var)
+        public static bool IsSafe(this NamedVariable var)
         {
             bool isSafe = !var.UseVariable || (!var.IsNone && var.RawValue != null);
             if (!isSafe)

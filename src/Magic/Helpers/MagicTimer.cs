@@ -19,7 +19,7 @@ namespace Magic.Helpers
         private float elapsedTime;
         private Coroutine run = null;
 
-        public static MagicTimer Init(MonoBehaviour behavior, float timeInSeconds, bool immediateStart, MagicTimer timer = null)
+        public static MagicTimer Init(MonoBehaviour behavior, float timeInSeconds, bool immediateStart = false, MagicTimer timer = null)
         {
             MagicDebug.Assert((timeInSeconds < 0), "Try to set a negative Totaltime on MagicTimer. That's bad.");
             if (timer == null)

@@ -264,7 +264,7 @@ namespace Magic.Helpers
             }
         }
 
-        public static void ExchangeToValuesList<T>(List<T> array, int index1, int index2)
+        public static void ExchangeToValuesList<T>(this List<T> array, int index1, int index2)
         {
             T tmp = array[index1];
             array[index1] = array[index2];

@@ -1,7 +1,3 @@
-using Magic.Combat;
-using Magic.Common;
-using Magic.Data;
-using Magic.Unity.GameData;
 using UnityEngine;
 
 namespace Magic.Visual

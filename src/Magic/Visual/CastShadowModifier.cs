@@ -1,5 +1,4 @@
 using Magic.Visual;
-using Puppeteer;
 using UnityEngine;
 
 namespace Magic.Visual

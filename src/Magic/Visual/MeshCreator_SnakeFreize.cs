@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using Magic.Helpers;
-using Magic.Animations;
 using System;
 
 namespace Magic.Visual

@@ -1,5 +1,3 @@
-using Magic.Runtime;
-using Magic.Unity;
 using UnityEngine;
 
 namespace Magic.Visual

@@ -1,5 +1,4 @@
 using Magic.Helpers;
-using Magic.Lighting;
 using UnityEngine;
 
 namespace HutongGames.PlayMaker.Actions

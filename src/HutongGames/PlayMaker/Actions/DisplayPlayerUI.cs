@@ -1,4 +1,3 @@
-using Gamestate.Mode;
 using Magic;
 
 namespace HutongGames.PlayMaker.Actions

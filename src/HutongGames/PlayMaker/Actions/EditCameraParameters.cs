@@ -1,6 +1,6 @@
 using System.Runtime;
 using UnityEngine;
-using Magic.Visual.BrownianMotion;
+using static Magic.Visual.BrownianMotion;
 using Magic.Helpers;
 #if DEBUG
 using UnityEngine.Profiling;

@@ -160,7 +160,7 @@ namespace HutongGames.PlayMaker.Actions
                 float outTime = ratioDist * ToNormalTime;
                 // Fading out on a single axis lets the other axis return to normal camera movement
                 // straight away.
-                influenceTarget.type = followType == FollowType.projectX ? PlayerCamera.AllMov.xOnly : PlayerCamera.AllMov.yOnly;
+                influenceTarget.type = followType == FollowType.projectX ? PlayerCamera.AllMov.x : PlayerCamera.AllMov.y;
                 influenceRun = SingletonNoEdit<PlayerCamera>.singleton.FadeInfluence(influenceTarget, 0f, outTime, true,
                     GlobalGameParam.singleton.followRailOutCurveInfluence);
             }

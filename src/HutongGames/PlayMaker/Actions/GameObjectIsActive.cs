@@ -1,4 +1,5 @@
 using UnityEngine;
+using Magic.Helpers;
 using System.Collections.Generic;        //required for list
 using HutongGames.PlayMaker;        //required for all playmaker con
 

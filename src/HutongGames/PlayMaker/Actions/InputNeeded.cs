@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-using AC = ArabicSupport.ArabicFixer;
 
 using HutongGames.PlayMaker.Actions;
 using System;

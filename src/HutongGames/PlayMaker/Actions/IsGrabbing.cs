@@ -21,9 +21,9 @@ namespace HutongGames.PlayMaker.Actions
 				// Tests the GrabIdle state but reads the target off the Grab state object, so
 				// grabbing counts only while idling in a grab with a target that is active in the
 				// hierarchy.
-				if (controller && controller.stateMachine.IsStateActive(Custom2DController.CharacterState.GrabIdle.ToString()))
+				if (controller && controller.stateMachine.IsStateActive(Magic.StateMachine.StateNames.GrabIdle))
 				{
-					var grabState = controller.stateMachine.GetState(Custom2DController.CharacterState.Grab.ToString()) as PlayerState_Grab;
+					var grabState = controller.stateMachine.GetState(Magic.StateMachine.StateNames.Grab) as PlayerState_Grab;
 					if(grabState != null && grabState.target && grabState.target.gameObject.activeInHierarchy)
                     {
                         if (isGrabbingEvt != null)

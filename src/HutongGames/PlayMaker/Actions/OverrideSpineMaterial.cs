@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Magic.Helpers;
-using Magic.Lighting;
 using Spine.Unity;
 using Spine.Unity.Modules;
 using UnityEngine;

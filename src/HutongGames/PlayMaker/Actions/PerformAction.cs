@@ -93,23 +93,23 @@ namespace HutongGames.PlayMaker.Actions
 					if (isLoopAttack)
 					{
 
-						controller.stateMachine.TransitionTo(Custom2DController.CharacterState.LoopAttack.ToString());
+						controller.stateMachine.TransitionTo(Magic.StateMachine.StateNames.LoopAttack);
 					}
 					else
 					{
 						// Leaves a running loop attack through AfterAttack before the new attack
 						// is started.
-						if (controller.stateMachine.IsStateActive(Custom2DController.CharacterState.LoopAttack.ToString()))
+						if (controller.stateMachine.IsStateActive(Magic.StateMachine.StateNames.LoopAttack))
 						{
 							controller.AnimatorCrossFade("Idle", 0.05f);
-							controller.stateMachine.TransitionTo(Custom2DController.CharacterState.AfterAttack.ToString());
+							controller.stateMachine.TransitionTo(Magic.StateMachine.StateNames.AfterAttack);
 						}
 						// Clamped into range, so out-of-range indices pick the first or last set
 						// and attack; an empty attacks array still breaks the index.
 						param.attackSetIndex = Mathf.Clamp(attackSetIndex.Value, 0, controller.FightE.attackSets.Length - 1);
 						param.attackIndex = Mathf.Clamp(attackIndex.Value, 0, controller.FightE.attackSets[param.attackSetIndex].attacks.Length - 1);
 						param.randomChoose = true;
-						controller.stateMachine.TransitionTo(Custom2DController.CharacterState.Attack.ToString(), param);
+						controller.stateMachine.TransitionTo(Magic.StateMachine.StateNames.Attack, param);
 
 
 					}
@@ -122,7 +122,7 @@ namespace HutongGames.PlayMaker.Actions
 				break;
 			case ActionType.Dash:
 			{
-					controller.stateMachine.TransitionTo(Custom2DController.CharacterState.Dash.ToString(), dashSide);
+					controller.stateMachine.TransitionTo(Magic.StateMachine.StateNames.Dash, dashSide);
 				
 				break;
 			}

@@ -90,7 +90,7 @@ namespace HutongGames.PlayMaker.Actions
                             break;
                     }
 
-                    component.InitCollectible();
+                    component.InitCollectible(null);
                 }
 
                 Rigidbody2D itemBRB = coinObj.GetComponent<Rigidbody2D>();

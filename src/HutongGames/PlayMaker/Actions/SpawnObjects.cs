@@ -212,9 +212,9 @@ namespace HutongGames.PlayMaker.Actions
 						}
 						else if (this != null)
 						{
-							//set bundle type to Gpe because spawner fsm bundle type is set to none
+							//set bundle type to Gpe because spawner fsm bundle type is set to BadType
 							//all spawners have to be set to GPE/PROP/LEVEL
-							if (item.bundleType == AssetBundleCustomManager.AssetBundleType.None)
+							if (item.bundleType == AssetBundleCustomManager.AssetBundleType.BadType)
 							{
 								MagicDebug.DebugLogError("Wrong bundle type in your SpawnObjects FSM, please run Magic->BuildDebug->ScanSpawners on your scene and rebuild it");
 								item.prefab.gameObjectValue = ScenesLoader.GetPrefab(AssetBundleCustomManager.AssetBundleType.Gpe, item.assetBundle.stringValue);

@@ -95,9 +95,9 @@ namespace HutongGames.PlayMaker.Actions
                             
                             if (flipDependingOnDirection)
                             {
-                                // Only ConstantSpeed and InitialForce projectiles are mirrored to
+                                // Only NeedTarget and InitialForce projectiles are mirrored to
                                 // face the target.
-                                if (projectileCs.projectileType == Projectile.ProjectileMovementType.ConstantSpeed || projectileCs.projectileType == Projectile.ProjectileMovementType.InitialForce)
+                                if (projectileCs.projectileType == Projectile.ProjectileMovementType.NeedTarget || projectileCs.projectileType == Projectile.ProjectileMovementType.InitialForce)
                                 {
                                     if (Mathf.Sign(target.x - spawned.transform.position.x) != Mathf.Sign(spawned.transform.localScale.x))
                                     {

@@ -1,0 +1,1 @@
+public enum LevelType { PvP, Normal }

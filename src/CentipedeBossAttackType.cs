@@ -1,0 +1,10 @@
+/// <summary>
+/// Attack of the centipede boss (FightTail).
+/// </summary>
+public enum CentipedeBossAttackType
+{
+    NormalAttack,
+    GrabPlayer,
+    SpawnLittleEnemies,
+    SpitPoison,
+}

@@ -1,0 +1,40 @@
+/// <summary>
+/// Global event ids of Magic.Helpers.EventManager; it keys its table by (int)value, so the values
+/// run 0..n-1 without gaps.
+/// </summary>
+public enum CustomMessage
+{
+    AllScenesLoaded,
+    BeforeSceneLoading,
+    SceneLoaded,
+    SceneUnloaded,
+    EndOfLoading,
+    StartLoadingAll,
+    StartLoadingNewSceneFromMenu,
+    CameraInit,
+    MoveCameraToGoodPlaceDone,
+    CinematicStart,
+    CinematicEnd,
+    UnPauseUI,
+    PlayerSpawned,
+    PlayerUnspawned,
+    PlayerDead,
+    PlayerTransform,
+    RefreshPlayerList,
+    PlayerAttack,
+    PlayerHit,
+    PlayerReceiveHit,
+    PlayerHitEnemy,
+    PlayerLeaveSlide,
+    PlayerGrabbedNeededInputLiberation,
+    InputFromEveryOneNeeded,
+    StopInputFromEveryOne,
+    EnemySpawned,
+    EnemyUnspawned,
+    EnemyDefendFromPlayer,
+    StartOfControlNPC,
+    EndOfControlNPC,
+    RemoveFromAllRegisterController,
+    ControllerConnected,
+    ControllerDisconnected,
+}

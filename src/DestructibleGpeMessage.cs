@@ -1,0 +1,8 @@
+/// <summary>
+/// State-machine messages of DestructibleGPE.
+/// </summary>
+public enum DestructibleGpeMessage
+{
+    Hited,
+    Touched,
+}

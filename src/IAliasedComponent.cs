@@ -1,0 +1,7 @@
+/// <summary>
+/// A component shown under a name of its own.
+/// </summary>
+public interface IAliasedComponent
+{
+    string Alias { get; }
+}

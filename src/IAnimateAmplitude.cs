@@ -1,0 +1,7 @@
+/// <summary>
+/// An animation with an amplitude.
+/// </summary>
+public interface IAnimateAmplitude
+{
+    float Amplitude { get; set; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// An animation with a speed.
+/// </summary>
+public interface IAnimateSpeed
+{
+    float Speed { get; set; }
+}

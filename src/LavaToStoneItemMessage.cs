@@ -1,0 +1,8 @@
+/// <summary>
+/// State-machine messages of a LavaToStoneItem.
+/// </summary>
+public enum LavaToStoneItemMessage
+{
+    hit,
+    Stoned,
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// What a scene-load trigger does.
+/// </summary>
+public enum LoadType
+{
+    Normal,
+    MapSelector,
+    PvPMapSelector,
+    GoBackMenu,
+    MapFromMainMenu,
+    PlayAgain,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Index into PvP_LevelChoose.allMapsButton of the arena entries.
+/// </summary>
+public enum OfflineArenaDestination
+{
+    map,
+}

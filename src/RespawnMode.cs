@@ -1,0 +1,9 @@
+/// <summary>
+/// How RespawnPath picks the respawn point.
+/// </summary>
+public enum RespawnMode
+{
+    Target,
+    Triggers,
+    PreviousOne,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Status shown to platform friends (PlatformLoaderBase.RichPresenceToDisplay).
+/// </summary>
+public enum RichPresence
+{
+    Adventure,
+    PVP,
+}

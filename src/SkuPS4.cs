@@ -1,0 +1,7 @@
+/// <summary>
+/// Console SKU selector.
+/// </summary>
+public enum SkuPS4
+{
+    ALPHA,
+}

@@ -1,0 +1,32 @@
+// Stand-in for Amplify Color's camera effect (LUT colour grading; the real package can't be had here). Settings are kept; nothing is rendered.
+using UnityEngine;
+
+public partial class AmplifyColorEffect : MonoBehaviour
+{
+    public Texture LutTexture;
+    public Texture LutBlendTexture;
+    public Texture MaskTexture;
+    public float Exposure = 1f;
+    [Range(0f, 1f)]
+    public float BlendAmount;
+    public bool UseDepthMask;
+    public bool UseVolumes;
+    public float EnterVolumeBlendTime = 1f;
+    public float ExitVolumeBlendTime = 1f;
+
+    public bool IsBlending
+    {
+        get { return BlendAmount > 0f && BlendAmount < 1f; }
+    }
+
+    /// <summary>Blends toward a LUT over time (the blend target is kept; the grading itself is not drawn).</summary>
+    public void BlendTo(Texture blendTargetLUT, float blendTimeInSec, System.Action onFinishBlend)
+    {
+        LutBlendTexture = blendTargetLUT;
+        BlendAmount = 0f;
+        if (onFinishBlend != null)
+        {
+            onFinishBlend();
+        }
+    }
+}

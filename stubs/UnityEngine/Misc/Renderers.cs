@@ -1,0 +1,580 @@
+// Stand-in for the engine's renderers (UnityEngine Renderer, MeshRenderer, SpriteRenderer, LineRenderer, TrailRenderer, MeshFilter, TextMesh, Cloth, SortingLayer; UnityEngine.Rendering enums): plain data holders, nothing drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum SpriteDrawMode
+    {
+        Simple = 0,
+        Sliced = 1,
+        Tiled = 2
+    }
+
+    public enum SpriteMaskInteraction
+    {
+        None = 0,
+        VisibleInsideMask = 1,
+        VisibleOutsideMask = 2
+    }
+
+    public enum MotionVectorGenerationMode
+    {
+        Camera = 0,
+        Object = 1,
+        ForceNoMotion = 2
+    }
+
+    public enum LineAlignment
+    {
+        View = 0,
+        Local = 1,
+        TransformZ = 1
+    }
+
+    public enum LineTextureMode
+    {
+        Stretch = 0,
+        Tile = 1,
+        DistributePerSegment = 2,
+        RepeatPerSegment = 3
+    }
+
+    /// <summary>The sorting layers: "Default" is id 0 and value 0; other names get the next id and value on first use.</summary>
+    public partial struct SortingLayer
+    {
+        private static readonly List<string> names = new List<string> { "Default" };
+
+        private int idField;
+
+        public int id
+        {
+            get { return idField; }
+        }
+
+        public string name
+        {
+            get { return IDToName(idField); }
+        }
+
+        public int value
+        {
+            get { return GetLayerValueFromID(idField); }
+        }
+
+        public static SortingLayer[] layers
+        {
+            get
+            {
+                lock (names)
+                {
+                    var result = new SortingLayer[names.Count];
+                    for (int i = 0; i < names.Count; i++)
+                    {
+                        result[i].idField = i;
+                    }
+                    return result;
+                }
+            }
+        }
+
+        public static int NameToID(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return 0;
+            }
+            lock (names)
+            {
+                int index = names.IndexOf(name);
+                if (index < 0)
+                {
+                    names.Add(name);
+                    index = names.Count - 1;
+                }
+                return index;
+            }
+        }
+
+        public static string IDToName(int id)
+        {
+            lock (names)
+            {
+                return id >= 0 && id < names.Count ? names[id] : "<unknown layer>";
+            }
+        }
+
+        public static int GetLayerValueFromID(int id)
+        {
+            return id;
+        }
+
+        public static int GetLayerValueFromName(string name)
+        {
+            return GetLayerValueFromID(NameToID(name));
+        }
+
+        public static bool IsValid(int id)
+        {
+            lock (names)
+            {
+                return id >= 0 && id < names.Count;
+            }
+        }
+    }
+
+    public partial class Renderer : Component
+    {
+        private bool enabledField = true;
+        private Material[] sharedMaterialsField = new Material[0];
+        [NonSerialized] private bool[] instanced = new bool[0];
+        private MaterialPropertyBlock propertyBlock;
+        private int sortingLayerIDField;
+
+        public bool enabled
+        {
+            get { return enabledField; }
+            set { enabledField = value; }
+        }
+
+        public int sortingOrder { get; set; }
+
+        public int sortingLayerID
+        {
+            get { return sortingLayerIDField; }
+            set { sortingLayerIDField = value; }
+        }
+
+        public string sortingLayerName
+        {
+            get { return SortingLayer.IDToName(sortingLayerIDField); }
+            set { sortingLayerIDField = SortingLayer.NameToID(value); }
+        }
+
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
+        public bool receiveShadows { get; set; } = true;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
+        public int lightmapIndex { get; set; } = -1;
+        public uint renderingLayerMask { get; set; } = 1;
+        public int rendererPriority { get; set; }
+        public bool allowOcclusionWhenDynamic { get; set; } = true;
+
+        public Material sharedMaterial
+        {
+            get { return sharedMaterialsField.Length > 0 ? sharedMaterialsField[0] : null; }
+            set
+            {
+                if (sharedMaterialsField.Length == 0)
+                {
+                    sharedMaterialsField = new Material[1];
+                    instanced = new bool[1];
+                }
+                sharedMaterialsField[0] = value;
+                instanced[0] = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])sharedMaterialsField.Clone(); }
+            set
+            {
+                sharedMaterialsField = value != null ? (Material[])value.Clone() : new Material[0];
+                instanced = new bool[sharedMaterialsField.Length];
+            }
+        }
+
+        /// <summary>Like the engine: the first read makes a copy of the shared material that only this renderer uses.</summary>
+        public Material material
+        {
+            get
+            {
+                if (sharedMaterialsField.Length == 0)
+                {
+                    return null;
+                }
+                InstanceAt(0);
+                return sharedMaterialsField[0];
+            }
+            set
+            {
+                sharedMaterial = value;
+                if (instanced.Length > 0)
+                {
+                    instanced[0] = true;
+                }
+            }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < sharedMaterialsField.Length; i++)
+                {
+                    InstanceAt(i);
+                }
+                return (Material[])sharedMaterialsField.Clone();
+            }
+            set
+            {
+                sharedMaterials = value;
+                for (int i = 0; i < instanced.Length; i++)
+                {
+                    instanced[i] = true;
+                }
+            }
+        }
+
+        private void InstanceAt(int index)
+        {
+            if (index >= instanced.Length)
+            {
+                Array.Resize(ref instanced, sharedMaterialsField.Length);
+            }
+            if (!instanced[index] && sharedMaterialsField[index] != null)
+            {
+                var source = sharedMaterialsField[index];
+                var copy = new Material(source);
+                copy.name = source.name + " (Instance)";
+                sharedMaterialsField[index] = copy;
+            }
+            instanced[index] = true;
+        }
+
+        public bool HasPropertyBlock()
+        {
+            return propertyBlock != null && !propertyBlock.isEmpty;
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null)
+            {
+                throw new ArgumentNullException("properties");
+            }
+            if (propertyBlock == null)
+            {
+                properties.Clear();
+            }
+            else
+            {
+                properties.CopyFrom(propertyBlock);
+            }
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null)
+            {
+                propertyBlock = null;
+                return;
+            }
+            propertyBlock = new MaterialPropertyBlock();
+            propertyBlock.CopyFrom(properties);
+        }
+
+        /// <summary>World bounds: the local bounds of what is drawn, through the transform.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds local = GetLocalBounds();
+                var t = transform;
+                if (t == null)
+                {
+                    return local;
+                }
+                Vector3 min = local.min;
+                Vector3 max = local.max;
+                Vector3 lo = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+                Vector3 hi = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+                for (int i = 0; i < 8; i++)
+                {
+                    var corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+                    var world = t.TransformPoint(corner);
+                    lo = new Vector3(Math.Min(lo.x, world.x), Math.Min(lo.y, world.y), Math.Min(lo.z, world.z));
+                    hi = new Vector3(Math.Max(hi.x, world.x), Math.Max(hi.y, world.y), Math.Max(hi.z, world.z));
+                }
+                return new Bounds((lo + hi) * 0.5f, hi - lo);
+            }
+        }
+
+        public Bounds localBounds
+        {
+            get { return GetLocalBounds(); }
+        }
+
+        internal virtual Bounds GetLocalBounds()
+        {
+            return new Bounds(Vector3.zero, Vector3.zero);
+        }
+    }
+
+    public partial class MeshRenderer : Renderer
+    {
+        public Mesh additionalVertexStreams { get; set; }
+
+        internal override Bounds GetLocalBounds()
+        {
+            var filter = GetComponent<MeshFilter>();
+            if (filter != null && filter.sharedMesh != null)
+            {
+                return filter.sharedMesh.bounds;
+            }
+            return base.GetLocalBounds();
+        }
+    }
+
+    public sealed partial class MeshFilter : Component
+    {
+        private Mesh sharedMeshField;
+        [NonSerialized] private bool meshInstanced;
+
+        public Mesh sharedMesh
+        {
+            get { return sharedMeshField; }
+            set
+            {
+                sharedMeshField = value;
+                meshInstanced = false;
+            }
+        }
+
+        /// <summary>Like the engine: the first read copies a shared mesh for this filter alone (a new mesh when there is none).</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (sharedMeshField == null)
+                {
+                    sharedMeshField = new Mesh();
+                    meshInstanced = true;
+                }
+                else if (!meshInstanced)
+                {
+                    var copy = sharedMeshField.Copy();
+                    copy.name = sharedMeshField.name + " Instance";
+                    sharedMeshField = copy;
+                    meshInstanced = true;
+                }
+                return sharedMeshField;
+            }
+            set
+            {
+                sharedMeshField = value;
+                meshInstanced = true;
+            }
+        }
+    }
+
+    public sealed partial class SpriteRenderer : Renderer
+    {
+        private Sprite spriteField;
+        private Vector2 sizeField;
+
+        public SpriteRenderer()
+        {
+            sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+        }
+
+        public Sprite sprite
+        {
+            get { return spriteField; }
+            set
+            {
+                spriteField = value;
+                if (value != null && drawMode == SpriteDrawMode.Simple)
+                {
+                    sizeField = value.bounds.size;
+                }
+            }
+        }
+
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public SpriteDrawMode drawMode { get; set; }
+        public SpriteMaskInteraction maskInteraction { get; set; }
+        public float adaptiveModeThreshold { get; set; } = 0.5f;
+
+        public Vector2 size
+        {
+            get { return sizeField; }
+            set { sizeField = value; }
+        }
+
+        internal override Bounds GetLocalBounds()
+        {
+            if (drawMode != SpriteDrawMode.Simple)
+            {
+                return new Bounds(Vector3.zero, new Vector3(sizeField.x, sizeField.y, 0f));
+            }
+            return spriteField != null ? spriteField.bounds : base.GetLocalBounds();
+        }
+    }
+
+    public partial class LineRenderer : Renderer
+    {
+        private Vector3[] positions = new Vector3[0];
+
+        public LineRenderer()
+        {
+            sharedMaterial = new Material(Shader.Find("Default-Line")) { name = "Default-Line" };
+        }
+
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public LineAlignment alignment { get; set; }
+        public LineTextureMode textureMode { get; set; }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public Gradient colorGradient { get; set; } = new Gradient();
+        public int numCornerVertices { get; set; }
+        public int numCapVertices { get; set; }
+
+        public int positionCount
+        {
+            get { return positions.Length; }
+            set { Array.Resize(ref positions, Math.Max(0, value)); }
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            positions[index] = position;
+        }
+
+        public Vector3 GetPosition(int index)
+        {
+            return positions[index];
+        }
+
+        public void SetPositions(Vector3[] newPositions)
+        {
+            int n = Math.Min(newPositions.Length, positions.Length);
+            Array.Copy(newPositions, positions, n);
+        }
+
+        public int GetPositions(Vector3[] result)
+        {
+            int n = Math.Min(result.Length, positions.Length);
+            Array.Copy(positions, result, n);
+            return n;
+        }
+
+        internal override Bounds GetLocalBounds()
+        {
+            if (positions.Length == 0)
+            {
+                return base.GetLocalBounds();
+            }
+            Vector3 lo = positions[0];
+            Vector3 hi = positions[0];
+            foreach (var p in positions)
+            {
+                lo = new Vector3(Math.Min(lo.x, p.x), Math.Min(lo.y, p.y), Math.Min(lo.z, p.z));
+                hi = new Vector3(Math.Max(hi.x, p.x), Math.Max(hi.y, p.y), Math.Max(hi.z, p.z));
+            }
+            return new Bounds((lo + hi) * 0.5f, hi - lo);
+        }
+    }
+
+    public sealed partial class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public bool emitting { get; set; } = true;
+        public bool autodestruct { get; set; }
+        public float minVertexDistance { get; set; } = 0.1f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public Gradient colorGradient { get; set; } = new Gradient();
+
+        /// <summary>No trail points are kept (nothing moves a trail here), so there is always none.</summary>
+        public int positionCount
+        {
+            get { return 0; }
+        }
+
+        public void Clear()
+        {
+        }
+    }
+
+    public sealed partial class TextMesh : Component
+    {
+        public string text { get; set; } = string.Empty;
+        public Color color { get; set; } = Color.white;
+        public int fontSize { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public float lineSpacing { get; set; } = 1f;
+        public float offsetZ { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor anchor { get; set; }
+        public TextAlignment alignment { get; set; }
+        public bool richText { get; set; } = true;
+        public Font font { get; set; }
+    }
+
+    public enum TextAlignment
+    {
+        Left = 0,
+        Center = 1,
+        Right = 2
+    }
+
+    public sealed partial class Cloth : Component
+    {
+        public bool enabled { get; set; } = true;
+        public float worldVelocityScale { get; set; } = 0.5f;
+        public float worldAccelerationScale { get; set; } = 1f;
+        public Vector3 externalAcceleration { get; set; }
+        public Vector3 randomAcceleration { get; set; }
+        public float damping { get; set; }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3
+    }
+
+    public enum BlendMode
+    {
+        Zero = 0,
+        One = 1,
+        DstColor = 2,
+        SrcColor = 3,
+        OneMinusDstColor = 4,
+        SrcAlpha = 5,
+        OneMinusSrcColor = 6,
+        DstAlpha = 7,
+        OneMinusDstAlpha = 8,
+        SrcAlphaSaturate = 9,
+        OneMinusSrcAlpha = 10
+    }
+
+    public enum CompareFunction
+    {
+        Disabled = 0,
+        Never = 1,
+        Less = 2,
+        Equal = 3,
+        LessEqual = 4,
+        Greater = 5,
+        NotEqual = 6,
+        GreaterEqual = 7,
+        Always = 8
+    }
+}

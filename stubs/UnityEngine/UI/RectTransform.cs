@@ -1,0 +1,477 @@
+// Stand-in for the engine's RectTransform members, Canvas, CanvasGroup and CanvasRenderer (UnityEngine): anchors, pivot and size computed from the parent rect; nothing drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed partial class RectTransform
+    {
+        public enum Edge
+        {
+            Left = 0,
+            Right = 1,
+            Top = 2,
+            Bottom = 3
+        }
+
+        public enum Axis
+        {
+            Horizontal = 0,
+            Vertical = 1
+        }
+
+        private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+        private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
+        private Vector2 m_SizeDelta = new Vector2(100f, 100f);
+
+        private Rect ParentRect
+        {
+            get
+            {
+                var p = parent as RectTransform;
+                return p != null ? p.rect : new Rect(0f, 0f, 0f, 0f);
+            }
+        }
+
+        /// <summary>The point of the parent rect the anchored position is measured from (in the parent's local space).</summary>
+        private Vector2 AnchorReference
+        {
+            get
+            {
+                var pr = ParentRect;
+                float ax = m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x;
+                float ay = m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y;
+                return new Vector2(pr.x + pr.width * ax, pr.y + pr.height * ay);
+            }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get
+            {
+                var lp = localPosition;
+                var r = AnchorReference;
+                return new Vector2(lp.x - r.x, lp.y - r.y);
+            }
+            set
+            {
+                var r = AnchorReference;
+                var lp = localPosition;
+                localPosition = new Vector3(r.x + value.x, r.y + value.y, lp.z);
+            }
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get
+            {
+                var a = anchoredPosition;
+                return new Vector3(a.x, a.y, localPosition.z);
+            }
+            set
+            {
+                anchoredPosition = new Vector2(value.x, value.y);
+                var lp = localPosition;
+                localPosition = new Vector3(lp.x, lp.y, value.z);
+            }
+        }
+
+        public Vector2 anchorMin
+        {
+            get { return m_AnchorMin; }
+            set
+            {
+                var keep = anchoredPosition;
+                m_AnchorMin = value;
+                anchoredPosition = keep;
+            }
+        }
+
+        public Vector2 anchorMax
+        {
+            get { return m_AnchorMax; }
+            set
+            {
+                var keep = anchoredPosition;
+                m_AnchorMax = value;
+                anchoredPosition = keep;
+            }
+        }
+
+        public Vector2 pivot
+        {
+            get { return m_Pivot; }
+            set
+            {
+                var keep = anchoredPosition;
+                m_Pivot = value;
+                anchoredPosition = keep;
+            }
+        }
+
+        public Vector2 sizeDelta
+        {
+            get { return m_SizeDelta; }
+            set { m_SizeDelta = value; }
+        }
+
+        /// <summary>The rect in local space: its size is the parent's size times the anchor span plus sizeDelta; the pivot sits at the origin.</summary>
+        public Rect rect
+        {
+            get
+            {
+                var pr = ParentRect;
+                float w = pr.width * (m_AnchorMax.x - m_AnchorMin.x) + m_SizeDelta.x;
+                float h = pr.height * (m_AnchorMax.y - m_AnchorMin.y) + m_SizeDelta.y;
+                return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get
+            {
+                var a = anchoredPosition;
+                return new Vector2(a.x - m_SizeDelta.x * m_Pivot.x, a.y - m_SizeDelta.y * m_Pivot.y);
+            }
+            set
+            {
+                var current = offsetMin;
+                var offset = new Vector2(value.x - current.x, value.y - current.y);
+                var a = anchoredPosition;
+                m_SizeDelta = new Vector2(m_SizeDelta.x - offset.x, m_SizeDelta.y - offset.y);
+                anchoredPosition = new Vector2(a.x + offset.x * (1f - m_Pivot.x), a.y + offset.y * (1f - m_Pivot.y));
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get
+            {
+                var a = anchoredPosition;
+                return new Vector2(a.x + m_SizeDelta.x * (1f - m_Pivot.x), a.y + m_SizeDelta.y * (1f - m_Pivot.y));
+            }
+            set
+            {
+                var current = offsetMax;
+                var offset = new Vector2(value.x - current.x, value.y - current.y);
+                var a = anchoredPosition;
+                m_SizeDelta = new Vector2(m_SizeDelta.x + offset.x, m_SizeDelta.y + offset.y);
+                anchoredPosition = new Vector2(a.x + offset.x * m_Pivot.x, a.y + offset.y * m_Pivot.y);
+            }
+        }
+
+        /// <summary>Corners in local space: bottom-left, top-left, top-right, bottom-right.</summary>
+        public void GetLocalCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4)
+            {
+                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
+                return;
+            }
+            var r = rect;
+            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
+            fourCornersArray[1] = new Vector3(r.x, r.y + r.height, 0f);
+            fourCornersArray[2] = new Vector3(r.x + r.width, r.y + r.height, 0f);
+            fourCornersArray[3] = new Vector3(r.x + r.width, r.y, 0f);
+        }
+
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4)
+            {
+                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
+                return;
+            }
+            GetLocalCorners(fourCornersArray);
+            for (int i = 0; i < 4; i++)
+            {
+                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            var pr = ParentRect;
+            float parentSize = i == 0 ? pr.width : pr.height;
+            float span = i == 0 ? m_AnchorMax.x - m_AnchorMin.x : m_AnchorMax.y - m_AnchorMin.y;
+            float d = size - parentSize * span;
+            m_SizeDelta = i == 0 ? new Vector2(d, m_SizeDelta.y) : new Vector2(m_SizeDelta.x, d);
+        }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchorValue = end ? 1f : 0f;
+            var keepA = anchoredPosition;
+            if (axis == 0)
+            {
+                m_AnchorMin = new Vector2(anchorValue, m_AnchorMin.y);
+                m_AnchorMax = new Vector2(anchorValue, m_AnchorMax.y);
+                m_SizeDelta = new Vector2(size, m_SizeDelta.y);
+                float x = end ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
+                anchoredPosition = new Vector2(x, keepA.y);
+            }
+            else
+            {
+                m_AnchorMin = new Vector2(m_AnchorMin.x, anchorValue);
+                m_AnchorMax = new Vector2(m_AnchorMax.x, anchorValue);
+                m_SizeDelta = new Vector2(m_SizeDelta.x, size);
+                float y = end ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
+                anchoredPosition = new Vector2(keepA.x, y);
+            }
+        }
+
+        public void ForceUpdateRectTransforms()
+        {
+        }
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    public enum AdditionalCanvasShaderChannels
+    {
+        None = 0,
+        TexCoord1 = 1,
+        TexCoord2 = 2,
+        TexCoord3 = 4,
+        Normal = 8,
+        Tangent = 16
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed partial class Canvas : Behaviour
+    {
+        public static event WillRenderCanvases willRenderCanvases;
+
+        public delegate void WillRenderCanvases();
+
+        private int sortingLayerIDField;
+
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public bool pixelPerfect { get; set; }
+        public bool overrideSorting { get; set; }
+        public bool overridePixelPerfect { get; set; }
+        public int sortingOrder { get; set; }
+        public int targetDisplay { get; set; }
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public float normalizedSortingGridSize { get; set; } = 0.1f;
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+
+        /// <summary>Set by a CanvasScaler on this object; 1 otherwise.</summary>
+        public float scaleFactor { get; set; } = 1f;
+
+        public int sortingLayerID
+        {
+            get { return sortingLayerIDField; }
+            set { sortingLayerIDField = value; }
+        }
+
+        public string sortingLayerName
+        {
+            get { return SortingLayer.IDToName(sortingLayerIDField); }
+            set { sortingLayerIDField = SortingLayer.NameToID(value); }
+        }
+
+        public bool isRootCanvas
+        {
+            get
+            {
+                var p = transform.parent;
+                return p == null || p.GetComponentInParent<Canvas>() == null;
+            }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (var t = transform.parent; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null) root = c;
+                }
+                return root;
+            }
+        }
+
+        public int renderOrder
+        {
+            get { return 0; }
+        }
+
+        public int cachedSortingLayerValue
+        {
+            get { return SortingLayer.GetLayerValueFromID(sortingLayerIDField); }
+        }
+
+        public Rect pixelRect
+        {
+            get
+            {
+                var rt = transform as RectTransform;
+                return rt != null ? new Rect(0f, 0f, rt.rect.width * scaleFactor, rt.rect.height * scaleFactor) : new Rect(0f, 0f, 0f, 0f);
+            }
+        }
+
+        public static void ForceUpdateCanvases()
+        {
+            var h = willRenderCanvases;
+            if (h != null) h();
+        }
+
+        public static Material GetDefaultCanvasMaterial()
+        {
+            return UI.Graphic.defaultGraphicMaterial;
+        }
+    }
+
+    /// <summary>Alpha, interactable and raycast blocking for a subtree (read by Selectable.IsInteractable).</summary>
+    public sealed partial class CanvasGroup : Behaviour
+    {
+        private float alphaField = 1f;
+
+        public float alpha
+        {
+            get { return alphaField; }
+            set { alphaField = Mathf.Clamp01(value); }
+        }
+
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+
+        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
+        {
+            return blocksRaycasts;
+        }
+    }
+
+    /// <summary>Keeps the alpha and colour a Graphic gives it; CrossFade tweens are evaluated against the clock when read.</summary>
+    public sealed partial class CanvasRenderer : Component
+    {
+        private float alphaField = 1f;
+        private Color colorField = Color.white;
+        [NonSerialized] private float tweenStart;
+        [NonSerialized] private float tweenDuration;
+        [NonSerialized] private bool tweenUnscaled;
+        [NonSerialized] private bool alphaTween;
+        [NonSerialized] private float alphaFrom;
+        [NonSerialized] private float alphaTo;
+        [NonSerialized] private bool colorTween;
+        [NonSerialized] private Color colorFrom;
+        [NonSerialized] private Color colorTo;
+        private Material materialField;
+        private Texture textureField;
+
+        public bool cull { get; set; }
+        public bool cullTransparentMesh { get; set; }
+        public bool hasPopInstruction { get; set; }
+        public int absoluteDepth { get { return 0; } }
+        public int materialCount { get; set; } = 1;
+        public int popMaterialCount { get; set; }
+
+        private float Now
+        {
+            get { return tweenUnscaled ? Time.unscaledTime : Time.time; }
+        }
+
+        private float Progress()
+        {
+            if (tweenDuration <= 0f) return 1f;
+            return Mathf.Clamp01((Now - tweenStart) / tweenDuration);
+        }
+
+        internal void StartTween(bool alpha, float toAlpha, Color toColor, float duration, bool ignoreTimeScale, bool useAlphaOfColor)
+        {
+            tweenUnscaled = ignoreTimeScale;
+            tweenStart = Now;
+            tweenDuration = duration;
+            if (alpha)
+            {
+                alphaFrom = GetAlpha();
+                alphaTo = toAlpha;
+                alphaTween = true;
+                colorTween = false;
+            }
+            else
+            {
+                colorFrom = GetColor();
+                colorTo = useAlphaOfColor ? toColor : new Color(toColor.r, toColor.g, toColor.b, colorFrom.a);
+                colorTween = true;
+                alphaTween = false;
+            }
+        }
+
+        public float GetAlpha()
+        {
+            if (alphaTween)
+            {
+                float p = Progress();
+                alphaField = alphaFrom + (alphaTo - alphaFrom) * p;
+                if (p >= 1f) alphaTween = false;
+            }
+            return alphaField;
+        }
+
+        public void SetAlpha(float alpha)
+        {
+            alphaTween = false;
+            alphaField = alpha;
+        }
+
+        public Color GetColor()
+        {
+            if (colorTween)
+            {
+                float p = Progress();
+                colorField = Color.Lerp(colorFrom, colorTo, p);
+                if (p >= 1f) colorTween = false;
+            }
+            return colorField;
+        }
+
+        public void SetColor(Color color)
+        {
+            colorTween = false;
+            colorField = color;
+        }
+
+        public float GetInheritedAlpha()
+        {
+            float a = GetAlpha();
+            for (var t = transform; t != null; t = t.parent)
+            {
+                var g = t.GetComponent<CanvasGroup>();
+                if (g != null && g.enabled)
+                {
+                    a *= g.alpha;
+                    if (g.ignoreParentGroups) break;
+                }
+            }
+            return a;
+        }
+
+        public void SetMaterial(Material material, int index) { materialField = material; }
+        public void SetMaterial(Material material, Texture texture) { materialField = material; textureField = texture; }
+        public Material GetMaterial() { return materialField; }
+        public Material GetMaterial(int index) { return materialField; }
+        public void SetTexture(Texture texture) { textureField = texture; }
+        public void SetAlphaTexture(Texture texture) { }
+        public void SetMesh(Mesh mesh) { }
+        public void Clear() { }
+        public void EnableRectClipping(Rect rect) { }
+        public void DisableRectClipping() { }
+    }
+}
