@@ -13,20 +13,4 @@ public partial class AmplifyColorEffect : MonoBehaviour
     public bool UseVolumes;
     public float EnterVolumeBlendTime = 1f;
     public float ExitVolumeBlendTime = 1f;
-
-    public bool IsBlending
-    {
-        get { return BlendAmount > 0f && BlendAmount < 1f; }
-    }
-
-    /// <summary>Blends toward a LUT over time (the blend target is kept; the grading itself is not drawn).</summary>
-    public void BlendTo(Texture blendTargetLUT, float blendTimeInSec, System.Action onFinishBlend)
-    {
-        LutBlendTexture = blendTargetLUT;
-        BlendAmount = 0f;
-        if (onFinishBlend != null)
-        {
-            onFinishBlend();
-        }
-    }
 }

@@ -8,7 +8,7 @@ public class EventManagerTests
     [Fact]
     public void DelayedMessageReachesItsListenerAfterItsTime()
     {
-        EngineHost.Reset();
+        TestWorld.Reset();
         new GameObject("events").AddComponent<EventManager>();
         var received = new List<object>();
         System.Action<object> listener = p => received.Add(p);

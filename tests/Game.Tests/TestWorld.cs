@@ -1,0 +1,15 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Puts the engine stand-in back to a fresh world before a test: no objects, no scenes, time at
+// zero, and a save folder of the test's own.
+static class TestWorld
+{
+    public static void Reset()
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(EngineHost.PersistentDataPath);
+    }
+}
