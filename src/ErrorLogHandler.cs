@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 /// Collects Assert, Error and Exception messages by active scene and kind. Every message still goes
 /// to the captured Unity handler and is copied to debugLog.txt beside the data folder.
 /// </summary>
-public class ErrorLogHandler
+public class ErrorLogHandler : ILogHandler
 {
 	public const string ErrorMarkupFx    = "!#F!";
 	public const string ErrorMarkupSound = "!#S!";
@@ -32,6 +32,7 @@ public class ErrorLogHandler
 		
 		data            = new ErrorData();
 		
+		Debug.unityLogger.logHandler = this;
 		Application.logMessageReceived += HandleLog;
 	}
 	
@@ -74,6 +75,7 @@ public class ErrorLogHandler
 		m_FileStream.Close();
 		m_FileStream.Dispose();
 		
+		Debug.unityLogger.logHandler = m_DefaultLogHandler;
 		Application.logMessageReceived -= HandleLog;
 	}
 	

@@ -38,9 +38,9 @@ public class MiscellaneousOptions : OptionMenu
 	{
 		if (allLanguage != null && myLangChooser != null)
 		{
-			string text = myLangChooser.GetCurrentValue();
-			// The chooser value carries the term prefix; the language is applied and saved only if
-			// HasLanguage accepts it.
+			// The chooser value carries the term prefix, taken off to give the language name; the
+			// language is applied and saved only if HasLanguage accepts it.
+			string text = myLangChooser.GetCurrentValue().Substring(languagesTermCategorie.Length);
 			if (LocalizationManager.HasLanguage(text, true, true, true))
 			{
 				LocalizationManager.CurrentLanguage = text;

@@ -928,9 +928,15 @@ public class PlayerUI : MonoBehaviour
         if (!prefab)
         {
             MagicDebug.DebugLogError("Cannot load additional menu " + data.objectName + " from " + data.bundleName);
+            if (bundle)
+            {
+                bundle.Unload(false);
+            }
             yield break;
         }
         GameObject menuObject = Instantiate(prefab, transform);
+        // The copy keeps what it uses; the bundle is let go so that the menu can open again.
+        bundle.Unload(false);
         currentAdditionalMenu = menuObject.GetComponent<AdditionalMenuUI>();
         if (!currentAdditionalMenu)
         {
@@ -992,19 +998,22 @@ public class PlayerUI : MonoBehaviour
         }
     }
 
-    public void HideOrShowLoadingScreen(bool hide)
+    /// <summary>
+    /// True shows the loading screen (StartLoadingAll calls it with true as a load begins).
+    /// </summary>
+    public void HideOrShowLoadingScreen(bool show)
     {
         if (!loadingScreen)
         {
             return;
         }
-        if (hide)
+        if (show)
         {
-            loadingScreen.Hide();
+            loadingScreen.Show();
         }
         else
         {
-            loadingScreen.Show();
+            loadingScreen.Hide();
         }
     }
 

@@ -175,11 +175,14 @@ public static class PrefabPool
             {
                 if(preferedGameObject)
                 {
-                    // The preferred object is not popped, so it stays in the stack while in use,
-                    // and a later Pop can hand it out twice.
                     if (p.available.Contains(preferedGameObject))
                     {
                         clone = preferedGameObject;
+                        // Taken out of the stack too, so that a later Pop can't hand it out twice.
+                        GameObject[] others = p.available.Where(o => o != clone).Reverse().ToArray();
+                        p.available.Clear();
+                        foreach (GameObject o in others)
+                            p.available.Push(o);
                         clone.transform.SetParent(parent);
                     }
                     else

@@ -820,8 +820,8 @@ namespace Magic.Visual {
                 }
             }
             {
-                // remove
-                while (lastArtsettingLayers.Count - 1 > length) {
+                // remove: the cache holds the base and one entry per layer, length in all
+                while (lastArtsettingLayers.Count > length) {
                     lastArtsettingLayers.RemoveAt(lastArtsettingLayers.Count - 1);
                 }
                 // add

@@ -194,9 +194,9 @@ namespace Magic.Visual
             if (OnDisableVisible != null)
                 OnDisableVisible();
 
-            // The flag is only reset when this object itself was deactivated, since Unity stops
-            // its coroutines then.
-            if (!gameObject.activeSelf)
+            // The flag is reset when this object or a parent was deactivated, since Unity stops
+            // its coroutines then (a plain disable of the component does not).
+            if (!gameObject.activeInHierarchy)
                 this.coroutineIsEnable = false;
         }
 

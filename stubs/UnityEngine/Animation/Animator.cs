@@ -827,6 +827,7 @@ namespace UnityEngine
             for (int index = 0; index < layers.Count; index++)
             {
                 LayerRun l = layers[index];
+                ApplyTransitions(l, index);
                 RunPending(l, index);
                 if (l.current != null)
                 {

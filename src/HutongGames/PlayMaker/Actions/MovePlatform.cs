@@ -132,8 +132,10 @@ namespace HutongGames.PlayMaker.Actions
                 if (applySimilarForces != null)
                     applySimilarForces.AddForceToAll(-6f * direction * speed.Value);
 
-                // Refreezes position, keeping the rotation freeze if one was set on entry.
-                if (selfRigidbody.constraints == RigidbodyConstraints2D.FreezeRotation)
+                // Refreezes position, keeping the rotation freeze if one was set on entry (also when
+                // braking again on exit after the arrival already froze it all).
+                if (selfRigidbody.constraints == RigidbodyConstraints2D.FreezeRotation
+                        || selfRigidbody.constraints == RigidbodyConstraints2D.FreezeAll)
                     selfRigidbody.constraints = RigidbodyConstraints2D.FreezeAll;
                 else
                     selfRigidbody.constraints = RigidbodyConstraints2D.FreezePosition;

@@ -1,0 +1,252 @@
+#pragma warning disable SYSLIB0050
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Enemies
+{
+    // Builds in code what an enemy prefab holds (the prefabs aren't in the repository), and the few
+    // scene objects a fight needs. Only what the enemies' Awake/Start/OnEnable and the fight read.
+    static class EnemyBuilder
+    {
+        // The scene side of a fight: a loaded ScenesLoader, a PlayerNetSpawner whose first players
+        // spawned, the EnemiesManager and the camera. `players` hardware slots are in use.
+        public static void FightScene(int players = 1)
+        {
+            GlobalParam.LoadAll();
+            GameObject holder = new GameObject("sceneloader");
+            holder.SetActive(false);
+            ScenesLoader loader = holder.AddComponent<ScenesLoader>();
+            loader.Awake();
+            loader.loaded = true;
+            PlayerNetSpawner spawner = holder.AddComponent<PlayerNetSpawner>();
+            PlayerNetSpawner.MyInstance = spawner;
+            spawner.firstPlayersAlreadySpawned = true;
+            PlayerNetSpawner.isOnline = false;
+            PlayerNetSpawner.hardwareController = new HardwareControllerAndInfo[4];
+            for (int i = 0; i < 4; i++)
+            {
+                HardwareControllerAndInfo hardware = new HardwareControllerAndInfo();
+                hardware.index = i;
+                hardware.SetActive(i < players);
+                PlayerNetSpawner.hardwareController[i] = hardware;
+            }
+
+            GameObject managers = new GameObject("managers");
+            managers.SetActive(false);
+            Add<SpecialRules>(managers);
+            Add<PlayerUI>(managers);
+            Add<PvPBehavior>(managers);
+            Add<AdventureBehavior>(managers);
+            Add<GlobalGameplayManager>(managers);
+            Add<ObjectCurveMover>(managers);
+            Add<Vibration>(managers);
+            EnemiesManager enemies = Add<EnemiesManager>(managers);
+            enemies.enemySizeCategory = new EnemySizeCategory[] { Filled(new EnemySizeCategory()) };
+            managers.SetActive(true);
+            CameraRig();
+
+            GameObject ground = new GameObject("ground");
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.transform.position = new Vector3(0f, -1f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(200f, 2f);
+        }
+
+        // The level's camera rig: PlayerCamera with its handlers and cameras, CameraSwitching,
+        // ShakeCam and FightZoom.
+        public static PlayerCamera CameraRig()
+        {
+            GameObject root = new GameObject("CameraRoot");
+            root.SetActive(false);
+            Child<ShakeCam>(root, "ShakeCam");
+            FightZoom zoom = Child<FightZoom>(root, "FightZoom");
+            zoom.fightCameraEffectHandler = zoom.gameObject;
+            PlayerCamera camera = Child<PlayerCamera>(root, "PlayerCamera");
+            camera.cameraComp = Child<Camera>(camera.gameObject, "MainCamera");
+            camera.cameraComp.gameObject.tag = "MainCamera";
+            camera.multiPlayerEffectsHandler = Child<Transform>(camera.gameObject, "MultiPlayerEffects");
+            camera.toolAndCineOffsetHandler = Child<Transform>(camera.gameObject, "ToolAndCineOffset");
+            camera.zoomDezoomHandler = Child<Transform>(camera.gameObject, "ZoomDezoom");
+            camera.cameraZoomHandler = Child<Transform>(camera.gameObject, "CameraZoom");
+            camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");
+            camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>().playgroundCamera = camera.cameraCompPlayground;
+            Child<Magic.Visual.ArtSettingScene>(root, "ArtSettingManager").gameObject.AddComponent<Magic.Visual.ArtSettingManager>();
+            Child<CameraSwitching>(camera.gameObject, "CameraSwitching").playerCameraScriptComponent = camera;
+            root.SetActive(true);
+            return camera;
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            T component = go.GetComponent<T>();
+            if (component == null)
+            {
+                component = go.AddComponent<T>();
+            }
+            return Filled(component);
+        }
+
+        // An AI2DController ground enemy with its EnemyFight, HealthManager and EnemyGroundStateMachine,
+        // built inactive; the caller sets fields and activates it.
+        public static AI2DController GroundEnemy(string name, Vector3 position, float maxLife = 10f)
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            root.transform.position = position;
+            root.layer = LayerMask.NameToLayer("Enemy");
+            Rigidbody2D body = root.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            HealthManager health = Add<HealthManager>(root);
+            health.maxLife = maxLife;
+            Add<EnemyFight>(root);
+            Add<EnemyGroundStateMachine>(root);
+
+            GameObject graphics = new GameObject("graphics");
+            graphics.transform.SetParent(root.transform, false);
+            Animator animator = graphics.AddComponent<Animator>();
+            RuntimeAnimatorController controller = new RuntimeAnimatorController();
+            animator.runtimeAnimatorController = controller;
+            graphics.AddComponent<MeshRenderer>();
+            Add<CustomAnimator>(graphics);
+            Add<PixelShaderPresets>(graphics);
+            Add<AnimationEventsHandler>(graphics).graphics = graphics.transform;
+
+            GameObject colliders = new GameObject("colliders");
+            colliders.transform.SetParent(root.transform, false);
+            colliders.layer = root.layer;
+            BoxCollider2D hitBox = colliders.AddComponent<BoxCollider2D>();
+            hitBox.size = new Vector2(1f, 2f);
+            hitBox.offset = new Vector2(0f, 1f);
+            hitBox.isTrigger = true;
+
+            GameObject physic = new GameObject("physicCol");
+            physic.transform.SetParent(root.transform, false);
+            physic.transform.localPosition = new Vector3(0f, 1f, 0f);
+            physic.layer = root.layer;
+            physic.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+
+            GameObject groundCheck = new GameObject("groundCheck");
+            groundCheck.transform.SetParent(root.transform, false);
+            groundCheck.layer = root.layer;
+            CircleCollider2D checkCircle = groundCheck.AddComponent<CircleCollider2D>();
+            checkCircle.radius = 0.3f;
+            checkCircle.isTrigger = true;
+            Add<GroundCheck>(groundCheck).layers = 1 << LayerMask.NameToLayer("Ground");
+
+            AI2DController ai = Add<AI2DController>(root);
+            ai.physicCol = physic.transform;
+            ai.groundCheck = groundCheck.transform;
+            ai.customGravity = 1f;
+            ai.graphics = graphics;
+            ai.colliders = colliders;
+            ai.groundLayer = LayerMask.NameToLayer("Ground");
+            ai.playerIdInputs = -1;
+            return ai;
+        }
+
+        // The owner's attack hitbox as its prefab holds it: a child trigger box of `size` at `offset`,
+        // switched off until the fight turns it on, its FightCollider linked to the owner.
+        public static FightCollider AttackBox(CustomBehavior owner, Vector2 offset, Vector2 size)
+        {
+            GameObject go = new GameObject("attack");
+            go.transform.SetParent(owner.transform, false);
+            go.transform.localPosition = offset;
+            go.layer = owner.gameObject.layer;
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = size;
+            box.isTrigger = true;
+            box.enabled = false;
+            FightCollider fight = Add<FightCollider>(go);
+            fight.attachedGameObject = owner.gameObject;
+            FightComponent comp = owner.GetComponent<FightComponent>();
+            comp.attackColliders.attackCol = box;
+            return fight;
+        }
+
+        public static T Add<T>(GameObject go) where T : Component
+        {
+            T c = go.AddComponent<T>();
+            Filled(c);
+            return c;
+        }
+
+        // What the engine's deserialisation gives a component: serializable class fields created,
+        // arrays and lists empty, strings empty (a prefab never holds null there).
+        public static T Filled<T>(T o)
+        {
+            Fill(o, 0);
+            return o;
+        }
+
+        private static void Fill(object o, int depth)
+        {
+            if (o == null || depth > 6)
+            {
+                return;
+            }
+            for (Type t = o.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsLiteral || (!f.IsPublic && !Attribute.IsDefined(f, typeof(SerializeField))) || Attribute.IsDefined(f, typeof(NonSerializedAttribute)))
+                    {
+                        continue;
+                    }
+                    Type ft = f.FieldType;
+                    object v = f.GetValue(o);
+                    if (ft == typeof(string))
+                    {
+                        if (v == null)
+                        {
+                            f.SetValue(o, string.Empty);
+                        }
+                    }
+                    else if (ft.IsArray)
+                    {
+                        if (v == null)
+                        {
+                            f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                        }
+                    }
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        if (v == null)
+                        {
+                            f.SetValue(o, Activator.CreateInstance(ft));
+                        }
+                    }
+                    else if (ft == typeof(AnimationCurve))
+                    {
+                        if (v == null)
+                        {
+                            f.SetValue(o, new AnimationCurve());
+                        }
+                    }
+                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(ft) && (ft.Attributes & TypeAttributes.Serializable) != 0
+                        && !ft.IsAbstract && !ft.IsInterface && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly)
+                    {
+                        if (ft.IsValueType)
+                        {
+                            object boxed = v;
+                            Fill(boxed, depth + 1);
+                            f.SetValue(o, boxed);
+                        }
+                        else
+                        {
+                            if (v == null && ft.GetConstructor(Type.EmptyTypes) != null)
+                            {
+                                v = Activator.CreateInstance(ft);
+                                f.SetValue(o, v);
+                            }
+                            Fill(v, depth + 1);
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using UnityEngine;
+using Xunit;
+
+namespace Menus
+{
+    // Job 28: pause and time control.
+    public class PauseTests
+    {
+        [Fact]
+        public void StartButtonPausesTheGameMapAndCancelResumesIt()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            MenuWorld.AddEventSystem();
+            PlayerUI ui = MenuWorld.AddPlayerUI();
+            CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+            EngineHost.Step();
+
+            MenuWorld.Press("Start");
+            Assert.True(PauseManager.IsTimePaused);
+            Assert.True(PlayerUI.IsPauseMenuShown);
+            Assert.True(ui.pauseMenu.activeSelf);
+            float before = Time.time;
+            EngineHost.StepSeconds(0.5f);
+            Assert.Equal(before, Time.time);
+
+            MenuWorld.Press("MenuCancel");
+            Assert.False(PauseManager.IsPaused);
+            Assert.False(ui.pauseMenu.activeSelf);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void StartButtonDoesNotPauseOutsideAGameMap()
+        {
+            MenuWorld.Reset();
+            MenuWorld.AddEventSystem();
+            MenuWorld.AddPlayerUI();
+            EngineHost.Step();
+
+            MenuWorld.Press("Start");
+            Assert.False(PauseManager.IsPaused);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void SlowMotionSlowsTimeThenEnds()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            EngineHost.Step();
+
+            TimeManager.SlowMotion(0.25f, 0.25f);
+            EngineHost.Step();
+            Assert.Equal(0.25f, Time.timeScale);
+            // 0.25 s of scaled time at a quarter speed lasts about one real second.
+            EngineHost.StepSeconds(0.8f);
+            Assert.Equal(0.25f, Time.timeScale);
+            EngineHost.StepSeconds(0.4f);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void PausingDuringSlowMotionResumesAtNormalSpeed()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            EngineHost.Step();
+            TimeManager.SlowMotion(0.5f, 5f);
+            EngineHost.Step();
+
+            PauseManager.PauseGame();
+            EngineHost.Step();
+            Assert.Equal(0f, Time.timeScale);
+            PauseManager.ResumeGame();
+            EngineHost.Step();
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void PauseIsRefusedWhileALevelIsStillLoading()
+        {
+            MenuWorld.Reset();
+            GameObject loader = new GameObject("ScenesLoader");
+            loader.SetActive(false);
+            ScenesLoader scenesLoader = loader.AddComponent<ScenesLoader>();
+            scenesLoader.Awake();
+
+            PauseManager.PauseGame();
+            Assert.False(PauseManager.IsPaused);
+            scenesLoader.loaded = true;
+            PauseManager.PauseGame();
+            Assert.True(PauseManager.IsTimePaused);
+            Object.DestroyImmediate(loader);
+        }
+    }
+}
