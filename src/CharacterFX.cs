@@ -297,7 +297,9 @@ public class CharacterFX : MonoBehaviour, PrefabPool.IPooled
 
             followPosition.followThis = target;
             followPosition.enabled = true;
-            followPosition.offset = offset;
+            // FollowPosition places at target - offset, so the offset goes in negated to keep the
+            // effect at target + offset as placed above.
+            followPosition.offset = -offset;
             followComponent = followPosition;
         }
     }

@@ -123,7 +123,6 @@ public class FightCollider : MonoBehaviour
     private void OnTriggerEnter2D(Collider2D other)
     {
         FightCompCheck();
-        Debug.Log("DBGH12 enter " + other + " " + FightComp + " " + (FightComp ? FightComp.CustomBehavior : null) + " " + ScenesLoader.GetIsLoaded() + " " + PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned + " " + enabled + " " + zCondition.CheckZOfOther(other));
         if (!zCondition.CheckZOfOther(other) || !enabled) return;
         if (((shouldNotHitMask & 1 << other.gameObject.layer) != 0)) return;
         if (!FightComp || !FightComp.CustomBehavior)
@@ -219,7 +218,6 @@ public class FightCollider : MonoBehaviour
         }
 
         var alreadyHit = AlreadyHit(otherFight);
-        Debug.Log("DBGH12 apply " + otherFight + " " + alreadyHit + " " + FightComp);
         
         if (attachedGameObject)
         {
@@ -360,7 +358,6 @@ public class FightCollider : MonoBehaviour
         var receiverCanReceiveDamages =
             isReceiverValide &&
             (FightComp.Controller2D == null || FightComp.Controller2D.CanPVPHitThisController(otherFight.Controller2D));
-        Debug.Log("DBGH12 normalhit " + isReceiverValide + " " + receiverCanReceiveDamages + " " + attackOnlyEnemies + " " + attackOnlyPlayers);
         if (isReceiverValide && receiverCanReceiveDamages)
         {
             var uForce = GetAttackForce(other);

@@ -1659,6 +1659,13 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
             SingletonNoEdit<ScenesLoader>.singleton.toDoAtNextAllScenesLoaded.Add(() => { RemoveDontDestroyOnLoad(soundBanksHolders); });
 
             StepPrint(">>> load effective soundbank ");
+            // Banks freed with the previous level leave the lists, so a map that needs them again
+            // loads them again.
+            foreach (string freed in CurrentlyLoadedSoundBanks.Where(kv => kv.Value == null).Select(kv => kv.Key).ToList())
+            {
+                CurrentlyLoadedSoundBanks.Remove(freed);
+                CurrentlyLoadedSoundBundles.Remove(freed);
+            }
             foreach (string soundBundleName in CurrentSoundBanksToLoad)
             {
                 if (string.IsNullOrEmpty(soundBundleName))
@@ -1666,8 +1673,9 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
 
                 string bundleName = soundBundleName.ToLower();
 
-                // A bank already loaded is logged and skipped rather than reloaded.
-                if (CurrentlyLoadedSoundBundles.ContainsKey(bundleName))
+                // A bank already loaded is logged and skipped rather than reloaded (the lists are
+                // keyed by the name as given).
+                if (CurrentlyLoadedSoundBundles.ContainsKey(soundBundleName))
                 {
                     MagicDebug.DebugLogError("trying to load already loaded bundle " + bundleName);
                     continue;

@@ -708,7 +708,14 @@ namespace HutongGames.PlayMaker
                     }
                     if (fieldType.GetConstructor(Type.EmptyTypes) != null)
                     {
-                        field.SetValue(action, Activator.CreateInstance(fieldType));
+                        object value = Activator.CreateInstance(fieldType);
+                        // An enum variable holds the first value of the enum its [ObjectType] names.
+                        ObjectTypeAttribute objectType = field.GetCustomAttribute<ObjectTypeAttribute>();
+                        if (value is FsmEnum && objectType != null && objectType.ObjectType != null && objectType.ObjectType.IsEnum)
+                        {
+                            ((FsmEnum)value).EnumType = objectType.ObjectType;
+                        }
+                        field.SetValue(action, value);
                     }
                 }
             }

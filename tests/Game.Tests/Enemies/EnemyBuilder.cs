@@ -108,8 +108,7 @@ namespace Enemies
             GameObject graphics = new GameObject("graphics");
             graphics.transform.SetParent(root.transform, false);
             Animator animator = graphics.AddComponent<Animator>();
-            RuntimeAnimatorController controller = new RuntimeAnimatorController();
-            animator.runtimeAnimatorController = controller;
+            animator.runtimeAnimatorController = EnemyAnimator();
             graphics.AddComponent<MeshRenderer>();
             Add<CustomAnimator>(graphics);
             Add<PixelShaderPresets>(graphics);
@@ -146,6 +145,67 @@ namespace Enemies
             ai.groundLayer = LayerMask.NameToLayer("Ground");
             ai.playerIdInputs = -1;
             return ai;
+        }
+
+        // The enemy's animator controller: the states the enemy code plays, their tags, and the
+        // attack clip whose events switch the hitbox on and off.
+        public static RuntimeAnimatorController EnemyAnimator()
+        {
+            RuntimeAnimatorController controller = new RuntimeAnimatorController();
+            controller.AddState("Idle", 1f, true, "Idle");
+            controller.AddState("Spawning", 0.2f, false, "Spawning");
+            controller.AddState("Ready", 0.2f, false, "Ready");
+            controller.AddState("Run", 1f, true, "Run");
+            controller.AddState("Hit", 0.3f, false, "Hit");
+            controller.AddState("Death", 0.5f, false, "Death");
+            AnimatorStateDefinition attack = controller.AddState("Attack", 0.5f, false, "Attack");
+            attack.clip = new AnimationClip("Attack", 0.5f);
+            attack.clip.events = new AnimationEvent[]
+            {
+                new AnimationEvent { time = 0.1f, functionName = "Attack_ColOn" },
+                new AnimationEvent { time = 0.35f, functionName = "Attack_ColOff" },
+            };
+            return controller;
+        }
+
+        // The checkpoint lume fx as the level's preload leaves it: named in the fx list, its prefab
+        // among the loaded fxs.
+        public static GameObject LumeFx()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("LumeCheckpoint");
+            prefab.AddComponent<CheckPointLumeOnEnable>();
+            FxGameObject fx = Filled(new FxGameObject());
+            fx.Name = "LumeCheckpoint";
+            fx.bundle.bundleNameShort = "lumecheckpoint";
+            GlobalParam.FxList.fxDictionary[fx.Name] = fx;
+            GlobalParam.FxList.fxReferences.lumeCheckpoint = fx.Name;
+            if (ScenesLoader.CurrentlyLoadedFxes == null)
+            {
+                ScenesLoader.CurrentlyLoadedFxes = new System.Collections.Generic.List<ScenesLoader.ObjectToLoad>();
+            }
+            ScenesLoader.CurrentlyLoadedFxes.RemoveAll(o => o.Name == "lumecheckpoint");
+            ScenesLoader.CurrentlyLoadedFxes.Add(new ScenesLoader.ObjectToLoad { Name = "lumecheckpoint", prefab = prefab });
+            PrefabPool.GetInstance().Remove(prefab.name);
+            PrefabPool.Instantiate(prefab, Vector3.zero, null, true, false, true);
+            return prefab;
+        }
+
+        // One melee attack in the enemy's normal attack set, with the hitbox in front of it.
+        public static EnemyAttack MeleeAttack(AI2DController enemy, float damage)
+        {
+            EnemyAttack attack = Filled(new EnemyAttack());
+            attack.Name = "Bite";
+            attack.damageValue = damage;
+            attack.duration = 0.5f;
+            EnemyAttacksSet set = Filled(new EnemyAttacksSet());
+            set.type = EnemyAttackSetType.NormalMovement;
+            set.attacks = new EnemyAttack[] { attack };
+            EnemyFight fight = enemy.GetComponent<EnemyFight>();
+            fight.attackSets = new EnemyAttacksSet[] { set };
+            fight.minAttackCooldown = 0.1f;
+            fight.maxAttackCooldown = 0.2f;
+            AttackBox(enemy, new Vector2(1f, 1f), new Vector2(1.5f, 1f));
+            return attack;
         }
 
         // The owner's attack hitbox as its prefab holds it: a child trigger box of `size` at `offset`,

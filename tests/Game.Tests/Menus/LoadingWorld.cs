@@ -16,6 +16,8 @@ namespace Menus
         public const string Menu = "MainMenuTest";
 
         public static ScenesLoader Loader;
+        // The heroes the spawner offers (player prefabs), set before Build.
+        public static GameObject[] Heroes = new GameObject[0];
         public static PlayerUI UI;
 
         public static void Reset()
@@ -26,6 +28,10 @@ namespace Menus
             GlobalParam.LoadAll();
             PlatformManager.Init();
             AnalyticsWrapper.Init();
+            typeof(AchievementManager).GetField("initDone", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            AchievementManager.Init();
+            PlayerNetSpawner.hardwareController = null;
+            Heroes = new GameObject[0];
             ScenesLoader.fxParent = new GameObject("Fx");
             Object.DontDestroyOnLoad(ScenesLoader.fxParent);
             EngineHost.RegisterScene("Empty", null);
@@ -50,7 +56,18 @@ namespace Menus
             Loader.IsStudioLogoDone = true;
 
             Child<CustomSceneManager>(root, "CustomSceneManager");
-            Child<PlayerNetSpawner>(root, "PlayerNetSpawner");
+            PlayerNetSpawner spawner = Child<PlayerNetSpawner>(root, "PlayerNetSpawner");
+            spawner.defaultPlayers = new PlayerAndPrefabs[Heroes.Length];
+            for (int i = 0; i < Heroes.Length; i++)
+            {
+                PlayerAndPrefabs hero = new PlayerAndPrefabs();
+                FillSerialized(hero, 1);
+                hero.Name = Heroes[i].name;
+                hero.index = i;
+                hero.adventureAvailable = true;
+                hero.prefabs = new[] { new PlayerAndPrefabs.PlayerPrefab { subType = PlayerSubType.Normal, prefab = Heroes[i] } };
+                spawner.defaultPlayers[i] = hero;
+            }
 
             UI = Child<PlayerUI>(root, "PlayerUI");
             UI.menuManager = UI.gameObject.AddComponent<MenuManager>();
@@ -70,8 +87,15 @@ namespace Menus
             OnlineWindowUI online = Child<OnlineWindowUI>(root, "OnlineWindowUI");
             online.onlineWindow = ChildTransform(online.gameObject, "Window").gameObject;
             online.onlineWindow.SetActive(false);
+            online.okButton = ChildTransform(online.onlineWindow, "Ok").gameObject;
+            online.okButton.AddComponent<UnityEngine.UI.Button>();
+            online.yesButton = ChildTransform(online.onlineWindow, "Yes").gameObject;
+            online.noButton = ChildTransform(online.onlineWindow, "No").gameObject;
             camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");
             camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>().playgroundCamera = camera.cameraCompPlayground;
+            camera.cameraComp.gameObject.AddComponent<Magic.Visual.AnimateShadow>();
+            // The art settings' manager, kept from drawing (its per-frame work needs the scene's art settings).
+            Child<Magic.Visual.ArtSettingManager>(root, "ArtSettingManager").enabled = false;
             Child<CameraSwitching>(camera.gameObject, "CameraSwitching");
             Child<ShakeCam>(camera.gameObject, "ShakeCam");
             FightZoom zoom = Child<FightZoom>(camera.gameObject, "FightZoom");
@@ -79,6 +103,7 @@ namespace Menus
             Child<GlobalAudioManager>(root, "GlobalAudioManager");
             GlobalGameplayManager gameplay = Child<GlobalGameplayManager>(root, "GlobalGameplayManager");
             Child<AdventureBehavior>(gameplay.gameObject, "AdventureBehavior");
+            Child<PvPBehavior>(gameplay.gameObject, "PvPBehavior");
             Child<SpecialRules>(gameplay.gameObject, "SpecialRules");
             Child<SaveManager>(root, "SaveManager");
             Child<TimeManager>(root, "TimeManager");

@@ -42,6 +42,10 @@ namespace Players
         public static PlayerNetSpawner Level(params GameObject[] heroes)
         {
             GlobalParam.LoadAll();
+            // The game's statics outlive the engine reset: a new map starts without the last one's
+            // checkpoints, players or save.
+            global::CheckPoint.ReInit();
+            typeof(SaveManager).GetField("allSavedData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             GameObject loaderHolder = new GameObject("sceneloader");
             loaderHolder.SetActive(false);
             ScenesLoader loader = loaderHolder.AddComponent<ScenesLoader>();
@@ -61,8 +65,9 @@ namespace Players
                 FillSerialized(hero, 1);
                 hero.Name = heroes[i].name;
                 hero.index = i;
+                // The adventure hero is its prefab list's Monkey sub-type (the hardware slots' default).
                 PlayerAndPrefabs.PlayerPrefab normal = new PlayerAndPrefabs.PlayerPrefab();
-                normal.subType = PlayerSubType.Normal;
+                normal.subType = PlayerSubType.Monkey;
                 normal.prefab = heroes[i];
                 hero.prefabs = new PlayerAndPrefabs.PlayerPrefab[] { normal };
                 heroes[i].GetComponent<PlayerControllerCustom>().uniquePlayerPrefabID = i;
@@ -84,6 +89,7 @@ namespace Players
             managers.AddComponent<ObjectCurveMover>();
             managers.AddComponent<ShakeCam>();
             managers.AddComponent<Vibration>();
+            managers.AddComponent<AchievementManager>();
             EnemiesManager enemies = managers.AddComponent<EnemiesManager>();
             FillSerialized(enemies, 0);
             EnemySizeCategory size = new EnemySizeCategory();
@@ -262,6 +268,26 @@ namespace Players
             return ai;
         }
 
+        // A checkpoint of the map: its trigger box, standing on the ground at x.
+        public static CheckPoint CheckPoint(int id, float x)
+        {
+            GameObject go = new GameObject("CheckPoint" + id);
+            go.SetActive(false);
+            go.transform.position = new Vector3(x, 0f, 0f);
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(2f, 4f);
+            box.offset = new Vector2(0f, 2f);
+            box.isTrigger = true;
+            CheckPoint cp = go.AddComponent<CheckPoint>();
+            FillSerialized(cp, 0);
+            cp.id = id;
+            GameObject input = Child(go, "InputNeeded", new Vector2(0f, 2f));
+            cp.inputNeeded = input.AddComponent<InputNeeded>();
+            FillSerialized(cp.inputNeeded, 0);
+            go.SetActive(true);
+            return cp;
+        }
+
         static GameObject Child(GameObject parent, string name, Vector2 local)
         {
             GameObject go = new GameObject(name);
@@ -300,6 +326,13 @@ namespace Players
                         continue;
                     }
                     Type ft = f.FieldType;
+                    if (ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && ft.IsSerializable && ft.Assembly == typeof(PlayerControllerCustom).Assembly)
+                    {
+                        object boxed = f.GetValue(o);
+                        FillSerialized(boxed, depth + 1);
+                        f.SetValue(o, boxed);
+                        continue;
+                    }
                     if (typeof(UnityEngine.Object).IsAssignableFrom(ft) || ft.IsValueType || ft == typeof(string) || typeof(Delegate).IsAssignableFrom(ft))
                     {
                         continue;

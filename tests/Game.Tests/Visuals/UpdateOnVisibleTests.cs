@@ -97,5 +97,43 @@ namespace Visuals
             EngineHost.Step(5);
             Assert.Equal(stopped, go.transform.position.x, 3);
         }
+    
+        [Fact]
+        public void ListedPartsAreSwitchedOffOffCameraAndOnInView()
+        {
+            TestWorld.Reset();
+            Scene.Camera(Vector3.zero);
+            var go = new GameObject("lantern");
+            go.SetActive(false);
+            go.transform.position = new Vector3(100f, 0f, 0f);
+            go.AddComponent<SpriteRenderer>();
+            var light = new GameObject("light");
+            light.transform.SetParent(go.transform, false);
+            var animator = go.AddComponent<Animator>();
+            var parts = go.AddComponent<UpdateOnVisibleComponents>();
+            // The lists as a saved scene holds them.
+            parts.components = new System.Collections.Generic.List<Behaviour>();
+            parts.particuleSystems = new System.Collections.Generic.List<ParticleSystem>();
+            parts.animators = new System.Collections.Generic.List<Animator> { animator };
+            parts.renderers = new System.Collections.Generic.List<Renderer>();
+            parts.disableStateAtStart = new System.Collections.Generic.List<Object>();
+            parts.gameObjects = new System.Collections.Generic.List<GameObject> { light };
+            parts.rigidbodies = new System.Collections.Generic.List<Rigidbody2D>();
+            go.SetActive(true);
+
+            EngineHost.Step(3);
+            Assert.False(animator.enabled);
+            Assert.False(light.activeSelf);
+
+            go.transform.position = Vector3.zero;
+            EngineHost.Step(2);
+            Assert.True(animator.enabled);
+            Assert.True(light.activeSelf);
+
+            go.transform.position = new Vector3(100f, 0f, 0f);
+            EngineHost.Step(2);
+            Assert.False(animator.enabled);
+            Assert.False(light.activeSelf);
+        }
     }
 }

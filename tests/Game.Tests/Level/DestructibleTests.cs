@@ -1,0 +1,92 @@
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using UnityEngine;
+using Xunit;
+
+namespace Level
+{
+    // Job 30: destructibles broken by hits; a destruction condition opens a door once all are
+    // broken, and a level FSM waits for one of them.
+    public class DestructibleTests
+    {
+        static Destructible Crate(string name, float x, float health)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = new Vector3(x, 0.5f, 0f);
+            go.AddComponent<BoxCollider2D>();
+            Destructible crate = go.AddComponent<Destructible>();
+            crate.maxHealth = health;
+            // Unset names are empty strings in the scene's data.
+            crate.toSpawnOnDestruct = string.Empty;
+            crate.toSpawnOnHit = string.Empty;
+            crate.toSpawnWhenCantHit = string.Empty;
+            crate.soundOnDestruct = "Crate_Break";
+            crate.soundOnHit = string.Empty;
+            crate.soundWhenCantHit = string.Empty;
+            go.SetActive(true);
+            return crate;
+        }
+
+        [Fact]
+        public void BreakingEveryCrateOpensTheDoorAndTheFsmSeesTheFirstOneBreak()
+        {
+            TestWorld.Reset();
+            if (GlobalParam.FxList == null)
+            {
+                GlobalParam.LoadAll();
+            }
+            Destructible crateA = Crate("CrateA", 2f, 2f);
+            Destructible crateB = Crate("CrateB", 4f, 2f);
+            Destructible rock = Crate("Rock", 6f, 1f);
+            rock.canBeDestroyBy = Destructible.DestructibleByType.Nobody;
+
+            GameObject level = new GameObject("Level");
+            level.SetActive(false);
+            GameObject door = new GameObject("Door");
+            door.transform.parent = level.transform;
+            GameObject openerGo = new GameObject("Opener");
+            openerGo.transform.parent = level.transform;
+            EnableActivable opener = openerGo.AddComponent<EnableActivable>();
+            opener.references = new Object[] { door };
+            GameObject condGo = new GameObject("AllCratesBroken");
+            condGo.transform.parent = level.transform;
+            DestructionSwitchCondition broken = condGo.AddComponent<DestructionSwitchCondition>();
+            broken.references = new Object[] { crateA.gameObject, crateB };
+            broken.needAllToRespectCondition = true;
+            broken.triggerOnlyOnce = true;
+            Switch sw = condGo.AddComponent<Switch>();
+            sw.conditions = new[] { new Switch.Condition { trigger = broken } };
+            sw.activations = new[] { new Switch.Activation { activate = true, activable = opener } };
+            level.SetActive(true);
+
+            ToggleActivable lamp = new GameObject("Lamp").AddComponent<ToggleActivable>();
+            PlayMakerFSM fsm = new GameObject("Watcher").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Wait", new WaitForDestruction { target = crateA.gameObject, destructionEvent = FsmEvent.GetFsmEvent("BROKEN") });
+            fsm.Fsm.AddState("Cheer", new Activate { activate = true, activables = new Activable[] { lamp } });
+            fsm.Fsm.AddTransition("Wait", "BROKEN", "Cheer");
+            EngineHost.Step(2);
+            Assert.False(door.activeSelf);
+
+            crateA.Hit(1f);
+            EngineHost.Step(3);
+            Assert.Equal(1f, crateA.currentHealth);
+            Assert.Equal("Wait", fsm.ActiveStateName);
+
+            crateA.Hit(1f);
+            rock.Hit(5f);                                   // nobody can break the rock
+            EngineHost.Step(3);
+            Assert.True(crateA.wasDestroyed);
+            Assert.False(rock.wasDestroyed);
+            Assert.Equal("Cheer", fsm.ActiveStateName);
+            Assert.True(lamp.activated);
+            Assert.False(door.activeSelf);                  // crate B still stands
+
+            crateB.Hit(2f);
+            EngineHost.Step(3);
+            Assert.True(crateB.wasDestroyed);
+            Assert.True(door.activeSelf);
+            Assert.Contains(DarkTonic.MasterAudio.MasterAudio.HostFiredEvents, e => e.customEventName == "Crate_Break");
+        }
+    }
+}

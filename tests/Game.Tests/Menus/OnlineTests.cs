@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Menus
+{
+    // Job 25: online play through LoaderPc and CustomNetworkManager, on the offline Photon stand-in;
+    // the Steam client is never valid, so lobby and invite calls answer as with no Steam.
+    public class OnlineTests
+    {
+        static CustomNetworkManager BootWithNetworkManager()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            GameObject prefab = EngineHost.CreatePrefab("NetworkManager");
+            prefab.AddComponent<DontDestroyOnLoad>();
+            prefab.AddComponent<CustomNetworkManager>();
+            LoadingWorld.Build(LoadingWorld.Menu);
+            LoadingWorld.Loader.netManagersToInstantiate = new[] { prefab };
+            EngineHost.StepSeconds(6f);
+            return Object.FindObjectOfType<CustomNetworkManager>();
+        }
+
+        static List<ConnectResult> Connect()
+        {
+            var results = new List<ConnectResult>();
+            PlatformManager.Current.ClearOnAuthFinishedEvent();
+            PlatformManager.Current.eventAuthFinished += (result, error) => results.Add(result);
+            PlatformManager.Current.ConnectOnline();
+            EngineHost.Step(3);
+            return results;
+        }
+
+        [Fact]
+        public void WithoutANetworkTheConnectionFailsAndCanBeTriedAgain()
+        {
+            CustomNetworkManager network = BootWithNetworkManager();
+            Assert.NotNull(network);
+            PlayerNetSpawner.isOnline = false;
+
+            Assert.Equal(new[] { ConnectResult.FAILURE_TRY_AGAIN }, Connect());
+            Assert.False(PlayerNetSpawner.isOnline);
+            Assert.False(PhotonNetwork.inRoom);
+        }
+
+        [Fact]
+        public void OfflinePhotonConnectsAndAPrivateMatchCreatesAndJoinsARoom()
+        {
+            CustomNetworkManager network = BootWithNetworkManager();
+            // The PUN settings asset set to offline hosting: connecting needs no server.
+            PhotonNetwork.PhotonServerSettings.HostType = ServerSettings.HostingOption.OfflineMode;
+            try
+            {
+                Assert.Equal(new[] { ConnectResult.SUCCESS }, Connect());
+                Assert.True(PlayerNetSpawner.isOnline);
+
+                network.StartPrivateMatch();
+                EngineHost.Step(2);
+                Assert.True(PhotonNetwork.inRoom);
+                Assert.Equal((short)2, (short)PhotonNetwork.room.CustomProperties[GlobalNetworkParam.instance.gameSettingsBitMask]);
+                Assert.False(PhotonNetwork.room.IsVisible);
+                Assert.Equal(PhotonNetwork.player.UserId, network.netPlayers[0].userName);
+
+                // No Steam: no party, nobody to invite, no lobby to join.
+                Assert.False(PlatformManager.Current.IsStartOK());
+                Assert.False(PlatformManager.Current.IsInParty());
+                Assert.False(PlatformManager.Current.IsInvitedToParty());
+                Assert.Equal(0, PlatformManager.Current.GetPartyPlayerCount());
+                PlatformManager.Current.InviteFriendToParty();
+                PlatformManager.Current.JoinParty();
+                Assert.False(PlatformManager.Current.IsInParty());
+            }
+            finally
+            {
+                PlayerNetSpawner.isOnline = false;
+                PhotonNetwork.Disconnect();
+            }
+        }
+    }
+}
