@@ -1326,7 +1326,8 @@ public class PlayerUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Names the winners and shows the end-of-match screen.
+    /// Names the winners and shows the end-of-match screen: the versus end menu (Pvp_EndMenu, which
+    /// reads GlobalGameplayManager.winners) when one is listed, otherwise the results panel.
     /// </summary>
     public void EndOfPVP(string winnerName)
     {
@@ -1337,6 +1338,11 @@ public class PlayerUI : MonoBehaviour
         if (pvpData.pvp_WinnerName)
         {
             pvpData.pvp_WinnerName.text = winnerName;
+        }
+        if (additionalMenus != null && Array.Exists(additionalMenus, menu => menu != null && menu.menuType == AdditionalMenuData.AdditionalMenuType.PVPEnd))
+        {
+            EnableAdditionalMenu(AdditionalMenuData.AdditionalMenuType.PVPEnd, true, false, false);
+            return;
         }
         GameObject endScreen = PlayerNetSpawner.isOnline && pvpData.pvp_EndOfGameOnline ? pvpData.pvp_EndOfGameOnline : pvpData.pvp_EndOfGame;
         if (endScreen && menuManager)

@@ -94,6 +94,24 @@ namespace Enemies
         // built inactive; the caller sets fields and activates it.
         public static AI2DController GroundEnemy(string name, Vector3 position, float maxLife = 10f)
         {
+            return GroundEnemy<EnemyGroundStateMachine>(name, position, maxLife);
+        }
+
+        // The controllable variant: the same body driven by the controlled state machine, waiting
+        // for a player to take it over.
+        public static AI2DController ControllableEnemy(string name, Vector3 position, float maxLife = 10f)
+        {
+            AI2DController ai = GroundEnemy<EnemyGroundControlledStateMachine>(name, position, maxLife);
+            ai.isControlled = true;
+            ai.gameObject.tag = "Player";
+            InputHandler input = Add<InputHandler>(ai.gameObject);
+            input.controller = ai;
+            ai.inputHandler = input;
+            return ai;
+        }
+
+        public static AI2DController GroundEnemy<TMachine>(string name, Vector3 position, float maxLife) where TMachine : Magic.StateMachine.StateMachine
+        {
             GameObject root = new GameObject(name);
             root.SetActive(false);
             root.transform.position = position;
@@ -103,7 +121,7 @@ namespace Enemies
             HealthManager health = Add<HealthManager>(root);
             health.maxLife = maxLife;
             Add<EnemyFight>(root);
-            Add<EnemyGroundStateMachine>(root);
+            Add<TMachine>(root);
 
             GameObject graphics = new GameObject("graphics");
             graphics.transform.SetParent(root.transform, false);
@@ -136,7 +154,14 @@ namespace Enemies
             checkCircle.isTrigger = true;
             Add<GroundCheck>(groundCheck).layers = 1 << LayerMask.NameToLayer("Ground");
 
+            GameObject characterCol = new GameObject("characterCollider");
+            characterCol.transform.SetParent(root.transform, false);
+            characterCol.transform.localPosition = new Vector3(0f, 1f, 0f);
+            characterCol.layer = LayerMask.NameToLayer("CharacterCollision");
+            characterCol.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.8f);
+
             AI2DController ai = Add<AI2DController>(root);
+            ai.characterColliderGameObject = characterCol;
             ai.physicCol = physic.transform;
             ai.groundCheck = groundCheck.transform;
             ai.customGravity = 1f;

@@ -76,5 +76,54 @@ namespace Level
                 CustomSceneManager.currentMapType = mapTypeBefore;
             }
         }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SkipEndsASkippableCutsceneAtOnce(bool skippable)
+        {
+            TestWorld.Reset();
+            CustomSceneManager.MapType mapTypeBefore = CustomSceneManager.currentMapType;
+            try
+            {
+                PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+                GameObject loaderGo = new GameObject("ScenesLoader");
+                loaderGo.SetActive(false);
+                ScenesLoader loader = loaderGo.AddComponent<ScenesLoader>();
+                loader.loaded = true;
+                loader.Awake();
+                CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+                EngineHost.StepSeconds(0.5f);
+
+                GameObject cineGo = new GameObject("LongCutscene");
+                Cutscene cutscene = cineGo.AddComponent<Cutscene>();
+                cutscene.Duration = 20f;
+                cutscene.IsSkippable = skippable;
+                SkipCinematicActivable skip = cineGo.AddComponent<SkipCinematicActivable>();
+                GameObject zoneGo = new GameObject("CinematicZone");
+                zoneGo.SetActive(false);
+                CinematicZoneTrigger zone = zoneGo.AddComponent<CinematicZoneTrigger>();
+                zone.launchOnTriggerEnter = false;
+                zone.cinematicToLaunch = cutscene;
+                zone.cinematicCameraStart = new GameObject("CineCamera").AddComponent<Camera>();
+                zone.transitionInTime = 1.5f;
+                zone.transitionOutTime = 1.5f;
+                zoneGo.SetActive(true);
+                EventManager.SendMessage(CustomMessage.MoveCameraToGoodPlaceDone);
+
+                zone.Activate();                                  // launched by a switch or an FSM
+                EngineHost.StepSeconds(1f);
+                Assert.True(CinematicManager.isInCinematic);
+                skip.Activate();
+                EngineHost.StepSeconds(2f);
+                Assert.Equal(!skippable, CinematicManager.isInCinematic);
+                Assert.Equal(!skippable, player.WillNeverMove);
+            }
+            finally
+            {
+                CinematicManager.isInCinematic = false;
+                CustomSceneManager.currentMapType = mapTypeBefore;
+            }
+        }
     }
 }

@@ -103,5 +103,66 @@ namespace Menus
             Assert.Same(menu.gameModeMenuObject, manager.currentMenu);
             Assert.False(menu.extraMenu.activeSelf);
         }
+    
+        [Fact]
+        public void GenericMenuMovesBetweenItsFieldsWithTheStickAndValidatesTheCurrentOne()
+        {
+            MenuWorld.Reset();
+            GameObject go = new GameObject("GenericMenu");
+            go.SetActive(false);
+            GenericMenuCustom generic = go.AddComponent<GenericMenuCustom>();
+            var selected = new ToggleActivable[3];
+            var validated = new ToggleActivable[3];
+            generic.menuFieldData = new GenericMenuCustom.MenuFieldData[3];
+            for (int i = 0; i < 3; i++)
+            {
+                selected[i] = go.AddComponent<ToggleActivable>();
+                validated[i] = go.AddComponent<ToggleActivable>();
+                // Leaving a field deactivates its marker, as the menu's own unselect activables would.
+                var unselect = go.AddComponent<UnselectMarker>();
+                unselect.marker = selected[i];
+                generic.menuFieldData[i] = new GenericMenuCustom.MenuFieldData
+                {
+                    toActivateOnSelect = new Activable[] { selected[i] },
+                    toActivateOnUnselect = new Activable[] { unselect },
+                    toActivateOnValidate = new Activable[] { validated[i] },
+                };
+            }
+            generic.toActivateOnAnyValidation = new Activable[0];
+            generic.DeactivateOnAnyValidation = new Activable[0];
+            go.SetActive(true);
+            EngineHost.StepSeconds(0.5f);
+            Assert.True(selected[0].activated);
+
+            // Left from the first field wraps round to the last one.
+            Rewired.ReInput.HostSetAxis(0, "Move Horizontal", -1f);
+            EngineHost.Step();
+            Rewired.ReInput.HostSetAxis(0, "Move Horizontal", 0f);
+            EngineHost.StepSeconds(0.3f);
+            Assert.False(selected[0].activated);
+            Assert.True(selected[2].activated);
+
+            MenuWorld.Press("MenuValidate");
+            Assert.True(validated[2].activated);
+            Assert.False(validated[0].activated);
+        }
+
+        // An unselect activable: turns its field's marker off.
+        class UnselectMarker : Activable
+        {
+            public ToggleActivable marker;
+
+            public override void Activate()
+            {
+                if (marker)
+                {
+                    marker.Deactivate();
+                }
+            }
+
+            public override void Deactivate()
+            {
+            }
+        }
     }
 }

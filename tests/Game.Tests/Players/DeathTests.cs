@@ -1,32 +1,43 @@
-using Rewired;
+using Magic.Helpers;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Players
 {
-    // Job 16: death, dead souls, revive and checkpoints.
+    // Job 16: death and the checkpoint reload when no hero is left.
     public class DeathTests
     {
-        readonly ITestOutputHelper output;
-        public DeathTests(ITestOutputHelper output) { this.output = output; }
-
         [Fact]
-        public void LifeReachingZeroEntersTheDeadState()
+        public void LifeReachingZeroEntersTheDeadStateAndWithNoHeroLeftTheCheckpointReloads()
         {
             TestWorld.Reset();
             GameObject hero = PlayerBuilder.PlayerPrefab();
             PlayerBuilder.Level(hero);
             PlayerBuilder.Ground(0f);
             Level.LevelScene.CameraRig();
-            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
-            output.WriteLine("OUT life " + pc.HealthManager.CurrentLife + " max " + pc.HealthManager.maxLife);
-            bool alive = pc.HealthManager.EffectiveApplyDamage(pc.HealthManager.CurrentLife + 1f, null);
+            PlayerBuilder.CheckPoint(0, 5f);
+            CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
             EngineHost.Step(2);
-            output.WriteLine("OUT alive " + alive + " dead " + pc.IsDead + " state " + pc.stateMachine.IsStateActive("Dead") + " deadlist " + PlayerNetSpawner.DeadPlayers.Count);
-            EngineHost.StepSeconds(3f);
-            output.WriteLine("OUT souls " + PlayerNetSpawner.DeadSouls.Count);
+            EventManager.SendMessage(null, CustomMessage.EndOfLoading);
+            EngineHost.StepSeconds(2f);
+            PlayerControllerCustom pc = (PlayerControllerCustom)PlayerNetSpawner.hardwareController[0].spawnedPlayer;
+            Assert.Equal(0, SaveManager.GetSavedData().savedGameValues.checkPointID);
+
+            // A hit larger than the life left kills.
+            Assert.False(pc.HealthManager.EffectiveApplyDamage(pc.HealthManager.CurrentLife + 1f, null));
+            EngineHost.Step(2);
+            Assert.True(pc.IsDead);
+            Assert.True(pc.stateMachine.IsStateActive("Dead"));
+            Assert.Equal(0f, pc.HealthManager.CurrentLife);
+            Assert.Contains(pc, PlayerNetSpawner.DeadPlayers);
+
+            // The only hero is dead and no other can be chosen: after the delay the map reloads from
+            // its last checkpoint, which starts the players' spawning over.
+            EngineHost.StepSeconds(1f);
+            Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+            EngineHost.StepSeconds(3.5f);
+            Assert.False(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+            Assert.Empty(PlayerNetSpawner.DeadPlayers);
         }
     }
 }

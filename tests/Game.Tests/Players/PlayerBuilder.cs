@@ -42,6 +42,12 @@ namespace Players
         public static PlayerNetSpawner Level(params GameObject[] heroes)
         {
             GlobalParam.LoadAll();
+            if (!analyticsStarted)
+            {
+                // What the player start runs once ([RuntimeInitializeOnLoadMethod]).
+                analyticsStarted = true;
+                AnalyticsWrapper.Init();
+            }
             // The game's statics outlive the engine reset: a new map starts without the last one's
             // checkpoints, players or save.
             global::CheckPoint.ReInit();
@@ -58,6 +64,7 @@ namespace Players
             holder.SetActive(false);
             PlayerNetSpawner spawner = holder.AddComponent<PlayerNetSpawner>();
             PlayerNetSpawner.MyInstance = spawner;
+            FillSerialized(spawner, 0);
             spawner.defaultPlayers = new PlayerAndPrefabs[heroes.Length];
             for (int i = 0; i < heroes.Length; i++)
             {
@@ -90,6 +97,7 @@ namespace Players
             managers.AddComponent<ShakeCam>();
             managers.AddComponent<Vibration>();
             managers.AddComponent<AchievementManager>();
+            managers.AddComponent<TargetObjectsManager>();
             EnemiesManager enemies = managers.AddComponent<EnemiesManager>();
             FillSerialized(enemies, 0);
             EnemySizeCategory size = new EnemySizeCategory();
@@ -101,6 +109,7 @@ namespace Players
         }
 
         static int prefabCount;
+        static bool analyticsStarted;
 
         // A player spawned as the game spawns one: a copy of the prefab from the pool, feet at `feet`.
         public static PlayerControllerCustom Player(GameObject prefab, Vector2 feet)
@@ -331,6 +340,14 @@ namespace Players
                         object boxed = f.GetValue(o);
                         FillSerialized(boxed, depth + 1);
                         f.SetValue(o, boxed);
+                        continue;
+                    }
+                    if (ft == typeof(string))
+                    {
+                        if (f.GetValue(o) == null)
+                        {
+                            f.SetValue(o, "");
+                        }
                         continue;
                     }
                     if (typeof(UnityEngine.Object).IsAssignableFrom(ft) || ft.IsValueType || ft == typeof(string) || typeof(Delegate).IsAssignableFrom(ft))

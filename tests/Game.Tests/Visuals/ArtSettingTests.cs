@@ -32,6 +32,7 @@ namespace Visuals
             rig.MoveCamera(new Vector3(0f, 0f, 0f));
             Assert.Equal(1f, rig.Grading.Exposure, 3);
         }
+
         [Fact]
         public void ZoneAppliesAgainWhenTheCameraComesBack()
         {
@@ -50,6 +51,7 @@ namespace Visuals
                 Assert.Equal(1f, rig.Grading.Exposure, 3);
             }
         }
+
         [Fact]
         public void TimedLookFadesInHoldsAndFadesOutWhenSwitchedOff()
         {

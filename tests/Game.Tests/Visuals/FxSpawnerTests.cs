@@ -35,6 +35,22 @@ namespace Visuals
                 Assert.Equal(new Vector3(-1f, 0f, 0f), second.transform.position);
             }
         }
+
+        [Fact]
+        public void NoEffectForAnUnknownNameOrBeyondItsPrewarmedCopies()
+        {
+            TestWorld.Reset();
+            using (var fx = new FxSetup())
+            {
+                fx.Prefab(0.5f);
+                fx.Prewarm();
+
+                Assert.Null(FxSpawner.SpawnFx("NoSuchFx", Vector3.zero));
+                Assert.NotNull(FxSpawner.SpawnFx(fx.Name, Vector3.zero));
+                // An effect's pool has a fixed size in a build: one copy prewarmed, one at a time.
+                Assert.Null(FxSpawner.SpawnFx(fx.Name, Vector3.zero));
+            }
+        }
     }
 
     // An effect list with one entry of a name of its own, its prefab "loaded" from its bundle, and the

@@ -1,0 +1,98 @@
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace Level
+{
+    // Job 27: a QTE launched by the level's FSM succeeds on the right button in time and fails on a
+    // wrong one or when time runs out; rumble starts on the player's pad and stops after its time.
+    public class QteAndRumbleTests
+    {
+        [Theory]
+        [InlineData(RewiredActions.attack, "Won")]      // the needed button
+        [InlineData(RewiredActions.grab, "Lost")]       // a wrong button fails the QTE
+        [InlineData(-1, "Lost")]                        // nothing pressed: time runs out
+        public void QteSucceedsOnlyOnTheRightButtonInTime(int pressed, string expected)
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+
+            PlayMakerFSM fsm = new GameObject("GateQte").AddComponent<PlayMakerFSM>();
+            FsmArray players = new FsmArray("Players") { Values = new object[] { player.gameObject } };
+            FsmGameObject who = new FsmGameObject("Who");
+            fsm.Fsm.AddState("Idle");
+            fsm.Fsm.AddState("Qte", new LaunchQTE
+            {
+                players = players,
+                storePlayer = who,
+                inputs = new[] { new HutongGames.PlayMaker.Actions.InputNeeded { actionsNeeded = 1 << (int)InputType.attack, wrongActions = 1 << (int)InputType.grab } },
+                inputDuration = 1f,
+                timeBetweenInputs = 0f,
+                wrongInputFailsQTE = true,
+                glyphGameObject = new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject },
+                onPlayerSuccess = FsmEvent.GetFsmEvent("WIN"),
+                onPlayerFailure = FsmEvent.GetFsmEvent("LOSE"),
+            });
+            fsm.Fsm.AddState("Won");
+            fsm.Fsm.AddState("Lost");
+            fsm.Fsm.AddTransition("Idle", "START", "Qte");
+            fsm.Fsm.AddTransition("Qte", "WIN", "Won");
+            fsm.Fsm.AddTransition("Qte", "LOSE", "Lost");
+            EngineHost.Step();
+
+            fsm.SendEvent("START");
+            EngineHost.StepSeconds(0.3f);
+            Assert.Equal("Qte", fsm.ActiveStateName);
+            if (pressed >= 0)
+            {
+                ReInput.HostPress(0, pressed);
+                EngineHost.Step();
+                ReInput.HostRelease(0, pressed);
+                EngineHost.Step(5);
+                Assert.Equal(expected, fsm.ActiveStateName);
+                Assert.Same(player.gameObject, who.Value);
+            }
+            EngineHost.StepSeconds(1f);
+            Assert.Equal(expected, fsm.ActiveStateName);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void RumbleActivableShakesThePlayersPadForItsDurationWhenTheOptionAllowsIt(bool option)
+        {
+            TestWorld.Reset();
+            bool before = SaveManager.GetSavedData().optionsGameValues.vibration;
+            try
+            {
+                Joystick pad = ReInput.HostConnectJoystick();
+                PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+                new GameObject("Vibration").AddComponent<Vibration>();
+                GameObject rumbleGo = new GameObject("QuakeRumble");
+                rumbleGo.SetActive(false);
+                VibrationActivable rumble = rumbleGo.AddComponent<VibrationActivable>();
+                rumble.references = new Object[] { player.gameObject };
+                rumble.duration = 0.5f;
+                rumble.vibrationValue = 0.8f;
+                rumbleGo.SetActive(true);
+                EngineHost.StepSeconds(0.3f);
+                Assert.Same(ReInput.players.GetPlayer(0), player.PlayerInput);
+
+                SaveManager.GetSavedData().optionsGameValues.vibration = option;
+                rumble.Activate();
+                EngineHost.Step();
+                Assert.Equal(option ? 0.8f : 0f, pad.vibrationLeftMotor);
+                Assert.Equal(option ? 0.8f : 0f, pad.vibrationRightMotor);
+                EngineHost.StepSeconds(0.7f);
+                Assert.Equal(0f, pad.vibrationLeftMotor);
+            }
+            finally
+            {
+                SaveManager.GetSavedData().optionsGameValues.vibration = before;
+            }
+        }
+    }
+}
