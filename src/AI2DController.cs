@@ -1258,8 +1258,8 @@ public class AI2DController : Custom2DController {
     /// </summary>
     public override void ResetAll()
     {
-        base.ResetAll();
-
+        // Life is restored before the base reset restarts the state machine, whose first states
+        // may read it (the centipede tail picks its fight step from the life ratio).
         if (HealthManager && HealthManager.controller)
         {
             // Maximum health is recomputed from the local hardware player count, so a reused enemy
@@ -1267,6 +1267,8 @@ public class AI2DController : Custom2DController {
             HealthManager.ComputeMaxHealth(PlayerNetSpawner.GetHardWarePlayerCount());
             HealthManager.SetFullLife();
         }
+
+        base.ResetAll();
 
         if (Fight2D)
         {

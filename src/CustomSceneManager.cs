@@ -129,6 +129,14 @@ public class CustomSceneManager : SingletonMagic<CustomSceneManager>
         // Cleared only after every activated operation is done, so Update cannot add to the list
         // while it is being activated.
         singleton.asyncFinishedOperationList.Clear();
+        // The map just loaded over "Empty" becomes the active scene: CheckPoint, AdventureBehavior
+        // and the map selector read the active scene's name as the current map.
+        if (ScenesLoader.singleton.scenesNameToLoad.Count > 0)
+        {
+            Scene loadedMap = SceneManager.GetSceneByName(ScenesLoader.singleton.scenesNameToLoad[0]);
+            if (loadedMap.isLoaded)
+                SceneManager.SetActiveScene(loadedMap);
+        }
         
         while (!ScenesLoader.singleton.AllLoadingDoneExceptScene())
             yield return null;

@@ -44,12 +44,11 @@ public class FightZoom : SingletonMagic<FightZoom>
     }
 
     /// <summary>
-    /// zoomSpeed is set to 0 here, so the ease-back lerp in FightZoomHandling does not move the
-    /// handler after this call. Use StopZoomInstant to also snap it back.
+    /// zoomSpeed is kept, so the ease-back lerp in FightZoomHandling brings the handler back at
+    /// the zoom's speed. Use StopZoomInstant to snap it back at once.
     /// </summary>
     public static void StopZoom()
     {
-        singleton.zoomSpeed = 0f;
         singleton.zoomDuration = 0f;
         singleton.zoomZValueTarget = 0f;
         singleton.zoomedSince = 0;

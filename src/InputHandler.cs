@@ -306,9 +306,8 @@ public class InputHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// The source is chosen only in PvP modes. A remote online view reads synced data, an AI player
-    /// reads data its AI wrote, and everyone else polls devices. Outside PvP, input is always read
-    /// locally.
+    /// A remote online view in PvP reads synced data, an AI player reads data its AI wrote (its
+    /// Rewired player is cleared by InitAI, in every mode), and everyone else polls devices.
     /// </summary>
     public bool GetInputValue(InputType inputData, DisabledType disabledType = DisabledType.none)
     {
@@ -328,6 +327,8 @@ public class InputHandler : MonoBehaviour
             else
                 return GetInputValueLocal(inputData);
         }
+        else if (controller && controller.GetIsPlayerIA())
+            return GetInputValueAI(inputData);
         else
             return GetInputValueLocal(inputData);
     }

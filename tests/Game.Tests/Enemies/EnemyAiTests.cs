@@ -45,5 +45,72 @@ namespace Enemies
             EngineHost.StepSeconds(1.5f);
             Assert.True(enemy == null || !enemy.gameObject.activeInHierarchy, "the body is gone");
         }
+
+        // A player walking into the arena trigger closes the arena and starts the waves; each wave
+        // comes when the enemies of the one before are gone, and after the last the arena opens.
+        [Fact]
+        public void SpawnerTriggerRunsItsWavesOneAfterTheOther()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController prefab = EnemyBuilder.GroundEnemyPrefab("Grunt");
+            GameObject origin = new GameObject("origin");
+            origin.transform.position = new Vector3(5f, 0f, 0f);
+            BoxCollider2D wall = new GameObject("wall").AddComponent<BoxCollider2D>();
+
+            GameObject arena = new GameObject("arena");
+            arena.SetActive(false);
+            arena.transform.position = new Vector3(0f, 1f, 0f);
+            BoxCollider2D zone = arena.AddComponent<BoxCollider2D>();
+            zone.isTrigger = true;
+            zone.size = new Vector2(4f, 2f);
+            EnemySpawnerTrigger spawner = EnemyBuilder.Add<EnemySpawnerTrigger>(arena);
+            spawner.collidersToEnable = new Collider2D[] { wall };
+            spawner.waves = new Wave[] { Wave(origin.transform, prefab.gameObject, 1), Wave(origin.transform, prefab.gameObject, 2) };
+            arena.SetActive(true);
+            EngineHost.Step(2);
+            Assert.False(wall.enabled);
+
+            GameObject player = new GameObject("player");
+            player.layer = LayerMask.NameToLayer("Player");
+            player.transform.position = new Vector3(-10f, 1f, 0f);
+            player.AddComponent<Rigidbody2D>().isKinematic = true;
+            player.AddComponent<BoxCollider2D>();
+            EngineHost.Step(2);
+            Assert.Empty(Object.FindObjectsOfType<AI2DController>());
+            player.transform.position = new Vector3(0f, 1f, 0f);
+            EngineHost.StepSeconds(0.5f);
+
+            Assert.True(wall.enabled, "the arena closes");
+            AI2DController[] first = Object.FindObjectsOfType<AI2DController>();
+            Assert.Single(first);
+            EngineHost.StepSeconds(0.5f);
+            Assert.Single(Object.FindObjectsOfType<AI2DController>());
+
+            first[0].HealthManager.ApplyDamage(100f, player);
+            EngineHost.StepSeconds(1f);
+            AI2DController[] second = System.Array.FindAll(Object.FindObjectsOfType<AI2DController>(), e => !e.IsDead);
+            Assert.Equal(2, second.Length);
+
+            foreach (AI2DController enemy in second)
+            {
+                enemy.HealthManager.ApplyDamage(100f, player);
+            }
+            EngineHost.StepSeconds(1f);
+            Assert.False(wall.enabled, "the arena opens after the last wave");
+            Assert.False(spawner.enabled);
+        }
+
+        private static Wave Wave(Transform origin, GameObject enemy, int count)
+        {
+            EnemySpawn spawn = EnemyBuilder.Filled(new EnemySpawn());
+            spawn.enemyPrefab = enemy;
+            spawn.number = count;
+            spawn.timeBetweenEachSpawn = 0.1f;
+            Wave wave = EnemyBuilder.Filled(new Wave());
+            wave.spawnOrigin = origin;
+            wave.enemiesToSpawn = new EnemySpawn[] { spawn };
+            return wave;
+        }
     }
 }

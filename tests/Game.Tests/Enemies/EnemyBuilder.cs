@@ -24,6 +24,8 @@ namespace Enemies
             PlayerNetSpawner spawner = holder.AddComponent<PlayerNetSpawner>();
             PlayerNetSpawner.MyInstance = spawner;
             spawner.firstPlayersAlreadySpawned = true;
+            // What the spawner's Start makes: the holder of released characters' animators.
+            PlayerNetSpawner.disabledAnimatorsHandler = new GameObject("playerAnimatorsHandler");
             PlayerNetSpawner.isOnline = false;
             PlayerNetSpawner.hardwareController = new HardwareControllerAndInfo[4];
             for (int i = 0; i < 4; i++)
@@ -71,8 +73,10 @@ namespace Enemies
             camera.zoomDezoomHandler = Child<Transform>(camera.gameObject, "ZoomDezoom");
             camera.cameraZoomHandler = Child<Transform>(camera.gameObject, "CameraZoom");
             camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");
-            camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>().playgroundCamera = camera.cameraCompPlayground;
-            Child<Magic.Visual.ArtSettingScene>(root, "ArtSettingManager").gameObject.AddComponent<Magic.Visual.ArtSettingManager>();
+            // The depth of field marks the main camera; its rendering is left off.
+            Magic.Visual.DepthOfField depth = camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>();
+            depth.playgroundCamera = camera.cameraCompPlayground;
+            depth.enabled = false;
             Child<CameraSwitching>(camera.gameObject, "CameraSwitching").playerCameraScriptComponent = camera;
             root.SetActive(true);
             return camera;
@@ -115,6 +119,17 @@ namespace Enemies
             GameObject root = new GameObject(name);
             root.SetActive(false);
             root.transform.position = position;
+            return Build<TMachine>(root, maxLife);
+        }
+
+        // The enemy prefab (an asset, as the level's spawners reference it).
+        public static AI2DController GroundEnemyPrefab(string name, float maxLife = 10f)
+        {
+            return Build<EnemyGroundStateMachine>(EngineHost.CreatePrefab(name), maxLife);
+        }
+
+        private static AI2DController Build<TMachine>(GameObject root, float maxLife) where TMachine : Magic.StateMachine.StateMachine
+        {
             root.layer = LayerMask.NameToLayer("Enemy");
             Rigidbody2D body = root.AddComponent<Rigidbody2D>();
             body.gravityScale = 0f;

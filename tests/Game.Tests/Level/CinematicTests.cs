@@ -125,5 +125,47 @@ namespace Level
                 CustomSceneManager.currentMapType = mapTypeBefore;
             }
         }
+
+        [Fact]
+        public void FastCineShowsItsTargetWithThePlayerFrozenThenGivesTheCameraBack()
+        {
+            TestWorld.Reset();
+            CustomSceneManager.MapType mapTypeBefore = CustomSceneManager.currentMapType;
+            try
+            {
+                PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+                PlayerCamera camera = PlayerCamera.singleton;
+                CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+                EngineHost.StepSeconds(0.5f);
+
+                GameObject zoneGo = new GameObject("ShowTheGate");
+                zoneGo.SetActive(false);
+                zoneGo.transform.position = new Vector3(4f, 1f, 0f);
+                BoxCollider2D box = zoneGo.AddComponent<BoxCollider2D>();
+                box.isTrigger = true;
+                box.size = new Vector2(1f, 4f);
+                FastCineTrigger fastCine = zoneGo.AddComponent<FastCineTrigger>();
+                Transform gate = new GameObject("Gate").transform;
+                gate.position = new Vector3(30f, 0f, 0f);
+                fastCine.allTargets = new[] { new FastCineTrigger.FastCineTarget { target = gate } };
+                zoneGo.SetActive(true);
+
+                player.transform.position = new Vector3(4f, 0.05f, 0f);
+                EngineHost.StepSeconds(1.3f);                     // 1 s to the gate, then 0.5 s on it
+                Assert.True(CinematicManager.isInCinematic);
+                Assert.True(player.WillNeverMove);
+                Assert.InRange(camera.toolAndCineOffsetHandler.position.x, 28f, 31f);
+
+                EngineHost.StepSeconds(5f);                       // fades back to the players
+                Assert.False(CinematicManager.isInCinematic);
+                Assert.False(player.WillNeverMove);
+                Assert.Equal(Vector3.zero, camera.toolAndCineOffsetHandler.localPosition);
+            }
+            finally
+            {
+                CinematicManager.isInCinematic = false;
+                CustomSceneManager.currentMapType = mapTypeBefore;
+            }
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace Level
             zoom.fightCameraEffectHandler = zoom.gameObject;
             Child<ShakeCam>(root, "ShakeCam");
             CameraSwitching switching = Child<CameraSwitching>(root, "CameraSwitching");
+            switching.gameObject.tag = "RootCamera";
             Child<Magic.Visual.ArtSettingScene>(root, "ArtSettingManager").gameObject.AddComponent<Magic.Visual.ArtSettingManager>();
             PlayerCamera camera = Child<PlayerCamera>(root, "PlayerCamera");
             switching.playerCameraScriptComponent = camera;

@@ -7,7 +7,8 @@ using Xunit;
 namespace Level
 {
     // Job 27: a QTE launched by the level's FSM succeeds on the right button in time and fails on a
-    // wrong one or when time runs out; rumble starts on the player's pad and stops after its time.
+    // wrong one or when time runs out; a team QTE (InputNeededFromEveryOne) counts the presses of
+    // every player; rumble starts on the player's pad and stops after its time.
     public class QteAndRumbleTests
     {
         [Theory]
@@ -93,6 +94,55 @@ namespace Level
             {
                 SaveManager.GetSavedData().optionsGameValues.vibration = before;
             }
+        }
+
+        // Everyone must mash the button: enough presses before the time is up win, fewer lose.
+        [Theory]
+        [InlineData(3, true)]
+        [InlineData(2, false)]
+        public void TeamQteNeedsEnoughPressesBeforeTheTimeIsUp(int presses, bool win)
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+            InputVisual glyphs = new GameObject("InputVisual").AddComponent<InputVisual>();
+            glyphs.generickeyboardSprite = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f));
+            GameObject hud = new GameObject("TeamQte");
+            hud.SetActive(false);
+            InputNeededFromEveryOne qte = hud.AddComponent<InputNeededFromEveryOne>();
+            qte.iconGameObject = new GameObject("Icon");
+            qte.iconGameObject.transform.SetParent(hud.transform, false);
+            UnityEngine.UI.Image icon = qte.iconGameObject.AddComponent<UnityEngine.UI.Image>();
+            qte.iconGameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+            hud.SetActive(true);
+
+            ToggleActivable won = new GameObject("Won").AddComponent<ToggleActivable>();
+            ToggleActivable lost = new GameObject("Lost").AddComponent<ToggleActivable>();
+            GameObject launcherGo = new GameObject("FinishHim");
+            launcherGo.SetActive(false);
+            InputNeededFromEveryOneActivable launcher = launcherGo.AddComponent<InputNeededFromEveryOneActivable>();
+            Players.PlayerBuilder.FillSerialized(launcher, 0);
+            launcher.actionNeeded = RewiredActions.attack;
+            launcher.numberOfInputsNeededPerPlayer = 3;
+            launcher.numberOfInputDependingOnPlayerCount.onePlayerInputsNeeded = 3;
+            launcher.maxTimeToReact = 2f;
+            launcher.toActivateIfSuccess = new Activable[] { won };
+            launcher.toActivateIfFail = new Activable[] { lost };
+            launcherGo.SetActive(true);
+            EngineHost.StepSeconds(0.3f);
+
+            launcher.Activate();
+            EngineHost.Step(2);
+            Assert.Same(glyphs.generickeyboardSprite, icon.sprite);     // the keyboard glyph of player 0
+            for (int i = 0; i < presses; i++)
+            {
+                ReInput.HostPress(0, RewiredActions.attack);
+                EngineHost.Step(2);
+                ReInput.HostRelease(0, RewiredActions.attack);
+                EngineHost.Step(3);
+            }
+            EngineHost.StepSeconds(2f);
+            Assert.Equal(win, won.activated);
+            Assert.Equal(!win, lost.activated);
         }
     }
 }

@@ -92,10 +92,17 @@ namespace Menus
             online.yesButton = ChildTransform(online.onlineWindow, "Yes").gameObject;
             online.noButton = ChildTransform(online.onlineWindow, "No").gameObject;
             camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");
-            camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>().playgroundCamera = camera.cameraCompPlayground;
+            Magic.Visual.DepthOfField dof = camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>();
+            dof.playgroundCamera = camera.cameraCompPlayground;
+            dof.backgroundCamera = Child<Camera>(camera.gameObject, "BackgroundCamera");
+            dof.nearBackgroundCamera = Child<Camera>(camera.gameObject, "NearBackgroundCamera");
+            dof.foregroundCamera = Child<Camera>(camera.gameObject, "ForegroundCamera");
+            dof.nearForegroundCamera = Child<Camera>(camera.gameObject, "NearForegroundCamera");
+            dof.backgroundCamera.gameObject.AddComponent<Magic.Visual.BrownianMotionReference>().brownianMotion = Child<Magic.Visual.BrownianMotion>(camera.gameObject, "CameraMotion");
             camera.cameraComp.gameObject.AddComponent<Magic.Visual.AnimateShadow>();
             // The art settings' manager, kept from drawing (its per-frame work needs the scene's art settings).
-            Child<Magic.Visual.ArtSettingManager>(root, "ArtSettingManager").enabled = false;
+            Magic.Visual.ArtSettingScene artScene = Child<Magic.Visual.ArtSettingScene>(root, "ArtSettingManager");
+            artScene.gameObject.AddComponent<Magic.Visual.ArtSettingManager>().enabled = false;
             Child<CameraSwitching>(camera.gameObject, "CameraSwitching");
             Child<ShakeCam>(camera.gameObject, "ShakeCam");
             FightZoom zoom = Child<FightZoom>(camera.gameObject, "FightZoom");

@@ -93,5 +93,45 @@ namespace Menus
             Assert.True(PauseManager.IsTimePaused);
             Object.DestroyImmediate(loader);
         }
+
+        [Fact]
+        public void LevelScriptingPausesThroughTheActivableAndResumesThroughTheAction()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            MenuWorld.AddEventSystem();
+            MenuWorld.AddPlayerUI();
+            PauseGameActivable pause = new GameObject("PauseZone").AddComponent<PauseGameActivable>();
+            pause.type = PauseGameActivable.PauseType.OnlyPauseGame;
+            EngineHost.Step();
+
+            pause.Activate();
+            EngineHost.Step();
+            Assert.True(PauseManager.IsTimePaused);
+            Assert.False(PlayerUI.IsPauseMenuShown);
+
+            var fsm = new GameObject("Resume").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Unpause", new HutongGames.PlayMaker.Actions.PauseGame { type = HutongGames.PlayMaker.Actions.PauseGame.PauseType.Unpause });
+            EngineHost.Step(2);
+            Assert.False(PauseManager.IsPaused);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void LevelDesignTimeScaleIsKeptAndClampedUntilReset()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            EngineHost.Step();
+            var fsm = new GameObject("SlowZone").AddComponent<PlayMakerFSM>();
+            var scale = fsm.FsmVariables.Add(new HutongGames.PlayMaker.FsmFloat("Scale") { Value = 5f });
+            fsm.Fsm.AddState("Set", new HutongGames.PlayMaker.Actions.SetTime { newTimeScale = scale });
+            EngineHost.Step(3);
+            // The level's ratio is kept (the manager doesn't put time back) and clamped to 2.
+            Assert.Equal(2f, Time.timeScale);
+            TimeManager.ResetTimeScale();
+            EngineHost.Step();
+            Assert.Equal(1f, Time.timeScale);
+        }
     }
 }

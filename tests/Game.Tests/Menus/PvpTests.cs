@@ -55,5 +55,82 @@ namespace Menus
             Assert.DoesNotContain("Team 1", ui.pvpData.pvp_WinnerName.text);
             Assert.Equal(1f, Time.timeScale);
         }
+
+        [Fact]
+        public void BonusSpawnerPutsABonusAtASpawnPointOnceTheFightIsOnAndAnotherWhenItIsTaken()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            GameObject bonusPrefab = EngineHost.CreatePrefab("BonusLife");
+            BonusSpawner spawner = null;
+            EngineHost.RegisterScene("BonusArena", () =>
+            {
+                new GameObject("BonusManager").AddComponent<BonusManager>();
+                GameObject go = new GameObject("BonusSpawner");
+                go.SetActive(false);
+                spawner = go.AddComponent<BonusSpawner>();
+                spawner.bonusRespawnTimeMin = 2;
+                spawner.bonusRespawnTimeMax = 2;
+                Transform point = new GameObject("SpawnPoint").transform;
+                point.position = new Vector3(4f, 2f, 0f);
+                spawner.spawnPositions = new[] { point };
+                spawner.bonusList = new[] { new WeightedBonus { bonus = new BundleReference { prefab = bonusPrefab }, weight = 1 } };
+                go.SetActive(true);
+            });
+            LoadingWorld.BootTo(LoadingWorld.Menu);
+            SingletonMagic<GlobalGameplayManager>.singleton.ChangeGameMode(GlobalGameplayManager.GameMode.PvP);
+            CustomSceneManager.CompleteLoadScene("BonusArena", false);
+            EngineHost.StepSeconds(6f);
+
+            EngineHost.StepSeconds(15f);
+            Assert.Empty(BonusManager.allBonuses);    // nobody in the fight yet
+            PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned = true;          // the heroes are in
+            EngineHost.StepSeconds(11f);
+            Assert.Empty(BonusManager.allBonuses);
+            EngineHost.StepSeconds(2f);
+            GameObject bonus = Assert.Single(BonusManager.allBonuses);
+            Assert.Equal(new Vector3(4f, 2f, 0f), bonus.transform.position);
+
+            bonus.SetActive(false);                                                  // taken by a player
+            EngineHost.StepSeconds(2.5f);
+            Assert.Contains(BonusManager.allBonuses, b => b && b.activeSelf);
+        }
+
+        [Fact]
+        public void OptionsSnapTheRulesToTheirChoicesAndTheMatchUsesTheChosenLives()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            LoadingWorld.BootTo(LoadingWorld.Menu);
+            PvPBehavior pvp = SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior;
+            pvp.livesPerPlayer = 4;
+            GameObject go = new GameObject("PvpOptions");
+            go.SetActive(false);
+            PvpOptions options = go.AddComponent<PvpOptions>();
+            options.maxLivesChooser = LoadingWorld.Child<ValueChooser>(go, "Lives");
+            options.maxLivesChooser.allPossibleValues = new float[] { 1, 3, 5 };
+            options.maxLivesChooser.gameObject.AddComponent<UnityEngine.UI.Button>();
+            options.maxTimeChooser = LoadingWorld.Child<ValueChooser>(go, "Time");
+            options.maxTimeChooser.allPossibleValues = new float[] { 60, 120, 180 };
+            options.titleLocalize = LoadingWorld.Child<I2.Loc.Localize>(go, "Title");
+            options.descriptionLocalize = LoadingWorld.Child<I2.Loc.Localize>(go, "Description");
+            options.valueDescriptionLocalize = LoadingWorld.Child<I2.Loc.Localize>(go, "ValueDescription");
+            options.valueDescriptionLayout = options.valueDescriptionLocalize.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+            options.valueImage = LoadingWorld.Child<UnityEngine.UI.Image>(go, "ValueImage");
+            options.valueButton = LoadingWorld.Child<UnityEngine.UI.Button>(go, "ValueButton").gameObject;
+            options.valueDescriptionInfo = new[] { new PvpOptions.DescriptionInfo { valueDescriptionTerm = "Options/Lives" } };
+            options.SetDesiredMode(GlobalGameplayManager.GameMode.PvP);
+
+            go.SetActive(true);
+            // 4 lives is not offered: the nearest choice below wins the tie; no time limit becomes the shortest one.
+            Assert.Equal(3, pvp.livesPerPlayer);
+            Assert.Equal(60.99f, pvp.maxGameDuration, 3);
+
+            options.maxLivesChooser.SetNextValue();
+            go.SetActive(false);
+            Assert.Equal(5, pvp.livesPerPlayer);
+            PvPBehavior.HardwarePVPInit();
+            Assert.Equal(5, PlayerNetSpawner.hardwareController[0].pvpData.lives);
+        }
     }
 }

@@ -2,16 +2,12 @@ using System.Collections.Generic;
 using Magic.Helpers;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Players
 {
     // Job 20: a coin picked up by a player goes into the save.
     public class CollectibleTests
     {
-        readonly ITestOutputHelper output;
-        public CollectibleTests(ITestOutputHelper output) { this.output = output; }
-
         [Fact]
         public void PlayerRunningThroughACoinCollectsItIntoTheSave()
         {
@@ -43,13 +39,17 @@ namespace Players
             EngineHost.Step(2);
             EventManager.SendMessage(null, CustomMessage.AllScenesLoaded);
             EngineHost.StepSeconds(0.5f);
-            int before = SaveManager.GetSavedData().savedGameValues.coinsCount;
-            output.WriteLine("OUT before " + before + " collected " + SaveManager.GetSavedData().collectibleSaveData.IsCollected(data));
+            AllSavedData save = SaveManager.GetSavedData();
+            Assert.Equal(0, save.savedGameValues.coinsCount);
+            Assert.False(save.collectibleSaveData.IsCollected(data));
 
             Rewired.ReInput.HostSetAxis(0, "Move Horizontal", 1f);
             EngineHost.StepSeconds(1f);
             Rewired.ReInput.HostSetAxis(0, "Move Horizontal", 0f);
-            output.WriteLine("OUT after " + SaveManager.GetSavedData().savedGameValues.coinsCount + " collected " + SaveManager.GetSavedData().collectibleSaveData.IsCollected(data) + " pc " + pc.transform.position + " coin " + (coinGo ? coinGo.activeSelf.ToString() : "gone"));
+            Assert.True(pc.transform.position.x > 3f, "ran through the coin");
+            Assert.Equal(1, save.savedGameValues.coinsCount);
+            Assert.True(save.collectibleSaveData.IsCollected(data));
+            Assert.False(coinGo != null && coinGo.activeInHierarchy, "the picked coin went back to its pool");
         }
     }
 }

@@ -4,9 +4,36 @@ using Xunit;
 
 namespace Players
 {
-    // Job 16: death and the checkpoint reload when no hero is left.
+    // Job 16: death, the checkpoint reload when no hero is left, and checkpoints activated on the way.
     public class DeathTests
     {
+        [Fact]
+        public void RunningIntoTheNextCheckpointActivatesItAndSavesIt()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.PlayerPrefab();
+            PlayerBuilder.Level(hero);
+            PlayerBuilder.Ground(0f);
+            Level.LevelScene.CameraRig();
+            PlayerBuilder.CheckPoint(0, 5f);
+            CheckPoint next = PlayerBuilder.CheckPoint(1, 12f);
+            next.autoUnlocked = true;
+            CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+            EngineHost.Step(2);
+            EventManager.SendMessage(null, CustomMessage.EndOfLoading);
+            EngineHost.StepSeconds(2f);
+            Assert.Equal(0, SaveManager.GetSavedData().savedGameValues.checkPointID);
+            Assert.False(next.Activated);
+
+            Rewired.ReInput.HostSetAxis(0, "Move Horizontal", 1f);
+            EngineHost.StepSeconds(1.5f);
+            Rewired.ReInput.HostSetAxis(0, "Move Horizontal", 0f);
+            Assert.True(PlayerNetSpawner.hardwareController[0].spawnedPlayer.transform.position.x > 12f);
+            Assert.True(next.Activated);
+            Assert.Equal(1, SaveManager.GetSavedData().savedGameValues.checkPointID);
+            Assert.Same(next, CheckPoint.GetLastCheckPoint());
+        }
+
         [Fact]
         public void LifeReachingZeroEntersTheDeadStateAndWithNoHeroLeftTheCheckpointReloads()
         {

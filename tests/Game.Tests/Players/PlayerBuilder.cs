@@ -98,6 +98,7 @@ namespace Players
             managers.AddComponent<Vibration>();
             managers.AddComponent<AchievementManager>();
             managers.AddComponent<TargetObjectsManager>();
+            managers.AddComponent<BonusManager>();
             EnemiesManager enemies = managers.AddComponent<EnemiesManager>();
             FillSerialized(enemies, 0);
             EnemySizeCategory size = new EnemySizeCategory();
@@ -106,6 +107,24 @@ namespace Players
             managers.SetActive(true);
             holder.SetActive(true);
             return spawner;
+        }
+
+        const string SkeletonDataName = "TestHero";
+
+        // The hero's baked animation data as its "anim_data" bundle load leaves it in the shared
+        // table (no frames: the stand-in draws nothing), so its CustomAnimator finishes its init.
+        static void SkeletonDataLoaded()
+        {
+            int code = SkeletonDataName.GetHashCode();
+            if (!CustomAnimator.AllAnimators.allAnimators.ContainsKey(code))
+            {
+                CustomAnimator.AllAnimators.allAnimators[code] = new CustomAnimator.AllAnimatorData();
+            }
+            CustomAnimator.AllAnimators.allAnimators[code].initialMesh = new Mesh();
+            if (!CustomAnimator.AllAnimators.skeletonDataAssetLoading.Contains(SkeletonDataName))
+            {
+                CustomAnimator.AllAnimators.skeletonDataAssetLoading.Add(SkeletonDataName);
+            }
         }
 
         static int prefabCount;
@@ -121,6 +140,33 @@ namespace Players
         // The player prefab: what its root and children hold that the controller reads.
         public static GameObject PlayerPrefab(int rewiredPlayer = 0)
         {
+            return PlayerPrefab(rewiredPlayer, typeof(PlayerStateMachine));
+        }
+
+        // A hero whose PowerUp turns it into a tiger: its transformation manager with the tiger's
+        // IN and OUT transitions, and the tiger form (a player object with the tiger's state machine).
+        public static GameObject TransformingHeroPrefab()
+        {
+            GameObject hero = PlayerPrefab(0, typeof(PlayerStateMachine));
+            GameObject tiger = PlayerPrefab(0, typeof(PlayerStateMachine_Tiger));
+            tiger.GetComponent<PlayerControllerCustom>().isTransformation = true;
+            hero.GetComponent<PlayerControllerCustom>().normalPowerUps = false;
+            OnSpawnPlayer onSpawn = hero.GetComponent<OnSpawnPlayer>();
+            onSpawn.allTransformationGameObjects = new GameObject[] { tiger };
+            GameObject manager = onSpawn.transformationGameObject;
+            // The form lasts while its power resource lasts: 100 at 50 a second.
+            manager.GetComponent<TransformationManager>().ressourceUsePerSecond = 50f;
+            manager.GetComponent<TransformationManager>().transitionTypes = new Transformation_Type[]
+            {
+                Transformation_Type.Tiger_IN, Transformation_Type.Tiger_OUT
+            };
+            FillSerialized(manager.AddComponent<TransformationTransitionTiger_IN>(), 0);
+            FillSerialized(manager.AddComponent<TransformationTransitionTiger_OUT>(), 0);
+            return hero;
+        }
+
+        static GameObject PlayerPrefab(int rewiredPlayer, Type stateMachineType)
+        {
             GameObject root = EngineHost.CreatePrefab("Player" + (++prefabCount));
             root.layer = LayerMask.NameToLayer("Player");
             root.tag = "Player";
@@ -135,7 +181,8 @@ namespace Players
             animator.runtimeAnimatorController = PlayerAnimatorController();
             graphics.AddComponent<MeshFilter>();
             graphics.AddComponent<MeshRenderer>();
-            graphics.AddComponent<CustomAnimator>();
+            graphics.AddComponent<CustomAnimator>().skeletonDataAssetName = SkeletonDataName;
+            SkeletonDataLoaded();
             graphics.AddComponent<AnimationEventsHandler>().graphics = graphics.transform;
 
             GameObject physic = Child(root, "PhysicCol", new Vector2(0f, 1f));
@@ -156,10 +203,11 @@ namespace Players
             WallCheck back = WallCheckChild(root, "WallBack", false, -0.7f);
 
             PlayerControllerCustom pc = root.AddComponent<PlayerControllerCustom>();
-            PlayerStateMachine sm = root.AddComponent<PlayerStateMachine>();
+            Magic.StateMachine.StateMachine sm = (Magic.StateMachine.StateMachine)root.AddComponent(stateMachineType);
             InputHandler input = root.AddComponent<InputHandler>();
             root.AddComponent<HealthManager>();
             PlayerFight fight = root.AddComponent<PlayerFight>();
+            root.AddComponent<PlayerIA>();
             OnSpawnPlayer onSpawn = root.AddComponent<OnSpawnPlayer>();
             GameObject transformation = EngineHost.CreatePrefab(root.name + "Transformation");
             FillSerialized(transformation.AddComponent<TransformationManager>(), 0);
@@ -231,6 +279,8 @@ namespace Players
             controller.AddState("Idle");
             AnimatorStateDefinition attack = controller.AddState("Attack", 0.4f, false, "Attack");
             attack.clip = new AnimationClip("Attack", 0.4f);
+            controller.AddState("TransformIn", 0.5f, false, "Transformation");
+            controller.AddState("TransformOut", 0.5f, false, "Transformation");
             attack.clip.events = new AnimationEvent[]
             {
                 new AnimationEvent { time = 0.05f, functionName = "Attack_ColOn" },

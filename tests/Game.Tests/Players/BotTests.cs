@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using Magic.Helpers;
+using Magic.Visual;
+using UnityEngine;
+using Xunit;
+
+namespace Players
+{
+    // Job 19: a bot hero (PlayerIA) driven after the human player along the map's AI graph.
+    public class BotTests
+    {
+        [Fact]
+        public void BotHeroRunsAfterTheHumanPlayerAlongTheGraph()
+        {
+            TestWorld.Reset();
+            GameObject human = PlayerBuilder.PlayerPrefab(0);
+            GameObject bot = PlayerBuilder.PlayerPrefab(1);
+            bot.GetComponent<OnSpawnPlayer>().forceAI_Adventure = true;
+            PlayerBuilder.Level(human, bot);
+            PlayerBuilder.Ground(0f);
+            // The map's AI graph: a walkable line of points along the ground.
+            GameObject graphGo = new GameObject("IAGraph");
+            graphGo.SetActive(false);
+            graphGo.tag = "IAGraph";
+            Graph2D graph = graphGo.AddComponent<Graph2D>();
+            graph.points = new List<Graph2DPoint>();
+            for (int i = 0; i < 10; i++)
+            {
+                Graph2DPoint point = new Graph2DPoint { localPosition = new Vector2(i * 5f, 0f), connections = new List<int>() };
+                if (i > 0) point.connections.Add(i - 1);
+                if (i < 9) point.connections.Add(i + 1);
+                graph.points.Add(point);
+            }
+            graphGo.SetActive(true);
+            PlayerControllerCustom pc = PlayerBuilder.Player(human, new Vector2(20f, 0.05f));
+            EngineHost.Step(2);
+            PlayerControllerCustom ai = PlayerBuilder.Player(bot, new Vector2(0f, 0.05f));
+            EngineHost.Step(2);
+            Assert.True(ai.GetIsPlayerIA());
+            Assert.Equal(PlayerIA.IAType.Fight, ai.playerAI.type);
+
+            // No pad drives it: its AI writes the inputs, which the movement state reads.
+            EngineHost.StepSeconds(3f);
+            Assert.True(Mathf.Abs(ai.transform.position.x - pc.transform.position.x) < 3f, "bot at " + ai.transform.position + ", player at " + pc.transform.position);
+            Assert.True(ai.GetIsGrounded());
+        }
+    }
+}

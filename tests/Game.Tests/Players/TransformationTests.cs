@@ -1,0 +1,48 @@
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace Players
+{
+    // Job 13: holding PowerUp turns the hero into its animal form through the IN transition; when the
+    // form's power runs out it turns back through the OUT transition.
+    public class TransformationTests
+    {
+        [Fact]
+        public void HoldingPowerUpTransformsIntoTheTigerUntilItsPowerRunsOut()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.TransformingHeroPrefab();
+            PlayerBuilder.Level(hero);
+            PlayerBuilder.Ground(0f);
+            Level.LevelScene.CameraRig();
+            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+            TransformationManager tm = pc.transformationManager;
+            Assert.Equal(2, tm.Controllers.Length);
+            PlayerControllerCustom tiger = tm.Controllers[1];
+            Assert.IsType<PlayerStateMachine_Tiger>(tiger.stateMachine);
+            Assert.False(tm.IsTransformed);
+
+            pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
+            ReInput.HostPress(0, "PowerUp");
+            EngineHost.Step(3);
+            Assert.True(tm.IsInTransitionTransform_In);
+            EngineHost.StepSeconds(1f);
+            ReInput.HostRelease(0, "PowerUp");
+            Assert.True(tm.IsTransformed);
+            Assert.False(tm.IsInTransitionTransform_In);
+            Assert.True(tiger.isControllerInUse);
+            Assert.False(pc.isControllerInUse);
+            Assert.True(tiger.stateMachine.IsStateActive("NormalMovement"));
+
+            // 100 power at 50 a second: after two seconds the OUT transition gives the hero back.
+            EngineHost.StepSeconds(3f);
+            Assert.False(tm.IsTransformed);
+            Assert.False(tm.IsInTransitionTransform_Out);
+            Assert.True(pc.isControllerInUse);
+            Assert.False(tiger.isControllerInUse);
+            Assert.True(Mathf.Abs(pc.transform.position.x - tiger.transform.position.x) < 2f, "the hero comes back where the tiger was");
+        }
+    }
+}
