@@ -116,7 +116,7 @@ public static class Scenes
     }
 
     // A component on a new child object, with its serialized fields as a scene holds them: an
-    // array, list or serializable class that the scene's data leaves unset is empty, not null.
+    // array, list, string or serializable class that the scene's data leaves unset is empty, not null.
     static T Child<T>(GameObject parent, string name) where T : Component
     {
         GameObject go = new GameObject(name);
@@ -145,7 +145,11 @@ public static class Scenes
                     continue;
                 }
                 Type ft = f.FieldType;
-                if (ft.IsArray)
+                if (ft == typeof(string))
+                {
+                    f.SetValue(target, "");
+                }
+                else if (ft.IsArray)
                 {
                     f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
                 }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Enemies
 {
-    public class BossTests
+    public class BossTests : EnemyTestsBase
     {
         // The arena's PlayMaker graph shows the boss name card and its life bar; the bar follows the
         // boss's life as it is hurt, and the graph hides it when the fight ends.
@@ -53,6 +53,61 @@ namespace Enemies
             EngineHost.Step(2);
             Assert.False(ui.bossLifeBar.handler.activeSelf);
             Assert.False(ui.bossLifeBarActivated);
+        }
+
+        // The centipede's tail fights in steps: when its life falls under the next step's ratio it
+        // becomes untouchable, the hundred eyes take the big hit and the tail plays its step change.
+        [Fact]
+        public void CentipedeTailChangesStepWhenItsLifeFallsUnderTheNextRatio()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController tail = EnemyBuilder.GroundEnemy<EnemyGroundStateMachine_Boss_Centipede_Tail>("tail", Vector3.zero, 100f);
+            EnemyGroundStateMachine_Boss_Centipede_Tail machine = tail.GetComponent<EnemyGroundStateMachine_Boss_Centipede_Tail>();
+            machine.rootBone = Bone(tail, "root", Vector2.zero);
+            machine.lastBone = Bone(tail, "tip", new Vector2(0f, 6f));
+            machine.invisiblePosition = new GameObject("hidden").transform;
+            machine.fightTail.megaAttackPosition = new GameObject("mega").transform;
+            GameObject eyes = new GameObject("hundredEyes");
+            machine.hundredEyesAnimator = eyes.AddComponent<Animator>();
+            machine.hundredEyesAnimator.runtimeAnimatorController = new RuntimeAnimatorController();
+            machine.fightTail.allBossSteps = new CentipedeStep[] { Step(1f), Step(0.5f) };
+            RuntimeAnimatorController tailAnimations = EnemyBuilder.EnemyAnimator();
+            tailAnimations.AddState("StepChange", 2f, false);
+            tail.graphics.GetComponent<Animator>().runtimeAnimatorController = tailAnimations;
+            tail.gameObject.SetActive(true);
+            EngineHost.Step(3);
+            Assert.True(machine.IsStateActive("FightGeneral"));
+            Assert.Same(machine.fightTail.allBossSteps[0], machine.fightTail.currentStep);
+
+            tail.HealthManager.ApplyDamage(40f, null);
+            EngineHost.Step(3);
+            Assert.True(tail.Fight.CanReceiveDamages);
+
+            tail.HealthManager.ApplyDamage(20f, null);
+            EngineHost.StepSeconds(0.6f);
+            Assert.False(tail.Fight.CanReceiveDamages, "untouchable during the step change");
+            Assert.True(machine.hundredEyesAnimator.GetCurrentAnimatorStateInfo(0).IsName("BigHit"));
+            Assert.True(tail.Animator.GetCurrentAnimatorStateInfo(0).IsName("StepChange"));
+        }
+
+        private static Transform Bone(AI2DController owner, string name, Vector2 local)
+        {
+            Transform bone = new GameObject(name).transform;
+            bone.SetParent(owner.transform, false);
+            bone.localPosition = local;
+            return bone;
+        }
+
+        private static CentipedeStep Step(float lifeRatio)
+        {
+            CentipedeStep step = EnemyBuilder.Filled(new CentipedeStep());
+            step.triggeredAtLifeRatio = lifeRatio;
+            CentipedeAttackAndRatio spit = EnemyBuilder.Filled(new CentipedeAttackAndRatio());
+            spit.type = CentipedeBossAttackType.SpitPoison;
+            spit.ratio = 1f;
+            step.attacksAndRatio = new CentipedeAttackAndRatio[] { spit };
+            return step;
         }
     }
 }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Enemies
 {
-    public class DamageAndHealthTests
+    public class DamageAndHealthTests : EnemyTestsBase
     {
         [Fact]
         public void FightColliderHitsAnEnemyUntilItDiesAndTheKillIsCredited()

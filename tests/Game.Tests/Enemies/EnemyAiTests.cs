@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Enemies
 {
-    public class EnemyAiTests
+    public class EnemyAiTests : EnemyTestsBase
     {
         // A ground enemy spawns, sees a player within its visibility range, walks to it and bites
         // it; hurt to death, it drops its checkpoint lume and goes.

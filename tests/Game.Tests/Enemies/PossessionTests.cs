@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Enemies
 {
-    public class PossessionTests
+    public class PossessionTests : EnemyTestsBase
     {
         // A downed enemy waits for control; the player next to it presses Grab, goes into its
         // Control state, and the enemy then walks with that player's stick. The level's graph then

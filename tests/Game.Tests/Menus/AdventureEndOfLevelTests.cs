@@ -60,8 +60,9 @@ namespace Menus
             var heroes = new GameObject[4];
             for (int i = 0; i < 4; i++)
             {
+                // Plain stand-ins for the heroes: the screen shows an empty figure for a hero
+                // without a graphic.
                 heroes[i] = EngineHost.CreatePrefab("Hero" + i);
-                heroes[i].AddComponent<PlayerControllerCustom>();
             }
             LoadingWorld.Heroes = heroes;
             EngineHost.RegisterScene(LoadingWorld.Menu, null);

@@ -42,6 +42,8 @@ namespace Menus
             Assert.NotNull(GameObject.Find("LevelContent"));
             Assert.Equal(new[] { "AllScenesLoaded", "EndOfLoading" }, events);
             Assert.Equal(CustomSceneManager.MapType.GameMap, CustomSceneManager.currentMapType);
+            // The level, not "Empty", is the active scene that checkpoints and descriptors read.
+            Assert.Equal("Level1", SceneManager.GetActiveScene().name);
             Assert.True(LoadingWorld.UI.loadingScreen.isHiden);
             Assert.Equal(1f, Time.timeScale);
             // The level's gameplay objects were pooled behind the loading screen, as many as its data asks.

@@ -66,5 +66,59 @@ namespace Players
             Assert.False(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
             Assert.Empty(PlayerNetSpawner.DeadPlayers);
         }
+
+        [Fact]
+        public void TeammateStayingNearTheDeadSoulRevivesTheHero()
+        {
+            TestWorld.Reset();
+            GameObject first = PlayerBuilder.PlayerPrefab(0);
+            GameObject second = PlayerBuilder.PlayerPrefab(1);
+            PlayerBuilder.Level(first, second);
+            PlayerBuilder.Ground(0f);
+            PlayerBuilder.DeadSoulLoaded();
+            Level.LevelScene.CameraRig();
+            PlayerBuilder.CheckPoint(0, 5f);
+            CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+            EngineHost.Step(2);
+            EventManager.SendMessage(null, CustomMessage.EndOfLoading);
+            EngineHost.StepSeconds(2f);
+            Rewired.ReInput.HostPress(1, "Jump");
+            EngineHost.Step(2);
+            Rewired.ReInput.HostRelease(1, "Jump");
+            EngineHost.StepSeconds(0.5f);
+            Rewired.ReInput.HostPress(1, "MenuValidate");
+            EngineHost.Step(2);
+            Rewired.ReInput.HostRelease(1, "MenuValidate");
+            EngineHost.StepSeconds(1f);
+            PlayerControllerCustom one = (PlayerControllerCustom)PlayerNetSpawner.hardwareController[0].spawnedPlayer;
+            PlayerControllerCustom two = (PlayerControllerCustom)PlayerNetSpawner.hardwareController[1].spawnedPlayer;
+
+            // Player one dies away from player two: a soul is left where it fell.
+            one.transform.position = new Vector3(15f, 0f, 0f);
+            EngineHost.Step(2);
+            one.HealthManager.EffectiveApplyDamage(one.HealthManager.CurrentLife + 1f, null);
+            EngineHost.StepSeconds(1f);
+            Assert.Single(PlayerNetSpawner.DeadSouls);
+            DeadSoul soul = PlayerNetSpawner.DeadSouls[0];
+            Assert.Same(one, soul.deadController);
+            Assert.InRange(soul.transform.position.x, 13f, 17f);
+            Assert.True(one.IsDead);
+
+            // Player two runs to the soul and stays by it.
+            Rewired.ReInput.HostSetAxis(1, "Move Horizontal", 1f);
+            for (int i = 0; i < 180 && two.transform.position.x < soul.transform.position.x - 1f; i++)
+            {
+                EngineHost.Step(1);
+            }
+            Rewired.ReInput.HostSetAxis(1, "Move Horizontal", 0f);
+            EngineHost.StepSeconds(1.5f);
+            Assert.True(PlayerNetSpawner.hardwareController[0].spawnedPlayer.IsDead, "not before timeBeforeRez");
+            EngineHost.StepSeconds(3f);
+            Custom2DController revived = PlayerNetSpawner.hardwareController[0].spawnedPlayer;
+            Assert.Empty(PlayerNetSpawner.DeadSouls);
+            Assert.False(revived.IsDead);
+            Assert.True(revived.HealthManager.CurrentLife > 0f);
+            Assert.DoesNotContain(one, PlayerNetSpawner.DeadPlayers);
+        }
     }
 }

@@ -50,5 +50,66 @@ namespace Players
             Assert.False(pc.IsJumping);
             Assert.InRange(pc.transform.position.y, -0.1f, 0.2f);
         }
+
+        static float PressJumpAndTrackTop(PlayerControllerCustom pc, int frames)
+        {
+            float top = pc.transform.position.y;
+            ReInput.HostPress(0, "Jump");
+            for (int i = 0; i < frames; i++)
+            {
+                EngineHost.Step(1);
+                top = Mathf.Max(top, pc.transform.position.y);
+            }
+            ReInput.HostRelease(0, "Jump");
+            EngineHost.Step(2);
+            return top;
+        }
+
+        [Fact]
+        public void InTheAirOneMoreJumpIsAllowedThenNoneUntilLanding()
+        {
+            PlayerControllerCustom pc = SpawnOnGround();
+            float first = PressJumpAndTrackTop(pc, 20);
+            Assert.False(pc.GetIsGrounded());
+            float second = PressJumpAndTrackTop(pc, 20);
+            Assert.True(second > first + 0.5f, "double jump: " + first + " then " + second);
+            Assert.Equal(0, pc.AvailableJumps);
+            while (pc.RigidB2D.velocity.y > 0f)
+            {
+                EngineHost.Step(1);
+            }
+            float atPress = pc.transform.position.y;
+            float third = PressJumpAndTrackTop(pc, 20);
+            Assert.True(third <= atPress + 0.01f, "no third jump: pressed at " + atPress + ", top " + third);
+            EngineHost.StepSeconds(2f);
+            Assert.True(pc.GetIsGrounded());
+            Assert.True(PressJumpAndTrackTop(pc, 20) > 1f, "landing gives the jumps back");
+        }
+
+        [Fact]
+        public void FallingWhilePushingIntoAWallSticksToItAndAJumpPushesAway()
+        {
+            PlayerControllerCustom pc = SpawnOnGround();
+            PlayerBuilder.Wall(2.5f);
+            EngineHost.Step(2);
+            ReInput.HostSetAxis(0, "Move Horizontal", 1f);
+            PressJumpAndTrackTop(pc, 20);
+            bool stuck = false;
+            for (int i = 0; i < 90 && !stuck; i++)
+            {
+                EngineHost.Step(1);
+                stuck = pc.stateMachine.IsStateActive("StickOnWall");
+            }
+            Assert.True(stuck);
+            Assert.True(pc.WallFront || pc.WallBack, "front " + pc.WallFront + " back " + pc.WallBack + " dir " + pc.GetSpriteDirection() + " pos " + pc.transform.position);
+            Assert.False(pc.GetIsGrounded());
+
+            // A jump from the wall pushes away from it.
+            float x = pc.transform.position.x;
+            ReInput.HostSetAxis(0, "Move Horizontal", 0f);
+            PressJumpAndTrackTop(pc, 15);
+            Assert.False(pc.stateMachine.IsStateActive("StickOnWall"));
+            Assert.True(pc.transform.position.x < x - 0.3f, "wall jump from " + x + " to " + pc.transform.position.x);
+        }
     }
 }

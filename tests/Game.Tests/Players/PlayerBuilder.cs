@@ -90,15 +90,38 @@ namespace Players
             GameObject adventure = new GameObject("AdventureBehavior");
             adventure.transform.parent = managers.transform;
             adventure.AddComponent<AdventureBehavior>();
-            managers.AddComponent<PlayerUI>();
+            // The HUD: one panel per hero, each of its parts an object of its own.
+            PlayerUI hud = managers.AddComponent<PlayerUI>();
+            hud.playerUIData = new PlayerUIData[Math.Max(4, heroes.Length)];
+            for (int i = 0; i < hud.playerUIData.Length; i++)
+            {
+                PlayerUIData panel = new PlayerUIData();
+                FillSerialized(panel, 1);
+                GameObject panelGo = Child(managers, "PlayerPanel" + i, new Vector2(-10f + 5f * i, 20f));
+                foreach (FieldInfo f in typeof(PlayerUIData).GetFields(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    if (f.GetValue(panel) != null)
+                    {
+                        continue;
+                    }
+                    if (f.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract))
+                    {
+                        GameObject part = Child(panelGo, f.Name, Vector2.zero);
+                        part.AddComponent<RectTransform>();
+                        f.SetValue(panel, f.FieldType == typeof(GameObject) ? (object)part : (part.GetComponent(f.FieldType) ?? part.AddComponent(f.FieldType)));
+                    }
+                }
+                hud.playerUIData[i] = panel;
+            }
             managers.AddComponent<GlobalAbilitySet>();
-            managers.AddComponent<PvPBehavior>();
-            managers.AddComponent<ObjectCurveMover>();
-            managers.AddComponent<ShakeCam>();
-            managers.AddComponent<Vibration>();
+            FillSerialized(managers.AddComponent<PvPBehavior>(), 0);
+            FillSerialized(managers.AddComponent<ObjectCurveMover>(), 0);
+            FillSerialized(managers.AddComponent<ShakeCam>(), 0);
+            FillSerialized(managers.AddComponent<Vibration>(), 0);
             managers.AddComponent<AchievementManager>();
             managers.AddComponent<TargetObjectsManager>();
             managers.AddComponent<BonusManager>();
+            FillSerialized(managers.AddComponent<PlayerOverrideAnimationManager>(), 0);
             EnemiesManager enemies = managers.AddComponent<EnemiesManager>();
             FillSerialized(enemies, 0);
             EnemySizeCategory size = new EnemySizeCategory();
@@ -181,6 +204,7 @@ namespace Players
             animator.runtimeAnimatorController = PlayerAnimatorController();
             graphics.AddComponent<MeshFilter>();
             graphics.AddComponent<MeshRenderer>();
+            FillSerialized(graphics.AddComponent<PixelShaderPresets>(), 0);
             graphics.AddComponent<CustomAnimator>().skeletonDataAssetName = SkeletonDataName;
             SkeletonDataLoaded();
             graphics.AddComponent<AnimationEventsHandler>().graphics = graphics.transform;
@@ -231,15 +255,8 @@ namespace Players
             pc.walkSpeed = 100f;
             pc.maxSpeedY = 30f;
             pc.customGravity = 1f;
-            JumpValues jump = new JumpValues();
-            FillSerialized(jump, 1);
-            jump.name = "normal";
-            jump.jumpMinimumDuration = 0.1f;
-            jump.jumpMaximumDuration = 0.3f;
-            jump.jumpYForce = 150f;
-            jump.jumpForceDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            jump.runForceXDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            pc.jumpValues = new JumpValues[] { jump };
+            // The normal jump, the air (double) jump and the wall jump.
+            pc.jumpValues = new JumpValues[] { Jump("normal", 0f), Jump("double", 0f), Jump("wall", 60f) };
             input.controller = pc;
             // One light attack set with one attack, and the hitbox in front that its clip switches on.
             PlayerAttack attack = new PlayerAttack();
@@ -327,6 +344,29 @@ namespace Players
             return ai;
         }
 
+        // The dead soul prefab as its bundle load leaves it (DeadSoulParam.LoadedSoulPrefab): a soul
+        // floating without gravity whose trigger notices the players coming near.
+        public static GameObject DeadSoulLoaded()
+        {
+            GameObject soul = EngineHost.CreatePrefab("DeadSoul" + (++prefabCount));
+            Rigidbody2D body = soul.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            body.isKinematic = true;
+            CircleCollider2D area = soul.AddComponent<CircleCollider2D>();
+            area.radius = 3f;
+            area.isTrigger = true;
+            DeadSoul dead = soul.AddComponent<DeadSoul>();
+            FillSerialized(dead, 0);
+            dead.rigid = body;
+            dead.myCol = area;
+            dead.reactToThis = 1 << LayerMask.NameToLayer("Player");
+            GameObject visual = Child(soul, "Visual", Vector2.zero);
+            dead.visual = visual;
+            dead.spriteRend = visual.AddComponent<SpriteRenderer>();
+            DeadSoulParam.LoadedSoulPrefab = soul;
+            return soul;
+        }
+
         // A checkpoint of the map: its trigger box, standing on the ground at x.
         public static CheckPoint CheckPoint(int id, float x)
         {
@@ -345,6 +385,21 @@ namespace Players
             FillSerialized(cp.inputNeeded, 0);
             go.SetActive(true);
             return cp;
+        }
+
+        static JumpValues Jump(string name, float wallJumpXForce)
+        {
+            JumpValues jump = new JumpValues();
+            FillSerialized(jump, 1);
+            jump.name = name;
+            jump.jumpMinimumDuration = 0.1f;
+            jump.jumpMaximumDuration = 0.3f;
+            jump.jumpYForce = 150f;
+            jump.wallJumpXForce = wallJumpXForce;
+            jump.jumpForceDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            jump.runForceXDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            jump.wallJumpForceXDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            return jump;
         }
 
         static GameObject Child(GameObject parent, string name, Vector2 local)
