@@ -221,11 +221,11 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 			PlayerCamera.singleton.FadeInCamera();
 			canContinue = false;
 			MasterAudio.FireCustomEvent(validationPhase2Sound, base.transform, false);
-			// Loading waits four fade times so the camera fade and menu fade finish first.
+			// Loading waits four fade times so the camera fade and menu fade finish first; real time, as the game is paused.
 			MagicUtility.RunAfter(this, delegate
 			{
 				LoadNewWorld();
-			}, GlobalGameParam.singleton.loadingFadeTime * 4f);
+			}, GlobalGameParam.singleton.loadingFadeTime * 4f, true);
 			break;
 		}
 	}
@@ -314,7 +314,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		MagicUtility.RunAfter(this, delegate
 		{
 			canContinue = true;
-		}, 0.5f);
+		}, 0.5f, true);
 	}
 
 	private void LoadNewWorld()

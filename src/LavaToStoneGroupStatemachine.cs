@@ -375,9 +375,9 @@ public class LavaToStoneGroupStatemachine: StateMachine
 			//we initialize some parameters to stoning for all items of the lava group
 			lavaItem.stoningID = 0;
 			lavaItem.animationTime = 0;
-			// This checks StoneDuration but divides by stoningDuration; a nonzero fallback speed
-			// of 0.01 still lets the animation end after about 100 seconds.
-			if(lavaItem.StoneDuration <= 0)
+			// A zero stoningDuration falls back to a speed of 0.01, so the animation ends after
+			// about 100 seconds instead of dividing by zero.
+			if(lavaItem.stoningDuration <= 0)
 			{
 				lavaItem.animationSpeed = 0.01f;
 			}else{

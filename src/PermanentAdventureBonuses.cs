@@ -137,8 +137,7 @@ public class PermanentAdventureBonuses : ScriptableObject
         {
             foreach (CollectibleMapGroup mapGroup in group.collectibleMapGroup)
             {
-                if (SaveManager.GetSavedData().CollectibleSaveData.IsCollected(null))
-                    count++;
+                count += mapGroup.collectibleGroup.Count(data => SaveManager.GetSavedData().CollectibleSaveData.IsCollected(data));
             }
         }
 

@@ -139,6 +139,10 @@ public class UnlockableList : ScriptableObject
                             if (group != null)
                             {
                                 int total = 0;
+                                foreach (CollectibleMapGroup mapGroup in group.collectibleMapGroup)
+                                    foreach (CollectibleData data in mapGroup.collectibleGroup)
+                                        if (SaveManager.GetSavedData().CollectibleSaveData.IsCollected(data))
+                                            total++;
 
                                 if (total >= number)
                                     UnlockAction(unlockable);

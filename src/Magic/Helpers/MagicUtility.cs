@@ -413,13 +413,14 @@ namespace Magic.Helpers
         /// Retrieves the value in a dictionary which its key matches
         /// the type key's class or one of its ancestors classes.
         /// </summary>
-        /// <returns>First instance, or default.</returns>
+        /// <returns>The closest match, or default.</returns>
         public static TValue GetValueInTypeDict<TValue>(this Dictionary<Type, TValue> self, Type key)
         {
-            // The outcome is either default or first match
-            Type matchingKey = self.Keys.FirstOrDefault((k) => k.IsAssignableFrom(key));
-            // When several keys match, such as a base class and its subclass, the first in
-            // dictionary enumeration order wins, not the closest type.
+            // The outcome is either default or the closest match: when several keys match, such
+            // as a base class and its subclass (Behaviour and Reference), the subclass wins.
+            Type matchingKey = null;
+            foreach (Type k in self.Keys)
+                if (k.IsAssignableFrom(key) && (matchingKey == null || matchingKey.IsAssignableFrom(k))) matchingKey = k;
             if (matchingKey != null) return self[matchingKey];
             // If no match is found
             return default(TValue);

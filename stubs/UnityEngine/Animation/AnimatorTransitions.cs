@@ -1,5 +1,6 @@
 // Stand-in for the transitions of the engine's AnimatorController state machines: a transition taken when a
-// trigger is set (from any state or from one state) or when a state's clip ends (exit time). Described in code.
+// trigger is set (from any state or from one state), when a bool parameter has a value, or when a state's clip
+// ends (exit time). Described in code.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +11,8 @@ namespace UnityEngine
         public int layer;
         public string fromState;
         public string trigger;
+        public string boolParameter;
+        public bool boolValue;
         public string toState;
         public float exitTime = 1f;
     }
@@ -27,6 +30,14 @@ namespace UnityEngine
         public AnimatorTransitionDefinition AddTriggerTransition(string trigger, string toState, string fromState = null, int layer = 0)
         {
             AnimatorTransitionDefinition t = new AnimatorTransitionDefinition { layer = layer, fromState = fromState, trigger = trigger, toState = toState };
+            transitionList.Add(t);
+            return t;
+        }
+
+        /// <summary>A transition to toState as soon as the bool parameter has the value, from fromState (null: from any state).</summary>
+        public AnimatorTransitionDefinition AddBoolTransition(string boolParameter, bool value, string toState, string fromState = null, int layer = 0)
+        {
+            AnimatorTransitionDefinition t = new AnimatorTransitionDefinition { layer = layer, fromState = fromState, boolParameter = boolParameter, boolValue = value, toState = toState };
             transitionList.Add(t);
             return t;
         }
@@ -69,7 +80,16 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (t.trigger != null)
+                if (t.boolParameter != null)
+                {
+                    Parameter p;
+                    bool current = parameterTable.TryGetValue(StringToHash(t.boolParameter), out p) && p.b;
+                    if (current != t.boolValue)
+                    {
+                        continue;
+                    }
+                }
+                else if (t.trigger != null)
                 {
                     Parameter p;
                     if (!parameterTable.TryGetValue(StringToHash(t.trigger), out p) || !p.b)

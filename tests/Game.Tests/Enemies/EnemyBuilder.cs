@@ -57,8 +57,9 @@ namespace Enemies
         }
 
         // The level's camera rig: PlayerCamera with its handlers and cameras, CameraSwitching,
-        // ShakeCam and FightZoom.
-        public static PlayerCamera CameraRig()
+        // ShakeCam and FightZoom. `standBack` is how far the scene puts the camera behind the play
+        // plane (PlayerCamera keeps that z); at 0 nothing on the plane is on screen.
+        public static PlayerCamera CameraRig(float standBack = 0f)
         {
             GameObject root = new GameObject("CameraRoot");
             root.SetActive(false);
@@ -66,6 +67,7 @@ namespace Enemies
             FightZoom zoom = Child<FightZoom>(root, "FightZoom");
             zoom.fightCameraEffectHandler = zoom.gameObject;
             PlayerCamera camera = Child<PlayerCamera>(root, "PlayerCamera");
+            camera.transform.localPosition = new Vector3(0f, 0f, -standBack);
             camera.cameraComp = Child<Camera>(camera.gameObject, "MainCamera");
             camera.cameraComp.gameObject.tag = "MainCamera";
             camera.multiPlayerEffectsHandler = Child<Transform>(camera.gameObject, "MultiPlayerEffects");
@@ -206,6 +208,28 @@ namespace Enemies
                 new AnimationEvent { time = 0.35f, functionName = "Attack_ColOff" },
             };
             return controller;
+        }
+
+        // The enemy's baked animation data as its "anim_data" bundle load leaves it in the shared
+        // table (no frames: nothing is drawn), so its CustomAnimator finishes its init and keeps
+        // the controller's animator state info fresh, as the states that read animator tags need.
+        public static void AnimDataLoaded(AI2DController enemy, string skeleton)
+        {
+            enemy.graphics.GetComponent<CustomAnimator>().skeletonDataAssetName = skeleton;
+            if (enemy.graphics.GetComponent<MeshFilter>() == null)
+            {
+                enemy.graphics.AddComponent<MeshFilter>();
+            }
+            int code = skeleton.GetHashCode();
+            if (!CustomAnimator.AllAnimators.allAnimators.ContainsKey(code))
+            {
+                CustomAnimator.AllAnimators.allAnimators[code] = new CustomAnimator.AllAnimatorData();
+            }
+            CustomAnimator.AllAnimators.allAnimators[code].initialMesh = new Mesh();
+            if (!CustomAnimator.AllAnimators.skeletonDataAssetLoading.Contains(skeleton))
+            {
+                CustomAnimator.AllAnimators.skeletonDataAssetLoading.Add(skeleton);
+            }
         }
 
         // The checkpoint lume fx as the level's preload leaves it: named in the fx list, its prefab

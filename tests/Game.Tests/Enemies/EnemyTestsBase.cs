@@ -31,6 +31,9 @@ namespace Enemies
             }
             PrefabPool.GetInstance().Remove("LumeCheckpoint");
             PrefabPool.GetInstance().Remove("Grunt");
+            PrefabPool.GetInstance().Remove("Shot");
+            PrefabPool.GetInstance().Remove("Egg");
+            PrefabPool.GetInstance().Remove("LavaMonster");
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Menus
         }
 
         // The end-of-level screen prefab: phases, the per-player stat panel and the rank display.
-        static void BuildScreen(AdventureEndOfLevel screen)
+        internal static void BuildScreen(AdventureEndOfLevel screen)
         {
             GameObject root = screen.gameObject;
             screen.phase1Object = Child(root, "Phase1");

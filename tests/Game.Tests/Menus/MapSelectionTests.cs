@@ -37,7 +37,7 @@ namespace Menus
         }
 
         // The selector prefab: one world of three levels, the cursor, the level panel and the map description.
-        static void BuildSelector(AdventureMapSelection map)
+        internal static void BuildSelector(AdventureMapSelection map)
         {
             GameObject root = map.gameObject;
             GameObject levels = Child(root, "World1");

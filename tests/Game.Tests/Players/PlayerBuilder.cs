@@ -51,6 +51,8 @@ namespace Players
             // The game's statics outlive the engine reset: a new map starts without the last one's
             // checkpoints, players or save.
             global::CheckPoint.ReInit();
+            PauseManager.IsPaused = false;
+            PlayerNetSpawner.canSpawnPlayer = true;
             typeof(SaveManager).GetField("allSavedData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             GameObject loaderHolder = new GameObject("sceneloader");
             loaderHolder.SetActive(false);
@@ -207,7 +209,10 @@ namespace Players
             FillSerialized(graphics.AddComponent<PixelShaderPresets>(), 0);
             graphics.AddComponent<CustomAnimator>().skeletonDataAssetName = SkeletonDataName;
             SkeletonDataLoaded();
-            graphics.AddComponent<AnimationEventsHandler>().graphics = graphics.transform;
+            AnimationEventsHandler events = graphics.AddComponent<AnimationEventsHandler>();
+            events.graphics = graphics.transform;
+            // Where the hero's sounds are played from.
+            events.eventSound = Child(root, "EventSound", new Vector2(0f, 1f)).transform;
 
             GameObject physic = Child(root, "PhysicCol", new Vector2(0f, 1f));
             physic.layer = root.layer;
@@ -305,6 +310,15 @@ namespace Players
             };
             controller.AddTriggerTransition("PerformAttack", "Attack");
             controller.AddExitTransition("Attack", "Idle");
+            // The normal power-up move: a one-second clip whose events swing the attack hitbox.
+            AnimatorStateDefinition powerUp = controller.AddState("PowerUp", 1f, false, "PowerUp");
+            powerUp.clip = new AnimationClip("PowerUp", 1f);
+            powerUp.clip.events = new AnimationEvent[]
+            {
+                new AnimationEvent { time = 0.2f, functionName = "Attack_ColOn" },
+                new AnimationEvent { time = 0.6f, functionName = "Attack_ColOff" },
+            };
+            controller.AddExitTransition("PowerUp", "Idle");
             return controller;
         }
 

@@ -114,8 +114,8 @@ namespace HutongGames.PlayMaker.Actions
         {
             var slot = skeletonRenderer.skeleton.FindSlot(slotName);
             Material overrideMaterial;
-            // Returns when the slot holds no override.
-            if (!skeletonRenderer.CustomSlotMaterials.TryGetValue(slot, out overrideMaterial)) return;
+            // Returns when no slot is named (a renderer override) or the slot holds no override.
+            if (slot == null || !skeletonRenderer.CustomSlotMaterials.TryGetValue(slot, out overrideMaterial)) return;
             // Only removes the slot override when it is this action's material, leaving other
             // materials in place.
             if (overrideMaterial != material.Value) return;

@@ -1,0 +1,38 @@
+using UnityEngine;
+using Xunit;
+
+namespace Level
+{
+    // Job 31: the always-fly rule sends every player into fly mode with its cloud, keeps them free
+    // to fly while on, and lands them (cloud gone, back to normal movement) when it is removed.
+    public class AlwaysFlyRuleTests
+    {
+        [Fact]
+        public void AlwaysFlyPutsThePlayerOnItsCloudAndRemovingItLandsIt()
+        {
+            TestWorld.Reset();
+            GameObject hero = Players.PlayerBuilder.PlayerPrefab();
+            // The hero prefab's fly state holds the cloud that follows the player.
+            hero.GetComponent<PlayerStateMachine>().flyMode.objectFollowingPlayerPrefab = EngineHost.CreatePrefab("Cloud");
+            Players.PlayerBuilder.Level(hero);
+            Players.PlayerBuilder.Ground(0f);
+            PlayerControllerCustom player = Players.PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.3f);
+            SpecialRules rules = GlobalGameplayManager.singleton.specialRules;
+
+            rules.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            EngineHost.StepSeconds(0.3f);
+            Assert.True(player.stateMachine.IsStateActive("FlyMode"));
+            Assert.True(player.CanEnterFlyMode);
+            Assert.True(player.DisabledGravity);
+            Assert.NotNull(player.GetFlyModeObject());
+
+            rules.DisableRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            EngineHost.StepSeconds(0.3f);
+            Assert.False(player.stateMachine.IsStateActive("FlyMode"));
+            Assert.True(player.stateMachine.IsStateActive("NormalMovement"));
+            Assert.False(player.CanEnterFlyMode);
+            Assert.True(player.GetFlyModeObject() == null);
+        }
+    }
+}

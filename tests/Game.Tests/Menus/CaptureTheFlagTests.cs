@@ -1,0 +1,85 @@
+using HutongGames.PlayMaker.Actions;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Menus
+{
+    // Job 24: a capture-the-flag match: PvpSystem starts the map's mode, each flag brought home
+    // scores for the carrier's team (the map's ScoreCaptureTheFlag action), and the first team to
+    // the winning score ends the match on the results screen.
+    public class CaptureTheFlagTests
+    {
+        [Fact]
+        public void FirstTeamToTheWinningScoreEndsTheMatchAndIsNamed()
+        {
+            LoadingWorld.Reset();
+            // The game's four heroes, the first two playable.
+            LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0), Players.PlayerBuilder.PlayerPrefab(1), EngineHost.CreatePrefab("Hero2"), EngineHost.CreatePrefab("Hero3") };
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
+            countdown.AddComponent<Animator>();
+            countdown.AddComponent<CanvasGroup>();
+            EngineHost.RegisterScene("FlagArena", () =>
+            {
+                GameObject go = new GameObject("PvpSystem");
+                go.SetActive(false);
+                PvpSystem system = go.AddComponent<PvpSystem>();
+                LoadingWorld.FillSerialized(system, 0);
+                system.mapGameMode = GlobalGameplayManager.GameMode.CaptureTheFlag;
+                system.countdownBundle = new BundleReference { prefab = countdown };
+                go.SetActive(true);
+                Players.PlayerBuilder.Ground(0f);
+                new GameObject("Spawn1") { tag = "PVPRespawnPlayer1" }.transform.position = new Vector3(-5f, 0f, 0f);
+                new GameObject("Spawn2") { tag = "PVPRespawnPlayer2" }.transform.position = new Vector3(5f, 0f, 0f);
+            });
+            LoadingWorld.Build(LoadingWorld.Menu);
+            GlobalGameplayManager gameplay = SingletonMagic<GlobalGameplayManager>.singleton;
+            gameplay.captureTheFlagBehavior = LoadingWorld.Child<CaptureTheFlagBehavior>(gameplay.gameObject, "CaptureTheFlagBehavior");
+            gameplay.captureTheFlagBehavior.enabled = false;
+            gameplay.captureTheFlagBehavior.maxGameDuration = 180f;   // as the match options leave it
+            EngineHost.StepSeconds(6f);
+            PlayerUI ui = LoadingWorld.UI;
+            ui.pvpData.pvp_EndOfGame = MenuWorld.AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
+            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
+            gameplay.pvpBehavior.slowMotionDuration = 1f;
+
+            // Two local players with their heroes on two teams, as the player chooser leaves them.
+            HardwareControllerAndInfo second = PlayerNetSpawner.hardwareController[1];
+            second.SetActive(true);
+            second.pvpData.team = 1;
+            PlayerNetSpawner.hardwareController[0].pvpData.team = 0;
+            for (int i = 0; i < 2; i++)
+            {
+                PlayerNetSpawner.hardwareController[i].playerprefabIndex = i;
+                PlayerNetSpawner.hardwareController[i].playerSubTypeIndex = PlayerSubType.Normal;
+            }
+            PlayerNetSpawner.PvP_PlayerChoiceDone = true;
+            try
+            {
+                gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.CaptureTheFlag);
+                CustomSceneManager.CompleteLoadScene("FlagArena", false);
+                EngineHost.StepSeconds(8f);
+                Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+                Assert.Equal(GlobalGameplayManager.GameMode.CaptureTheFlag, gameplay.GetCurrentGameMode());
+
+                // Player 2's hero brings the flag home three times.
+                GameObject hero = second.spawnedPlayer.gameObject;
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
+                    new GameObject("FlagZone").AddComponent<PlayMakerFSM>().Fsm.AddState("Score", new ScoreCaptureTheFlag { target = new HutongGames.PlayMaker.FsmGameObject { Value = hero } });
+                    EngineHost.Step(3);
+                }
+                EngineHost.StepSeconds(8f);
+                Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
+                Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
+                Assert.DoesNotContain("Team 0", ui.pvpData.pvp_WinnerName.text);
+            }
+            finally
+            {
+                PlayerNetSpawner.PvP_PlayerChoiceDone = false;
+            }
+        }
+    }
+}
