@@ -951,11 +951,12 @@ public class PlayerUI : MonoBehaviour
             currentAdditionalMenu.menuGameObject.SetActive(enableMenuGameObject);
         }
         HideUI();
-        currentAdditionalMenu.Init();
+        // The callers' callbacks set what Init reads (e.g. the map selector's OpenMenuFrom).
         if (onLoaded != null)
         {
             onLoaded();
         }
+        currentAdditionalMenu.Init();
     }
 
     public void ExitCurrentAdditionalMenu()
