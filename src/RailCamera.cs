@@ -209,11 +209,15 @@ public class RailCamera : Activable
             else
             {
                 List<Vector2> available = new List<Vector2>();
+                List<float> availableW = new List<float>();
                 foreach (int ind in indexAvailable)
+                {
                     available.Add(projPoints[ind]);
-                // The index found inside 'available' is mapped back into projPoints, while angleW
-                // is still indexed by segment, not by position in 'available'.
-                indexClosest = projPoints.IndexOf(available[MagicGeometry.GetIndexOfClosestPoint2D(pointToTest, available, angleW)]);
+                    availableW.Add(angleW[ind]);
+                }
+                // The index found inside 'available' (weighted by its own segments' angle weights)
+                // is mapped back into projPoints.
+                indexClosest = projPoints.IndexOf(available[MagicGeometry.GetIndexOfClosestPoint2D(pointToTest, available, availableW.ToArray())]);
             }
             
             //Stores the target after calculation, depending on result (index) from the step before

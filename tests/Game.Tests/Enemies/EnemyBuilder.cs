@@ -12,8 +12,9 @@ namespace Enemies
     static class EnemyBuilder
     {
         // The scene side of a fight: a loaded ScenesLoader, a PlayerNetSpawner whose first players
-        // spawned, the EnemiesManager and the camera. `players` hardware slots are in use.
-        public static void FightScene(int players = 1)
+        // spawned, the EnemiesManager and the camera. `players` hardware slots are in use;
+        // `fightZones` is the size category's computeFightZone as the level's manager sets it.
+        public static void FightScene(int players = 1, bool fightZones = false)
         {
             GlobalParam.LoadAll();
             GameObject holder = new GameObject("sceneloader");
@@ -47,6 +48,7 @@ namespace Enemies
             Add<Vibration>(managers);
             EnemiesManager enemies = Add<EnemiesManager>(managers);
             enemies.enemySizeCategory = new EnemySizeCategory[] { Filled(new EnemySizeCategory()) };
+            enemies.enemySizeCategory[0].computeFightZone = fightZones;
             managers.SetActive(true);
             CameraRig();
 

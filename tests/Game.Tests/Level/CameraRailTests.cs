@@ -76,5 +76,38 @@ namespace Level
             Assert.InRange(camera.GetPosition(true).y, free - 1f, free + 3f);   // back to its safe zone's edge
             Assert.Equal(0, camera.InfluencesCount());
         }
+    
+
+        // Where the rail doubles back over the players, the camera keeps to the stretch it is on
+        // (the angle weight) rather than jump to the other stretch that the players come nearer to.
+        [Fact]
+        public void RailDoublingBackKeepsTheCameraOnItsStretch()
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+            PlayerCamera camera = PlayerCamera.singleton;
+            camera.minimumYFromCenter = 0.1f;
+            Players.PlayerBuilder.Ground(15f, 6f);       // a ledge above the player
+            GameObject go = new GameObject("ZRail");
+            go.SetActive(false);
+            EdgeCollider2D line = go.AddComponent<EdgeCollider2D>();
+            line.isTrigger = true;
+            // Above x = 0: the upper stretch at y 16.4, the lower one (back to the left) at y 10.
+            line.points = new Vector2[] { new Vector2(-50f, 20f), new Vector2(-40f, 20f), new Vector2(50f, 12f), new Vector2(-50f, 8f) };
+            RailCamera rail = go.AddComponent<RailCamera>();
+            rail.angleWeight = 100f;
+            rail.usePlayerWeightFromCameraPath = false;
+            go.SetActive(true);
+            EngineHost.StepSeconds(0.3f);
+            rail.Activate();
+            EngineHost.StepSeconds(2f);
+            output.WriteLine("lower stretch cam " + camera.GetPosition(true));
+            Assert.InRange(camera.GetPosition(true).y, 9f, 11f);
+
+            player.transform.position = new Vector3(0f, 15.05f, 0f);   // onto the ledge, nearer the upper stretch
+            EngineHost.StepSeconds(2f);
+            output.WriteLine("from the ledge cam " + camera.GetPosition(true) + " player " + player.transform.position);
+            Assert.InRange(camera.GetPosition(true).y, 9f, 11f);
+        }
     }
 }

@@ -23,7 +23,20 @@ namespace Players
             GlobalGameplayManager manager = Object.FindObjectOfType<GlobalGameplayManager>();
             manager.comboStepsThreshold = new int[] { 1, 5 };
             manager.maxTimeWithoutHitComboMeter = 1f;
+            float manaPerCombo = GlobalGameParam.singleton.comboMeterManaPerCombo;
             GlobalGameParam.singleton.comboMeterManaPerCombo = 4f;
+            try
+            {
+                HitAndWait(pc, manager);
+            }
+            finally
+            {
+                GlobalGameParam.singleton.comboMeterManaPerCombo = manaPerCombo;
+            }
+        }
+
+        static void HitAndWait(PlayerControllerCustom pc, GlobalGameplayManager manager)
+        {
             AI2DController enemy = PlayerBuilder.Enemy(new Vector2(2f, 0f), 10f);
             EngineHost.StepSeconds(0.5f);
 

@@ -15,6 +15,21 @@ namespace Players
             GlobalParam.LoadAll();
             Services.ServicesWorld.StartSaveManager();
             PermanentAdventureBonuses bonuses = GlobalParam.PermanentAdventureBonuses;
+            PermanentAdventureBonuses.AdventureBonus[] shippedLifeBonuses = bonuses.allLifeBonuses;
+            List<CollectibleGroup> shippedDirectories = GlobalParam.CollectibleList.AllCollectibleData.subDirectories;
+            try
+            {
+                Unlock(bonuses);
+            }
+            finally
+            {
+                bonuses.allLifeBonuses = shippedLifeBonuses;
+                GlobalParam.CollectibleList.AllCollectibleData.subDirectories = shippedDirectories;
+            }
+        }
+
+        static void Unlock(PermanentAdventureBonuses bonuses)
+        {
             bonuses.allLifeBonuses = new PermanentAdventureBonuses.AdventureBonus[]
             {
                 new PermanentAdventureBonuses.AdventureBonus { Name = "Life1", totalBonusRatio = 0.25f }

@@ -190,6 +190,24 @@ namespace Players
             return hero;
         }
 
+        // A hero whose PowerUp turns it into another animal form: the form's state machine and its
+        // IN and OUT transitions (components of the transformation manager), as for the tiger above.
+        public static GameObject TransformingHeroPrefab(Type formStateMachine, Transformation_Type transitionIn, Type transitionInType, Transformation_Type transitionOut, Type transitionOutType)
+        {
+            GameObject hero = PlayerPrefab(0, typeof(PlayerStateMachine));
+            GameObject form = PlayerPrefab(0, formStateMachine);
+            form.GetComponent<PlayerControllerCustom>().isTransformation = true;
+            hero.GetComponent<PlayerControllerCustom>().normalPowerUps = false;
+            OnSpawnPlayer onSpawn = hero.GetComponent<OnSpawnPlayer>();
+            onSpawn.allTransformationGameObjects = new GameObject[] { form };
+            GameObject manager = onSpawn.transformationGameObject;
+            manager.GetComponent<TransformationManager>().ressourceUsePerSecond = 50f;
+            manager.GetComponent<TransformationManager>().transitionTypes = new Transformation_Type[] { transitionIn, transitionOut };
+            FillSerialized(manager.AddComponent(transitionInType), 0);
+            FillSerialized(manager.AddComponent(transitionOutType), 0);
+            return hero;
+        }
+
         static GameObject PlayerPrefab(int rewiredPlayer, Type stateMachineType)
         {
             GameObject root = EngineHost.CreatePrefab("Player" + (++prefabCount));
