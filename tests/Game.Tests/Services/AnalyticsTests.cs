@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Services
 {
-    // Job 36: AnalyticsWrapper and the UnrulyAnalytics hooks send their events while the settings
+    // Job 36: AnalyticsWrapper and the analytics hooks class send their events while the settings
     // enable analytics, and nothing when they don't.
     public class AnalyticsTests
     {
