@@ -399,6 +399,21 @@ namespace Players
             return soul;
         }
 
+        // The underworld soul prefab as the soul mode rule's bundle load leaves it: a floating body
+        // with its references and the spring that ties it to its player.
+        public static GameObject SoulLoaded()
+        {
+            GameObject soul = EngineHost.CreatePrefab("Soul" + (++prefabCount));
+            Rigidbody2D body = soul.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            SpringJoint2D spring = soul.AddComponent<SpringJoint2D>();
+            SoulReferences refs = soul.AddComponent<SoulReferences>();
+            FillSerialized(refs, 0);
+            refs.rigid = body;
+            refs.joint = spring;
+            return soul;
+        }
+
         // A checkpoint of the map: its trigger box, standing on the ground at x.
         public static CheckPoint CheckPoint(int id, float x)
         {
