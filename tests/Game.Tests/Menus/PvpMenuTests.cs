@@ -1,0 +1,81 @@
+using UnityEngine;
+using Xunit;
+
+namespace Menus
+{
+    // Job 24: the local versus menu starts the match: once the players are chosen and the fight's
+    // intro is over, the player chooser has the menu load the chosen map, and the mode begins there.
+    public class PvpMenuTests
+    {
+        [Fact]
+        public void ChooserLoadsTheChosenMapAndStartsTheVersusMode()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
+            countdown.AddComponent<Animator>();
+            countdown.AddComponent<CanvasGroup>();
+            EngineHost.RegisterScene("PvpArena", () =>
+            {
+                GameObject arena = new GameObject("PvpSystem");
+                arena.SetActive(false);
+                PvpSystem system = arena.AddComponent<PvpSystem>();
+                LoadingWorld.FillSerialized(system, 0);
+                system.mapGameMode = GlobalGameplayManager.GameMode.PvP;
+                system.countdownBundle = new BundleReference { prefab = countdown };
+                arena.SetActive(true);
+            });
+            LoadingWorld.BootTo(LoadingWorld.Menu);
+            SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.maxGameDuration = 60f;   // as the options leave it
+
+            GameObject go = new GameObject("PvpMenu");
+            go.SetActive(false);
+            Pvp_Menu menu = go.AddComponent<Pvp_Menu>();
+            LoadingWorld.FillSerialized(menu, 0);
+            menu.pvpPlayerChooserCmp = LoadingWorld.Child<PvP_PlayerChooser>(go, "PlayerChooser");
+            menu.pvpPlayerChooserCmp.gameObject.AddComponent<CanvasGroup>();
+            menu.pvpPlayerChooserCmp.enabled = false;
+            menu.pvpPlayerChooserCmp.pvpMenu = menu;
+            menu.pvpPlayerChooserCmp.perPlayerData = new PvP_PlayerChooser.PerPlayerData[4];
+            for (int i = 0; i < 4; i++)
+            {
+                menu.pvpPlayerChooserCmp.perPlayerData[i] = new PvP_PlayerChooser.PerPlayerData();
+            }
+            menu.pvpPlayerChooserCmp.allPossibleControlled = new[] { new PvP_PlayerChooser.ControlledPortraitAndData { controlledAssetBundleName = "creature" } };
+            // The map chooser, its per-frame reading of the menu buttons left off: the buttons are called.
+            PvP_LevelChoose levels = LoadingWorld.Child<PvP_LevelChoose>(go, "LevelChoose");
+            levels.enabled = false;
+            levels.pvpMenu = menu;
+            levels.playerChooser = menu.pvpPlayerChooserCmp;
+            levels.LevelChooseFadePanel = levels.gameObject.AddComponent<CanvasGroup>();
+            levels.connectedPlayersUI = LoadingWorld.Child<ConnectedPlayersUI>(levels.gameObject, "ConnectedPlayers");
+            levels.connectedPlayersUI.gameObject.SetActive(false);
+            levels.lockCam = LoadingWorld.Child<LockCameraActivable>(levels.gameObject, "LockCam");
+            levels.lockCam.gameObject.SetActive(false);
+            levels.allPossibleDestination = new[] { new Destination { scene = "Other" }, new Destination { scene = "PvpArena" } };
+            levels.allDestinationGameMode = new[] { GlobalGameplayManager.GameMode.PvP, GlobalGameplayManager.GameMode.PvP };
+            menu.levelChooseCmp = levels;
+            go.SetActive(true);
+            // Two local players on two teams, as the chooser leaves them.
+            PlayerNetSpawner.hardwareController[1].SetActive(true);
+            PlayerNetSpawner.hardwareController[1].pvpData.team = 1;
+            PlayerNetSpawner.hardwareController[0].pvpData.team = 0;
+
+            levels.OnMapChanged(1);
+            levels.OnConfirmButtonDown_Map();
+            levels.LoadPlayerChoose(true, false);
+            EngineHost.StepSeconds(4f);
+            Assert.Equal("PvpArena", menu.pvpPlayerChooserCmp.destination.scene);
+            Assert.Same(menu.pvpPlayerChooserCmp.gameObject, LoadingWorld.UI.menuManager.currentMenu);
+            Assert.False(levels.gameObject.activeSelf);
+
+            menu.pvpPlayerChooserCmp.EffectiveStartGame();
+            EngineHost.StepSeconds(6f);
+
+            Assert.NotNull(SingletonNoEdit<PvpSystem>.singleton);
+            Assert.Equal("PvpArena", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(GlobalGameplayManager.GameMode.PvP, SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode());
+            Assert.Equal(3, PlayerNetSpawner.hardwareController[0].pvpData.lives);
+        }
+    }
+}
