@@ -206,13 +206,6 @@ namespace CinemaDirector
             state = CutsceneState.Inactive;
         }
 
-        /// <summary>Moves the playhead: items up to the new time trigger.</summary>
-        public void SetRunningTime(float time)
-        {
-            runningTime = Mathf.Clamp(time, 0f, duration);
-            ProcessItems(true);
-        }
-
         protected virtual void Update()
         {
             if (state != CutsceneState.Playing)
@@ -331,11 +324,6 @@ namespace CinemaDirector
             get { return GetComponentInParent<Cutscene>(); }
         }
 
-        public TimelineTrack[] GetTracks()
-        {
-            return GetComponentsInChildren<TimelineTrack>();
-        }
-
         /// <summary>
         /// The actors of this group: an actor group's Actor (a Transform property) or Actors (a list of
         /// Transforms), as the game's group classes declare them.
@@ -398,10 +386,6 @@ namespace CinemaDirector
             get { return GetComponentInParent<Cutscene>(); }
         }
 
-        public TimelineItem[] GetTimelineItems()
-        {
-            return GetComponentsInChildren<TimelineItem>();
-        }
     }
 
     public partial class ActorItemTrack : TimelineTrack
@@ -450,10 +434,6 @@ namespace CinemaDirector
         }
 
         public virtual void Stop()
-        {
-        }
-
-        public virtual void SetDefaults()
         {
         }
 

@@ -48,10 +48,6 @@ namespace I2.Loc
             return (Flags & 1) == 0;
         }
 
-        public void SetEnabled(bool enabled)
-        {
-            Flags = (byte)(enabled ? Flags & ~1 : Flags | 1);
-        }
     }
 
     [Serializable]
@@ -68,18 +64,6 @@ namespace I2.Loc
             return idx >= 0 && idx < Languages.Length ? Languages[idx] : null;
         }
 
-        public void SetTranslation(int idx, string translation)
-        {
-            if (idx < 0)
-            {
-                return;
-            }
-            if (idx >= Languages.Length)
-            {
-                Array.Resize(ref Languages, idx + 1);
-            }
-            Languages[idx] = translation;
-        }
     }
 
     /// <summary>Languages and terms (each term holds one translation per language, in the languages' order).</summary>
@@ -209,12 +193,6 @@ namespace I2.Loc
             return data;
         }
 
-        public void RemoveTerm(string term)
-        {
-            mTerms.RemoveAll(t => t.Term == term);
-            mDictionary = null;
-        }
-
         public void UpdateDictionary(bool force = false)
         {
             if (!force && mDictionary != null && mDictionary.Count == mTerms.Count)
@@ -240,11 +218,6 @@ namespace I2.Loc
             UpdateDictionary();
             TermData data;
             return mDictionary.TryGetValue(term, out data) ? data : null;
-        }
-
-        public bool ContainsTerm(string term)
-        {
-            return GetTermData(term) != null;
         }
 
         public List<string> GetTermsList(string category = null)
@@ -516,22 +489,6 @@ namespace I2.Loc
                 }
             }
             return languages;
-        }
-
-        public static List<string> GetAllLanguagesCode(bool allowRegions = true, bool SkipDisabled = true)
-        {
-            List<string> codes = new List<string>();
-            foreach (LanguageSourceData source in Sources)
-            {
-                foreach (string code in source.GetLanguagesCode(allowRegions, SkipDisabled))
-                {
-                    if (!codes.Contains(code))
-                    {
-                        codes.Add(code);
-                    }
-                }
-            }
-            return codes;
         }
 
         public static List<string> GetTermsList(string Category = null)

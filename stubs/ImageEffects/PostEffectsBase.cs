@@ -46,11 +46,6 @@ namespace UnityStandardAssets.ImageEffects
             return CheckSupport(needDepth);
         }
 
-        public bool Dx11Support()
-        {
-            return supportDX11;
-        }
-
         protected void ReportAutoDisable()
         {
             Debug.LogWarning("The image effect " + ToString() + " has been disabled as it's not supported on the current platform.");

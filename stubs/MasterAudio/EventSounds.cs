@@ -191,11 +191,5 @@ namespace DarkTonic.MasterAudio
                 activeAudio.UnPause();
         }
 
-        public void StopPlaylist()
-        {
-            currentSong = null;
-            if (activeAudio != null)
-                activeAudio.Stop();
-        }
     }
 }

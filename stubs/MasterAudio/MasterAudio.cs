@@ -96,44 +96,6 @@ namespace DarkTonic.MasterAudio
 
         // ---------------- host / test API ----------------
 
-        /// <summary>Host/test API: makes a sound group with that many variations, each playing for clipLength seconds (0: until stopped).</summary>
-        public static MasterAudioGroup HostCreateSoundGroup(string groupName, int variationCount = 1, float clipLength = 1f)
-        {
-            MasterAudioGroup group = new MasterAudioGroup(groupName);
-            for (int i = 0; i < Math.Max(1, variationCount); i++)
-                group.AddVariation(new SoundGroupVariation(group, groupName + (i + 1), clipLength));
-            groups[groupName] = group;
-            return group;
-        }
-
-        public static void HostDeleteSoundGroup(string groupName)
-        {
-            MasterAudioGroup group;
-            if (groups.TryGetValue(groupName, out group))
-            {
-                foreach (SoundGroupVariation v in group.groupVariations)
-                    v.Stop();
-                groups.Remove(groupName);
-            }
-        }
-
-        /// <summary>Host/test API: declares a custom event (CustomEventExists answers true for it).</summary>
-        public static CustomEvent HostCreateCustomEvent(string customEventName)
-        {
-            CustomEvent ev;
-            if (!customEvents.TryGetValue(customEventName, out ev))
-            {
-                ev = new CustomEvent(customEventName);
-                customEvents[customEventName] = ev;
-            }
-            return ev;
-        }
-
-        public static void HostDeleteCustomEvent(string customEventName)
-        {
-            customEvents.Remove(customEventName);
-        }
-
         /// <summary>Host/test API: empties the logs of played sounds and fired events.</summary>
         public static void HostClearLog()
         {
@@ -155,11 +117,6 @@ namespace DarkTonic.MasterAudio
         }
 
         // ---------------- sound groups ----------------
-
-        public static bool SoundGroupExists(string sType)
-        {
-            return sType != null && groups.ContainsKey(sType);
-        }
 
         public static MasterAudioGroup GrabGroup(string sType, bool logIfMissing = true)
         {
@@ -223,15 +180,6 @@ namespace DarkTonic.MasterAudio
             return Play(sType, volumePercentage, pitch, delaySoundTime, null, sourcePosition, false);
         }
 
-        public static void StopAllOfSound(string sType)
-        {
-            MasterAudioGroup group = GrabGroup(sType, false);
-            if (group == null)
-                return;
-            foreach (SoundGroupVariation v in group.groupVariations)
-                v.Stop();
-        }
-
         /// <summary>Stops the variations of a group that play at or follow the transform.</summary>
         public static void StopSoundGroupOfTransform(Transform sourceTrans, string sType)
         {
@@ -256,26 +204,6 @@ namespace DarkTonic.MasterAudio
                 if (v.IsPlaying && v.ObjectToFollow == sourceTrans)
                     v.FadeOutNow(fadeTime);
             }
-        }
-
-        public static List<SoundGroupVariation> GetAllPlayingVariationsOfTransform(Transform sourceTrans)
-        {
-            List<SoundGroupVariation> playing = new List<SoundGroupVariation>();
-            foreach (MasterAudioGroup g in groups.Values)
-            {
-                foreach (SoundGroupVariation v in g.groupVariations)
-                {
-                    if (v.IsPlaying && v.ObjectToFollow == sourceTrans)
-                        playing.Add(v);
-                }
-            }
-            return playing;
-        }
-
-        public static bool IsSoundGroupPlaying(string sType)
-        {
-            MasterAudioGroup group = GrabGroup(sType, false);
-            return group != null && group.ActiveVoices > 0;
         }
 
         /// <summary>Pauses every playing variation and every playlist.</summary>

@@ -131,11 +131,6 @@ namespace DarkTonic.MasterAudio
             IsPaused = false;
         }
 
-        public void FadeToVolume(float newVolume, float fadeTime)
-        {
-            StartFade(newVolume, fadeTime, false);
-        }
-
         public void FadeOutNow(float fadeTime)
         {
             StartFade(0f, fadeTime, true);

@@ -85,17 +85,6 @@ namespace HutongGames.PlayMaker
             Fsm = fsm;
         }
 
-        public void AddAction(FsmStateAction action)
-        {
-            List<FsmStateAction> list = new List<FsmStateAction>(actions);
-            list.Add(action);
-            actions = list.ToArray();
-            if (Fsm != null && Fsm.Initialized)
-            {
-                Fsm.InitAction(this, action);
-            }
-        }
-
         public void AddTransition(string eventName, string toState)
         {
             List<FsmTransition> list = new List<FsmTransition>(transitions);

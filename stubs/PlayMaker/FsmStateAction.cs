@@ -89,15 +89,6 @@ namespace HutongGames.PlayMaker
         {
         }
 
-        public virtual void OnDrawActionGizmosSelected()
-        {
-        }
-
-        public virtual string ErrorCheck()
-        {
-            return string.Empty;
-        }
-
         /// <summary>Marks the action finished: no more updates; the state finishes when all its actions have.</summary>
         public void Finish()
         {

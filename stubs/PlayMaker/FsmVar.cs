@@ -337,31 +337,9 @@ namespace HutongGames.PlayMaker
         }
 
         public FsmFloat GetFsmFloat(string name) { return GetOrNew<FsmFloat>(name); }
-        public FsmInt GetFsmInt(string name) { return GetOrNew<FsmInt>(name); }
         public FsmBool GetFsmBool(string name) { return GetOrNew<FsmBool>(name); }
-        public FsmString GetFsmString(string name) { return GetOrNew<FsmString>(name); }
-        public FsmVector2 GetFsmVector2(string name) { return GetOrNew<FsmVector2>(name); }
-        public FsmVector3 GetFsmVector3(string name) { return GetOrNew<FsmVector3>(name); }
-        public FsmQuaternion GetFsmQuaternion(string name) { return GetOrNew<FsmQuaternion>(name); }
-        public FsmRect GetFsmRect(string name) { return GetOrNew<FsmRect>(name); }
-        public FsmColor GetFsmColor(string name) { return GetOrNew<FsmColor>(name); }
         public FsmGameObject GetFsmGameObject(string name) { return GetOrNew<FsmGameObject>(name); }
-        public FsmObject GetFsmObject(string name) { return GetOrNew<FsmObject>(name); }
-        public FsmMaterial GetFsmMaterial(string name) { return GetOrNew<FsmMaterial>(name); }
-        public FsmTexture GetFsmTexture(string name) { return GetOrNew<FsmTexture>(name); }
-        public FsmEnum GetFsmEnum(string name) { return GetOrNew<FsmEnum>(name); }
         public FsmArray GetFsmArray(string name) { return GetOrNew<FsmArray>(name); }
 
-        public FsmFloat FindFsmFloat(string name) { return Find<FsmFloat>(name); }
-        public FsmInt FindFsmInt(string name) { return Find<FsmInt>(name); }
-        public FsmBool FindFsmBool(string name) { return Find<FsmBool>(name); }
-        public FsmString FindFsmString(string name) { return Find<FsmString>(name); }
-        public FsmVector2 FindFsmVector2(string name) { return Find<FsmVector2>(name); }
-        public FsmVector3 FindFsmVector3(string name) { return Find<FsmVector3>(name); }
-        public FsmColor FindFsmColor(string name) { return Find<FsmColor>(name); }
-        public FsmGameObject FindFsmGameObject(string name) { return Find<FsmGameObject>(name); }
-        public FsmObject FindFsmObject(string name) { return Find<FsmObject>(name); }
-        public FsmEnum FindFsmEnum(string name) { return Find<FsmEnum>(name); }
-        public FsmArray FindFsmArray(string name) { return Find<FsmArray>(name); }
     }
 }

@@ -534,12 +534,6 @@ namespace HutongGames.PlayMaker
             return fsmEvent;
         }
 
-        public static FsmEvent FindEvent(string eventName)
-        {
-            FsmEvent fsmEvent;
-            return eventName != null && eventsByName.TryGetValue(eventName, out fsmEvent) ? fsmEvent : null;
-        }
-
         public static bool IsNullOrEmpty(FsmEvent fsmEvent)
         {
             return fsmEvent == null || string.IsNullOrEmpty(fsmEvent.name);

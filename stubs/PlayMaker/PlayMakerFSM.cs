@@ -67,18 +67,6 @@ public partial class PlayMakerFSM : MonoBehaviour, ISerializationCallbackReceive
         get { return fsm.ActiveStateName; }
     }
 
-    public static PlayMakerFSM FindFsmOnGameObject(GameObject go, string fsmName)
-    {
-        foreach (PlayMakerFSM component in go.GetComponents<PlayMakerFSM>())
-        {
-            if (component.FsmName == fsmName)
-            {
-                return component;
-            }
-        }
-        return null;
-    }
-
     /// <summary>Calls OnPreprocess of every action once.</summary>
     public void Preprocess()
     {

@@ -355,12 +355,6 @@ namespace Rewired
                 motors[i] = 0f;
         }
 
-        /// <summary>Adds a platform extension to this joystick (host side; none on a desktop).</summary>
-        public void HostAddExtension(ControllerExtension extension)
-        {
-            extensions.Add(extension);
-        }
-
         public T GetExtension<T>() where T : ControllerExtension
         {
             for (int i = 0; i < extensions.Count; i++)

@@ -181,11 +181,6 @@ namespace Rewired
             return elementMaps.Find(m => m.id == elementMapId);
         }
 
-        public bool ContainsAction(int actionId)
-        {
-            return elementMaps.Exists(m => m.actionId == actionId);
-        }
-
         public ActionElementMap GetFirstElementMapWithAction(int actionId)
         {
             return elementMaps.Find(m => m.actionId == actionId);
@@ -194,11 +189,6 @@ namespace Rewired
         public ActionElementMap[] ElementMapsWithAction(int actionId)
         {
             return elementMaps.FindAll(m => m.actionId == actionId).ToArray();
-        }
-
-        public ActionElementMap[] ElementMapsWithElement(int elementIdentifierId)
-        {
-            return elementMaps.FindAll(m => m.elementIdentifierId == elementIdentifierId).ToArray();
         }
 
         /// <summary>

@@ -194,7 +194,6 @@ namespace Rewired
             return lastLatchTime >= 0 && IsPressed(s.prevValue) ? lastLatchTime - s.pressStart : 0;
         }
 
-
         bool ShortPressUp(ActionState s)
         {
             return ButtonUp(s) && s.lastPressDuration < RewiredActionTable.buttonShortPressExpiresIn;
@@ -211,20 +210,6 @@ namespace Rewired
         public bool GetButtonDown(string actionName) { return ButtonDown(State(actionName)); }
         public bool GetButtonUp(int actionId) { return ButtonUp(State(actionId)); }
         public bool GetButtonUp(string actionName) { return ButtonUp(State(actionName)); }
-        public bool GetButtonPrev(int actionId) { return ButtonPrev(State(actionId)); }
-        public bool GetButtonPrev(string actionName) { return ButtonPrev(State(actionName)); }
-        public bool GetNegativeButton(int actionId) { return NegativeButton(State(actionId)); }
-        public bool GetNegativeButton(string actionName) { return NegativeButton(State(actionName)); }
-        public bool GetNegativeButtonDown(int actionId) { return NegativeButtonDown(State(actionId)); }
-        public bool GetNegativeButtonDown(string actionName) { return NegativeButtonDown(State(actionName)); }
-        public bool GetNegativeButtonUp(int actionId) { return NegativeButtonUp(State(actionId)); }
-        public bool GetNegativeButtonUp(string actionName) { return NegativeButtonUp(State(actionName)); }
-
-        public double GetButtonTimePressed(int actionId) { ActionState s = State(actionId); return Readable(s) ? TimePressed(s) : 0; }
-        public double GetButtonTimePressed(string actionName) { ActionState s = State(actionName); return Readable(s) ? TimePressed(s) : 0; }
-
-        public double GetButtonTimeUnpressed(int actionId) { return TimeUnpressed(State(actionId)); }
-        public double GetButtonTimeUnpressed(string actionName) { return TimeUnpressed(State(actionName)); }
 
         double TimeUnpressed(ActionState s)
         {
@@ -235,8 +220,6 @@ namespace Rewired
 
         public bool GetButtonTimedPress(int actionId, float time) { return TimedPress(State(actionId), time); }
         public bool GetButtonTimedPress(string actionName, float time) { return TimedPress(State(actionName), time); }
-        public bool GetButtonTimedPressDown(int actionId, float time) { return TimedPressDown(State(actionId), time); }
-        public bool GetButtonTimedPressDown(string actionName, float time) { return TimedPressDown(State(actionName), time); }
 
         public bool GetButtonLongPress(int actionId) { return TimedPress(State(actionId), RewiredActionTable.buttonLongPressTime); }
         public bool GetButtonLongPress(string actionName) { return TimedPress(State(actionName), RewiredActionTable.buttonLongPressTime); }
@@ -245,9 +228,6 @@ namespace Rewired
 
         public bool GetButtonShortPressUp(int actionId) { return ShortPressUp(State(actionId)); }
         public bool GetButtonShortPressUp(string actionName) { return ShortPressUp(State(actionName)); }
-
-        public bool GetButtonDoubleClickDown(int actionId, float speed = 0.3f) { return DoubleClickDown(State(actionId), speed); }
-        public bool GetButtonDoubleClickDown(string actionName, float speed = 0.3f) { return DoubleClickDown(State(actionName), speed); }
 
         public bool GetAnyButton()
         {
@@ -296,20 +276,6 @@ namespace Rewired
         public float GetAxis(string actionName) { return Axis(State(actionName)); }
         public float GetAxisRaw(int actionId) { return Axis(State(actionId)); }
         public float GetAxisRaw(string actionName) { return Axis(State(actionName)); }
-        public float GetAxisPrev(int actionId) { return AxisPrev(State(actionId)); }
-        public float GetAxisPrev(string actionName) { return AxisPrev(State(actionName)); }
-        public float GetAxisDelta(int actionId) { return Axis(State(actionId)) - AxisPrev(State(actionId)); }
-        public float GetAxisDelta(string actionName) { return Axis(State(actionName)) - AxisPrev(State(actionName)); }
-
-        public UnityEngine.Vector2 GetAxis2D(int xAxisActionId, int yAxisActionId)
-        {
-            return new UnityEngine.Vector2(GetAxis(xAxisActionId), GetAxis(yAxisActionId));
-        }
-
-        public UnityEngine.Vector2 GetAxis2D(string xAxisActionName, string yAxisActionName)
-        {
-            return new UnityEngine.Vector2(GetAxis(xAxisActionName), GetAxis(yAxisActionName));
-        }
 
         // ---- events ----
 
@@ -328,16 +294,6 @@ namespace Rewired
             InputAction a = RewiredActionTable.Get(actionName);
             if (a != null)
                 AddInputEventDelegate(callback, updateLoop, eventType, a.id);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
-        {
-            inputEventDelegates.RemoveAll(e => e.callback == callback);
-        }
-
-        public void ClearInputEventDelegates()
-        {
-            inputEventDelegates.Clear();
         }
 
         public override string ToString()

@@ -172,15 +172,6 @@ namespace Rewired
                 customControllers.Clear();
             }
 
-            public void ClearControllersOfType(ControllerType controllerType)
-            {
-                foreach (Controller c in Controllers.ToArray())
-                {
-                    if (c.type == controllerType)
-                        RemoveController(c);
-                }
-            }
-
             public bool ContainsController(Controller controller)
             {
                 if (controller == null)
@@ -316,46 +307,6 @@ namespace Rewired
                     return allMaps.Where(m => m.controllerType == controllerType).ToArray();
                 }
 
-                public ControllerMap[] GetMaps(ControllerType controllerType, int controllerId)
-                {
-                    return allMaps.Where(m => m.controllerType == controllerType && m.controllerId == controllerId).ToArray();
-                }
-
-                public ControllerMap GetMap(ControllerType controllerType, int controllerId, int categoryId, int layoutId)
-                {
-                    return allMaps.FirstOrDefault(m => m.controllerType == controllerType && m.controllerId == controllerId
-                        && m.categoryId == categoryId && m.layoutId == layoutId);
-                }
-
-                public ControllerMap GetMap(int mapId)
-                {
-                    return allMaps.FirstOrDefault(m => m.id == mapId);
-                }
-
-                public void SetMapsEnabled(bool state, int categoryId)
-                {
-                    foreach (ControllerMap m in allMaps)
-                    {
-                        if (m.categoryId == categoryId)
-                            m.enabled = state;
-                    }
-                }
-
-                public void SetMapsEnabled(bool state, ControllerType controllerType, int categoryId)
-                {
-                    foreach (ControllerMap m in allMaps)
-                    {
-                        if (m.controllerType == controllerType && m.categoryId == categoryId)
-                            m.enabled = state;
-                    }
-                }
-
-                public void SetAllMapsEnabled(bool state)
-                {
-                    foreach (ControllerMap m in allMaps)
-                        m.enabled = state;
-                }
-
                 /// <summary>Puts back the default maps of every controller of that type (held or, for keyboard and mouse, not).</summary>
                 public void LoadDefaultMaps(ControllerType controllerType)
                 {
@@ -374,11 +325,6 @@ namespace Rewired
                     }
                     foreach (int controllerId in ids)
                         LoadMapsFor(controllerType, controllerId);
-                }
-
-                public void ClearMaps(ControllerType controllerType, bool userAssignableOnly)
-                {
-                    allMaps.RemoveAll(m => m.controllerType == controllerType);
                 }
 
                 IEnumerable<ActionElementMap> ElementMaps(IEnumerable<ControllerMap> maps, int actionId)
@@ -420,11 +366,6 @@ namespace Rewired
                         return null;
                     return ElementMaps(Maps(skipDisabledMaps).Where(m => m.controllerType == controller.type && m.controllerId == controller.id), actionId)
                         .FirstOrDefault(e => e.elementType == ControllerElementType.Axis);
-                }
-
-                public ActionElementMap GetFirstButtonMapWithAction(int actionId, bool skipDisabledMaps)
-                {
-                    return ElementMaps(Maps(skipDisabledMaps), actionId).FirstOrDefault(e => e.elementType == ControllerElementType.Button);
                 }
 
                 public ActionElementMap[] ElementMapsWithAction(int actionId, bool skipDisabledMaps)

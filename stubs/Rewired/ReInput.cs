@@ -100,13 +100,6 @@ namespace Rewired
 
         // ---------------- host / test API ----------------
 
-        /// <summary>Host/test API: runs one input update now (for a test that drives no engine frames).</summary>
-        public static void HostUpdate()
-        {
-            Update(0);
-            Update(1);
-        }
-
         /// <summary>Host/test API: presses an action (by name) for a player; GetButtonDown is true during the next frame.</summary>
         public static void HostPress(int playerId, string actionName)
         {
@@ -168,31 +161,6 @@ namespace Rewired
             if (ControllerConnectedEvent != null)
                 ControllerConnectedEvent(new ControllerStatusChangedEventArgs(j.name, j.id, ControllerType.Joystick));
             return j;
-        }
-
-        /// <summary>Host/test API: unplugs a gamepad: ControllerPreDisconnectEvent, then it leaves its player, then ControllerDisconnectedEvent.</summary>
-        public static void HostDisconnectJoystick(int joystickId)
-        {
-            Joystick j = _controllers.GetJoystick(joystickId);
-            if (j == null)
-                return;
-            ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(j.name, j.id, ControllerType.Joystick);
-            if (ControllerPreDisconnectEvent != null)
-                ControllerPreDisconnectEvent(args);
-            foreach (Player p in _players.AllPlayers)
-                p.controllers.RemoveController(j);
-            _controllers.RemoveJoystick(j);
-            if (ControllerDisconnectedEvent != null)
-                ControllerDisconnectedEvent(args);
-        }
-
-        /// <summary>Host/test API: sets a gamepad element (a button to 1/0, a stick or trigger to -1..1; see Joystick for the element ids).</summary>
-        public static void HostSetJoystickElement(int joystickId, int elementIdentifierId, float value)
-        {
-            Joystick j = _controllers.GetJoystick(joystickId);
-            if (j == null)
-                throw new ArgumentException("Rewired: no joystick " + joystickId);
-            j.HostSetElement(elementIdentifierId, value);
         }
 
         /// <summary>Host/test API: releases every action of every player and every gamepad element.</summary>
@@ -412,10 +380,6 @@ namespace Rewired
                 return RewiredActionTable.Get(actionName);
             }
 
-            public IEnumerable<InputAction> ActionsInCategory(int categoryId)
-            {
-                return RewiredActionTable.Actions.Where(a => a.categoryId == categoryId);
-            }
         }
     }
 }

@@ -26,12 +26,6 @@ namespace Spine
 
         public int FrameCount { get { return Frames.Length; } }
 
-        public void SetFrame(int frameIndex, Event e)
-        {
-            Frames[frameIndex] = e.Time;
-            Events[frameIndex] = e;
-        }
-
         public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
         {
             if (firedEvents == null)
@@ -61,12 +55,6 @@ namespace Spine
         {
             Frames = new float[frameCount];
             Angles = new float[frameCount];
-        }
-
-        public void SetFrame(int frameIndex, float time, float degrees)
-        {
-            Frames[frameIndex] = time;
-            Angles[frameIndex] = degrees;
         }
 
         public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
@@ -108,13 +96,6 @@ namespace Spine
             Frames = new float[frameCount];
             Xs = new float[frameCount];
             Ys = new float[frameCount];
-        }
-
-        public void SetFrame(int frameIndex, float time, float x, float y)
-        {
-            Frames[frameIndex] = time;
-            Xs[frameIndex] = x;
-            Ys[frameIndex] = y;
         }
 
         public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
@@ -264,10 +245,6 @@ namespace Spine
             get { return TrackTime >= AnimationEnd - AnimationStart; }
         }
 
-        public void ResetRotationDirections()
-        {
-        }
-
         internal void OnStart() { if (Start != null) Start(this); }
         internal void OnInterrupt() { if (Interrupt != null) Interrupt(this); }
         internal void OnEnd() { if (End != null) End(this); }
@@ -387,23 +364,6 @@ namespace Spine
             entry.MixDuration = mixDuration;
             entry.TrackEnd = mixDuration;
             return entry;
-        }
-
-        public TrackEntry AddEmptyAnimation(int trackIndex, float mixDuration, float delay)
-        {
-            if (delay <= 0f) delay -= mixDuration;
-            TrackEntry entry = AddAnimation(trackIndex, EmptyAnimation, false, delay);
-            entry.MixDuration = mixDuration;
-            entry.TrackEnd = mixDuration;
-            return entry;
-        }
-
-        public void SetEmptyAnimations(float mixDuration)
-        {
-            for (int i = 0; i < tracks.Count; i++)
-            {
-                if (tracks.Items[i] != null) SetEmptyAnimation(i, mixDuration);
-            }
         }
 
         public void ClearTracks()

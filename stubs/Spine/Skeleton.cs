@@ -258,28 +258,11 @@ namespace Spine
             Name = name;
         }
 
-        public void AddAttachment(int slotIndex, string name, Attachment attachment)
-        {
-            if (attachment == null) throw new ArgumentNullException("attachment");
-            attachments[new KeyValuePair<int, string>(slotIndex, name)] = attachment;
-        }
-
         public Attachment GetAttachment(int slotIndex, string name)
         {
             Attachment attachment;
             attachments.TryGetValue(new KeyValuePair<int, string>(slotIndex, name), out attachment);
             return attachment;
-        }
-
-        public void FindNamesForSlot(int slotIndex, List<string> names)
-        {
-            foreach (KeyValuePair<int, string> key in attachments.Keys)
-            {
-                if (key.Key == slotIndex)
-                {
-                    names.Add(key.Value);
-                }
-            }
         }
 
         /// <summary>When this skin is replaced by another: attach the new skin's attachments where the old one's were attached.</summary>
@@ -366,12 +349,6 @@ namespace Spine
             return null;
         }
 
-        public int FindBoneIndex(string boneName)
-        {
-            BoneData bone = FindBone(boneName);
-            return bone == null ? -1 : bone.Index;
-        }
-
         public SlotData FindSlot(string slotName)
         {
             foreach (SlotData slot in Slots)
@@ -392,15 +369,6 @@ namespace Spine
             foreach (Skin skin in Skins)
             {
                 if (skin.Name == skinName) return skin;
-            }
-            return null;
-        }
-
-        public EventData FindEvent(string eventDataName)
-        {
-            foreach (EventData eventData in Events)
-            {
-                if (eventData.Name == eventDataName) return eventData;
             }
             return null;
         }
@@ -545,20 +513,6 @@ namespace Spine
             b = pa * lb + pb * ld;
             c = pc * la + pd * lc;
             d = pc * lb + pd * ld;
-        }
-
-        public void WorldToLocal(float worldX, float worldY, out float localX, out float localY)
-        {
-            float invDet = 1f / (a * d - b * c);
-            float px = worldX - this.worldX, py = worldY - this.worldY;
-            localX = px * d * invDet - py * b * invDet;
-            localY = py * a * invDet - px * c * invDet;
-        }
-
-        public void LocalToWorld(float localX, float localY, out float worldX, out float worldY)
-        {
-            worldX = localX * a + localY * b + this.worldX;
-            worldY = localX * c + localY * d + this.worldY;
         }
 
         public override string ToString()
@@ -720,12 +674,6 @@ namespace Spine
             return null;
         }
 
-        public int FindBoneIndex(string boneName)
-        {
-            Bone bone = FindBone(boneName);
-            return bone == null ? -1 : bone.data.Index;
-        }
-
         public Slot FindSlot(string slotName)
         {
             if (slotName == null) throw new ArgumentNullException("slotName");
@@ -740,15 +688,6 @@ namespace Spine
         {
             Slot slot = FindSlot(slotName);
             return slot == null ? -1 : slot.data.Index;
-        }
-
-        public IkConstraint FindIkConstraint(string constraintName)
-        {
-            foreach (IkConstraint constraint in ikConstraints)
-            {
-                if (constraint.Data.Name == constraintName) return constraint;
-            }
-            return null;
         }
 
         /// <summary>Sets the skin by name; throws when the data has no such skin, as Spine does.</summary>

@@ -542,17 +542,6 @@ namespace Spine.Unity
             }
         }
 
-        public Transform GetBoneRoot()
-        {
-            if (boneRoot == null)
-            {
-                GameObject root = new GameObject("SkeletonUtility-Root");
-                root.transform.SetParent(transform, false);
-                boneRoot = root.transform;
-            }
-            return boneRoot;
-        }
-
         public void RegisterBone(SkeletonUtilityBone bone)
         {
             if (!boneComponents.Contains(bone)) boneComponents.Add(bone);
@@ -973,10 +962,6 @@ namespace Spine.Unity
             return new Color(slot.R, slot.G, slot.B, slot.A);
         }
 
-        public static Vector2 GetWorldPosition(this Bone bone, Transform spineGameObjectTransform)
-        {
-            return spineGameObjectTransform.TransformPoint(new Vector3(bone.worldX, bone.worldY));
-        }
     }
 }
 

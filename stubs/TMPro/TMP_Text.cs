@@ -212,11 +212,6 @@ namespace TMPro
             return m_parsedText;
         }
 
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
         /// <summary>Lays the text out again (no mesh is built here).</summary>
         public void ForceMeshUpdate()
         {

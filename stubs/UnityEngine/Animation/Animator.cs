@@ -252,11 +252,6 @@ namespace UnityEngine
             }
         }
 
-        public void Rebind()
-        {
-            Bind();
-        }
-
         private bool OpenStates(int layer)
         {
             return controller == null || layer < 0 || layer >= controller.Layers.Count || controller.Layers[layer].states.Count == 0;
@@ -510,12 +505,6 @@ namespace UnityEngine
             return layers[index];
         }
 
-        public string GetLayerName(int layerIndex)
-        {
-            LayerRun l = Layer(layerIndex);
-            return l != null ? l.name : null;
-        }
-
         public float GetLayerWeight(int layerIndex)
         {
             LayerRun l = Layer(layerIndex);
@@ -728,12 +717,6 @@ namespace UnityEngine
         {
             LayerRun l = Layer(layerIndex);
             return Info(l != null ? l.current : null);
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            LayerRun l = Layer(layerIndex);
-            return Info(l != null ? l.next : null);
         }
 
         public bool IsInTransition(int layerIndex)

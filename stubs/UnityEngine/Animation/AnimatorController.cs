@@ -73,13 +73,6 @@ namespace UnityEngine
 
         // ---- host API: describing a controller in code ----
 
-        /// <summary>Adds a layer; returns its index.</summary>
-        public int AddLayer(string name, float defaultWeight = 0f)
-        {
-            layerList.Add(new AnimatorLayerDefinition { name = name, defaultWeight = defaultWeight });
-            return layerList.Count - 1;
-        }
-
         /// <summary>Adds a state to a layer (the first state of a layer is its default state).</summary>
         public AnimatorStateDefinition AddState(string name, float length = 1f, bool loop = true, string tag = "", int layer = 0)
         {
@@ -91,16 +84,6 @@ namespace UnityEngine
                 l.defaultState = name;
             }
             return state;
-        }
-
-        public void AddBehaviour(string stateName, StateMachineBehaviour behaviour, int layer = 0)
-        {
-            AnimatorStateDefinition state = layerList[layer].states.Find(s => s.name == stateName);
-            if (state == null)
-            {
-                state = AddState(stateName, 1f, true, "", layer);
-            }
-            state.behaviours.Add(behaviour);
         }
 
         public AnimatorControllerParameter AddParameter(string name, AnimatorControllerParameterType type)

@@ -214,9 +214,6 @@ namespace UnityEngine
         }
 
         // Curves are not kept: sampling draws nothing and moves nothing.
-        public void SampleAnimation(GameObject go, float time)
-        {
-        }
     }
 
     /// <summary>A script on an Animator state: called when the state is entered, updated and left.</summary>

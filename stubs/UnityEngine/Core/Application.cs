@@ -242,13 +242,5 @@ namespace UnityEngine
             if (q != null) q();
         }
 
-        public static void OpenURL(string url)
-        {
-        }
-
-        public static bool CanStreamedLevelBeLoaded(string levelName)
-        {
-            return true;
-        }
     }
 }

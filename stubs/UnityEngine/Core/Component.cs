@@ -166,9 +166,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, methodName);
         }
 
-        [Obsolete]
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
         public void StopCoroutine(Coroutine routine)
         {
             Coroutines.Stop(this, routine);
@@ -203,16 +200,6 @@ namespace UnityEngine
                 throw new UnityException("Invoke repeat rate has to be larger than 0.00001F)");
             }
             Invokes.Add(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            Invokes.Cancel(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Invokes.Cancel(this, methodName);
         }
 
         public bool IsInvoking()

@@ -182,17 +182,12 @@ namespace UnityEngine
         public static void LogFormat(Object context, string format, params object[] args) { s_Logger.LogFormat(LogType.Log, format, args); }
         public static void LogWarning(object message) { s_Logger.Log(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { s_Logger.Log(LogType.Warning, message, context); }
-        public static void LogWarningFormat(string format, params object[] args) { s_Logger.LogFormat(LogType.Warning, format, args); }
-        public static void LogWarningFormat(Object context, string format, params object[] args) { s_Logger.LogFormat(LogType.Warning, format, args); }
         public static void LogError(object message) { s_Logger.Log(LogType.Error, message); }
         public static void LogError(object message, Object context) { s_Logger.Log(LogType.Error, message, context); }
-        public static void LogErrorFormat(string format, params object[] args) { s_Logger.LogFormat(LogType.Error, format, args); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { s_Logger.LogFormat(LogType.Error, format, args); }
         public static void LogException(Exception exception) { s_Logger.LogException(exception); }
         public static void LogException(Exception exception, Object context) { s_Logger.LogException(exception); }
         public static void LogAssertion(object message) { s_Logger.Log(LogType.Assert, message); }
         public static void LogAssertion(object message, Object context) { s_Logger.Log(LogType.Assert, message, context); }
-        public static void LogAssertionFormat(string format, params object[] args) { s_Logger.LogFormat(LogType.Assert, format, args); }
 
         public static void Assert(bool condition)
         {
@@ -219,11 +214,6 @@ namespace UnityEngine
             if (!condition) s_Logger.Log(LogType.Assert, message, context);
         }
 
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition) s_Logger.LogFormat(LogType.Assert, format, args);
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -233,8 +223,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
         public static void Break() { }
-        public static void DebugBreak() { }
-        public static void ClearDeveloperConsole() { }
     }
 
     public static partial class StackTraceUtility
@@ -244,11 +232,5 @@ namespace UnityEngine
             return Environment.StackTrace;
         }
 
-        public static string ExtractStringFromException(object exception)
-        {
-            Exception e = exception as Exception;
-            if (e == null) return "";
-            return e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace;
-        }
     }
 }

@@ -58,16 +58,6 @@ namespace UnityEngine.Events
             return m_Listeners.ToArray();
         }
 
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return ""; }
-        public Object GetPersistentTarget(int index) { return null; }
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
-
-        public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
-        {
-            return obj == null ? null : obj.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
-        }
-
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() { }
 

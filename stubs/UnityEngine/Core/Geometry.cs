@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
-
         public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
@@ -126,16 +124,6 @@ namespace UnityEngine
             return self.Overlaps(other);
         }
 
-        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-        {
-            return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-        }
-
-        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-        {
-            return new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
-        }
-
         public static bool operator ==(Rect lhs, Rect rhs) { return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height; }
         public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
         public override bool Equals(object other) { return other is Rect && Equals((Rect)other); }
@@ -195,12 +183,6 @@ namespace UnityEngine
             m_Extents += amount * 0.5f;
         }
 
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
-            return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
-        }
-
         public bool Contains(Vector3 point)
         {
             Vector3 mn = min, mx = max;
@@ -211,11 +193,6 @@ namespace UnityEngine
         {
             Vector3 mn = min, mx = max;
             return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
@@ -254,12 +231,6 @@ namespace UnityEngine
             LayerMask mask;
             mask.m_Mask = intVal;
             return mask;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer > 31) return "";
-            return s_LayerNames[layer];
         }
 
         public static int NameToLayer(string layerName)

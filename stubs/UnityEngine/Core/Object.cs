@@ -152,9 +152,6 @@ namespace UnityEngine
             PlayerLoop.DestroyNow(obj);
         }
 
-        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-
         // Called when the object is really destroyed (engine types may release what they hold).
         internal virtual void OnObjectDestroyed()
         {

@@ -9,16 +9,9 @@ namespace UnityEngine.Profiling
         public static bool enabled { get; set; }
         public static bool supported { get { return false; } }
 
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
-
         public static long usedHeapSizeLong { get { return GC.GetTotalMemory(false); } }
         public static long GetMonoUsedSizeLong() { return GC.GetTotalMemory(false); }
-        public static long GetMonoHeapSizeLong() { return GC.GetGCMemoryInfo().HeapSizeBytes; }
         public static long GetTotalAllocatedMemoryLong() { return GC.GetTotalMemory(false); }
-        public static long GetTotalReservedMemoryLong() { return GC.GetGCMemoryInfo().TotalCommittedBytes; }
-        public static long GetTotalUnusedReservedMemoryLong() { return 0L; }
         public static long GetRuntimeMemorySizeLong(Object o) { return 0L; }
     }
 }
@@ -43,10 +36,6 @@ namespace UnityEngine.Assertions
             Debug.LogAssertion(userMessage != null ? userMessage + "\n" + message : message);
         }
 
-        public static void IsTrue(bool condition) { if (!condition) Fail("Value was False", null); }
-        public static void IsTrue(bool condition, string message) { if (!condition) Fail("Value was False", message); }
-        public static void IsFalse(bool condition) { if (condition) Fail("Value was True", null); }
-        public static void IsFalse(bool condition, string message) { if (condition) Fail("Value was True", message); }
         public static void IsNull(object value) { IsNull(value, null); }
 
         public static void IsNull(object value, string message)

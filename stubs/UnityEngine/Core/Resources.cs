@@ -106,9 +106,6 @@ namespace UnityEngine
             Resources.ClearCache();
         }
 
-        public void SetDirty()
-        {
-        }
     }
 
     public partial class TextAsset

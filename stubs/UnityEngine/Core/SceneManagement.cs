@@ -372,8 +372,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(null);
         }
 
-        public static Scene GetSceneByPath(string scenePath) { return GetSceneByName(scenePath); }
-
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (SceneData s in SceneRegistry.s_Loaded)
@@ -433,41 +431,5 @@ namespace UnityEngine.SceneManagement
             return SceneRegistry.QueueUnload(scene.data);
         }
 
-        [Obsolete]
-        public static bool UnloadScene(string sceneName)
-        {
-            Scene s = GetSceneByName(sceneName);
-            if (!s.IsValid()) return false;
-            SceneRegistry.UnloadNow(s.data);
-            return true;
-        }
-
-        [Obsolete]
-        public static bool UnloadScene(Scene scene)
-        {
-            if (!scene.IsValid()) return false;
-            SceneRegistry.UnloadNow(scene.data);
-            return true;
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            SceneData data = SceneRegistry.LoadNow(sceneName, LoadSceneMode.Additive);
-            return new Scene(data);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (Object.IsDead(go) || scene.data == null)
-            {
-                return;
-            }
-            if (go.transform.parent != null)
-            {
-                Debug.LogError("Gameobject is not a root in a scene");
-                return;
-            }
-            go.m_Scene = scene.data;
-        }
     }
 }

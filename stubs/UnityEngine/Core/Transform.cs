@@ -100,12 +100,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -198,13 +192,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
@@ -359,13 +346,6 @@ namespace UnityEngine
             if (index > list.Count) index = list.Count;
             list.Insert(index, this);
             PlayerLoop.NotifyParentChanged(this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
-        public void SetAsLastSibling()
-        {
-            if (m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count);
         }
 
         public void DetachChildren()

@@ -68,12 +68,6 @@ namespace UnityEngine
             HostRegister(path, d);
         }
 
-        /// <summary>Host API: forgets every registration.</summary>
-        public static void HostClearRegistrations()
-        {
-            registered.Clear();
-        }
-
         private static string FullPath(string path)
         {
             if (string.IsNullOrEmpty(path)) return string.Empty;
@@ -207,15 +201,6 @@ namespace UnityEngine
         {
             loaded.RemoveAll(b => b == null || b.unloaded);
             return loaded.ToArray();
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (var b in loaded.ToArray())
-            {
-                if (b != null) b.Unload(unloadAllObjects);
-            }
-            loaded.Clear();
         }
 
         public bool isStreamedSceneAssetBundle

@@ -86,27 +86,6 @@ namespace UnityEngine
             get { return AudioDataLoadState.Loaded; }
         }
 
-        public bool LoadAudioData()
-        {
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            return true;
-        }
-
-        public bool GetData(float[] buffer, int offsetSamples)
-        {
-            if (data == null) return false;
-            for (int i = 0; i < buffer.Length; i++)
-            {
-                int j = offsetSamples * channelsField + i;
-                buffer[i] = j < data.Length ? data[j] : 0f;
-            }
-            return true;
-        }
-
         public bool SetData(float[] buffer, int offsetSamples)
         {
             if (data == null) return false;
@@ -272,15 +251,6 @@ namespace UnityEngine
             startDelay = Math.Max(0f, delay);
         }
 
-        public void PlayScheduled(double time)
-        {
-            Play();
-        }
-
-        public void SetScheduledEndTime(double time)
-        {
-        }
-
         public void Stop()
         {
             Sync();
@@ -301,32 +271,6 @@ namespace UnityEngine
             paused = false;
         }
 
-        /// <summary>A one-shot is not tracked (it doesn't change isPlaying in the engine either).</summary>
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-        }
-
-        public void GetOutputData(float[] samples, int channel)
-        {
-            Array.Clear(samples, 0, samples.Length);
-        }
-
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
-        {
-            Array.Clear(samples, 0, samples.Length);
-        }
     }
 
     public enum FFTWindow
@@ -389,23 +333,6 @@ namespace UnityEngine.Audio
         public AudioMixerUpdateMode updateMode { get; set; }
         public AudioMixerSnapshot currentSnapshot { get; internal set; }
 
-        /// <summary>Host API: adds a group; its path is its name under "Master" unless it is "Master".</summary>
-        public AudioMixerGroup HostAddGroup(string groupName)
-        {
-            var g = new AudioMixerGroup { name = groupName, audioMixer = this };
-            groups.Add(g);
-            return g;
-        }
-
-        /// <summary>Host API: adds a snapshot.</summary>
-        public AudioMixerSnapshot HostAddSnapshot(string snapshotName)
-        {
-            var s = new AudioMixerSnapshot { name = snapshotName, audioMixer = this };
-            snapshots.Add(s);
-            if (currentSnapshot == null) currentSnapshot = s;
-            return s;
-        }
-
         public bool SetFloat(string name, float value)
         {
             if (name == null) return false;
@@ -423,44 +350,5 @@ namespace UnityEngine.Audio
             return false;
         }
 
-        public bool ClearFloat(string name)
-        {
-            return name != null && parameters.Remove(name);
-        }
-
-        /// <summary>Groups whose name starts with the sub-path (case-insensitive), as the engine matches.</summary>
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            var result = new List<AudioMixerGroup>();
-            foreach (var g in groups)
-            {
-                string path = g.name == "Master" ? "Master" : "Master/" + g.name;
-                if (string.IsNullOrEmpty(subPath) || g.name.StartsWith(subPath, StringComparison.OrdinalIgnoreCase)
-                    || path.StartsWith(subPath, StringComparison.OrdinalIgnoreCase))
-                {
-                    result.Add(g);
-                }
-            }
-            return result.ToArray();
-        }
-
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (var s in snapshots)
-            {
-                if (string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase)) return s;
-            }
-            return null;
-        }
-
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            int best = -1;
-            for (int i = 0; i < snapshots.Length; i++)
-            {
-                if (best < 0 || (weights != null && i < weights.Length && weights[i] > weights[best])) best = i;
-            }
-            if (best >= 0) currentSnapshot = snapshots[best];
-        }
     }
 }

@@ -191,12 +191,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Host/test API: moves the mouse pointer (screen pixels).</summary>
-        public static void HostSetMousePosition(Vector3 position)
-        {
-            mousePositionField = position;
-        }
-
         /// <summary>Host/test API: names a virtual button (as the project's input settings do) and the keys that press it.</summary>
         public static void HostDefineButton(string name, params KeyCode[] keys)
         {
@@ -365,22 +359,6 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; }
         public static bool simulateMouseWithTouches { get; set; }
 
-        public static string[] GetJoystickNames()
-        {
-            return new string[0];
-        }
-
-        public static void ResetInputAxes()
-        {
-            lock (gate)
-            {
-                downThisFrame.Clear();
-                upThisFrame.Clear();
-                pendingDown.Clear();
-                pendingUp.Clear();
-                held.Clear();
-            }
-        }
     }
 
     public enum CursorLockMode
@@ -395,9 +373,6 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
 
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
-        {
-        }
     }
 
     public enum CursorMode

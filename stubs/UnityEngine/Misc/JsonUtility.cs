@@ -71,20 +71,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException("objectToOverwrite");
-            if (string.IsNullOrEmpty(json))
-            {
-                return;
-            }
-            var dict = new Parser(json).ParseRoot() as Dictionary<string, object>;
-            if (dict != null)
-            {
-                Populate(objectToOverwrite, objectToOverwrite.GetType(), dict, 0);
-            }
-        }
-
         // ---------- field rules ----------
 
         private static bool IsList(Type t)

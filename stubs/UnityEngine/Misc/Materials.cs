@@ -162,15 +162,6 @@ namespace UnityEngine
             return shader;
         }
 
-        /// <summary>Host API: declares the properties a shader has, so Material.HasProperty answers true for them.</summary>
-        public void HostDeclareProperties(params string[] names)
-        {
-            foreach (var n in names)
-            {
-                declared.Add(PropertyToID(n));
-            }
-        }
-
         internal bool Declares(int id)
         {
             return declared.Contains(id);
@@ -210,10 +201,6 @@ namespace UnityEngine
         }
         public static Matrix4x4 GetGlobalMatrix(string name) { return GetGlobalMatrix(PropertyToID(name)); }
 
-        public static void EnableKeyword(string keyword) { globalKeywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { globalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { return globalKeywords.Contains(keyword); }
-        public static void WarmupAllShaders() { }
     }
 
     public partial class Material : Object
@@ -310,10 +297,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
 
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-
         public void SetFloat(int nameID, float value) { values.floats[nameID] = value; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public float GetFloat(int nameID) { return values.GetFloat(nameID); }
@@ -374,7 +357,6 @@ namespace UnityEngine
         public void SetVectorArray(string name, Vector4[] array) { SetVectorArray(Shader.PropertyToID(name), array); }
         public void SetVectorArray(string name, List<Vector4> array) { SetVectorArray(Shader.PropertyToID(name), array.ToArray()); }
 
-        public void SetPass(int pass) { }
     }
 
     public sealed partial class MaterialPropertyBlock

@@ -173,10 +173,6 @@ namespace UnityEngine
         {
         }
 
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
-        }
-
         public void Optimize()
         {
         }
@@ -219,13 +215,6 @@ namespace UnityEngine
             normalsField = result;
         }
 
-        public void RecalculateTangents()
-        {
-            var result = new Vector4[verticesField.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = new Vector4(1f, 0f, 0f, -1f);
-            tangentsField = result;
-        }
-
         public void GetVertices(List<Vector3> result)
         {
             result.Clear();
@@ -237,57 +226,9 @@ namespace UnityEngine
             vertices = inVertices.ToArray();
         }
 
-        public void GetNormals(List<Vector3> result)
-        {
-            result.Clear();
-            result.AddRange(normalsField);
-        }
-
-        public void SetNormals(List<Vector3> inNormals)
-        {
-            normals = inNormals.ToArray();
-        }
-
-        public void GetColors(List<Color> result)
-        {
-            result.Clear();
-            result.AddRange(colorsField);
-        }
-
-        public void SetColors(List<Color> inColors)
-        {
-            colors = inColors.ToArray();
-        }
-
-        public void SetColors(List<Color32> inColors)
-        {
-            colors32 = inColors.ToArray();
-        }
-
-        public void GetUVs(int channel, List<Vector2> result)
-        {
-            result.Clear();
-            result.AddRange(uvChannels[channel]);
-        }
-
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            SetUVChannel(channel, uvs.ToArray());
-        }
-
-        public void SetTangents(List<Vector4> inTangents)
-        {
-            tangents = inTangents.ToArray();
-        }
-
         public int[] GetTriangles(int submesh)
         {
             return (int[])subMeshes[submesh].Clone();
-        }
-
-        public int[] GetIndices(int submesh)
-        {
-            return GetTriangles(submesh);
         }
 
         public void SetTriangles(int[] inTriangles, int submesh)
@@ -305,11 +246,6 @@ namespace UnityEngine
         public void SetTriangles(List<int> inTriangles, int submesh)
         {
             SetTriangles(inTriangles.ToArray(), submesh, true);
-        }
-
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
-        {
-            SetTriangles(indices, submesh, true);
         }
 
         public void GetTriangles(List<int> result, int submesh)
@@ -471,11 +407,6 @@ namespace UnityEngine
             return pixels[y * widthField + x];
         }
 
-        public Color GetPixelBilinear(float u, float v)
-        {
-            return GetPixel((int)Math.Floor(u * widthField), (int)Math.Floor(v * heightField));
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= widthField || y >= heightField) return;
@@ -487,22 +418,10 @@ namespace UnityEngine
             return (Color[])pixels.Clone();
         }
 
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[pixels.Length];
-            for (int i = 0; i < pixels.Length; i++) result[i] = pixels[i];
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors == null) throw new ArgumentNullException("colors");
             Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i];
         }
 
         public void Apply()
@@ -525,17 +444,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Nothing is ever drawn, so the read pixels are transparent black.</summary>
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            for (int y = 0; y < (int)source.height; y++)
-            {
-                for (int x = 0; x < (int)source.width; x++)
-                {
-                    SetPixel(destX + x, destY + y, new Color(0f, 0f, 0f, 0f));
-                }
-            }
-        }
     }
 
     public partial struct RenderTextureDescriptor
@@ -677,19 +585,6 @@ namespace UnityEngine
             created = false;
         }
 
-        public bool IsCreated()
-        {
-            return created;
-        }
-
-        public void DiscardContents()
-        {
-        }
-
-        public void MarkRestoreExpected()
-        {
-        }
-
         public static RenderTexture GetTemporary(int width, int height)
         {
             return GetTemporary(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, 0));
@@ -774,21 +669,6 @@ namespace UnityEngine
             RenderTexture.active = rt;
         }
 
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer)
-        {
-        }
-
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer)
-        {
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
-        {
-        }
-
-        public static void DrawTexture(Rect screenRect, Texture texture)
-        {
-        }
     }
 
     public static partial class GL
@@ -804,17 +684,11 @@ namespace UnityEngine
 
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
-        public static void LoadIdentity() { }
         public static void Begin(int mode) { }
         public static void End() { }
-        public static void Vertex3(float x, float y, float z) { }
         public static void Vertex(Vector3 v) { }
         public static void TexCoord2(float x, float y) { }
         public static void Color(Color c) { }
-        public static void Flush() { }
     }
 
     public partial class Sprite : Object

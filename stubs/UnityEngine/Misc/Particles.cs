@@ -417,17 +417,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void Emit(int count)
-        {
-            Sync();
-            EmitInternal(count);
-            if (count > 0 && !playing)
-            {
-                playing = true;
-                emitting = false;
-            }
-        }
-
         public void Simulate(float t)
         {
             Simulate(t, true, true, true);
@@ -467,14 +456,6 @@ namespace UnityEngine
                     ps.paused = true;
                 }
             }
-        }
-
-        public int GetParticles(Particle[] result)
-        {
-            Sync();
-            int n = Math.Min(result.Length, particles.Count);
-            for (int i = 0; i < n; i++) result[i] = particles[i];
-            return n;
         }
 
         public void SetParticles(Particle[] input, int size)
@@ -544,15 +525,6 @@ namespace UnityEngine
                 ps.bursts = copy;
             }
 
-            public int GetBursts(Burst[] bursts)
-            {
-                int n = Math.Min(bursts.Length, ps.bursts.Length);
-                Array.Copy(ps.bursts, bursts, n);
-                return n;
-            }
-
-            public Burst GetBurst(int index) { return ps.bursts[index]; }
-            public void SetBurst(int index, Burst burst) { ps.bursts[index] = burst; }
         }
 
         public partial struct ShapeModule
@@ -777,15 +749,6 @@ namespace UnityEngine
             public float angularVelocity { get; set; }
             public uint randomSeed { get; set; }
 
-            public Color32 GetCurrentColor(ParticleSystem system)
-            {
-                return startColor;
-            }
-
-            public float GetCurrentSize(ParticleSystem system)
-            {
-                return startSize;
-            }
         }
     }
 }

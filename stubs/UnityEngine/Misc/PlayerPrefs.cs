@@ -185,25 +185,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                EnsureLoaded();
-                if (key != null && values.Remove(key)) dirty = true;
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                EnsureLoaded();
-                values.Clear();
-                dirty = true;
-            }
-        }
-
         /// <summary>Writes the values to the file (the engine also does this when the player quits).</summary>
         public static void Save()
         {

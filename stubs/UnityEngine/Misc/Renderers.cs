@@ -109,11 +109,6 @@ namespace UnityEngine
             return id;
         }
 
-        public static int GetLayerValueFromName(string name)
-        {
-            return GetLayerValueFromID(NameToID(name));
-        }
-
         public static bool IsValid(int id)
         {
             lock (names)
@@ -240,38 +235,6 @@ namespace UnityEngine
                 sharedMaterialsField[index] = copy;
             }
             instanced[index] = true;
-        }
-
-        public bool HasPropertyBlock()
-        {
-            return propertyBlock != null && !propertyBlock.isEmpty;
-        }
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null)
-            {
-                throw new ArgumentNullException("properties");
-            }
-            if (propertyBlock == null)
-            {
-                properties.Clear();
-            }
-            else
-            {
-                properties.CopyFrom(propertyBlock);
-            }
-        }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null)
-            {
-                propertyBlock = null;
-                return;
-            }
-            propertyBlock = new MaterialPropertyBlock();
-            propertyBlock.CopyFrom(properties);
         }
 
         /// <summary>World bounds: the local bounds of what is drawn, through the transform.</summary>
@@ -457,13 +420,6 @@ namespace UnityEngine
         {
             int n = Math.Min(newPositions.Length, positions.Length);
             Array.Copy(newPositions, positions, n);
-        }
-
-        public int GetPositions(Vector3[] result)
-        {
-            int n = Math.Min(result.Length, positions.Length);
-            Array.Copy(positions, result, n);
-            return n;
         }
 
         internal override Bounds GetLocalBounds()

@@ -26,11 +26,6 @@ namespace UnityEngine
         public static int maxQueuedFrames { get; set; } = 2;
         public static ColorSpace activeColorSpace { get; set; } = ColorSpace.Gamma;
 
-        public static int GetQualityLevel()
-        {
-            return level;
-        }
-
         public static void SetQualityLevel(int index)
         {
             SetQualityLevel(index, true);
@@ -41,15 +36,6 @@ namespace UnityEngine
             level = Math.Max(0, Math.Min(levelNames.Length - 1, index));
         }
 
-        public static void IncreaseLevel()
-        {
-            SetQualityLevel(level + 1);
-        }
-
-        public static void DecreaseLevel()
-        {
-            SetQualityLevel(level - 1);
-        }
     }
 
     public enum AnisotropicFiltering
@@ -104,12 +90,7 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
-        public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
     }
 
     /// <summary>A GUI style holder (OnGUI is never called here).</summary>

@@ -54,19 +54,6 @@ namespace UnityEngine
         public Material material { get; set; }
         public string[] fontNames { get; set; } = new string[0];
 
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size)
-        {
-            return new Font(fontname) { fontSize = size };
-        }
-
-        public bool HasCharacter(char c)
-        {
-            return true;
-        }
-
-        public void RequestCharactersInTexture(string characters)
-        {
-        }
     }
 
     public partial struct TextGenerationSettings
@@ -198,11 +185,6 @@ namespace UnityEngine
             foreach (var l in lines) w = Math.Max(w, l.Length * CharWidth(settings));
             rectExtents = new Rect(0f, 0f, w, lines.Count * LineHeight(settings));
             return true;
-        }
-
-        public void Invalidate()
-        {
-            lines.Clear();
         }
 
         public float GetPreferredWidth(string str, TextGenerationSettings settings)

@@ -189,19 +189,6 @@ namespace UnityEngine.Video
             if (trackIndex < targetAudioSources.Length) targetAudioSources[trackIndex] = source;
         }
 
-        public AudioSource GetTargetAudioSource(ushort trackIndex)
-        {
-            return trackIndex < targetAudioSources.Length ? targetAudioSources[trackIndex] : null;
-        }
-
-        public void SetDirectAudioVolume(ushort trackIndex, float volume)
-        {
-        }
-
-        public void SetDirectAudioMute(ushort trackIndex, bool mute)
-        {
-        }
-
         /// <summary>Prepared at once; prepareCompleted is sent on the next frame.</summary>
         public void Prepare()
         {
@@ -260,11 +247,6 @@ namespace UnityEngine.Video
             prepareEventPending = false;
             frame = -1;
             time = 0.0;
-        }
-
-        public void StepForward()
-        {
-            frame++;
         }
 
         private void Hook()

@@ -275,10 +275,6 @@ namespace UnityEngine
             get { return (int)Math.Round(pixelRect.height); }
         }
 
-        public void Render()
-        {
-        }
-
         // ---- projection ----
 
         // Half extents of the view at a depth along the view direction.
@@ -341,11 +337,6 @@ namespace UnityEngine
         {
             Rect r = pixelRect;
             return new Vector3((position.x - r.x) / Math.Max(1f, r.width), (position.y - r.y) / Math.Max(1f, r.height), position.z);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position)

@@ -261,11 +261,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] GetPath(int index)
-        {
-            return (Vector2[])paths[index].Clone();
-        }
-
         public void SetPath(int index, Vector2[] points)
         {
             if (index >= paths.Count)

@@ -344,11 +344,6 @@ namespace UnityEngine
             return BoxCastAll(origin, size, angle, direction, distance, DefaultRaycastLayers);
         }
 
-        public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
-        {
-            return PhysicsWorld2D.CopyHits(PhysicsWorld2D.Cast(origin, Box(origin, size, angle), direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null), results);
-        }
-
         // ------------------------------------------------------------ overlaps
 
         public static Collider2D OverlapPoint(Vector2 point)
@@ -412,11 +407,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle)
         {
             return OverlapBoxAll(point, size, angle, DefaultRaycastLayers);
-        }
-
-        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask)
-        {
-            return Copy(PhysicsWorld2D.OverlapShape(Box(point, size, angle), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)), results);
         }
 
         private static int Copy(List<Collider2D> found, Collider2D[] results)

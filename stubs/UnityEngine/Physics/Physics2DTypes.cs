@@ -126,17 +126,6 @@ namespace UnityEngine
         public float minDepth;
         public float maxDepth;
 
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true;
-            useLayerMask = false;
-            useDepth = false;
-            layerMask = -1;
-            minDepth = float.NegativeInfinity;
-            maxDepth = float.PositiveInfinity;
-            return this;
-        }
-
         public void SetLayerMask(LayerMask mask)
         {
             layerMask = mask;

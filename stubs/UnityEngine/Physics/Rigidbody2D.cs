@@ -194,14 +194,6 @@ namespace UnityEngine
             return new Vector2(velocityField.x - w * r.y, velocityField.y + w * r.x);
         }
 
-        /// <summary>A world point in the body's local space.</summary>
-        public Vector2 GetPoint(Vector2 point)
-        {
-            Vector2 d = Geometry2D.Sub(point, position);
-            float a = -rotation * (MathF.PI / 180f);
-            return new Vector2(d.x * MathF.Cos(a) - d.y * MathF.Sin(a), d.x * MathF.Sin(a) + d.y * MathF.Cos(a));
-        }
-
         internal Vector2 GetRelativePoint(Vector2 relativePoint)
         {
             return Geometry2D.Add(position, GetRelativeVector(relativePoint));
@@ -218,14 +210,5 @@ namespace UnityEngine
             return awake;
         }
 
-        public void Sleep()
-        {
-            awake = false;
-        }
-
-        public void WakeUp()
-        {
-            awake = true;
-        }
     }
 }

@@ -117,38 +117,9 @@ namespace UnityEngine
             this.count = Math.Max(0, Math.Min(count, spheres.Length));
         }
 
-        public void SetBoundingDistances(float[] distances)
-        {
-            this.distances = distances ?? new float[0];
-        }
-
-        public void SetDistanceReferencePoint(Vector3 point)
-        {
-            referencePoint = point;
-            referenceTransform = null;
-        }
-
-        public void SetDistanceReferencePoint(Transform transform)
-        {
-            referenceTransform = transform;
-        }
-
         public bool IsVisible(int index)
         {
             return index >= 0 && index < count && visible[index];
-        }
-
-        public int QueryIndices(bool visible, int[] result, int firstIndex)
-        {
-            int n = 0;
-            for (int i = firstIndex; i < count && n < result.Length; i++)
-            {
-                if (this.visible[i] == visible)
-                {
-                    result[n++] = i;
-                }
-            }
-            return n;
         }
 
         private int Band(Vector3 position)

@@ -157,15 +157,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool IsPointerMoving()
-        {
-            return delta.sqrMagnitude > 0f;
-        }
-
-        public bool IsScrolling()
-        {
-            return scrollDelta.sqrMagnitude > 0f;
-        }
     }
 
     /// <summary>The engine's UI base behaviour: the message methods are protected virtual so the UI classes can override them.</summary>
@@ -189,10 +180,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnCanvasGroupChanged() { }
         protected virtual void OnCanvasHierarchyChanged() { }
 
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 
     public static partial class ExecuteEvents
@@ -411,20 +398,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
-
-        public void UpdateModules()
-        {
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -540,7 +513,6 @@ namespace UnityEngine.EventSystems
         public virtual void DeactivateModule() { }
         public virtual void ActivateModule() { }
         public virtual void UpdateModule() { }
-        public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
 
         protected static MoveDirection DetermineMoveDirection(float x, float y)
         {

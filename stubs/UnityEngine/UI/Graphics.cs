@@ -98,23 +98,10 @@ namespace UnityEngine.UI
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public virtual void Rebuild(CanvasUpdate update) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-        public virtual void SetNativeSize() { }
 
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
         {
             return isActiveAndEnabled && raycastTarget;
-        }
-
-        public Vector2 PixelAdjustPoint(Vector2 point)
-        {
-            return point;
-        }
-
-        public Rect GetPixelAdjustedRect()
-        {
-            return rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
         }
 
         /// <summary>Tweens the CanvasRenderer's colour (not `color`) over the duration, as the engine does.</summary>
@@ -167,13 +154,6 @@ namespace UnityEngine.UI
 
         public bool isMaskingGraphic { get; set; }
 
-        public virtual Material GetModifiedMaterial(Material baseMaterial)
-        {
-            return baseMaterial;
-        }
-
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { }
     }
 
     public partial class Image : MaskableGraphic
@@ -290,16 +270,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public override void SetNativeSize()
-        {
-            var s = overrideSprite;
-            var rt = rectTransform;
-            if (s == null || rt == null) return;
-            float w = s.rect.width / pixelsPerUnit;
-            float h = s.rect.height / pixelsPerUnit;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(w, h);
-        }
     }
 
     public partial class RawImage : MaskableGraphic
@@ -333,14 +303,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public override void SetNativeSize()
-        {
-            var t = mainTexture;
-            var rt = rectTransform;
-            if (t == null || rt == null) return;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(t.width * uvRect.width, t.height * uvRect.height);
-        }
     }
 
     [Serializable]
@@ -477,11 +439,6 @@ namespace UnityEngine.UI
             get { return 0f; }
         }
 
-        public static Vector2 GetTextAnchorPivot(TextAnchor anchor)
-        {
-            int i = (int)anchor;
-            return new Vector2((i % 3) * 0.5f, 1f - (i / 3) * 0.5f);
-        }
     }
 
     public abstract partial class BaseMeshEffect : UIBehaviour
@@ -538,10 +495,6 @@ namespace UnityEngine.UI
             get { return m_Graphic != null ? m_Graphic : (m_Graphic = GetComponent<Graphic>()); }
         }
 
-        public virtual bool MaskEnabled()
-        {
-            return IsActive() && graphic != null;
-        }
     }
 
     /// <summary>Computes the canvas scale factor from the screen size as the engine's scaler does, and writes it to the Canvas.</summary>

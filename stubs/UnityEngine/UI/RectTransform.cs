@@ -191,43 +191,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            var pr = ParentRect;
-            float parentSize = i == 0 ? pr.width : pr.height;
-            float span = i == 0 ? m_AnchorMax.x - m_AnchorMin.x : m_AnchorMax.y - m_AnchorMin.y;
-            float d = size - parentSize * span;
-            m_SizeDelta = i == 0 ? new Vector2(d, m_SizeDelta.y) : new Vector2(m_SizeDelta.x, d);
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchorValue = end ? 1f : 0f;
-            var keepA = anchoredPosition;
-            if (axis == 0)
-            {
-                m_AnchorMin = new Vector2(anchorValue, m_AnchorMin.y);
-                m_AnchorMax = new Vector2(anchorValue, m_AnchorMax.y);
-                m_SizeDelta = new Vector2(size, m_SizeDelta.y);
-                float x = end ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-                anchoredPosition = new Vector2(x, keepA.y);
-            }
-            else
-            {
-                m_AnchorMin = new Vector2(m_AnchorMin.x, anchorValue);
-                m_AnchorMax = new Vector2(m_AnchorMax.x, anchorValue);
-                m_SizeDelta = new Vector2(m_SizeDelta.x, size);
-                float y = end ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-                anchoredPosition = new Vector2(keepA.x, y);
-            }
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
-        }
     }
 
     public enum RenderMode
@@ -331,10 +294,6 @@ namespace UnityEngine
             if (h != null) h();
         }
 
-        public static Material GetDefaultCanvasMaterial()
-        {
-            return UI.Graphic.defaultGraphicMaterial;
-        }
     }
 
     /// <summary>Alpha, interactable and raycast blocking for a subtree (read by Selectable.IsInteractable).</summary>
@@ -352,10 +311,6 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
 
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return blocksRaycasts;
-        }
     }
 
     /// <summary>Keeps the alpha and colour a Graphic gives it; CrossFade tweens are evaluated against the clock when read.</summary>
@@ -448,30 +403,7 @@ namespace UnityEngine
             colorField = color;
         }
 
-        public float GetInheritedAlpha()
-        {
-            float a = GetAlpha();
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled)
-                {
-                    a *= g.alpha;
-                    if (g.ignoreParentGroups) break;
-                }
-            }
-            return a;
-        }
-
-        public void SetMaterial(Material material, int index) { materialField = material; }
-        public void SetMaterial(Material material, Texture texture) { materialField = material; textureField = texture; }
-        public Material GetMaterial() { return materialField; }
-        public Material GetMaterial(int index) { return materialField; }
         public void SetTexture(Texture texture) { textureField = texture; }
-        public void SetAlphaTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
         public void Clear() { }
-        public void EnableRectClipping(Rect rect) { }
-        public void DisableRectClipping() { }
     }
 }

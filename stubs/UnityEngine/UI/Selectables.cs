@@ -566,16 +566,6 @@ namespace UnityEngine.UI
             return m_Toggles.Exists(t => t.isOn);
         }
 
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return m_Toggles.FindAll(t => t.isOn);
-        }
-
-        public Toggle GetFirstActiveToggle()
-        {
-            return m_Toggles.Find(t => t.isOn);
-        }
-
         public void SetAllTogglesOff()
         {
             SetAllTogglesOff(true);
@@ -1053,11 +1043,6 @@ namespace UnityEngine.UI
             if (axis == 0 && m_HorizontalScrollbar != null) m_HorizontalScrollbar.SetValueWithoutNotify(value);
             if (axis == 1 && m_VerticalScrollbar != null) m_VerticalScrollbar.SetValueWithoutNotify(value);
             if (old != m_Normalized) m_OnValueChanged.Invoke(m_Normalized);
-        }
-
-        public virtual void StopMovement()
-        {
-            velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)
