@@ -543,50 +543,25 @@ namespace HutongGames.PlayMaker
 
         public void Update()
         {
-            FsmState state = ActiveState;
-            if (!Started || state == null)
+            if (Started && ActiveState != null)
             {
-                return;
+                ActiveState.StateTime += Time.deltaTime;
             }
-            state.StateTime += Time.deltaTime;
-            foreach (FsmStateAction action in state.Actions)
-            {
-                if (action == null || !action.Active || action.Finished)
-                {
-                    continue;
-                }
-                action.OnUpdate();
-                if (ActiveState != state)
-                {
-                    return;
-                }
-            }
-            CheckAllActionsFinished(state);
+            RunActions(a => a.OnUpdate());
         }
 
         public void FixedUpdate()
         {
-            FsmState state = ActiveState;
-            if (!Started || state == null)
-            {
-                return;
-            }
-            foreach (FsmStateAction action in state.Actions)
-            {
-                if (action == null || !action.Active || action.Finished)
-                {
-                    continue;
-                }
-                action.OnFixedUpdate();
-                if (ActiveState != state)
-                {
-                    return;
-                }
-            }
-            CheckAllActionsFinished(state);
+            RunActions(a => a.OnFixedUpdate());
         }
 
         public void LateUpdate()
+        {
+            RunActions(a => a.OnLateUpdate());
+        }
+
+        // Calls one update of the active state's running actions, until one leaves the state.
+        private void RunActions(System.Action<FsmStateAction> call)
         {
             FsmState state = ActiveState;
             if (!Started || state == null)
@@ -599,7 +574,7 @@ namespace HutongGames.PlayMaker
                 {
                     continue;
                 }
-                action.OnLateUpdate();
+                call(action);
                 if (ActiveState != state)
                 {
                     return;
