@@ -1,1 +1,0 @@
-public enum LevelType { PvP, Normal }
