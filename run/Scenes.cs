@@ -71,7 +71,11 @@ public static class Scenes
         camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");
         // The main camera is found by its depth of field, which the quality settings leave off.
         camera.cameraComp.gameObject.AddComponent<Magic.Visual.DepthOfField>().enabled = false;
-        Child<GlobalAudioManager>(root, "GlobalAudioManager");
+        // The scene's mixer, with the volumes that the code sets exposed (at 0 dB, full volume).
+        GlobalAudioManager audio = Child<GlobalAudioManager>(root, "GlobalAudioManager");
+        audio.audioMixer = new UnityEngine.Audio.AudioMixer();
+        audio.audioMixer.SetFloat("Music", 0f);
+        audio.audioMixer.SetFloat("SFX", 0f);
         UnityEngine.EventSystems.EventSystem events = Child<UnityEngine.EventSystems.EventSystem>(root, "EventSystem");
         events.gameObject.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
         GlobalGameplayManager gameplay = Child<GlobalGameplayManager>(root, "GlobalGameplayManager");

@@ -47,13 +47,8 @@ namespace Services
             ServicesWorld.Reset();
             LevelDescriptor descriptor = ScriptableObject.CreateInstance<LevelDescriptor>();
             GlobalParam.LevelDescriptorList.levels.Add(new DescriptorLinker("Level1") { descriptor = descriptor });
-            var mixer = ServicesWorld.AddAudioManager();
 
-            WithSettingsFile(FullFile, () =>
-            {
-                SettingsLoader.LoadSettings();
-                SettingsLoader.InitSoundSettings();
-            });
+            WithSettingsFile(FullFile, SettingsLoader.LoadSettings);
 
             GlobalSettingsInfo s = GlobalSettingsInfo.singleton;
             Assert.True(s.demoMode);
@@ -75,11 +70,26 @@ namespace Services
             Assert.True(s.skipLoadFxes);
             Assert.False(s.skipLoadEnnemies);
             Assert.Equal("French", s.startLanguage);
-            // <Sound> children are mixer volumes; an unparsable one is skipped.
+        }
+
+        [Fact]
+        public void SettingsIniVolumesReachTheMixerOfTheStart()
+        {
+            ServicesWorld.Reset();
+            WithSettingsFile("<Settings><Demo/><Levels/><Misc/><Sound><Music>-20.5</Music><SFX>loud</SFX></Sound></Settings>", () =>
+            {
+                Scenes.Register();
+                EngineHost.Start(typeof(ScenesLoader).Assembly, Scenes.First);
+                EngineHost.StepSeconds(3f);
+            });
+
+            // <Sound> children are mixer volumes, set after the saved options' (-1); an unparsable one is skipped.
+            UnityEngine.Audio.AudioMixer mixer = GlobalAudioManager.singleton.audioMixer;
             float music, sfx;
-            Assert.True(mixer.GetFloat("Music", out music));
+            mixer.GetFloat("Music", out music);
+            mixer.GetFloat("SFX", out sfx);
             Assert.Equal(-20.5f, music);
-            Assert.False(mixer.GetFloat("SFX", out sfx));
+            Assert.Equal(-1f, sfx);
         }
 
         [Fact]
