@@ -1,6 +1,8 @@
-// Stand-in for I2 Localization's term store and lookup (I2.Loc: LocalizationManager, LanguageSourceData; the real library can't be had here).
+// Stand-in for I2 Localization's term store and lookup (I2.Loc: LocalizationManager, LanguageSourceData, LanguageSourceAsset; the real library can't be had here).
 //
-// Terms come from sources that code adds; nothing is loaded by itself. A test or the start adds terms:
+// On first use, as I2 does, the global source is loaded: the LanguageSourceAsset "I2Languages" of
+// Resources (src/Resources/I2Languages.json, the languages and their "Languages/<name>" terms).
+// Code adds other sources:
 //
 //     var source = new LanguageSourceData();
 //     source.AddLanguage("English", "en");
@@ -264,6 +266,12 @@ namespace I2.Loc
         }
     }
 
+    /// <summary>A source kept as an asset; I2's global one is "I2Languages" in Resources.</summary>
+    public partial class LanguageSourceAsset : ScriptableObject
+    {
+        public LanguageSourceData mSource = new LanguageSourceData();
+    }
+
     public partial interface ILocalizationParamsManager
     {
         string GetParameterValue(string Param);
@@ -277,7 +285,21 @@ namespace I2.Loc
         private static string currentLanguage;
         private static string currentLanguageCode;
 
-        public static List<LanguageSourceData> Sources = new List<LanguageSourceData>();
+        private static readonly List<LanguageSourceData> sources = new List<LanguageSourceData>();
+
+        /// <summary>The loaded sources; while there is none, the global source is loaded from Resources first.</summary>
+        public static List<LanguageSourceData> Sources
+        {
+            get
+            {
+                LanguageSourceAsset global = sources.Count == 0 ? Resources.Load<LanguageSourceAsset>("I2Languages") : null;
+                if (global != null)
+                {
+                    sources.Add(global.mSource);
+                }
+                return sources;
+            }
+        }
         public static List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
 
         public static event OnLocalizeCallback OnLocalizeEvent;

@@ -7,7 +7,8 @@ using UnityEngine;
 // Puts the engine stand-in back to a fresh world before a test: no objects, no scenes, time at
 // zero, and a save folder of the test's own. The game's statics that a test may leave changed go
 // back to their start values: flags (pause, spawning allowed, god mode count, camera path use,
-// end-of-versus fade) and the player spawner's lists of players, controllers and characters.
+// end-of-versus fade), the player spawner's lists of players, controllers and characters, and the
+// text language (none chosen).
 static class TestWorld
 {
     public static void Reset()
@@ -15,6 +16,7 @@ static class TestWorld
         EngineHost.Reset();
         EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
+        I2.Loc.LocalizationManager.SetLanguageAndCode(string.Empty, string.Empty);
         PauseManager.IsPaused = false;
         PlayerNetSpawner.canSpawnPlayer = true;
         PlayerState_GodMode.playersInGodMode = 0;

@@ -9,27 +9,20 @@ using static Services.ServicesWorld;
 namespace Services
 {
     // Job 33: the text language comes from the system language at start and from the save's options;
-    // terms are translated for it, and the I2 PlayMaker actions read it.
-    public class LocalisationTests : System.IDisposable
+    // the shipped terms (src/Resources/I2Languages.json) are translated for it, and the I2 PlayMaker
+    // actions read it.
+    public class LocalisationTests
     {
-        // The language outlives the engine reset: the next test starts with none chosen.
-        public void Dispose()
-        {
-            LocalizationManager.SetLanguageAndCode(string.Empty, string.Empty);
-        }
-
         [Fact]
-        public void TheStartLanguageAndTheSavedLanguageSelectTheTranslations()
+        public void TheStartLanguageAndTheSavedLanguageAreApplied()
         {
             ServicesWorld.Reset();
             AddAudioManager();
-            AddLanguages();
             LocalizationManager.CurrentLanguage = "French";
 
             // At start (a RuntimeInitializeOnLoadMethod) the system's language is taken: the player's is English.
             typeof(MiscellaneousOptions).GetMethod("SetDefaultSystemLanguage", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             Assert.Equal("English", LocalizationManager.CurrentLanguage);
-            Assert.Equal("Play", LocalizationManager.GetTranslation("Menu/Play"));
 
             // A save that has no text language yet (" ") leaves it; a saved one is applied.
             OptionsSaveValues options = new AllSavedData().optionsGameValues;
@@ -38,7 +31,6 @@ namespace Services
             options.textLanguage = "French";
             options.LoadAllOptions();
             Assert.Equal("French", LocalizationManager.CurrentLanguage);
-            Assert.Equal("Jouer", LocalizationManager.GetTranslation("Menu/Play"));
         }
 
         [Theory]
@@ -56,11 +48,10 @@ namespace Services
         public void ThePlayMakerActionsReadTheLanguageTermsAndTranslations()
         {
             ServicesWorld.Reset();
-            AddLanguages();
             LocalizationManager.CurrentLanguage = "French";
             GameObject label = new GameObject("Label");
             label.AddComponent<UnityEngine.UI.Text>();
-            label.AddComponent<Localize>().Term = "Menu/Play";
+            label.AddComponent<Localize>().Term = "Languages/German";
 
             PlayMakerFSM fsm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
             FsmString language = fsm.FsmVariables.Add(new FsmString("Language"));
@@ -71,14 +62,14 @@ namespace Services
             fsm.Fsm.AddState("Read",
                 new I2GetCurrentLanguage { CurrentLanguage = language, CurrentLanguageCode = code },
                 new I2GetTerm { gameObject = new FsmOwnerDefault(label), PrimaryTerm = term, SecondaryTerm = secondary },
-                new I2GetTranslation { term = new FsmString { Value = "Menu/Play" }, translation = translation });
+                new I2GetTranslation { term = new FsmString { Value = "Languages/German" }, translation = translation });
             EngineHost.Step();
 
             Assert.Equal("French", language.Value);
             Assert.Equal("fr", code.Value);
-            Assert.Equal("Menu/Play", term.Value);
-            Assert.Equal("Jouer", translation.Value);
-            Assert.Equal("Jouer", label.GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Languages/German", term.Value);
+            Assert.Equal("Deutsch", translation.Value);
+            Assert.Equal("Deutsch", label.GetComponent<UnityEngine.UI.Text>().text);
         }
     }
 }

@@ -12,14 +12,8 @@ namespace Services
 {
     // Job 7: the option pages apply their changes and write them to the save; GameOption.LoadAllOptions
     // applies the saved ones.
-    public class OptionsTests : System.IDisposable
+    public class OptionsTests
     {
-        // The language outlives the engine reset: the next test starts with none chosen.
-        public void Dispose()
-        {
-            LocalizationManager.SetLanguageAndCode(string.Empty, string.Empty);
-        }
-
         static Slider VolumeSlider(OptionMenu page, string name)
         {
             Slider slider = Child<Slider>(page.gameObject, name);
@@ -42,9 +36,6 @@ namespace Services
             ServicesWorld.Reset();
             StartSaveManager();
             AudioMixer mixer = GlobalAudioManager.singleton.audioMixer;
-            AddLanguages();
-            Text playLabel = new GameObject("PlayLabel").AddComponent<Text>();
-            playLabel.gameObject.AddComponent<Localize>().Term = "Menu/Play";
 
             // The options page as the menu prefab holds it.
             GameObject root = new GameObject("OptionSettings");
@@ -65,9 +56,12 @@ namespace Services
             root.SetActive(true);
             EngineHost.Step();
 
-            // Opening the page shows the current values.
+            // Opening the page shows the current values; the languages are the shipped ones.
             Assert.Equal("1920x1080", graphics.myResChooser.GetCurrentValue());
             Assert.True(controls.vibrationToggle.isOn);
+            Assert.Equal(new[] { "Languages/English", "Languages/French", "Languages/German", "Languages/Italian", "Languages/Japanese",
+                "Languages/Korean", "Languages/Portuguese", "Languages/Russian", "Languages/Spanish", "Languages/Chinese (Simplified)" },
+                language.myLangChooser.allPossibleValues);
             Assert.Equal("Languages/English", language.myLangChooser.GetCurrentValue());
             Assert.Equal("English", language.myLangChooser.textHandler.text);
 
@@ -89,7 +83,7 @@ namespace Services
             Assert.Equal(-40f, music);
             Assert.Equal(-120f, sfx);
             Assert.Equal("French", LocalizationManager.CurrentLanguage);
-            Assert.Equal("Jouer", playLabel.text);
+            Assert.Equal("Fran\u00e7ais", language.myLangChooser.textHandler.text);
             using (FileStream file = File.OpenRead(SavePath()))
             {
                 OptionsSaveValues saved = ((AllSavedData)new DataContractSerializer(typeof(AllSavedData)).ReadObject(file)).optionsGameValues;

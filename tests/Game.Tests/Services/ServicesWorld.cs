@@ -40,19 +40,6 @@ namespace Services
             return Application.persistentDataPath + Path.DirectorySeparatorChar + prefix + "_save_game_0.gd";
         }
 
-        // The game's I2 language source (English and French) as the scenes held it; English is current.
-        public static I2.Loc.LanguageSource AddLanguages()
-        {
-            I2.Loc.LanguageSource source = new GameObject("I2Languages").AddComponent<I2.Loc.LanguageSource>();
-            source.SourceData.AddLanguage("English", "en");
-            source.SourceData.AddLanguage("French", "fr");
-            source.SourceData.AddTerm("Menu/Play").Languages = new[] { "Play", "Jouer" };
-            source.SourceData.AddTerm("Languages/English").Languages = new[] { "English", "Anglais" };
-            source.SourceData.AddTerm("Languages/French").Languages = new[] { "French", "Fran\u00e7ais" };
-            I2.Loc.LocalizationManager.CurrentLanguage = "English";
-            return source;
-        }
-
         public static T Child<T>(GameObject parent, string name) where T : Component
         {
             GameObject go = new GameObject(name);
