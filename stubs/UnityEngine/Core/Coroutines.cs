@@ -1,4 +1,5 @@
-// Stand-in for the engine's coroutine scheduler, yield instructions and MonoBehaviour.Invoke.
+// Stand-in for the engine's coroutine scheduler, yield instructions and MonoBehaviour.Invoke. A yielded
+// CustomYieldInstruction is asked keepWaiting once a frame after Update, from the frame after the yield.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -221,6 +222,12 @@ namespace UnityEngine
                     if (nested != null)
                     {
                         c.m_Stack.Push(nested);
+                        if (nested is CustomYieldInstruction)
+                        {
+                            // asked keepWaiting (its MoveNext) once a frame, from the next frame on
+                            SetWait(c, Coroutine.Wait.NextFrame);
+                            return;
+                        }
                         continue;
                     }
                     SetWait(c, Coroutine.Wait.NextFrame);

@@ -1,5 +1,6 @@
 // Stand-in for the engine's ScriptableObject, TextAsset and Resources: Resources.Load reads the files that ship with the
-// game under EngineHost.ResourcesPath (path.json → a ScriptableObject filled from the JSON; .txt/.bytes/.xml → TextAsset).
+// game under EngineHost.ResourcesPath (path.json → a ScriptableObject filled from the JSON; .txt/.bytes/.xml → TextAsset),
+// and finds a prefab that the host made (EngineHost.CreatePrefab) named by its path under Resources.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -152,9 +153,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
-        // Other stand-ins may add loaders for their own asset types: (path without extension, asked type) → object or null.
-        internal static readonly List<Func<string, Type, Object>> s_Loaders = new List<Func<string, Type, Object>>();
-
         internal static void ClearCache()
         {
             s_Cache.Clear();
@@ -223,12 +221,14 @@ namespace UnityEngine
                     }
                 }
             }
-            foreach (Func<string, Type, Object> loader in s_Loaders)
+            if (type == typeof(Object) || type == typeof(GameObject))
             {
-                Object o = loader(full, type);
-                if (o != null)
+                foreach (GameObject go in GameObject.s_All)
                 {
-                    return o;
+                    if (go.m_IsPrefabAsset && !go.m_Destroyed && go.name == path)
+                    {
+                        return go;
+                    }
                 }
             }
             return null;

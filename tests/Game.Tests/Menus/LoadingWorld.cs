@@ -89,6 +89,11 @@ namespace Menus
             online.onlineWindow.SetActive(false);
             online.okButton = ChildTransform(online.onlineWindow, "Ok").gameObject;
             online.okButton.AddComponent<UnityEngine.UI.Button>();
+            online.okButton.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(online.OkButtonPressed);
+            online.background = Child<UnityEngine.UI.Image>(online.onlineWindow, "Background");
+            online.text = Child<UnityEngine.UI.Text>(online.onlineWindow, "Text");
+            online.localizeText = online.text.gameObject.AddComponent<I2.Loc.Localize>();
+            online.localizeTextParam = online.text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
             online.yesButton = ChildTransform(online.onlineWindow, "Yes").gameObject;
             online.noButton = ChildTransform(online.onlineWindow, "No").gameObject;
             camera.cameraCompPlayground = Child<Camera>(camera.gameObject, "PlaygroundCamera");

@@ -44,6 +44,58 @@ namespace Menus
         }
 
         [Fact]
+        public void TheLostConnectionMessageFadesInAndOkFadesItOut()
+        {
+            BootWithNetworkManager();
+            // The hidden window's text is clear, as the last fade-out leaves it.
+            OnlineWindowUI window = Object.FindObjectOfType<OnlineWindowUI>();
+            window.text.color = new Color(1f, 1f, 1f, 0f);
+
+            // Without a network the connection fails and the message shows, fading in over half a second.
+            Connect();
+            Assert.True(OnlineWindowUI.IsWindowActive());
+            EngineHost.StepSeconds(0.25f);
+            Assert.InRange(window.text.color.a, 0.1f, 0.9f);
+            EngineHost.StepSeconds(0.5f);
+            Assert.Equal(1f, window.text.color.a);
+
+            // OK fades it out; the window closes when the fade ends.
+            window.okButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            EngineHost.Step();
+            Assert.True(OnlineWindowUI.IsWindowActive());
+            EngineHost.StepSeconds(0.6f);
+            Assert.False(OnlineWindowUI.IsWindowActive());
+            Assert.Equal(0f, window.background.color.a);
+        }
+
+        [Fact]
+        public void InARoomTheOnlineHeroSpawnsFromResourcesWithItsView()
+        {
+            BootWithNetworkManager();
+            // The hero prefab, with its view, in Resources.
+            GameObject hero = Players.PlayerBuilder.PlayerPrefab(0);
+            hero.AddComponent<PhotonView>();
+            PhotonNetwork.PhotonServerSettings.HostType = ServerSettings.HostingOption.OfflineMode;
+            try
+            {
+                Connect();
+                Object.FindObjectOfType<CustomNetworkManager>().StartPrivateMatch();
+                EngineHost.Step(2);
+
+                GameObject spawned = PlayerNetSpawner.SpawnPlayerNetworkPhoton(hero.name, 0);
+                Assert.NotNull(spawned);
+                PhotonView view = spawned.GetComponent<PlayerControllerCustom>().MyPhotonView;
+                Assert.True(view.isMine);
+                Assert.Same(view, PhotonView.Find(view.viewID));
+            }
+            finally
+            {
+                PlayerNetSpawner.isOnline = false;
+                PhotonNetwork.Disconnect();
+            }
+        }
+
+        [Fact]
         public void OfflinePhotonConnectsAndAPrivateMatchCreatesAndJoinsARoom()
         {
             CustomNetworkManager network = BootWithNetworkManager();
