@@ -132,5 +132,80 @@ namespace Menus
             PvPBehavior.HardwarePVPInit();
             Assert.Equal(5, PlayerNetSpawner.hardwareController[0].pvpData.lives);
         }
+
+        [Fact]
+        public void RunnerEndsAtItsTimeLimitAndNamesTheTeamsOfThePlayersStillIn()
+        {
+            LoadingWorld.Reset();
+            LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0), Players.PlayerBuilder.PlayerPrefab(1), Players.PlayerBuilder.PlayerPrefab(2), EngineHost.CreatePrefab("Hero3") };
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
+            RuntimeAnimatorController countdownAnimation = new RuntimeAnimatorController();
+            countdownAnimation.AddState("321Go", 3f, false, "Countdown");
+            countdown.AddComponent<Animator>().runtimeAnimatorController = countdownAnimation;
+            countdown.AddComponent<CanvasGroup>();
+            EngineHost.RegisterScene("RunnerMap", () =>
+            {
+                GameObject go = new GameObject("PvpSystem");
+                go.SetActive(false);
+                PvpSystem system = go.AddComponent<PvpSystem>();
+                LoadingWorld.FillSerialized(system, 0);
+                system.mapGameMode = GlobalGameplayManager.GameMode.Runner;
+                system.countdownBundle = new BundleReference { prefab = countdown };
+                system.spawnPoints = new Transform[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    system.spawnPoints[i] = new GameObject("Spawn" + i) { tag = "PVPRespawnPlayer" + (i + 1) }.transform;
+                    system.spawnPoints[i].position = new Vector3(i * 5f - 5f, 1f, 0f);
+                }
+                go.SetActive(true);
+                Players.PlayerBuilder.Ground(0f);
+                new GameObject("GlobalAbilitySet").AddComponent<GlobalAbilitySet>();
+            });
+            LoadingWorld.Build(LoadingWorld.Menu);
+            GlobalGameplayManager gameplay = SingletonMagic<GlobalGameplayManager>.singleton;
+            gameplay.runnerBehavior = LoadingWorld.Child<RunnerBehavior>(gameplay.gameObject, "RunnerBehavior");
+            gameplay.runnerBehavior.enabled = false;
+            gameplay.runnerBehavior.maxGameDuration = 20f;   // as the match options leave it
+            EngineHost.StepSeconds(6f);
+            PlayerUI ui = LoadingWorld.UI;
+            ui.pvpData.pvp_EndOfGame = MenuWorld.AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
+            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
+            gameplay.pvpBehavior.slowMotionDuration = 1f;
+
+            // Three local players with their heroes, each on a team of its own.
+            for (int i = 0; i < 3; i++)
+            {
+                PlayerNetSpawner.hardwareController[i].SetActive(true);
+                PlayerNetSpawner.hardwareController[i].pvpData.team = i;
+                PlayerNetSpawner.hardwareController[i].playerprefabIndex = i;
+                PlayerNetSpawner.hardwareController[i].playerSubTypeIndex = PlayerSubType.Normal;
+            }
+            PlayerNetSpawner.PvP_PlayerChoiceDone = true;
+            try
+            {
+                gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.Runner);
+                CustomSceneManager.CompleteLoadScene("RunnerMap", false);
+                EngineHost.StepSeconds(8f);
+                Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+
+                // Player 3 falls out of the race; two teams are still in, so it goes on to its end.
+                Custom2DController third = PlayerNetSpawner.hardwareController[2].spawnedPlayer;
+                third.HealthManager.EffectiveApplyDamage(third.HealthManager.CurrentLife + 1f, null);
+                EngineHost.StepSeconds(6f);
+                Assert.True(third.IsDead);
+                Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
+
+                EngineHost.StepSeconds(20f);
+                Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
+                Assert.Contains("Team 0", ui.pvpData.pvp_WinnerName.text);
+                Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
+                Assert.DoesNotContain("Team 2", ui.pvpData.pvp_WinnerName.text);
+            }
+            finally
+            {
+                PlayerNetSpawner.PvP_PlayerChoiceDone = false;
+            }
+        }
     }
 }
