@@ -14,7 +14,8 @@ using UnityEngine.UI;
 /// The in-game HUD and menu root, one per scene: the players' portraits and gauges, the pause and
 /// option menus, the additional menus loaded from bundles, the loading screen, dialogs, hints, the
 /// boss life bar, the saving indicator, the checkpoint and collectible info and the versus data.
-/// The widgets are set in the scene; each method shows, hides or fills one of them.
+/// The widgets are set in the scene, the controllers' icons made at start; each method shows,
+/// hides or fills one of them.
 /// </summary>
 public class PlayerUI : MonoBehaviour
 {
@@ -36,6 +37,7 @@ public class PlayerUI : MonoBehaviour
     public PlayerUIData[] playerUIData;
     public ControllerUIData[] controllerUIData;
     public Color[] playerColors = new Color[] { Color.red, Color.blue, Color.green, Color.yellow };
+    public GameObject playerIconPrefab;
     public GameObject playerArrowIconPrefab;
     public GameObject lifeGainFx;
     public GameObject powerUpGainFx;
@@ -150,6 +152,19 @@ public class PlayerUI : MonoBehaviour
         if (playerUIData == null)
         {
             playerUIData = new PlayerUIData[0];
+        }
+    }
+
+    /// <summary>
+    /// Each controller's icon, in the colour of the controller, hidden until its player is chosen.
+    /// </summary>
+    void Start()
+    {
+        for (int i = 0; i < controllerUIData.Length; i++)
+        {
+            controllerUIData[i].playerIconInstance = Instantiate(playerIconPrefab, transform);
+            IColorHelper.ApplyColorToGameObject(GetColorOfPlayer(i), controllerUIData[i].playerIconInstance, true);
+            controllerUIData[i].playerIconInstance.SetActive(false);
         }
     }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Menus
@@ -76,6 +77,68 @@ namespace Menus
             Assert.Equal("PvpArena", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(GlobalGameplayManager.GameMode.PvP, SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode());
             Assert.Equal(3, PlayerNetSpawner.hardwareController[0].pvpData.lives);
+        }
+
+        [Fact]
+        public void PlayerChooserOpensWithTwoControllersEachChoosingItsHero()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            LoadingWorld.Build(LoadingWorld.Menu);
+            // The HUD's four controllers and the icon it makes for each.
+            PlayerUI ui = LoadingWorld.UI;
+            ui.controllerUIData = new ControllerUIData[4];
+            for (int i = 0; i < 4; i++)
+            {
+                ui.controllerUIData[i] = new ControllerUIData();
+            }
+            ui.playerIconPrefab = EngineHost.CreatePrefab("PlayerIcon");
+            EngineHost.StepSeconds(6f);
+
+            GameObject go = new GameObject("PvpMenu");
+            go.SetActive(false);
+            Pvp_Menu menu = go.AddComponent<Pvp_Menu>();
+            LoadingWorld.FillSerialized(menu, 0);
+            GameObject panel = MenuWorld.AddMenu(go.transform, "PlayerChooser");
+            panel.AddComponent<CanvasGroup>();
+            PvP_PlayerChooser chooser = panel.AddComponent<PvP_PlayerChooser>();
+            LoadingWorld.FillSerialized(chooser, 0);
+            chooser.pvpMenu = menu;
+            chooser.onlineTimerText = LoadingWorld.Child<Text>(panel, "OnlineTimer");
+            chooser.readyObject = LoadingWorld.Child<Animator>(panel, "Ready");
+            chooser.teamInfoObject = LoadingWorld.ChildTransform(panel, "TeamInfo").gameObject;
+            chooser.pressToAddAi = LoadingWorld.ChildTransform(panel, "PressToAddAi").gameObject;
+            chooser.pvpChooserSceneObject = LoadingWorld.ChildTransform(panel, "ChooserScene").gameObject;
+            LoadingWorld.Child<CameraTargetEditor>(chooser.pvpChooserSceneObject, "CameraTarget");
+            chooser.slotSelectionIconPrefab = EngineHost.CreatePrefab("SlotIcon");
+            chooser.perPlayerData = new PvP_PlayerChooser.PerPlayerData[4];
+            for (int i = 0; i < 4; i++)
+            {
+                PvP_PlayerChooser.PerPlayerData slot = new PvP_PlayerChooser.PerPlayerData();
+                LoadingWorld.FillSerialized(slot, 1);
+                GameObject slotObject = LoadingWorld.ChildTransform(panel, "Slot" + i).gameObject;
+                slot.title = LoadingWorld.Child<Text>(slotObject, "Title");
+                slot.title.gameObject.SetActive(false);
+                slot.playerName = LoadingWorld.Child<Text>(LoadingWorld.ChildTransform(slotObject, "NamePanel").gameObject, "Name");
+                slot.pressToJoin = LoadingWorld.ChildTransform(slotObject, "PressToJoin").gameObject;
+                slot.readyIcon = LoadingWorld.ChildTransform(slotObject, "ReadyIcon").gameObject;
+                slot.slotPosition = LoadingWorld.ChildTransform(slotObject, "SlotPosition");
+                chooser.perPlayerData[i] = slot;
+            }
+            menu.pvpPlayerChooserCmp = chooser;
+            go.SetActive(true);
+            // Two local players, as the map chooser leaves them.
+            PlayerNetSpawner.hardwareController[1].SetActive(true);
+
+            menu.Activate_PVP_PlayerChooser(true);
+            Assert.Same(panel, ui.menuManager.currentMenu);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.ChoosingPlayer, chooser.perPlayerData[i].choosingState);
+                Assert.Equal("P" + (i + 1), chooser.perPlayerData[i].title.text);
+                Assert.False(chooser.perPlayerData[i].pressToJoin.activeSelf);
+            }
+            Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.Empty, chooser.perPlayerData[2].choosingState);
         }
     }
 }
