@@ -37,7 +37,6 @@ public class PlayerUI : MonoBehaviour
     public PlayerUIData[] playerUIData;
     public ControllerUIData[] controllerUIData;
     public Color[] playerColors = new Color[] { Color.red, Color.blue, Color.green, Color.yellow };
-    public GameObject playerIconPrefab;
     public GameObject playerArrowIconPrefab;
     public GameObject lifeGainFx;
     public GameObject powerUpGainFx;
@@ -156,15 +155,14 @@ public class PlayerUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Each controller's icon, in the colour of the controller, hidden until its player is chosen.
+    /// Each controller's icon, made from its prefab, hidden until its player is chosen.
     /// </summary>
     void Start()
     {
-        for (int i = 0; i < controllerUIData.Length; i++)
+        foreach (ControllerUIData data in controllerUIData)
         {
-            controllerUIData[i].playerIconInstance = Instantiate(playerIconPrefab, transform);
-            IColorHelper.ApplyColorToGameObject(GetColorOfPlayer(i), controllerUIData[i].playerIconInstance, true);
-            controllerUIData[i].playerIconInstance.SetActive(false);
+            data.playerIconInstance = Instantiate(data.livesPrefab, transform);
+            data.playerIconInstance.SetActive(false);
         }
     }
 

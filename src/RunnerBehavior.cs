@@ -80,16 +80,11 @@ public class RunnerBehavior : GlobalGameplayManager.MultiplayerGameMode
     }
 
     /// <summary>
-    /// The end of the race slows time as the versus mode does; online, the next race waits for its
-    /// own start before its end is tested.
+    /// The end of the race slows time as the versus mode does.
     /// </summary>
     private void EndOfRace()
     {
         initDone = false;
-        if (PlayerNetSpawner.isOnline)
-        {
-            CustomNetworkManager.singleton.CanStartTestingForEnd = false;
-        }
         PvPBehavior pvp = SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior;
         SingletonMagic<GlobalGameplayManager>.singleton.EndOfPvp(pvp.slowMotionRatio, pvp.slowMotionDuration, GetWinners());
     }

@@ -85,14 +85,13 @@ namespace Menus
             LoadingWorld.Reset();
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
             LoadingWorld.Build(LoadingWorld.Menu);
-            // The HUD's four controllers and the icon it makes for each.
+            // The HUD's four controllers, each with its prefab, of which it makes the icon.
             PlayerUI ui = LoadingWorld.UI;
             ui.controllerUIData = new ControllerUIData[4];
             for (int i = 0; i < 4; i++)
             {
-                ui.controllerUIData[i] = new ControllerUIData();
+                ui.controllerUIData[i] = new ControllerUIData { livesPrefab = EngineHost.CreatePrefab("Lives" + i) };
             }
-            ui.playerIconPrefab = EngineHost.CreatePrefab("PlayerIcon");
             EngineHost.StepSeconds(6f);
 
             GameObject go = new GameObject("PvpMenu");
