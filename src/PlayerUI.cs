@@ -14,7 +14,8 @@ using UnityEngine.UI;
 /// The in-game HUD and menu root, one per scene: the players' portraits and gauges, the pause and
 /// option menus, the additional menus loaded from bundles, the loading screen, dialogs, hints, the
 /// boss life bar, the saving indicator, the checkpoint and collectible info and the versus data.
-/// The widgets are set in the scene; each method shows, hides or fills one of them.
+/// The widgets are set in the scene, the controllers' icons made at start; each method shows,
+/// hides or fills one of them.
 /// </summary>
 public class PlayerUI : MonoBehaviour
 {
@@ -150,6 +151,18 @@ public class PlayerUI : MonoBehaviour
         if (playerUIData == null)
         {
             playerUIData = new PlayerUIData[0];
+        }
+    }
+
+    /// <summary>
+    /// Each controller's icon, made from its prefab, hidden until its player is chosen.
+    /// </summary>
+    void Start()
+    {
+        foreach (ControllerUIData data in controllerUIData)
+        {
+            data.playerIconInstance = Instantiate(data.livesPrefab, transform);
+            data.playerIconInstance.SetActive(false);
         }
     }
 
