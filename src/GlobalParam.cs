@@ -224,8 +224,8 @@ public static class GlobalParam
     static PermanentAdventureBonuses permanentAdventureBonuses;
 
     /// <summary>
-    /// GlobalGameParam must load first because LoadFxList reads its fxList. UnlockableList is not
-    /// loaded here, so UnlockableList stays null unless something assigns it.
+    /// GlobalGameParam must load first because LoadFxList reads its fxList. UnlockableList loads
+    /// after CollectibleList, which its load reads to unlock what the save has earned.
     /// </summary>
     public static void LoadAll()
     {
@@ -245,6 +245,7 @@ public static class GlobalParam
         LoadPreLoadingData();
         LoadShaderPresetList();
         LoadUnderWolrdSoulParam();
+        LoadUnlockableList();
     }
 
     public static GlobalEditorParam GlobalEditorParam
