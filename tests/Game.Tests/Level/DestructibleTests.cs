@@ -41,24 +41,14 @@ namespace Level
             Destructible rock = Crate("Rock", 6f, 1f);
             rock.canBeDestroyBy = Destructible.DestructibleByType.Nobody;
 
-            GameObject level = new GameObject("Level");
-            level.SetActive(false);
-            GameObject door = new GameObject("Door");
-            door.transform.parent = level.transform;
-            GameObject openerGo = new GameObject("Opener");
-            openerGo.transform.parent = level.transform;
-            EnableActivable opener = openerGo.AddComponent<EnableActivable>();
-            opener.references = new Object[] { door };
-            GameObject condGo = new GameObject("AllCratesBroken");
-            condGo.transform.parent = level.transform;
-            DestructionSwitchCondition broken = condGo.AddComponent<DestructionSwitchCondition>();
-            broken.references = new Object[] { crateA.gameObject, crateB };
-            broken.needAllToRespectCondition = true;
-            broken.triggerOnlyOnce = true;
-            Switch sw = condGo.AddComponent<Switch>();
-            sw.conditions = new[] { new Switch.Condition { trigger = broken } };
-            sw.activations = new[] { new Switch.Activation { activate = true, activable = opener } };
-            level.SetActive(true);
+            GameObject door = LevelScene.DoorOpenedBy("AllCratesBroken", go =>
+            {
+                DestructionSwitchCondition broken = go.AddComponent<DestructionSwitchCondition>();
+                broken.references = new Object[] { crateA.gameObject, crateB };
+                broken.needAllToRespectCondition = true;
+                broken.triggerOnlyOnce = true;
+                return broken;
+            });
 
             ToggleActivable lamp = new GameObject("Lamp").AddComponent<ToggleActivable>();
             PlayMakerFSM fsm = new GameObject("Watcher").AddComponent<PlayMakerFSM>();

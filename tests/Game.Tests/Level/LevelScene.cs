@@ -71,6 +71,29 @@ namespace Level
             return Players.PlayerBuilder.Player(hero, feet);
         }
 
+        // A door and the switch that opens it, as a level holds them under one root that wakes once all
+        // is set: the door, its opener (EnableActivable), and a child named `holder` whose condition
+        // `addCondition` puts there, beside the switch.
+        public static GameObject DoorOpenedBy(string holder, System.Func<GameObject, SwitchCondition> addCondition)
+        {
+            GameObject level = new GameObject("Level");
+            level.SetActive(false);
+            GameObject door = new GameObject("Door");
+            door.transform.parent = level.transform;
+            GameObject openerGo = new GameObject("Opener");
+            openerGo.transform.parent = level.transform;
+            EnableActivable opener = openerGo.AddComponent<EnableActivable>();
+            opener.references = new Object[] { door };
+            GameObject go = new GameObject(holder);
+            go.transform.parent = level.transform;
+            SwitchCondition condition = addCondition(go);
+            Switch sw = go.AddComponent<Switch>();
+            sw.conditions = new[] { new Switch.Condition { trigger = condition } };
+            sw.activations = new[] { new Switch.Activation { activate = true, activable = opener } };
+            level.SetActive(true);
+            return door;
+        }
+
         // A component on a new child object, its serialized fields filled as a scene's data leaves them.
         public static T Child<T>(GameObject parent, string name) where T : Component
         {

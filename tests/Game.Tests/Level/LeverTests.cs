@@ -19,30 +19,21 @@ namespace Level
             InputVisual glyphs = new GameObject("InputVisual").AddComponent<InputVisual>();
             glyphs.generickeyboardSprite = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f));
 
-            GameObject level = new GameObject("Level");
-            level.SetActive(false);
-            GameObject door = new GameObject("Door");
-            door.transform.parent = level.transform;
-            GameObject openerGo = new GameObject("Opener");
-            openerGo.transform.parent = level.transform;
-            EnableActivable opener = openerGo.AddComponent<EnableActivable>();
-            opener.references = new Object[] { door };
-            GameObject lever = new GameObject("Lever");
-            lever.transform.parent = level.transform;
-            lever.transform.position = new Vector3(6f, 1f, 0f);
-            BoxCollider2D zone = lever.AddComponent<BoxCollider2D>();
-            zone.isTrigger = true;
-            zone.size = new Vector2(2f, 3f);
-            GameObject holder = new GameObject("ButtonHolder");
-            holder.transform.SetParent(lever.transform, false);
-            InputSwitchCondition condition = lever.AddComponent<InputSwitchCondition>();
-            condition.actionNeeded = RewiredActions.grab;
-            condition.collisionOptions = new CollisionOptions { layers = 1 << LayerMask.NameToLayer("Player") };
-            condition.UIButtonHolder = holder.transform;
-            Switch sw = lever.AddComponent<Switch>();
-            sw.conditions = new[] { new Switch.Condition { trigger = condition } };
-            sw.activations = new[] { new Switch.Activation { activate = true, activable = opener } };
-            level.SetActive(true);
+            GameObject holder = null;
+            GameObject door = LevelScene.DoorOpenedBy("Lever", lever =>
+            {
+                lever.transform.position = new Vector3(6f, 1f, 0f);
+                BoxCollider2D zone = lever.AddComponent<BoxCollider2D>();
+                zone.isTrigger = true;
+                zone.size = new Vector2(2f, 3f);
+                holder = new GameObject("ButtonHolder");
+                holder.transform.SetParent(lever.transform, false);
+                InputSwitchCondition condition = lever.AddComponent<InputSwitchCondition>();
+                condition.actionNeeded = RewiredActions.grab;
+                condition.collisionOptions = new CollisionOptions { layers = 1 << LayerMask.NameToLayer("Player") };
+                condition.UIButtonHolder = holder.transform;
+                return condition;
+            });
             EngineHost.StepSeconds(0.3f);
 
             ReInput.HostPress(0, RewiredActions.grab);        // outside the zone: nothing

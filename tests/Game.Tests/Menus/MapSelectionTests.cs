@@ -10,16 +10,9 @@ namespace Menus
     // one at its checkpoint.
     public class MapSelectionTests
     {
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
         static AdventureMapSelection.LevelInfos Level(GameObject parent, string scene)
         {
-            GameObject holder = Child(parent, scene);
+            GameObject holder = MenuWorld.Child(parent, scene);
             holder.AddComponent<Animator>();
             var info = new AdventureMapSelection.LevelInfos
             {
@@ -27,9 +20,9 @@ namespace Menus
                 displayedName = "Levels/" + scene,
                 holder = holder,
                 button = holder.AddComponent<Button>(),
-                graphic = Child(holder, "Lock"),
-                graphicFinished = Child(holder, "Finished"),
-                progressionGroup = Child(holder, "Progression").AddComponent<CanvasGroup>(),
+                graphic = MenuWorld.Child(holder, "Lock"),
+                graphicFinished = MenuWorld.Child(holder, "Finished"),
+                progressionGroup = MenuWorld.Child(holder, "Progression").AddComponent<CanvasGroup>(),
                 destination = new Destination { scene = scene, checkpointID = 0, descriptor = scene + "_0" },
             };
             info.graphicFinished.AddComponent<Image>();
@@ -40,7 +33,7 @@ namespace Menus
         internal static void BuildSelector(AdventureMapSelection map)
         {
             GameObject root = map.gameObject;
-            GameObject levels = Child(root, "World1");
+            GameObject levels = MenuWorld.Child(root, "World1");
             map.allWorldInfos = new[]
             {
                 new AdventureMapSelection.WorldInfos
@@ -53,23 +46,23 @@ namespace Menus
             };
             GameObject progression = EngineHost.CreatePrefab("LevelProgression");
             LevelProgressionUI progressionUI = progression.AddComponent<LevelProgressionUI>();
-            progressionUI.coinsCompleteInfo = Child(progression, "Coins");
-            progressionUI.scrollCompleteInfo = Child(progression, "Scrolls");
-            progressionUI.rankEmptyInfo = Child(progression, "NoRank");
-            progressionUI.rankCompleteInfo = Child(progression, "Rank").AddComponent<Image>();
+            progressionUI.coinsCompleteInfo = MenuWorld.Child(progression, "Coins");
+            progressionUI.scrollCompleteInfo = MenuWorld.Child(progression, "Scrolls");
+            progressionUI.rankEmptyInfo = MenuWorld.Child(progression, "NoRank");
+            progressionUI.rankCompleteInfo = MenuWorld.Child(progression, "Rank").AddComponent<Image>();
             map.levelProgressionPrefab = progression;
             map.rankImageRef = new Sprite[5];
-            map.TotalCoinsRef = Child(root, "TotalCoins").AddComponent<Text>();
-            map.TotalScrollRef = Child(root, "TotalScrolls").AddComponent<Text>();
-            map.worldNameTextInfo = Child(Child(root, "WorldNamePanel"), "WorldName").AddComponent<Localize>();
-            map.levelNameTextInfo = Child(root, "LevelName").AddComponent<Localize>();
-            map.coinsCompleteInfo = Child(root, "CoinsComplete");
-            map.scrollCompleteInfo = Child(root, "ScrollsComplete");
-            map.rankCompleteInfo = Child(root, "RankComplete").AddComponent<Image>();
-            map.mapDescription = Child(root, "MapDescription");
+            map.TotalCoinsRef = MenuWorld.Child(root, "TotalCoins").AddComponent<Text>();
+            map.TotalScrollRef = MenuWorld.Child(root, "TotalScrolls").AddComponent<Text>();
+            map.worldNameTextInfo = MenuWorld.Child(MenuWorld.Child(root, "WorldNamePanel"), "WorldName").AddComponent<Localize>();
+            map.levelNameTextInfo = MenuWorld.Child(root, "LevelName").AddComponent<Localize>();
+            map.coinsCompleteInfo = MenuWorld.Child(root, "CoinsComplete");
+            map.scrollCompleteInfo = MenuWorld.Child(root, "ScrollsComplete");
+            map.rankCompleteInfo = MenuWorld.Child(root, "RankComplete").AddComponent<Image>();
+            map.mapDescription = MenuWorld.Child(root, "MapDescription");
             map.mapDescription.SetActive(false);
-            map.mapDescriptionMapText = Child(map.mapDescription, "MapName").AddComponent<Localize>();
-            map.selectionCursor = Child(root, "Cursor");
+            map.mapDescriptionMapText = MenuWorld.Child(map.mapDescription, "MapName").AddComponent<Localize>();
+            map.selectionCursor = MenuWorld.Child(root, "Cursor");
             GameObject vfx = EngineHost.CreatePrefab("CursorVfx");
             vfx.AddComponent<Animator>();
             map.selectionVFXPrefab = vfx;
@@ -86,17 +79,8 @@ namespace Menus
                 string name = scene;
                 EngineHost.RegisterScene(scene, () => new GameObject(name + "Content"));
             }
-            GameModeMenu menu = null;
-            EngineHost.RegisterScene(LoadingWorld.Menu, () =>
-            {
-                GameObject canvas = new GameObject("MenuCanvas");
-                menu = LoadingWorld.Child<GameModeMenu>(canvas, "GameModeMenu");
-                menu.gameModeMenuObject = MenuWorld.AddMenu(canvas.transform, "GameModeButtons", "Adventure");
-                menu.cameraTarget = LoadingWorld.Child<CameraTargetEditor>(canvas, "CameraTarget");
-            });
-            LoadingWorld.Build(LoadingWorld.Menu);
+            GameModeMenu menu = MenuWorld.BootToGameModeMenu();
             BuildSelector(LoadingWorld.AddAdditionalMenu<AdventureMapSelection>(AdditionalMenuData.AdditionalMenuType.MapSelector));
-            EngineHost.StepSeconds(6f);
             // The save has the second level open (its first checkpoint reached); the third is still locked.
             SaveManager.GetSavedData().savedCheckPointValues.UnlockCheckPoint(new Destination { scene = "MapLevel2", checkpointID = 0, descriptor = "MapLevel2_0" });
 

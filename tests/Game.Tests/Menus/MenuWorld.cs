@@ -46,6 +46,30 @@ namespace Menus
             return menu;
         }
 
+        // A new object under `parent`.
+        public static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+
+        // Boots to the menu scene, which holds the game mode menu with its Adventure button and camera
+        // target, and returns that menu.
+        public static GameModeMenu BootToGameModeMenu()
+        {
+            GameModeMenu menu = null;
+            EngineHost.RegisterScene(LoadingWorld.Menu, () =>
+            {
+                GameObject canvas = new GameObject("MenuCanvas");
+                menu = LoadingWorld.Child<GameModeMenu>(canvas, "GameModeMenu");
+                menu.gameModeMenuObject = AddMenu(canvas.transform, "GameModeButtons", "Adventure");
+                menu.cameraTarget = LoadingWorld.Child<CameraTargetEditor>(canvas, "CameraTarget");
+            });
+            LoadingWorld.BootTo(LoadingWorld.Menu);
+            return menu;
+        }
+
         // Presses an action of player 0 for one frame, then releases it.
         public static void Press(string action)
         {

@@ -8,60 +8,53 @@ namespace Menus
     // Job 21: the skin selector spends the save's coins on a skin and selects it for the hero.
     public class SkinTests
     {
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
         // The skin selector prefab: one hero slot, two skin buttons, a price panel and the confirm window.
         static void BuildSelector(SkinSelectorUI ui)
         {
             GameObject root = ui.gameObject;
-            ui.menuRef = Child(root, "Menu");
+            ui.menuRef = MenuWorld.Child(root, "Menu");
             ui.menuRef.AddComponent<CanvasGroup>();
             ui.menuRef.SetActive(false);
-            ui.PlayerHelphSelect = Child(ui.menuRef, "Help");
+            ui.PlayerHelphSelect = MenuWorld.Child(ui.menuRef, "Help");
             ui.PlayerHelphSelect.AddComponent<Text>();
             ui.PlayerHelphSelect.AddComponent<Localize>();
-            ui.firstSkinUnlock = Child(root, "FirstUnlock");
+            ui.firstSkinUnlock = MenuWorld.Child(root, "FirstUnlock");
             ui.firstSkinUnlock.AddComponent<CanvasGroup>();
-            ui.coinInfoAnimator = Child(root, "Coins").AddComponent<Animator>();
+            ui.coinInfoAnimator = MenuWorld.Child(root, "Coins").AddComponent<Animator>();
             ui.coinCollectibleText = ui.coinInfoAnimator.gameObject.AddComponent<Text>();
             GameObject cursor = EngineHost.CreatePrefab("Cursor");
-            GameObject cursorVisual = Child(cursor, "Visual");
+            GameObject cursorVisual = MenuWorld.Child(cursor, "Visual");
             cursorVisual.AddComponent<Text>();
-            Child(cursor, "Icon").AddComponent<Image>();
+            MenuWorld.Child(cursor, "Icon").AddComponent<Image>();
             ui.playerSelectionPrefab = cursor;
             ui.playerSelectionVisualPrefab = EngineHost.CreatePrefab("CursorVisual");
             GameObject window = EngineHost.CreatePrefab("ConfirmWindow");
             window.AddComponent<InGameConfirmWindow>();
             ui.confirmationWindowPrefab = window;
-            GameObject slot = Child(ui.menuRef, "Hero0");
+            GameObject slot = MenuWorld.Child(ui.menuRef, "Hero0");
             var hero = new SkinSelectorUI.CharacterDataInfo
             {
                 button = slot.AddComponent<Button>(),
-                slotPosition = Child(slot, "Slot").transform,
-                selectionBackground = Child(slot, "Background"),
-                selectionIconPos = Child(slot, "Icon").transform,
+                slotPosition = MenuWorld.Child(slot, "Slot").transform,
+                selectionBackground = MenuWorld.Child(slot, "Background"),
+                selectionIconPos = MenuWorld.Child(slot, "Icon").transform,
             };
             ui.characterData = new[] { hero };
-            ui.skinselectionRef = Child(ui.menuRef, "Skins");
+            ui.skinselectionRef = MenuWorld.Child(ui.menuRef, "Skins");
             ui.skinButton = new SkinSelectorUI.SkinButtonInfo[2];
             for (int i = 0; i < 2; i++)
             {
-                GameObject b = Child(ui.skinselectionRef, "Skin" + i);
+                GameObject b = MenuWorld.Child(ui.skinselectionRef, "Skin" + i);
                 b.AddComponent<Animator>();
                 ui.skinButton[i] = new SkinSelectorUI.SkinButtonInfo
                 {
                     button = b.AddComponent<Button>(),
-                    normal = Child(b, "Normal").AddComponent<Image>(),
-                    selected = Child(b, "Selected").AddComponent<Image>(),
-                    locked = Child(b, "Locked").AddComponent<Image>(),
+                    normal = MenuWorld.Child(b, "Normal").AddComponent<Image>(),
+                    selected = MenuWorld.Child(b, "Selected").AddComponent<Image>(),
+                    locked = MenuWorld.Child(b, "Locked").AddComponent<Image>(),
                 };
             }
-            ui.skinPriceRef = Child(ui.skinselectionRef, "Price");
+            ui.skinPriceRef = MenuWorld.Child(ui.skinselectionRef, "Price");
             ui.skinPriceText = ui.skinPriceRef.AddComponent<Text>();
         }
 
@@ -80,17 +73,8 @@ namespace Menus
                 new SkinData { Name = "Second", skinColor = Color.red },
             };
             LoadingWorld.Heroes = new[] { heroPrefab };
-            GameModeMenu menu = null;
-            EngineHost.RegisterScene(LoadingWorld.Menu, () =>
-            {
-                GameObject canvas = new GameObject("MenuCanvas");
-                menu = LoadingWorld.Child<GameModeMenu>(canvas, "GameModeMenu");
-                menu.gameModeMenuObject = MenuWorld.AddMenu(canvas.transform, "GameModeButtons", "Adventure");
-                menu.cameraTarget = LoadingWorld.Child<CameraTargetEditor>(canvas, "CameraTarget");
-            });
-            LoadingWorld.Build(LoadingWorld.Menu);
+            GameModeMenu menu = MenuWorld.BootToGameModeMenu();
             BuildSelector(LoadingWorld.AddAdditionalMenu<SkinSelectorUI>(AdditionalMenuData.AdditionalMenuType.SkinSelector));
-            EngineHost.StepSeconds(6f);
             var save = SaveManager.GetSavedData().savedGameValues;
             save.needToDisplaySkinTutorial = false;
             save.AddCollectedCoins(5);

@@ -6,11 +6,13 @@ using Xunit;
 
 namespace Players
 {
-    // Job 19: a bot hero (PlayerIA) driven after the human player along the map's AI graph.
+    // Job 19: a bot hero (PlayerIA) driven to the human player along the map's AI graph.
     public class BotTests
     {
-        [Fact]
-        public void BotHeroRunsAfterTheHumanPlayerAlongTheGraph()
+        [Theory]
+        [InlineData(0f)]
+        [InlineData(40f)]
+        public void BotHeroComesToTheHumanPlayerAndStopsWithinItsReach(float botStart)
         {
             TestWorld.Reset();
             GameObject human = PlayerBuilder.PlayerPrefab(0);
@@ -34,14 +36,20 @@ namespace Players
             graphGo.SetActive(true);
             PlayerControllerCustom pc = PlayerBuilder.Player(human, new Vector2(20f, 0.05f));
             EngineHost.Step(2);
-            PlayerControllerCustom ai = PlayerBuilder.Player(bot, new Vector2(0f, 0.05f));
+            PlayerControllerCustom ai = PlayerBuilder.Player(bot, new Vector2(botStart, 0.05f));
             EngineHost.Step(2);
             Assert.True(ai.GetIsPlayerIA());
             Assert.Equal(PlayerIA.IAType.Fight, ai.playerAI.type);
 
-            // No pad drives it: its AI writes the inputs, which the movement state reads.
-            EngineHost.StepSeconds(3f);
-            Assert.True(Mathf.Abs(ai.transform.position.x - pc.transform.position.x) < 3f, "bot at " + ai.transform.position + ", player at " + pc.transform.position);
+            // No pad drives it: its AI writes the inputs, which the movement state reads. It runs to
+            // the human, then stays within its attack reach on its own side.
+            float side = Mathf.Sign(botStart - pc.transform.position.x);
+            for (int i = 0; i < 2; i++)
+            {
+                EngineHost.StepSeconds(2f);
+                float gap = (ai.transform.position.x - pc.transform.position.x) * side;
+                Assert.True(gap > 0f && gap <= ai.playerAI.distanceHit, "bot at " + ai.transform.position + ", player at " + pc.transform.position);
+            }
             Assert.True(ai.GetIsGrounded());
         }
     }

@@ -12,13 +12,8 @@ namespace Players
         public void HitRaisesTheComboWhichExpiresIntoPowerPoints()
         {
             TestWorld.Reset();
-            GameObject hero = PlayerBuilder.PlayerPrefab();
-            PlayerBuilder.Level(hero);
-            PlayerBuilder.Ground(0f);
-            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
-            PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned = true;
-            pc.FightP.powerUpRegenRessourcePerSecond = 0f;
+            AI2DController enemy;
+            PlayerControllerCustom pc = PlayerBuilder.HeroBeforeEnemy(out enemy);
             pc.FightP.CurrentPowerUpRessource = 0f;
             GlobalGameplayManager manager = Object.FindObjectOfType<GlobalGameplayManager>();
             manager.comboStepsThreshold = new int[] { 1, 5 };
@@ -27,7 +22,7 @@ namespace Players
             GlobalGameParam.singleton.comboMeterManaPerCombo = 4f;
             try
             {
-                HitAndWait(pc, manager);
+                HitAndWait(pc, enemy, manager);
             }
             finally
             {
@@ -35,11 +30,8 @@ namespace Players
             }
         }
 
-        static void HitAndWait(PlayerControllerCustom pc, GlobalGameplayManager manager)
+        static void HitAndWait(PlayerControllerCustom pc, AI2DController enemy, GlobalGameplayManager manager)
         {
-            AI2DController enemy = PlayerBuilder.Enemy(new Vector2(2f, 0f), 10f);
-            EngineHost.StepSeconds(0.5f);
-
             ReInput.HostPress(0, "Attack");
             EngineHost.Step(1);
             ReInput.HostRelease(0, "Attack");

@@ -9,8 +9,8 @@ using UnityEngine;
 namespace Players
 {
     // Builds in code what the player prefab and a level would hold for these tests: a player root with
-    // its controller, state machine, input, health and fight, a ground check, wall checks and a physics
-    // collider; a ground box; and the level singletons that the controller reads.
+    // its controller, state machine, input, health and fight, a ground check, wall checks, a physics
+    // collider and a damage receiver; a ground box; and the level singletons that the controller reads.
     static class PlayerBuilder
     {
         public static int GroundLayer { get { return LayerMask.NameToLayer("Ground"); } }
@@ -134,6 +134,22 @@ namespace Players
             return spawner;
         }
 
+        // A level with ground and one hero standing at x = 0, spawned as the map's first player, whose
+        // power bar doesn't refill by itself; half a second later, a ground enemy (10 life) 2 to its right.
+        public static PlayerControllerCustom HeroBeforeEnemy(out AI2DController enemy)
+        {
+            GameObject hero = PlayerPrefab();
+            Level(hero);
+            Ground(0f);
+            PlayerControllerCustom pc = Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+            PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned = true;
+            pc.FightP.powerUpRegenRessourcePerSecond = 0f;
+            enemy = Enemy(new Vector2(2f, 0f), 10f);
+            EngineHost.StepSeconds(0.5f);
+            return pc;
+        }
+
         const string SkeletonDataName = "TestHero";
 
         // The hero's baked animation data as its "anim_data" bundle load leaves it in the shared
@@ -246,6 +262,12 @@ namespace Players
             gc.layers = 1 << GroundLayer;
 
             GameObject colliders = Child(root, "Colliders", Vector2.zero);
+            // The box that the foes' hits land on.
+            GameObject receiver = Child(colliders, "DamageReceiver", new Vector2(0f, 1f));
+            receiver.layer = LayerMask.NameToLayer("PlayerDamageReceiver");
+            BoxCollider2D receiverBox = receiver.AddComponent<BoxCollider2D>();
+            receiverBox.size = new Vector2(1f, 2f);
+            receiverBox.isTrigger = true;
             WallCheck front = WallCheckChild(root, "WallFront", true, 0.7f);
             WallCheck back = WallCheckChild(root, "WallBack", false, -0.7f);
 
@@ -268,6 +290,7 @@ namespace Players
             pc.groundCheck = groundCheck.transform;
             pc.physicCol = physic.transform;
             pc.colliders = colliders;
+            pc.damageReceiverCollider = receiverBox;
             pc.inputHandler = input;
             pc.stateMachine = sm;
             pc.isPlayer = true;

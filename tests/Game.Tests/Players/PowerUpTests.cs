@@ -12,19 +12,12 @@ namespace Players
         public void PowerUpButtonSpendsPowerHitsTheEnemyAndEndsWithTheClip()
         {
             TestWorld.Reset();
-            GameObject hero = PlayerBuilder.PlayerPrefab();
-            PlayerBuilder.Level(hero);
-            PlayerBuilder.Ground(0f);
-            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
-            PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned = true;
-            pc.FightP.powerUpRegenRessourcePerSecond = 0f;
+            AI2DController enemy;
+            PlayerControllerCustom pc = PlayerBuilder.HeroBeforeEnemy(out enemy);
             pc.FightP.powerUpUseRessource = 60f;
             pc.FightP.CurrentPowerUpRessource = 100f;
             PlayerState_PowerUp state = ((PlayerStateMachine)pc.stateMachine).powerUp;
             state.damages = 5f;
-            AI2DController enemy = PlayerBuilder.Enemy(new Vector2(2f, 0f), 10f);
-            EngineHost.StepSeconds(0.5f);
 
             ReInput.HostPress(0, "PowerUp");
             EngineHost.Step(2);
