@@ -7,8 +7,8 @@ using UnityEngine;
 // Puts the engine stand-in back to a fresh world before a test: no objects, no scenes, time at
 // zero, and a save folder of the test's own. The game's statics that a test may leave changed go
 // back to their start values: flags (pause, spawning allowed, god mode count, camera path use,
-// end-of-versus fade), the player spawner's lists of players, controllers and characters, and the
-// text language (none chosen).
+// end-of-versus fade), the player spawner's lists of players, controllers and characters, the
+// map's checkpoints and the text language (none chosen).
 static class TestWorld
 {
     public static void Reset()
@@ -28,5 +28,6 @@ static class TestWorld
         PlayerNetSpawner.disabledAnimators.Clear();
         PlayerNetSpawner.hardwareController = new HardwareControllerAndInfo[4];
         PlayerNetSpawner.availablePlayers = null;
+        CheckPoint.ReInit();
     }
 }
