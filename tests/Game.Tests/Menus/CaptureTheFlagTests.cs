@@ -1,5 +1,4 @@
 using HutongGames.PlayMaker.Actions;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -20,15 +19,8 @@ namespace Menus
             GameObject countdown = EngineHost.CreatePrefab("Countdown321");
             countdown.AddComponent<Animator>();
             countdown.AddComponent<CanvasGroup>();
-            EngineHost.RegisterScene("FlagArena", () =>
+            MenuWorld.RegisterArena("FlagArena", GlobalGameplayManager.GameMode.CaptureTheFlag, countdown, system =>
             {
-                GameObject go = new GameObject("PvpSystem");
-                go.SetActive(false);
-                PvpSystem system = go.AddComponent<PvpSystem>();
-                LoadingWorld.FillSerialized(system, 0);
-                system.mapGameMode = GlobalGameplayManager.GameMode.CaptureTheFlag;
-                system.countdownBundle = new BundleReference { prefab = countdown };
-                go.SetActive(true);
                 Players.PlayerBuilder.Ground(0f);
                 new GameObject("Spawn1") { tag = "PVPRespawnPlayer1" }.transform.position = new Vector3(-5f, 0f, 0f);
                 new GameObject("Spawn2") { tag = "PVPRespawnPlayer2" }.transform.position = new Vector3(5f, 0f, 0f);
@@ -40,9 +32,7 @@ namespace Menus
             gameplay.captureTheFlagBehavior.maxGameDuration = 180f;   // as the match options leave it
             EngineHost.StepSeconds(6f);
             PlayerUI ui = LoadingWorld.UI;
-            ui.pvpData.pvp_EndOfGame = MenuWorld.AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
-            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
-            gameplay.pvpBehavior.slowMotionDuration = 1f;
+            MenuWorld.AddPvpEndOfGame(ui);
 
             // Two local players with their heroes on two teams, as the player chooser leaves them.
             HardwareControllerAndInfo second = PlayerNetSpawner.hardwareController[1];

@@ -70,6 +70,31 @@ namespace Menus
             return menu;
         }
 
+        // A versus map: its PvpSystem in `mode` with the countdown prefab, `fill` adding what the
+        // map holds beside it before the system wakes.
+        public static void RegisterArena(string scene, GlobalGameplayManager.GameMode mode, GameObject countdown, System.Action<PvpSystem> fill = null)
+        {
+            EngineHost.RegisterScene(scene, () =>
+            {
+                GameObject go = new GameObject("PvpSystem");
+                go.SetActive(false);
+                PvpSystem system = go.AddComponent<PvpSystem>();
+                LoadingWorld.FillSerialized(system, 0);
+                system.mapGameMode = mode;
+                system.countdownBundle = new BundleReference { prefab = countdown };
+                fill?.Invoke(system);
+                go.SetActive(true);
+            });
+        }
+
+        // The HUD's versus results screen with the winner's name; the end's slow motion lasts a second.
+        public static void AddPvpEndOfGame(PlayerUI ui)
+        {
+            ui.pvpData.pvp_EndOfGame = AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
+            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TMPro.TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
+            SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.slowMotionDuration = 1f;
+        }
+
         // Presses an action of player 0 for one frame, then releases it.
         public static void Press(string action)
         {

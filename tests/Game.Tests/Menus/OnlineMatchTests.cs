@@ -21,16 +21,10 @@ namespace Menus
             countdown.AddComponent<Animator>().runtimeAnimatorController = countdownAnimation;
             countdown.AddComponent<CanvasGroup>();
             PvpSystem system = null;
-            EngineHost.RegisterScene("OnlineArena", () =>
+            MenuWorld.RegisterArena("OnlineArena", GlobalGameplayManager.GameMode.PvP, countdown, arena =>
             {
-                GameObject go = new GameObject("PvpSystem");
-                go.SetActive(false);
-                system = go.AddComponent<PvpSystem>();
-                LoadingWorld.FillSerialized(system, 0);
-                system.mapGameMode = GlobalGameplayManager.GameMode.PvP;
-                system.countdownBundle = new BundleReference { prefab = countdown };
-                system.myView = go.AddComponent<PhotonView>();
-                go.SetActive(true);
+                system = arena;
+                system.myView = arena.gameObject.AddComponent<PhotonView>();
             });
             GameObject networkPrefab = EngineHost.CreatePrefab("NetworkManager");
             networkPrefab.AddComponent<DontDestroyOnLoad>();

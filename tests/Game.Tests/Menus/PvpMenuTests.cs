@@ -16,16 +16,7 @@ namespace Menus
             GameObject countdown = EngineHost.CreatePrefab("Countdown321");
             countdown.AddComponent<Animator>();
             countdown.AddComponent<CanvasGroup>();
-            EngineHost.RegisterScene("PvpArena", () =>
-            {
-                GameObject arena = new GameObject("PvpSystem");
-                arena.SetActive(false);
-                PvpSystem system = arena.AddComponent<PvpSystem>();
-                LoadingWorld.FillSerialized(system, 0);
-                system.mapGameMode = GlobalGameplayManager.GameMode.PvP;
-                system.countdownBundle = new BundleReference { prefab = countdown };
-                arena.SetActive(true);
-            });
+            MenuWorld.RegisterArena("PvpArena", GlobalGameplayManager.GameMode.PvP, countdown);
             LoadingWorld.BootTo(LoadingWorld.Menu);
             SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.maxGameDuration = 60f;   // as the options leave it
 

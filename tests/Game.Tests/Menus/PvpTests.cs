@@ -1,4 +1,3 @@
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -17,22 +16,11 @@ namespace Menus
             GameObject countdown = EngineHost.CreatePrefab("Countdown321");
             countdown.AddComponent<Animator>();
             countdown.AddComponent<CanvasGroup>();
-            EngineHost.RegisterScene("Arena", () =>
-            {
-                GameObject go = new GameObject("PvpSystem");
-                go.SetActive(false);
-                PvpSystem system = go.AddComponent<PvpSystem>();
-                LoadingWorld.FillSerialized(system, 0);
-                system.mapGameMode = GlobalGameplayManager.GameMode.PvP;
-                system.countdownBundle = new BundleReference { prefab = countdown };
-                go.SetActive(true);
-            });
+            MenuWorld.RegisterArena("Arena", GlobalGameplayManager.GameMode.PvP, countdown);
             LoadingWorld.BootTo(LoadingWorld.Menu);
             PlayerUI ui = LoadingWorld.UI;
-            ui.pvpData.pvp_EndOfGame = MenuWorld.AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
-            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
+            MenuWorld.AddPvpEndOfGame(ui);
             GlobalGameplayManager gameplay = SingletonMagic<GlobalGameplayManager>.singleton;
-            gameplay.pvpBehavior.slowMotionDuration = 1f;
 
             // Two local players on two teams, as the player chooser leaves them.
             HardwareControllerAndInfo second = PlayerNetSpawner.hardwareController[1];
@@ -144,21 +132,14 @@ namespace Menus
             countdownAnimation.AddState("321Go", 3f, false, "Countdown");
             countdown.AddComponent<Animator>().runtimeAnimatorController = countdownAnimation;
             countdown.AddComponent<CanvasGroup>();
-            EngineHost.RegisterScene("RunnerMap", () =>
+            MenuWorld.RegisterArena("RunnerMap", GlobalGameplayManager.GameMode.Runner, countdown, system =>
             {
-                GameObject go = new GameObject("PvpSystem");
-                go.SetActive(false);
-                PvpSystem system = go.AddComponent<PvpSystem>();
-                LoadingWorld.FillSerialized(system, 0);
-                system.mapGameMode = GlobalGameplayManager.GameMode.Runner;
-                system.countdownBundle = new BundleReference { prefab = countdown };
                 system.spawnPoints = new Transform[3];
                 for (int i = 0; i < 3; i++)
                 {
                     system.spawnPoints[i] = new GameObject("Spawn" + i) { tag = "PVPRespawnPlayer" + (i + 1) }.transform;
                     system.spawnPoints[i].position = new Vector3(i * 5f - 5f, 1f, 0f);
                 }
-                go.SetActive(true);
                 Players.PlayerBuilder.Ground(0f);
                 new GameObject("GlobalAbilitySet").AddComponent<GlobalAbilitySet>();
             });
@@ -169,9 +150,7 @@ namespace Menus
             gameplay.runnerBehavior.maxGameDuration = 20f;   // as the match options leave it
             EngineHost.StepSeconds(6f);
             PlayerUI ui = LoadingWorld.UI;
-            ui.pvpData.pvp_EndOfGame = MenuWorld.AddMenu(ui.transform, "PvpEndOfGame", "PlayAgain");
-            ui.pvpData.pvp_WinnerName = LoadingWorld.Child<TextMeshProUGUI>(ui.pvpData.pvp_EndOfGame, "Winner");
-            gameplay.pvpBehavior.slowMotionDuration = 1f;
+            MenuWorld.AddPvpEndOfGame(ui);
 
             // Three local players with their heroes, each on a team of its own.
             for (int i = 0; i < 3; i++)
