@@ -48,19 +48,20 @@ namespace Magic.Visual
             _rotationFractalLevel = 3
         };
 
-        public bool useUnscaledTime;
+        /// <summary>Scales Klak's Fbm output to about [-1, +1].</summary>
+        const float fbmNorm = 4.0f / 3;
 
         private readonly float[] positionTime = new float[3];
         private readonly float[] rotationTime = new float[3];
-        private readonly float[] seeds = new float[6];
         private Vector3 initialPosition;
         private Quaternion initialRotation;
 
         void Awake()
         {
-            for (int i = 0; i < seeds.Length; i++)
+            for (int i = 0; i < 3; i++)
             {
-                seeds[i] = UnityEngine.Random.Range(-1000f, 1000f);
+                positionTime[i] = UnityEngine.Random.Range(-1000f, 1000f);
+                rotationTime[i] = UnityEngine.Random.Range(-1000f, 1000f);
             }
         }
 
@@ -78,7 +79,7 @@ namespace Magic.Visual
 
         void Update()
         {
-            float dt = useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
+            float dt = Time.deltaTime;
 
             Vector3 position = initialPosition;
             if (move._enablePositionNoise)
@@ -88,9 +89,9 @@ namespace Magic.Visual
                     positionTime[i] += move._positionFrequency * dt;
                 }
                 Vector3 noise = new Vector3(
-                    Fbm(positionTime[0], seeds[0], move._positionFractalLevel),
-                    Fbm(positionTime[1], seeds[1], move._positionFractalLevel),
-                    Fbm(positionTime[2], seeds[2], move._positionFractalLevel));
+                    Klak.Math.Perlin.Fbm(positionTime[0], move._positionFractalLevel) * fbmNorm,
+                    Klak.Math.Perlin.Fbm(positionTime[1], move._positionFractalLevel) * fbmNorm,
+                    Klak.Math.Perlin.Fbm(positionTime[2], move._positionFractalLevel) * fbmNorm);
                 position += Vector3.Scale(noise, move._positionScale) * move._positionAmplitude;
             }
             transform.localPosition = position;
@@ -103,32 +104,12 @@ namespace Magic.Visual
                     rotationTime[i] += rotate._rotationFrequency * dt;
                 }
                 Vector3 noise = new Vector3(
-                    Fbm(rotationTime[0], seeds[3], rotate._rotationFractalLevel),
-                    Fbm(rotationTime[1], seeds[4], rotate._rotationFractalLevel),
-                    Fbm(rotationTime[2], seeds[5], rotate._rotationFractalLevel));
+                    Klak.Math.Perlin.Fbm(rotationTime[0], rotate._rotationFractalLevel) * fbmNorm,
+                    Klak.Math.Perlin.Fbm(rotationTime[1], rotate._rotationFractalLevel) * fbmNorm,
+                    Klak.Math.Perlin.Fbm(rotationTime[2], rotate._rotationFractalLevel) * fbmNorm);
                 rotation = Quaternion.Euler(Vector3.Scale(noise, rotate._rotationScale) * rotate._rotationAmplitude) * initialRotation;
             }
             transform.localRotation = rotation;
-        }
-
-        /// <summary>
-        /// Fractal Brownian motion in -1..1: octaves of Perlin noise, each at twice the frequency
-        /// and half the weight of the one before.
-        /// </summary>
-        public static float Fbm(float x, float seed, int octaves)
-        {
-            float sum = 0f;
-            float weight = 1f;
-            float total = 0f;
-            float frequency = 1f;
-            for (int i = 0; i < Mathf.Max(1, octaves); i++)
-            {
-                sum += weight * (Mathf.PerlinNoise(x * frequency, seed) * 2f - 1f);
-                total += weight;
-                weight *= 0.5f;
-                frequency *= 2f;
-            }
-            return sum / total;
         }
     }
 }
