@@ -62,47 +62,6 @@ public partial class BGCurve : MonoBehaviour, ISerializationCallbackReceiver
         }
     }
 
-    public int PointsCount
-    {
-        get { return points.Length; }
-    }
-
-    public BGCurvePoint[] Points
-    {
-        get { return points; }
-    }
-
-    public BGCurvePoint this[int index]
-    {
-        get { return points[index]; }
-    }
-
-    /// <summary>Adds a point at a local position (world when useWorld).</summary>
-    public BGCurvePoint AddPoint(Vector3 position, bool useWorld = false)
-    {
-        BGCurvePoint point = new BGCurvePoint(this, useWorld ? transform.InverseTransformPoint(position) : position);
-        AddPoint(point);
-        return point;
-    }
-
-    public void AddPoint(BGCurvePoint point)
-    {
-        point.Curve = this;
-        point.PositionLocal = Apply2D(point.PositionLocal);
-        Array.Resize(ref points, points.Length + 1);
-        points[points.Length - 1] = point;
-    }
-
-    public void Clear()
-    {
-        points = new BGCurvePoint[0];
-    }
-
-    public int IndexOf(BGCurvePoint point)
-    {
-        return Array.IndexOf(points, point);
-    }
-
     /// <summary>
     /// The nearest point at or before index (going back to the first) whose level-art list for the given
     /// kind (the game's LevelArtPointType: horizontal, vertical, roof, cornerExt, cornerInt, cornerExtRoof,
@@ -154,29 +113,12 @@ public partial class BGCurvePoint
         public GameObjectAndRatio()
         {
         }
-
-        public GameObjectAndRatio(GameObject gameObject, float ratio)
-        {
-            this.gameObject = gameObject;
-            this.ratio = ratio;
-        }
-    }
-
-    public enum ControlTypeEnum
-    {
-        Absent,
-        BezierSymmetrical,
-        BezierIndependant
     }
 
     [SerializeField]
     private Vector3 positionLocal;
     [NonSerialized]
     private BGCurve curve;
-
-    public ControlTypeEnum ControlType = ControlTypeEnum.Absent;
-    public Vector3 ControlFirstLocal;
-    public Vector3 ControlSecondLocal;
 
     public int pointRandomSeed;
     public bool hideNextObjects;
@@ -190,12 +132,6 @@ public partial class BGCurvePoint
     public List<GameObjectAndRatio> cornerInteriorRoofLevelArtGameObjects = new List<GameObjectAndRatio>();
     public List<GameObjectAndRatio> edgeHorizontalLevelArtGameObjects = new List<GameObjectAndRatio>();
     public List<GameObjectAndRatio> edgeVerticalLevelArtGameObjects = new List<GameObjectAndRatio>();
-
-    public BGCurvePoint(BGCurve curve, Vector3 positionLocal)
-    {
-        this.curve = curve;
-        this.positionLocal = positionLocal;
-    }
 
     public BGCurve Curve
     {
@@ -227,16 +163,6 @@ public partial class BGCurvePoint
             }
             return curve.transform.position + Vector3.Scale(positionLocal, curve.transform.lossyScale);
         }
-    }
-
-    public Vector3 ControlFirstWorld
-    {
-        get { return curve == null ? positionLocal + ControlFirstLocal : curve.transform.TransformPoint(positionLocal + ControlFirstLocal); }
-    }
-
-    public Vector3 ControlSecondWorld
-    {
-        get { return curve == null ? positionLocal + ControlSecondLocal : curve.transform.TransformPoint(positionLocal + ControlSecondLocal); }
     }
 
     internal List<GameObjectAndRatio> GetLevelArtList(string kind)

@@ -2,18 +2,18 @@
 //
 // A cutscene is a game object with a Cutscene; below it, track groups (ActorTrackGroup with an Actor,
 // DirectorGroup...), below them tracks (TimelineTrack subclasses), below them items (CinemaGlobalEvent,
-// CinemaActorEvent, CinemaGlobalAction, CinemaActorAction) each with its Firetime (and Duration for actions).
+// CinemaActorEvent) each with its Firetime (and duration for actions).
 // A test builds it in code:
 //
 //     var cut = new GameObject("Cut").AddComponent<Cutscene>(); cut.Duration = 3f;
 //     var group = new GameObject("G").AddComponent<DirectorGroup>(); group.transform.parent = cut.transform;
-//     var track = new GameObject("T").AddComponent<GlobalItemTrack>(); track.transform.parent = group.transform;
+//     var track = new GameObject("T").AddComponent<ActorItemTrack>(); track.transform.parent = group.transform;
 //     var item = new GameObject("E").AddComponent<MyGlobalEvent>(); item.transform.parent = track.transform; item.Firetime = 1f;
 //     cut.CutsceneFinished += (s, e) => ...;
-//     cut.Play();   // then each frame (Cutscene.Update) RunningTime advances by Time.deltaTime * PlaybackSpeed
+//     cut.Play();   // then each frame (Cutscene.Update) RunningTime advances by Time.deltaTime * its playback speed
 //
 // An item triggers once when RunningTime reaches its Firetime (an actor event once per actor of its
-// group). At Duration the cutscene ends (or starts again when IsLooping) and raises CutsceneFinished.
+// group). At Duration the cutscene ends (or starts again when it loops) and raises CutsceneFinished.
 // Pause() holds the time, Play() resumes, Skip() triggers what is left and ends, Stop() rewinds silently.
 using System;
 using System.Collections.Generic;
@@ -85,38 +85,10 @@ namespace CinemaDirector
             set { runningTime = Mathf.Clamp(value, 0f, duration); }
         }
 
-        public float PlaybackSpeed
-        {
-            get { return playbackSpeed; }
-            set { playbackSpeed = value; }
-        }
-
         public bool IsSkippable
         {
             get { return isSkippable; }
             set { isSkippable = value; }
-        }
-
-        public bool IsLooping
-        {
-            get { return isLooping; }
-            set { isLooping = value; }
-        }
-
-        public bool CanOptimize
-        {
-            get { return canOptimize; }
-            set { canOptimize = value; }
-        }
-
-        public CutsceneState State
-        {
-            get { return state; }
-        }
-
-        public TrackGroup[] TrackGroups
-        {
-            get { return GetComponentsInChildren<TrackGroup>(); }
         }
 
         /// <summary>Collects the items under the cutscene (sorted by fire time) and rewinds.</summary>
@@ -215,7 +187,7 @@ namespace CinemaDirector
             UpdateCutscene(Time.deltaTime);
         }
 
-        /// <summary>Advances the cutscene by deltaTime (scaled by PlaybackSpeed); called by Update.</summary>
+        /// <summary>Advances the cutscene by deltaTime (scaled by the playback speed); called by Update.</summary>
         public void UpdateCutscene(float deltaTime)
         {
             if (state != CutsceneState.Playing)
@@ -302,28 +274,6 @@ namespace CinemaDirector
     /// <summary>A group of tracks under a cutscene; actor groups give their items their actors.</summary>
     public abstract partial class TrackGroup : MonoBehaviour
     {
-        [SerializeField]
-        private int ordinal = -1;
-        [SerializeField]
-        private bool canOptimize = true;
-
-        public int Ordinal
-        {
-            get { return ordinal; }
-            set { ordinal = value; }
-        }
-
-        public bool CanOptimize
-        {
-            get { return canOptimize; }
-            set { canOptimize = value; }
-        }
-
-        public Cutscene Cutscene
-        {
-            get { return GetComponentInParent<Cutscene>(); }
-        }
-
         /// <summary>
         /// The actors of this group: an actor group's Actor (a Transform property) or Actors (a list of
         /// Transforms), as the game's group classes declare them.
@@ -363,41 +313,14 @@ namespace CinemaDirector
     /// <summary>A track: holds timeline items as children.</summary>
     public abstract partial class TimelineTrack : MonoBehaviour
     {
-        [SerializeField]
-        private int ordinal = -1;
-
-        public int Ordinal
-        {
-            get { return ordinal; }
-            set { ordinal = value; }
-        }
-
         public TimelineTrack()
         {
         }
-
-        public TrackGroup TrackGroup
-        {
-            get { return GetComponentInParent<TrackGroup>(); }
-        }
-
-        public Cutscene Cutscene
-        {
-            get { return GetComponentInParent<Cutscene>(); }
-        }
-
     }
 
     public partial class ActorItemTrack : TimelineTrack
     {
         public ActorItemTrack()
-        {
-        }
-    }
-
-    public partial class GlobalItemTrack : TimelineTrack
-    {
-        public GlobalItemTrack()
         {
         }
     }
@@ -417,11 +340,6 @@ namespace CinemaDirector
         public Cutscene Cutscene
         {
             get { return GetComponentInParent<Cutscene>(); }
-        }
-
-        public TimelineTrack TimelineTrack
-        {
-            get { return GetComponentInParent<TimelineTrack>(); }
         }
 
         public TrackGroup TrackGroup
@@ -453,10 +371,6 @@ namespace CinemaDirector
     {
         public abstract void Trigger();
 
-        public virtual void Reverse()
-        {
-        }
-
         internal override void Fire()
         {
             Trigger();
@@ -466,10 +380,6 @@ namespace CinemaDirector
     public abstract partial class CinemaActorEvent : TimelineItem
     {
         public abstract void Trigger(GameObject Actor);
-
-        public virtual void Reverse(GameObject Actor)
-        {
-        }
 
         internal override void Fire()
         {
@@ -486,12 +396,6 @@ namespace CinemaDirector
         [SerializeField]
         protected float duration = 1f;
 
-        public float Duration
-        {
-            get { return duration; }
-            set { duration = Mathf.Max(0f, value); }
-        }
-
         public float EndTime
         {
             get { return firetime + duration; }
@@ -503,67 +407,6 @@ namespace CinemaDirector
 
         internal virtual void EndAction()
         {
-        }
-    }
-
-    public abstract partial class CinemaGlobalAction : TimelineAction
-    {
-        public abstract void Trigger();
-
-        public virtual void UpdateTime(float time, float deltaTime)
-        {
-        }
-
-        public abstract void End();
-
-        internal override void Fire()
-        {
-            Trigger();
-        }
-
-        internal override void UpdateAction(float time, float deltaTime)
-        {
-            UpdateTime(time, deltaTime);
-        }
-
-        internal override void EndAction()
-        {
-            End();
-        }
-    }
-
-    public abstract partial class CinemaActorAction : TimelineAction
-    {
-        public abstract void Trigger(GameObject Actor);
-
-        public virtual void UpdateTime(GameObject Actor, float time, float deltaTime)
-        {
-        }
-
-        public abstract void End(GameObject Actor);
-
-        internal override void Fire()
-        {
-            foreach (GameObject actor in GetActors())
-            {
-                Trigger(actor);
-            }
-        }
-
-        internal override void UpdateAction(float time, float deltaTime)
-        {
-            foreach (GameObject actor in GetActors())
-            {
-                UpdateTime(actor, time, deltaTime);
-            }
-        }
-
-        internal override void EndAction()
-        {
-            foreach (GameObject actor in GetActors())
-            {
-                End(actor);
-            }
         }
     }
 
@@ -614,13 +457,6 @@ namespace CinemaDirector
         {
             Label = label;
             TrackGenres = new TimelineTrackGenre[] { trackGenre };
-            AllowedItemGenres = allowedItemGenres;
-        }
-
-        public TimelineTrackAttribute(string label, TimelineTrackGenre[] trackGenres, params CutsceneItemGenre[] allowedItemGenres)
-        {
-            Label = label;
-            TrackGenres = trackGenres;
             AllowedItemGenres = allowedItemGenres;
         }
     }

@@ -43,15 +43,6 @@ namespace DarkTonic.MasterAudio
             UnregisterReceiver();
         }
 
-        public void CheckForIllegalCustomEvents()
-        {
-            foreach (AudioEventGroup g in userDefinedSounds)
-            {
-                if (!MasterAudio.CustomEventExists(g.customSoundEvent))
-                    Debug.LogWarning("EventSounds on '" + name + "' uses the custom event '" + g.customSoundEvent + "', which Master Audio does not declare.");
-            }
-        }
-
         public void ReceiveEvent(string customEventName, Vector3 originPoint)
         {
             receivedEvents.Add(customEventName);

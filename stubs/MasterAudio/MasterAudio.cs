@@ -157,11 +157,6 @@ namespace DarkTonic.MasterAudio
             return new PlaySoundResult(variation, delaySoundTime <= 0f);
         }
 
-        public static PlaySoundResult PlaySound(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f)
-        {
-            return Play(sType, volumePercentage, pitch, delaySoundTime, null, Vector3.zero, false);
-        }
-
         public static PlaySoundResult PlaySound3DFollowTransform(string sType, Transform sourceTrans, float volumePercentage = 1f,
             float? pitch = null, float delaySoundTime = 0f)
         {
@@ -172,12 +167,6 @@ namespace DarkTonic.MasterAudio
             float? pitch = null, float delaySoundTime = 0f)
         {
             return Play(sType, volumePercentage, pitch, delaySoundTime, sourceTrans, sourceTrans != null ? sourceTrans.position : Vector3.zero, false);
-        }
-
-        public static PlaySoundResult PlaySound3DAtVector3(string sType, Vector3 sourcePosition, float volumePercentage = 1f,
-            float? pitch = null, float delaySoundTime = 0f)
-        {
-            return Play(sType, volumePercentage, pitch, delaySoundTime, null, sourcePosition, false);
         }
 
         /// <summary>Stops the variations of a group that play at or follow the transform.</summary>
@@ -319,11 +308,6 @@ namespace DarkTonic.MasterAudio
         public static void FireCustomEvent(string customEventName, Transform originObject, bool logDupe = true)
         {
             Fire(customEventName, originObject, originObject != null ? originObject.position : Vector3.zero, null, null);
-        }
-
-        public static void FireCustomEvent(string customEventName, Vector3 originPoint)
-        {
-            Fire(customEventName, null, originPoint, null, null);
         }
 
         /// <summary>

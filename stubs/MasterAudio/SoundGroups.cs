@@ -10,38 +10,11 @@ namespace DarkTonic.MasterAudio
     {
         readonly List<SoundGroupVariation> variations = new List<SoundGroupVariation>();
 
-        public MasterAudioGroup(string name)
-        {
-            this.name = name;
-            groupMasterVolume = 1f;
-        }
-
-        public string name { get; private set; }
         public float groupMasterVolume { get; set; }
-        public bool isMuted { get; set; }
 
         public List<SoundGroupVariation> groupVariations
         {
             get { return variations; }
-        }
-
-        public int ActiveVoices
-        {
-            get
-            {
-                int n = 0;
-                foreach (SoundGroupVariation v in variations)
-                {
-                    if (v.IsPlaying)
-                        n++;
-                }
-                return n;
-            }
-        }
-
-        internal void AddVariation(SoundGroupVariation v)
-        {
-            variations.Add(v);
         }
 
         internal SoundGroupVariation NextFreeVariation()
@@ -65,14 +38,6 @@ namespace DarkTonic.MasterAudio
         float fadeElapsed;
         bool stopAfterFade;
         float delayLeft;
-
-        public SoundGroupVariation(MasterAudioGroup parentGroup, string name, float clipLength)
-        {
-            ParentGroup = parentGroup;
-            this.name = name;
-            ClipLength = clipLength;
-            VarVolume = 1f;
-        }
 
         public string name { get; private set; }
         public MasterAudioGroup ParentGroup { get; private set; }
@@ -206,22 +171,12 @@ namespace DarkTonic.MasterAudio
     [Serializable]
     public partial class CustomEvent
     {
-        public string EventName;
-        public bool isExpanded = true;
-
-        public CustomEvent(string eventName)
-        {
-            EventName = eventName;
-        }
     }
 
     /// <summary>A component that receives custom events (EventSounds is one).</summary>
     public partial interface ICustomEventReceiver
     {
-        void CheckForIllegalCustomEvents();
         void ReceiveEvent(string customEventName, Vector3 originPoint);
         bool SubscribesToEvent(string customEventName);
-        void RegisterReceiver();
-        void UnregisterReceiver();
     }
 }

@@ -64,7 +64,6 @@ namespace HutongGames.PlayMaker
     public sealed partial class ArrayEditorAttribute : Attribute
     {
         public VariableType VariableType { get; private set; }
-        public Type ObjectType { get; private set; }
         public string ElementName { get; private set; }
         public int FixedSize { get; private set; }
         public int MinSize { get; private set; }
@@ -77,12 +76,6 @@ namespace HutongGames.PlayMaker
             FixedSize = fixedSize;
             MinSize = minSize;
             MaxSize = maxSize;
-        }
-
-        public ArrayEditorAttribute(Type objectType, string elementName = "", int fixedSize = 0, int minSize = 0, int maxSize = 65536)
-            : this(VariableType.Object, elementName, fixedSize, minSize, maxSize)
-        {
-            ObjectType = objectType;
         }
     }
 
@@ -113,26 +106,5 @@ namespace HutongGames.PlayMaker
             FirstArrayName = firstArrayName;
             SecondArrayName = secondArrayName;
         }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class ActionSectionAttribute : Attribute
-    {
-        public string Section { get; private set; }
-        public ActionSectionAttribute(string section) { Section = section; }
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed partial class TitleAttribute : Attribute
-    {
-        public string Text { get; private set; }
-        public TitleAttribute(string text) { Text = text; }
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed partial class NoteAttribute : Attribute
-    {
-        public string Text { get; private set; }
-        public NoteAttribute(string text) { Text = text; }
     }
 }

@@ -74,11 +74,6 @@ namespace HutongGames.PlayMaker
             set { transitions = value ?? new FsmTransition[0]; }
         }
 
-        public FsmState(Fsm fsm)
-        {
-            Fsm = fsm;
-        }
-
         public FsmState(string name, Fsm fsm)
         {
             Name = name;
@@ -116,12 +111,6 @@ namespace HutongGames.PlayMaker
     {
         public GameObject SentByGameObject;
         public Fsm SentByFsm;
-        public FsmState SentByState;
-        public FsmStateAction SentByAction;
-        public string StringData;
-        public float FloatData;
-        public int IntData;
-        public bool BoolData;
     }
 
     /// <summary>
@@ -140,9 +129,6 @@ namespace HutongGames.PlayMaker
         private int transitionDepth;
 
         public static FsmEventData EventData = new FsmEventData();
-
-        /// <summary>The FSM whose event or action is being processed.</summary>
-        public static Fsm LastClickedFsm;
 
         public string Name { get; set; }
         public string Description { get; set; }
@@ -201,11 +187,6 @@ namespace HutongGames.PlayMaker
             }
         }
 
-        public FsmTransition[] GlobalTransitions
-        {
-            get { return globalTransitions.ToArray(); }
-        }
-
         public string StartState
         {
             get { return startState ?? (states.Count > 0 ? states[0].Name : null); }
@@ -215,11 +196,6 @@ namespace HutongGames.PlayMaker
         public string ActiveStateName
         {
             get { return ActiveState == null ? string.Empty : ActiveState.Name; }
-        }
-
-        public bool Active
-        {
-            get { return Started && ActiveState != null; }
         }
 
         // ----- building (code and tests) -----
@@ -264,11 +240,6 @@ namespace HutongGames.PlayMaker
                 }
             }
             return null;
-        }
-
-        public bool HasState(string stateName)
-        {
-            return GetState(stateName) != null;
         }
 
         private void AddStateObject(FsmState state)
@@ -365,17 +336,6 @@ namespace HutongGames.PlayMaker
             }
         }
 
-        /// <summary>Starts the FSM in the given state.</summary>
-        public void Start(string stateName)
-        {
-            StartState = stateName;
-            if (Started)
-            {
-                Stop();
-            }
-            Start();
-        }
-
         /// <summary>Leaves the active state (its actions get OnExit) and stops; Start() begins again.</summary>
         public void Stop()
         {
@@ -385,23 +345,6 @@ namespace HutongGames.PlayMaker
             }
             ActiveState = null;
             Started = false;
-        }
-
-        /// <summary>Ends the FSM (no state active).</summary>
-        public void Finish()
-        {
-            Stop();
-            Finished = true;
-        }
-
-        /// <summary>Goes to a state without an event.</summary>
-        public void SetState(string stateName)
-        {
-            FsmState state = GetState(stateName);
-            if (state != null)
-            {
-                SwitchState(state);
-            }
         }
 
         // ----- events -----
@@ -446,11 +389,6 @@ namespace HutongGames.PlayMaker
             }
             LastTransition = transition;
             SwitchState(target);
-        }
-
-        public void SendEvent(string fsmEventName)
-        {
-            Event(fsmEventName);
         }
 
         private void SwitchState(FsmState target)

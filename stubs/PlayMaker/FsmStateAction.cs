@@ -22,8 +22,6 @@ namespace HutongGames.PlayMaker
         public bool Finished { get; internal set; }
         public bool Active { get; internal set; }
         internal bool Entered { get; set; }
-        public bool IsOpen { get; set; }
-        public bool IsAutoNamed { get; set; }
         public bool BlocksFinish { get; set; }
 
         public bool Enabled
@@ -35,11 +33,6 @@ namespace HutongGames.PlayMaker
         public GameObject Owner
         {
             get { return Fsm == null ? null : Fsm.GameObject; }
-        }
-
-        public PlayMakerFSM FsmComponent
-        {
-            get { return Fsm == null ? null : Fsm.FsmComponent; }
         }
 
         protected FsmStateAction()
@@ -109,19 +102,9 @@ namespace HutongGames.PlayMaker
             }
         }
 
-        public void Event(FsmEvent fsmEvent)
-        {
-            Fsm.Event(fsmEvent);
-        }
-
         public void LogWarning(string text)
         {
             Debug.LogWarning(text);
-        }
-
-        public void LogError(string text)
-        {
-            Debug.LogError(text);
         }
 
         public override string ToString()
@@ -224,24 +207,6 @@ namespace HutongGames.PlayMaker
                 if (cachedComponent == null)
                 {
                     LogWarning("Missing component: " + typeof(T).FullName + " on: " + go.name);
-                }
-            }
-            return cachedComponent != null;
-        }
-
-        protected bool UpdateCacheAddComponent(GameObject go)
-        {
-            if (go == null)
-            {
-                return false;
-            }
-            if (cachedComponent == null || cachedGameObject != go)
-            {
-                cachedComponent = go.GetComponent<T>();
-                cachedGameObject = go;
-                if (cachedComponent == null)
-                {
-                    cachedComponent = go.AddComponent<T>();
                 }
             }
             return cachedComponent != null;

@@ -66,24 +66,6 @@ namespace HutongGames.PlayMaker
             namedVar = source.namedVar;
         }
 
-        /// <summary>A value bound to a named variable: reads and writes go to that variable.</summary>
-        public FsmVar(NamedVariable variable)
-        {
-            NamedVar = variable;
-        }
-
-        public VariableType Type
-        {
-            get { return type; }
-            set { type = value; }
-        }
-
-        public Type ObjectType
-        {
-            get { return objectType; }
-            set { objectType = value; }
-        }
-
         public NamedVariable NamedVar
         {
             get { return namedVar; }
@@ -117,12 +99,6 @@ namespace HutongGames.PlayMaker
         public GameObject gameObjectValue
         {
             get { return GetValue() as GameObject; }
-            set { SetValue(value); }
-        }
-
-        public UnityEngine.Object objectValue
-        {
-            get { return GetValue() as UnityEngine.Object; }
             set { SetValue(value); }
         }
 
@@ -271,23 +247,6 @@ namespace HutongGames.PlayMaker
             }
             variables.Add(variable);
             return variable;
-        }
-
-        public bool Contains(string name)
-        {
-            return GetVariable(name) != null;
-        }
-
-        public NamedVariable GetVariable(string name)
-        {
-            foreach (NamedVariable variable in variables)
-            {
-                if (variable.Name == name)
-                {
-                    return variable;
-                }
-            }
-            return null;
         }
 
         /// <summary>Copies the values of source's variables into this set's variables of the same name and type.</summary>

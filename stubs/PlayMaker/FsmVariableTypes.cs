@@ -133,7 +133,6 @@ namespace HutongGames.PlayMaker
         public FsmInt(string name) : base(name) { }
         public FsmInt(FsmInt source) : base(source) { if (source != null) value = source.value; }
         public override NamedVariable Clone() { return new FsmInt(this); }
-        public static implicit operator FsmInt(int value) { return new FsmInt { Value = value }; }
     }
 
     [Serializable]
@@ -167,8 +166,6 @@ namespace HutongGames.PlayMaker
         public FsmString(string name) : base(name) { }
         public FsmString(FsmString source) : base(source) { if (source != null) value = source.value; }
         public override NamedVariable Clone() { return new FsmString(this); }
-        public static implicit operator FsmString(string value) { return new FsmString { Value = value }; }
-        public static bool IsNullOrEmpty(FsmString fsmString) { return fsmString == null || fsmString.IsNone || string.IsNullOrEmpty(fsmString.value); }
     }
 
     [Serializable]
@@ -182,10 +179,8 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get { return value; } set { this.value = value == null ? default(Vector2) : (Vector2)value; } }
 
         public FsmVector2() { }
-        public FsmVector2(string name) : base(name) { }
         public FsmVector2(FsmVector2 source) : base(source) { if (source != null) value = source.value; }
         public override NamedVariable Clone() { return new FsmVector2(this); }
-        public static implicit operator FsmVector2(Vector2 value) { return new FsmVector2 { Value = value }; }
     }
 
     [Serializable]
@@ -199,44 +194,8 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get { return value; } set { this.value = value == null ? default(Vector3) : (Vector3)value; } }
 
         public FsmVector3() { }
-        public FsmVector3(string name) : base(name) { }
         public FsmVector3(FsmVector3 source) : base(source) { if (source != null) value = source.value; }
         public override NamedVariable Clone() { return new FsmVector3(this); }
-        public static implicit operator FsmVector3(Vector3 value) { return new FsmVector3 { Value = value }; }
-    }
-
-    [Serializable]
-    public partial class FsmQuaternion : NamedVariable
-    {
-        [SerializeField]
-        private Quaternion value = Quaternion.identity;
-
-        public Quaternion Value { get { return value; } set { this.value = value; } }
-        public override VariableType VariableType { get { return VariableType.Quaternion; } }
-        public override object RawValue { get { return value; } set { this.value = value == null ? Quaternion.identity : (Quaternion)value; } }
-
-        public FsmQuaternion() { }
-        public FsmQuaternion(string name) : base(name) { }
-        public FsmQuaternion(FsmQuaternion source) : base(source) { if (source != null) value = source.value; }
-        public override NamedVariable Clone() { return new FsmQuaternion(this); }
-        public static implicit operator FsmQuaternion(Quaternion value) { return new FsmQuaternion { Value = value }; }
-    }
-
-    [Serializable]
-    public partial class FsmRect : NamedVariable
-    {
-        [SerializeField]
-        private Rect value;
-
-        public Rect Value { get { return value; } set { this.value = value; } }
-        public override VariableType VariableType { get { return VariableType.Rect; } }
-        public override object RawValue { get { return value; } set { this.value = value == null ? default(Rect) : (Rect)value; } }
-
-        public FsmRect() { }
-        public FsmRect(string name) : base(name) { }
-        public FsmRect(FsmRect source) : base(source) { if (source != null) value = source.value; }
-        public override NamedVariable Clone() { return new FsmRect(this); }
-        public static implicit operator FsmRect(Rect value) { return new FsmRect { Value = value }; }
     }
 
     [Serializable]
@@ -250,10 +209,8 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get { return value; } set { this.value = value == null ? Color.black : (Color)value; } }
 
         public FsmColor() { }
-        public FsmColor(string name) : base(name) { }
         public FsmColor(FsmColor source) : base(source) { if (source != null) value = source.value; }
         public override NamedVariable Clone() { return new FsmColor(this); }
-        public static implicit operator FsmColor(Color value) { return new FsmColor { Value = value }; }
     }
 
     [Serializable]
@@ -292,10 +249,8 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get { return value; } set { this.value = value as UnityEngine.Object; } }
 
         public FsmObject() { }
-        public FsmObject(string name) : base(name) { }
         public FsmObject(FsmObject source) : base(source) { if (source != null) { value = source.value; objectType = source.objectType; } }
         public override NamedVariable Clone() { return new FsmObject(this); }
-        public static implicit operator FsmObject(UnityEngine.Object value) { return new FsmObject { Value = value }; }
     }
 
     [Serializable]
@@ -305,23 +260,9 @@ namespace HutongGames.PlayMaker
         public override VariableType VariableType { get { return VariableType.Material; } }
 
         public FsmMaterial() { ObjectType = typeof(Material); }
-        public FsmMaterial(string name) : base(name) { ObjectType = typeof(Material); }
         public FsmMaterial(FsmObject source) : base(source) { }
         public override NamedVariable Clone() { return new FsmMaterial(this); }
         public static implicit operator FsmMaterial(Material value) { return new FsmMaterial { Value = value }; }
-    }
-
-    [Serializable]
-    public partial class FsmTexture : FsmObject
-    {
-        public new Texture Value { get { return base.Value as Texture; } set { base.Value = value; } }
-        public override VariableType VariableType { get { return VariableType.Texture; } }
-
-        public FsmTexture() { ObjectType = typeof(Texture); }
-        public FsmTexture(string name) : base(name) { ObjectType = typeof(Texture); }
-        public FsmTexture(FsmObject source) : base(source) { }
-        public override NamedVariable Clone() { return new FsmTexture(this); }
-        public static implicit operator FsmTexture(Texture value) { return new FsmTexture { Value = value }; }
     }
 
     /// <summary>An enum value; the implicit conversion takes any enum value and keeps its type.</summary>
@@ -382,8 +323,6 @@ namespace HutongGames.PlayMaker
         }
 
         public FsmEnum() { }
-        public FsmEnum(string name) : base(name) { }
-        public FsmEnum(string name, Type enumType, int intValue) : base(name) { this.enumType = enumType; this.intValue = intValue; }
         public FsmEnum(FsmEnum source) : base(source) { if (source != null) { enumType = source.enumType; intValue = source.intValue; } }
         public override NamedVariable Clone() { return new FsmEnum(this); }
         public static implicit operator FsmEnum(Enum value) { return new FsmEnum { Value = value }; }
@@ -405,7 +344,6 @@ namespace HutongGames.PlayMaker
 
         public int Length { get { return values.Length; } }
 
-        public VariableType ElementType { get { return elementType; } set { elementType = value; } }
         public override VariableType VariableType { get { return VariableType.Array; } }
         public override Type ObjectType { get { return objectType; } set { objectType = value; } }
         public override object RawValue { get { return values; } set { Values = value as object[]; } }
@@ -423,19 +361,6 @@ namespace HutongGames.PlayMaker
         }
 
         public override NamedVariable Clone() { return new FsmArray(this); }
-
-        public object Get(int index) { return values[index]; }
-        public void Set(int index, object value) { values[index] = value; }
-
-        public void Resize(int newLength)
-        {
-            Array.Resize(ref values, Math.Max(0, newLength));
-        }
-
-        public void Reset()
-        {
-            values = new object[0];
-        }
 
         public override string ToString()
         {
@@ -495,15 +420,8 @@ namespace HutongGames.PlayMaker
         private string name;
 
         public string Name { get { return name; } set { name = value; } }
-        public bool IsGlobal { get; set; }
-        public bool IsSystemEvent { get; set; }
 
         public static FsmEvent Finished { get { return GetFsmEvent("FINISHED"); } }
-
-        public static List<FsmEvent> EventList
-        {
-            get { return new List<FsmEvent>(eventsByName.Values); }
-        }
 
         public FsmEvent(string name)
         {
@@ -512,12 +430,6 @@ namespace HutongGames.PlayMaker
             {
                 eventsByName[name] = this;
             }
-        }
-
-        public FsmEvent(FsmEvent source)
-        {
-            name = source.name;
-            IsGlobal = source.IsGlobal;
         }
 
         public static FsmEvent GetFsmEvent(string eventName)
@@ -532,11 +444,6 @@ namespace HutongGames.PlayMaker
                 fsmEvent = new FsmEvent(eventName);
             }
             return fsmEvent;
-        }
-
-        public static bool IsNullOrEmpty(FsmEvent fsmEvent)
-        {
-            return fsmEvent == null || string.IsNullOrEmpty(fsmEvent.name);
         }
 
         public int CompareTo(object obj)

@@ -25,26 +25,9 @@ public partial class PlayMakerFSM : MonoBehaviour, ISerializationCallbackReceive
         fsm.Owner = this;
     }
 
-    public static List<PlayMakerFSM> FsmList
-    {
-        get { return fsmList; }
-    }
-
     public Fsm Fsm
     {
         get { return fsm; }
-    }
-
-    public string FsmName
-    {
-        get { return fsm.Name; }
-        set { fsm.Name = value; }
-    }
-
-    public string FsmDescription
-    {
-        get { return fsm.Description; }
-        set { fsm.Description = value; }
     }
 
     public FsmVariables FsmVariables
@@ -57,11 +40,6 @@ public partial class PlayMakerFSM : MonoBehaviour, ISerializationCallbackReceive
         get { return fsm.States; }
     }
 
-    public FsmTransition[] FsmGlobalTransitions
-    {
-        get { return fsm.GlobalTransitions; }
-    }
-
     public string ActiveStateName
     {
         get { return fsm.ActiveStateName; }
@@ -71,11 +49,6 @@ public partial class PlayMakerFSM : MonoBehaviour, ISerializationCallbackReceive
     public void Preprocess()
     {
         Fsm.Preprocess();
-    }
-
-    public void SetState(string stateName)
-    {
-        Fsm.SetState(stateName);
     }
 
     /// <summary>Sends an event by name to this FSM.</summary>
@@ -171,18 +144,11 @@ public partial class PlayMakerGlobals
         }
     }
 
-    public static bool Initialized
-    {
-        get { return instance != null; }
-    }
-
     public FsmVariables Variables
     {
         get { return variables; }
         set { variables = value ?? new FsmVariables(); }
     }
-
-    public List<string> Events { get; } = new List<string>();
 }
 
 /// <summary>A helper component forwarding FixedUpdate to the FSMs of its object (the FSMs here run FixedUpdate themselves).</summary>
@@ -227,11 +193,6 @@ namespace HutongGames.PlayMaker
         {
             Log((fsm == null ? string.Empty : fsm + ": ") + text, frameCount);
         }
-
-        public static void Log(UnityEngine.Object obj, string text)
-        {
-            Debug.Log(text, obj);
-        }
     }
 
     public static partial class ActionHelpers
@@ -269,16 +230,6 @@ namespace HutongGames.PlayMaker
                 mask = ~mask;
             }
             return mask == 0 ? -1 : mask;
-        }
-
-        public static bool IsVisible(GameObject go)
-        {
-            if (go == null)
-            {
-                return false;
-            }
-            Renderer renderer = go.GetComponent<Renderer>();
-            return renderer != null && renderer.isVisible;
         }
     }
 

@@ -54,16 +54,6 @@ namespace Rewired
         public bool isConnected { get; internal set; }
         public bool enabled { get; set; }
 
-        internal void HostSetElement(int elementId, float value)
-        {
-            hostValues[elementId] = value;
-        }
-
-        internal void HostReleaseAll()
-        {
-            hostValues.Clear();
-        }
-
         /// <summary>Values read from the engine's devices (the engine's Input stand-in) this frame; none by default.</summary>
         protected virtual void ReadDevice(Dictionary<int, float> into)
         {
@@ -115,18 +105,6 @@ namespace Rewired
             return enabled && prevValues.TryGetValue(elementIdentifierId, out v) ? v : 0f;
         }
 
-        public bool GetAnyButton()
-        {
-            if (!enabled)
-                return false;
-            foreach (KeyValuePair<int, float> kv in values)
-            {
-                if (IsButtonElement(kv.Key) && Math.Abs(kv.Value) > RewiredActionTable.buttonDeadZone)
-                    return true;
-            }
-            return false;
-        }
-
         public bool GetAnyButtonDown()
         {
             if (!enabled)
@@ -135,19 +113,6 @@ namespace Rewired
             {
                 if (IsButtonElement(kv.Key) && Math.Abs(kv.Value) > RewiredActionTable.buttonDeadZone
                     && !(Math.Abs(GetElementValuePrev(kv.Key)) > RewiredActionTable.buttonDeadZone))
-                    return true;
-            }
-            return false;
-        }
-
-        public bool GetAnyButtonUp()
-        {
-            if (!enabled)
-                return false;
-            foreach (KeyValuePair<int, float> kv in prevValues)
-            {
-                if (IsButtonElement(kv.Key) && Math.Abs(kv.Value) > RewiredActionTable.buttonDeadZone
-                    && !(Math.Abs(GetElementValue(kv.Key)) > RewiredActionTable.buttonDeadZone))
                     return true;
             }
             return false;
@@ -202,21 +167,6 @@ namespace Rewired
                 if (Input.GetKey(k))
                     into[(int)k] = 1f;
             }
-        }
-
-        public bool GetKey(KeyCode key)
-        {
-            return GetElementValue((int)key) != 0f;
-        }
-
-        public bool GetKeyDown(KeyCode key)
-        {
-            return GetElementValue((int)key) != 0f && GetElementValuePrev((int)key) == 0f;
-        }
-
-        public bool GetKeyUp(KeyCode key)
-        {
-            return GetElementValue((int)key) == 0f && GetElementValuePrev((int)key) != 0f;
         }
 
         public override string GetElementName(int elementIdentifierId)
@@ -315,8 +265,6 @@ namespace Rewired
 
         public bool supportsVibration { get; set; }
 
-        public int vibrationMotorCount { get { return supportsVibration ? motors.Length : 0; } }
-
         public float vibrationLeftMotor
         {
             get { return motors[0]; }
@@ -395,10 +343,5 @@ namespace Rewired
         public string name { get; private set; }
         public int controllerId { get; private set; }
         public ControllerType controllerType { get; private set; }
-
-        public Controller controller
-        {
-            get { return ReInput.controllers.GetController(controllerType, controllerId); }
-        }
     }
 }

@@ -30,13 +30,6 @@ namespace Rewired
         Button = 1
     }
 
-    public enum AxisType
-    {
-        None = 0,
-        Normal = 1,
-        Split = 2
-    }
-
     public enum InputActionType
     {
         Axis = 0,

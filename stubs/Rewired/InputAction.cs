@@ -21,9 +21,6 @@ namespace Rewired
         public int id { get { return _id; } }
         public string name { get { return _name; } }
         public string descriptiveName { get { return _name; } }
-        public InputActionType type { get { return _type; } }
-        public int categoryId { get { return _categoryId; } }
-        public bool userAssignable { get { return true; } }
 
         public override string ToString()
         {
@@ -49,37 +46,10 @@ namespace Rewired
 
         public Player player { get { return ReInput.players.GetPlayer(playerId); } }
 
-        public string actionName
-        {
-            get
-            {
-                InputAction action = RewiredActionTable.Get(actionId);
-                return action != null ? action.name : string.Empty;
-            }
-        }
-
         public float GetAxis()
         {
             Player p = player;
             return p != null ? p.GetAxis(actionId) : 0f;
-        }
-
-        public bool GetButton()
-        {
-            Player p = player;
-            return p != null && p.GetButton(actionId);
-        }
-
-        public bool GetButtonDown()
-        {
-            Player p = player;
-            return p != null && p.GetButtonDown(actionId);
-        }
-
-        public bool GetButtonUp()
-        {
-            Player p = player;
-            return p != null && p.GetButtonUp(actionId);
         }
     }
 

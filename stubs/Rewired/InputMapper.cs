@@ -20,7 +20,6 @@ namespace Rewired
 
         public Options options { get; set; }
         public bool isRunning { get; private set; }
-        public Context currentContext { get { return context; } }
 
         public event Action<InputMappedEventData> InputMappedEvent;
         public event Action<ConflictFoundEventData> ConflictFoundEvent;
@@ -55,15 +54,6 @@ namespace Rewired
         /// <summary>Stops listening; StoppedEvent is raised if it was listening.</summary>
         public void Stop()
         {
-            StopInternal(true);
-        }
-
-        public void Cancel()
-        {
-            if (!isRunning)
-                return;
-            if (CanceledEvent != null)
-                CanceledEvent(new CanceledEventData(this));
             StopInternal(true);
         }
 
@@ -322,7 +312,6 @@ namespace Rewired
 
             public ElementAssignment assignment { get; private set; }
             public IList<ElementAssignmentConflictInfo> conflicts { get; private set; }
-            public bool isProtected { get { return false; } }
             public Action<ConflictResponse> responseCallback { get; private set; }
         }
 

@@ -167,11 +167,6 @@ namespace Rewired.Data.Mapping
             set { controllerName = value; }
         }
 
-        public List<ElementIdentifierEntry> ElementIdentifiers
-        {
-            get { return elementIdentifiers; }
-        }
-
         public ControllerElementIdentifier GetElementIdentifier(int elementIdentifierId)
         {
             foreach (ElementIdentifierEntry e in elementIdentifiers)
@@ -202,17 +197,6 @@ namespace Rewired.Platforms.XboxOne
         public void SetVibration(XboxOneGamepadMotorType motor, float motorLevel)
         {
             motors[(int)motor] = Mathf.Clamp01(motorLevel);
-        }
-
-        public float GetVibration(XboxOneGamepadMotorType motor)
-        {
-            return motors[(int)motor];
-        }
-
-        public void StopVibration()
-        {
-            for (int i = 0; i < motors.Length; i++)
-                motors[i] = 0f;
         }
     }
 }

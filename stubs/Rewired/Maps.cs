@@ -33,16 +33,6 @@ namespace Rewired
         public bool enabled { get; set; }
         public ControllerMap controllerMap { get; internal set; }
 
-        public AxisType axisType
-        {
-            get
-            {
-                if (elementType != ControllerElementType.Axis)
-                    return AxisType.None;
-                return axisRange == AxisRange.Full ? AxisType.Normal : AxisType.Split;
-            }
-        }
-
         /// <summary>The key of a keyboard binding (None for other controllers).</summary>
         public KeyCode keyCode
         {
@@ -140,18 +130,6 @@ namespace Rewired
             get { return elementMaps.AsReadOnly(); }
         }
 
-        public IList<ActionElementMap> ButtonMaps
-        {
-            get { return elementMaps.FindAll(m => m.elementType == ControllerElementType.Button).AsReadOnly(); }
-        }
-
-        public IList<ActionElementMap> AxisMaps
-        {
-            get { return elementMaps.FindAll(m => m.elementType == ControllerElementType.Axis).AsReadOnly(); }
-        }
-
-        public int elementMapCount { get { return elementMaps.Count; } }
-
         public ActionElementMap AddElementMap(ActionElementMap map)
         {
             map.controllerMap = this;
@@ -179,11 +157,6 @@ namespace Rewired
         public ActionElementMap GetElementMap(int elementMapId)
         {
             return elementMaps.Find(m => m.id == elementMapId);
-        }
-
-        public ActionElementMap GetFirstElementMapWithAction(int actionId)
-        {
-            return elementMaps.Find(m => m.actionId == actionId);
         }
 
         public ActionElementMap[] ElementMapsWithAction(int actionId)
@@ -214,20 +187,6 @@ namespace Rewired
             map.modifierKeyFlags = assignment.modifierKeyFlags;
             map.invert = assignment.invert;
             return map;
-        }
-
-        internal ControllerMap Copy(int newControllerId)
-        {
-            ControllerMap copy = new ControllerMap(controllerType, newControllerId, categoryId, layoutId);
-            copy.enabled = enabled;
-            foreach (ActionElementMap m in elementMaps)
-            {
-                ActionElementMap n = copy.AddElementMap(new ActionElementMap(m.actionId, m.elementType, m.elementIdentifierId,
-                    m.axisContribution, m.axisRange));
-                n.invert = m.invert;
-                n.modifierKeyFlags = m.modifierKeyFlags;
-            }
-            return copy;
         }
     }
 
@@ -261,9 +220,6 @@ namespace Rewired
         public int playerId { get; private set; }
         public ControllerMap controllerMap { get; private set; }
         public ActionElementMap elementMap { get; private set; }
-        public int actionId { get { return elementMap.actionId; } }
-        public int elementMapId { get { return elementMap.id; } }
-        public KeyCode keyCode { get { return elementMap.keyCode; } }
     }
 
     /// <summary>

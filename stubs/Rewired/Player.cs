@@ -65,15 +65,6 @@ namespace Rewired
                 statesByLoop[loop][actionId].hostValue = value;
         }
 
-        internal void HostReleaseAll()
-        {
-            for (int loop = 0; loop < 2; loop++)
-            {
-                for (int i = 0; i < statesByLoop[loop].Length; i++)
-                    statesByLoop[loop][i].hostValue = 0f;
-            }
-        }
-
         /// <summary>Latches this frame's value of every action: the host's value plus the bindings of the held controllers.</summary>
         internal void Latch(double time, int loop)
         {
@@ -174,10 +165,6 @@ namespace Rewired
         bool Button(ActionState s) { return Readable(s) && IsPressed(s.value); }
         bool ButtonDown(ActionState s) { return Readable(s) && IsPressed(s.value) && !IsPressed(s.prevValue); }
         bool ButtonUp(ActionState s) { return Readable(s) && !IsPressed(s.value) && IsPressed(s.prevValue); }
-        bool ButtonPrev(ActionState s) { return Readable(s) && IsPressed(s.prevValue); }
-        bool NegativeButton(ActionState s) { return Readable(s) && IsNegativePressed(s.value); }
-        bool NegativeButtonDown(ActionState s) { return Readable(s) && IsNegativePressed(s.value) && !IsNegativePressed(s.prevValue); }
-        bool NegativeButtonUp(ActionState s) { return Readable(s) && !IsNegativePressed(s.value) && IsNegativePressed(s.prevValue); }
 
         double TimePressed(ActionState s) { return Button(s) ? now - s.pressStart : 0; }
 
@@ -199,27 +186,13 @@ namespace Rewired
             return ButtonUp(s) && s.lastPressDuration < RewiredActionTable.buttonShortPressExpiresIn;
         }
 
-        bool DoubleClickDown(ActionState s, float speed)
-        {
-            return ButtonDown(s) && s.prevPressStart >= 0 && s.pressStart - s.prevPressStart <= speed;
-        }
-
         public bool GetButton(int actionId) { return Button(State(actionId)); }
         public bool GetButton(string actionName) { return Button(State(actionName)); }
         public bool GetButtonDown(int actionId) { return ButtonDown(State(actionId)); }
         public bool GetButtonDown(string actionName) { return ButtonDown(State(actionName)); }
         public bool GetButtonUp(int actionId) { return ButtonUp(State(actionId)); }
-        public bool GetButtonUp(string actionName) { return ButtonUp(State(actionName)); }
-
-        double TimeUnpressed(ActionState s)
-        {
-            if (!Readable(s) || IsPressed(s.value))
-                return 0;
-            return s.releaseTime >= 0 ? now - s.releaseTime : now;
-        }
 
         public bool GetButtonTimedPress(int actionId, float time) { return TimedPress(State(actionId), time); }
-        public bool GetButtonTimedPress(string actionName, float time) { return TimedPress(State(actionName), time); }
 
         public bool GetButtonLongPress(int actionId) { return TimedPress(State(actionId), RewiredActionTable.buttonLongPressTime); }
         public bool GetButtonLongPress(string actionName) { return TimedPress(State(actionName), RewiredActionTable.buttonLongPressTime); }
@@ -227,7 +200,6 @@ namespace Rewired
         public bool GetButtonLongPressDown(string actionName) { return TimedPressDown(State(actionName), RewiredActionTable.buttonLongPressTime); }
 
         public bool GetButtonShortPressUp(int actionId) { return ShortPressUp(State(actionId)); }
-        public bool GetButtonShortPressUp(string actionName) { return ShortPressUp(State(actionName)); }
 
         public bool GetAnyButton()
         {
@@ -254,46 +226,19 @@ namespace Rewired
             return false;
         }
 
-        public bool GetAnyButtonUp()
-        {
-            if (!isPlaying)
-                return false;
-            foreach (InputAction a in RewiredActionTable.Actions)
-            {
-                ActionState s = states[a.id];
-                if ((!IsPressed(s.value) && IsPressed(s.prevValue)) || (!IsNegativePressed(s.value) && IsNegativePressed(s.prevValue)))
-                    return true;
-            }
-            return false;
-        }
-
         // ---- axes ----
 
         float Axis(ActionState s) { return Readable(s) ? s.value : 0f; }
-        float AxisPrev(ActionState s) { return Readable(s) ? s.prevValue : 0f; }
 
         public float GetAxis(int actionId) { return Axis(State(actionId)); }
         public float GetAxis(string actionName) { return Axis(State(actionName)); }
         public float GetAxisRaw(int actionId) { return Axis(State(actionId)); }
-        public float GetAxisRaw(string actionName) { return Axis(State(actionName)); }
 
         // ---- events ----
 
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
         {
             inputEventDelegates.Add(new InputEventDelegateEntry { callback = callback, updateLoop = updateLoop, eventType = eventType });
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
-        {
-            inputEventDelegates.Add(new InputEventDelegateEntry { callback = callback, updateLoop = updateLoop, eventType = eventType, actionId = actionId });
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
-        {
-            InputAction a = RewiredActionTable.Get(actionName);
-            if (a != null)
-                AddInputEventDelegate(callback, updateLoop, eventType, a.id);
         }
 
         public override string ToString()

@@ -41,11 +41,6 @@ namespace Rewired
                 get { return ReInput.controllers.Keyboard; }
             }
 
-            public Mouse Mouse
-            {
-                get { return ReInput.controllers.Mouse; }
-            }
-
             public IList<Joystick> Joysticks
             {
                 get { return joysticks.AsReadOnly(); }
@@ -54,11 +49,6 @@ namespace Rewired
             public int joystickCount
             {
                 get { return joysticks.Count; }
-            }
-
-            public int controllerCount
-            {
-                get { return joysticks.Count + customControllers.Count + (_hasKeyboard ? 1 : 0) + (_hasMouse ? 1 : 0); }
             }
 
             /// <summary>Every controller the player holds: keyboard, mouse, joysticks, custom controllers.</summary>
@@ -128,11 +118,6 @@ namespace Rewired
                 }
             }
 
-            public void AddController(ControllerType controllerType, int controllerId, bool removeFromOtherPlayers)
-            {
-                AddController(ReInput.controllers.GetController(controllerType, controllerId), removeFromOtherPlayers);
-            }
-
             public bool RemoveController(Controller controller)
             {
                 if (controller == null)
@@ -156,11 +141,6 @@ namespace Rewired
                     default:
                         return customControllers.Remove(controller);
                 }
-            }
-
-            public bool RemoveController(ControllerType controllerType, int controllerId)
-            {
-                return RemoveController(ReInput.controllers.GetController(controllerType, controllerId));
             }
 
             public void ClearAllControllers()
@@ -190,17 +170,6 @@ namespace Rewired
                 return ContainsController(ReInput.controllers.GetController(controllerType, controllerId));
             }
 
-            public Joystick GetJoystick(int joystickId)
-            {
-                return joysticks.Find(j => j.id == joystickId);
-            }
-
-            public Controller GetController(ControllerType controllerType, int controllerId)
-            {
-                Controller c = ReInput.controllers.GetController(controllerType, controllerId);
-                return ContainsController(c) ? c : null;
-            }
-
             /// <summary>The held controller that was used last (null until one is used).</summary>
             public Controller GetLastActiveController()
             {
@@ -211,16 +180,6 @@ namespace Rewired
                         best = c;
                 }
                 return best;
-            }
-
-            public bool GetAnyButton()
-            {
-                return Controllers.Any(c => c.GetAnyButton());
-            }
-
-            public bool GetAnyButtonDown()
-            {
-                return Controllers.Any(c => c.GetAnyButtonDown());
             }
 
             internal bool Holds(ControllerType type, int controllerId)
@@ -302,11 +261,6 @@ namespace Rewired
                     return allMaps.ToArray();
                 }
 
-                public ControllerMap[] GetAllMaps(ControllerType controllerType)
-                {
-                    return allMaps.Where(m => m.controllerType == controllerType).ToArray();
-                }
-
                 /// <summary>Puts back the default maps of every controller of that type (held or, for keyboard and mouse, not).</summary>
                 public void LoadDefaultMaps(ControllerType controllerType)
                 {
@@ -337,12 +291,6 @@ namespace Rewired
                     return ElementMaps(Maps(skipDisabledMaps), actionId).FirstOrDefault();
                 }
 
-                public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps)
-                {
-                    InputAction a = RewiredActionTable.Get(actionName);
-                    return a != null ? GetFirstElementMapWithAction(a.id, skipDisabledMaps) : null;
-                }
-
                 public ActionElementMap GetFirstElementMapWithAction(ControllerType controllerType, int actionId, bool skipDisabledMaps)
                 {
                     return ElementMaps(Maps(skipDisabledMaps).Where(m => m.controllerType == controllerType), actionId).FirstOrDefault();
@@ -368,21 +316,9 @@ namespace Rewired
                         .FirstOrDefault(e => e.elementType == ControllerElementType.Axis);
                 }
 
-                public ActionElementMap[] ElementMapsWithAction(int actionId, bool skipDisabledMaps)
-                {
-                    return ElementMaps(Maps(skipDisabledMaps), actionId).ToArray();
-                }
-
                 public ActionElementMap[] ElementMapsWithAction(ControllerType controllerType, int actionId, bool skipDisabledMaps)
                 {
                     return ElementMaps(Maps(skipDisabledMaps).Where(m => m.controllerType == controllerType), actionId).ToArray();
-                }
-
-                public ActionElementMap[] ElementMapsWithAction(Controller controller, int actionId, bool skipDisabledMaps)
-                {
-                    if (controller == null)
-                        return new ActionElementMap[0];
-                    return ElementMaps(Maps(skipDisabledMaps).Where(m => m.controllerType == controller.type && m.controllerId == controller.id), actionId).ToArray();
                 }
             }
         }

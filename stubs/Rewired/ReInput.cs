@@ -163,15 +163,6 @@ namespace Rewired
             return j;
         }
 
-        /// <summary>Host/test API: releases every action of every player and every gamepad element.</summary>
-        public static void HostReleaseAll()
-        {
-            foreach (Player p in _players.AllPlayers)
-                p.HostReleaseAll();
-            foreach (Joystick j in _controllers.Joysticks)
-                j.HostReleaseAll();
-        }
-
         /// <summary>Host/test API: back to the start state (players, controllers, maps); only the static event subscribers are kept.</summary>
         public static void HostReset()
         {
@@ -203,9 +194,6 @@ namespace Rewired
 
             public Player SystemPlayer { get; private set; }
 
-            public int playerCount { get { return players.Count; } }
-            public int allPlayerCount { get { return allPlayers.Count; } }
-
             /// <summary>The System player first, then players 0..3.</summary>
             public IList<Player> AllPlayers { get { return allPlayers.AsReadOnly(); } }
 
@@ -220,16 +208,6 @@ namespace Rewired
                         return allPlayers[i];
                 }
                 return null;
-            }
-
-            public Player GetPlayer(string playerName)
-            {
-                return allPlayers.FirstOrDefault(p => p.name == playerName);
-            }
-
-            public IList<Player> GetPlayers(bool includeSystemPlayer = false)
-            {
-                return includeSystemPlayer ? AllPlayers : Players;
             }
         }
 
@@ -252,7 +230,6 @@ namespace Rewired
             public Mouse Mouse { get { return mouse; } }
             public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
             public int joystickCount { get { return joysticks.Count; } }
-            public int controllerCount { get { return joysticks.Count + 2; } }
 
             public IEnumerable<Controller> Controllers
             {
@@ -273,12 +250,6 @@ namespace Rewired
                 Joystick j = new Joystick(nextJoystickId++, name);
                 joysticks.Add(j);
                 return j;
-            }
-
-            internal void RemoveJoystick(Joystick j)
-            {
-                j.isConnected = false;
-                joysticks.Remove(j);
             }
 
             public Joystick GetJoystick(int joystickId)
@@ -309,24 +280,9 @@ namespace Rewired
                 return best;
             }
 
-            public bool GetAnyButton()
-            {
-                return AllControllers().Any(c => c.GetAnyButton());
-            }
-
             public bool GetAnyButtonDown()
             {
                 return AllControllers().Any(c => c.GetAnyButtonDown());
-            }
-
-            public bool GetAnyButtonUp()
-            {
-                return AllControllers().Any(c => c.GetAnyButtonUp());
-            }
-
-            public bool IsControllerAssigned(ControllerType controllerType, int controllerId)
-            {
-                return _players.AllPlayers.Any(p => p.controllers.ContainsController(controllerType, controllerId));
             }
 
             public bool IsControllerAssigned(ControllerType controllerType, Controller controller)
@@ -374,12 +330,6 @@ namespace Rewired
             {
                 return RewiredActionTable.Get(actionId);
             }
-
-            public InputAction GetAction(string actionName)
-            {
-                return RewiredActionTable.Get(actionName);
-            }
-
         }
     }
 }

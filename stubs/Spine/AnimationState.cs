@@ -18,14 +18,6 @@ namespace Spine
         public float[] Frames;
         public Event[] Events;
 
-        public EventTimeline(int frameCount)
-        {
-            Frames = new float[frameCount];
-            Events = new Event[frameCount];
-        }
-
-        public int FrameCount { get { return Frames.Length; } }
-
         public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
         {
             if (firedEvents == null)
@@ -41,71 +33,6 @@ namespace Spine
                     firedEvents.Add(Events[i]);
                 }
             }
-        }
-    }
-
-    /// <summary>Keys of one bone's rotation (degrees added to the setup rotation), linear between keys.</summary>
-    public partial class RotateTimeline : Timeline
-    {
-        public int BoneIndex;
-        public float[] Frames;
-        public float[] Angles;
-
-        public RotateTimeline(int frameCount)
-        {
-            Frames = new float[frameCount];
-            Angles = new float[frameCount];
-        }
-
-        public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
-        {
-            if (Frames.Length == 0) return;
-            Bone bone = skeleton.bones.Items[BoneIndex];
-            float value = Sample(Frames, Angles, time);
-            float target = bone.data.Rotation + value;
-            bone.rotation += (target - bone.rotation) * alpha;
-        }
-
-        internal static float Sample(float[] frames, float[] values, float time)
-        {
-            if (time <= frames[0]) return values[0];
-            int last = frames.Length - 1;
-            if (time >= frames[last]) return values[last];
-            for (int i = 1; i <= last; i++)
-            {
-                if (time < frames[i])
-                {
-                    float t = (time - frames[i - 1]) / (frames[i] - frames[i - 1]);
-                    return values[i - 1] + (values[i] - values[i - 1]) * t;
-                }
-            }
-            return values[last];
-        }
-    }
-
-    /// <summary>Keys of one bone's translation (added to the setup position), linear between keys.</summary>
-    public partial class TranslateTimeline : Timeline
-    {
-        public int BoneIndex;
-        public float[] Frames;
-        public float[] Xs;
-        public float[] Ys;
-
-        public TranslateTimeline(int frameCount)
-        {
-            Frames = new float[frameCount];
-            Xs = new float[frameCount];
-            Ys = new float[frameCount];
-        }
-
-        public void Apply(Skeleton skeleton, float lastTime, float time, ExposedList<Event> firedEvents, float alpha)
-        {
-            if (Frames.Length == 0) return;
-            Bone bone = skeleton.bones.Items[BoneIndex];
-            float x = bone.data.X + RotateTimeline.Sample(Frames, Xs, time);
-            float y = bone.data.Y + RotateTimeline.Sample(Frames, Ys, time);
-            bone.x += (x - bone.x) * alpha;
-            bone.y += (y - bone.y) * alpha;
         }
     }
 
@@ -159,15 +86,6 @@ namespace Spine
             SkeletonData = skeletonData;
         }
 
-        public void SetMix(string fromName, string toName, float duration)
-        {
-            Animation from = SkeletonData.FindAnimation(fromName);
-            Animation to = SkeletonData.FindAnimation(toName);
-            if (from == null) throw new ArgumentException("Animation not found: " + fromName);
-            if (to == null) throw new ArgumentException("Animation not found: " + toName);
-            SetMix(from, to, duration);
-        }
-
         public void SetMix(Animation from, Animation to, float duration)
         {
             mixes[new KeyValuePair<Animation, Animation>(from, to)] = duration;
@@ -213,9 +131,6 @@ namespace Spine
         public float Alpha { get; set; }
         public float MixTime { get; set; }
         public float MixDuration { get; set; }
-        public float EventThreshold { get; set; }
-        public float AttachmentThreshold { get; set; }
-        public float DrawOrderThreshold { get; set; }
         public TrackEntry Next { get; internal set; }
         public TrackEntry MixingFrom { get; internal set; }
 
@@ -240,11 +155,6 @@ namespace Spine
             }
         }
 
-        public bool IsComplete
-        {
-            get { return TrackTime >= AnimationEnd - AnimationStart; }
-        }
-
         internal void OnStart() { if (Start != null) Start(this); }
         internal void OnInterrupt() { if (Interrupt != null) Interrupt(this); }
         internal void OnEnd() { if (End != null) End(this); }
@@ -261,8 +171,6 @@ namespace Spine
     /// <summary>Plays animations on tracks. Update(delta) advances time; Apply(skeleton) poses the skeleton.</summary>
     public partial class AnimationState
     {
-        private static readonly Animation EmptyAnimation = new Animation("<empty>", new ExposedList<Timeline>(), 0f);
-
         private readonly ExposedList<TrackEntry> tracks = new ExposedList<TrackEntry>();
         private readonly ExposedList<Event> firedEvents = new ExposedList<Event>();
 
@@ -271,11 +179,6 @@ namespace Spine
 
         public AnimationStateData Data { get; private set; }
         public float TimeScale { get; set; }
-
-        public ExposedList<TrackEntry> Tracks
-        {
-            get { return tracks; }
-        }
 
         public AnimationState(AnimationStateData data)
         {
@@ -306,73 +209,6 @@ namespace Spine
             TrackEntry entry = NewEntry(trackIndex, animation, loop, current);
             SetCurrent(trackIndex, entry, true);
             return entry;
-        }
-
-        public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
-        {
-            return AddAnimation(trackIndex, FindOrCreate(animationName), loop, delay);
-        }
-
-        /// <summary>Queues the animation after the last one of the track; delay &lt;= 0 is counted from that one's end.</summary>
-        public TrackEntry AddAnimation(int trackIndex, Animation animation, bool loop, float delay)
-        {
-            if (animation == null) throw new ArgumentNullException("animation");
-            TrackEntry last = GetCurrent(trackIndex);
-            if (last != null)
-            {
-                while (last.Next != null)
-                {
-                    last = last.Next;
-                }
-            }
-            TrackEntry entry = NewEntry(trackIndex, animation, loop, last);
-            if (last == null)
-            {
-                SetCurrent(trackIndex, entry, true);
-            }
-            else
-            {
-                last.Next = entry;
-                if (delay <= 0f)
-                {
-                    float duration = last.AnimationEnd - last.AnimationStart;
-                    if (duration != 0f)
-                    {
-                        if (last.Loop)
-                        {
-                            delay += duration * (1 + (int)(last.TrackTime / duration));
-                        }
-                        else
-                        {
-                            delay += Math.Max(duration, last.TrackTime);
-                        }
-                        delay -= Data.GetMix(last.Animation, animation);
-                    }
-                    else
-                    {
-                        delay = last.TrackTime;
-                    }
-                }
-            }
-            entry.Delay = delay;
-            return entry;
-        }
-
-        public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
-        {
-            TrackEntry entry = SetAnimation(trackIndex, EmptyAnimation, false);
-            entry.MixDuration = mixDuration;
-            entry.TrackEnd = mixDuration;
-            return entry;
-        }
-
-        public void ClearTracks()
-        {
-            for (int i = 0; i < tracks.Count; i++)
-            {
-                ClearTrack(i);
-            }
-            tracks.Clear();
         }
 
         /// <summary>Removes the track's animation (End, Dispose) and its queue (Dispose).</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the Spine runtime's skeleton model (Spine namespace: data, skeleton, bones, slots, skins; the real runtime can't be had here).
-// No skeleton file is read: a SkeletonData holds what code adds (AddBone, AddSlot, AddSkin, AddAnimation);
+// No skeleton file is read: a SkeletonData holds what code adds (AddBone, AddAnimation);
 // bones' world transforms are computed from their local values as Spine does (no IK solving, no meshes).
 using System;
 using System.Collections;
@@ -17,17 +17,6 @@ namespace Spine
         {
         }
 
-        public ExposedList(int capacity)
-        {
-            Items = new T[capacity];
-        }
-
-        public T this[int index]
-        {
-            get { return Items[index]; }
-            set { Items[index] = value; }
-        }
-
         public void Add(T item)
         {
             if (Count == Items.Length)
@@ -41,29 +30,6 @@ namespace Spine
         {
             Array.Clear(Items, 0, Count);
             Count = 0;
-        }
-
-        public bool Contains(T item)
-        {
-            return IndexOf(item) >= 0;
-        }
-
-        public int IndexOf(T item)
-        {
-            return Array.IndexOf(Items, item, 0, Count);
-        }
-
-        public bool Remove(T item)
-        {
-            int index = IndexOf(item);
-            if (index < 0)
-            {
-                return false;
-            }
-            Count--;
-            Array.Copy(Items, index + 1, Items, index, Count - index);
-            Items[Count] = default(T);
-            return true;
         }
 
         public T[] ToArray()
@@ -103,7 +69,6 @@ namespace Spine
         public int Index { get; private set; }
         public string Name { get; private set; }
         public BoneData Parent { get; private set; }
-        public float Length { get; set; }
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }
@@ -140,16 +105,6 @@ namespace Spine
         public float A { get; set; }
         public string AttachmentName { get; set; }
 
-        public SlotData(int index, string name, BoneData boneData)
-        {
-            if (name == null) throw new ArgumentNullException("name");
-            if (boneData == null) throw new ArgumentNullException("boneData");
-            Index = index;
-            Name = name;
-            BoneData = boneData;
-            R = G = B = A = 1f;
-        }
-
         public override string ToString()
         {
             return Name;
@@ -159,15 +114,6 @@ namespace Spine
     public partial class EventData
     {
         public string Name { get; private set; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
-
-        public EventData(string name)
-        {
-            if (name == null) throw new ArgumentNullException("name");
-            Name = name;
-        }
 
         public override string ToString()
         {
@@ -179,20 +125,8 @@ namespace Spine
     public partial class Event
     {
         public EventData Data { get; private set; }
-        public float Time { get; private set; }
         public int Int { get; set; }
-        public float Float { get; set; }
         public string String { get; set; }
-
-        public Event(float time, EventData data)
-        {
-            if (data == null) throw new ArgumentNullException("data");
-            Time = time;
-            Data = data;
-            Int = data.Int;
-            Float = data.Float;
-            String = data.String;
-        }
 
         public override string ToString()
         {
@@ -204,44 +138,9 @@ namespace Spine
     {
         public string Name { get; private set; }
 
-        protected Attachment(string name)
-        {
-            if (name == null) throw new ArgumentNullException("name");
-            Name = name;
-        }
-
         public override string ToString()
         {
             return Name;
-        }
-    }
-
-    public partial class RegionAttachment : Attachment
-    {
-        public float X, Y, Rotation, ScaleX = 1f, ScaleY = 1f, Width, Height;
-        public float R = 1f, G = 1f, B = 1f, A = 1f;
-        public string Path;
-
-        public RegionAttachment(string name) : base(name)
-        {
-        }
-    }
-
-    public partial class BoundingBoxAttachment : Attachment
-    {
-        public float[] Vertices = new float[0];
-
-        public BoundingBoxAttachment(string name) : base(name)
-        {
-        }
-    }
-
-    public partial class PointAttachment : Attachment
-    {
-        public float X, Y, Rotation;
-
-        public PointAttachment(string name) : base(name)
-        {
         }
     }
 
@@ -251,12 +150,6 @@ namespace Spine
         private readonly Dictionary<KeyValuePair<int, string>, Attachment> attachments = new Dictionary<KeyValuePair<int, string>, Attachment>();
 
         public string Name { get; private set; }
-
-        public Skin(string name)
-        {
-            if (name == null) throw new ArgumentNullException("name");
-            Name = name;
-        }
 
         public Attachment GetAttachment(int slotIndex, string name)
         {
@@ -290,18 +183,10 @@ namespace Spine
 
     public partial class IkConstraintData
     {
-        public string Name { get; private set; }
         public List<BoneData> Bones = new List<BoneData>();
         public BoneData Target { get; set; }
         public float Mix { get; set; }
         public int BendDirection { get; set; }
-
-        public IkConstraintData(string name)
-        {
-            Name = name;
-            Mix = 1f;
-            BendDirection = 1;
-        }
     }
 
     public partial class IkConstraint
@@ -332,13 +217,9 @@ namespace Spine
         public ExposedList<BoneData> Bones = new ExposedList<BoneData>();
         public ExposedList<SlotData> Slots = new ExposedList<SlotData>();
         public ExposedList<Skin> Skins = new ExposedList<Skin>();
-        public ExposedList<EventData> Events = new ExposedList<EventData>();
         public ExposedList<Animation> Animations = new ExposedList<Animation>();
         public ExposedList<IkConstraintData> IkConstraints = new ExposedList<IkConstraintData>();
         public Skin DefaultSkin { get; set; }
-        public float Width { get; set; }
-        public float Height { get; set; }
-        public float Fps { get; set; }
 
         public BoneData FindBone(string boneName)
         {
@@ -347,21 +228,6 @@ namespace Spine
                 if (bone.Name == boneName) return bone;
             }
             return null;
-        }
-
-        public SlotData FindSlot(string slotName)
-        {
-            foreach (SlotData slot in Slots)
-            {
-                if (slot.Name == slotName) return slot;
-            }
-            return null;
-        }
-
-        public int FindSlotIndex(string slotName)
-        {
-            SlotData slot = FindSlot(slotName);
-            return slot == null ? -1 : slot.Index;
         }
 
         public Skin FindSkin(string skinName)
@@ -391,24 +257,6 @@ namespace Spine
             BoneData bone = new BoneData(Bones.Count, name, parent) { X = x, Y = y, Rotation = rotation };
             Bones.Add(bone);
             return bone;
-        }
-
-        public SlotData AddSlot(string name, string boneName, string attachmentName = null)
-        {
-            SlotData slot = new SlotData(Slots.Count, name, FindBone(boneName)) { AttachmentName = attachmentName };
-            Slots.Add(slot);
-            return slot;
-        }
-
-        public Skin AddSkin(string name)
-        {
-            Skin skin = new Skin(name);
-            Skins.Add(skin);
-            if (name == "default" && DefaultSkin == null)
-            {
-                DefaultSkin = skin;
-            }
-            return skin;
         }
 
         public Animation AddAnimation(string name, float duration)
@@ -446,24 +294,12 @@ namespace Spine
         }
 
         public BoneData Data { get { return data; } }
-        public Skeleton Skeleton { get { return skeleton; } }
-        public Bone Parent { get { return parent; } }
-        public ExposedList<Bone> Children { get { return children; } }
         public float X { get { return x; } set { x = value; } }
         public float Y { get { return y; } set { y = value; } }
         public float Rotation { get { return rotation; } set { rotation = value; } }
-        public float ScaleX { get { return scaleX; } set { scaleX = value; } }
-        public float ScaleY { get { return scaleY; } set { scaleY = value; } }
-        public float ShearX { get { return shearX; } set { shearX = value; } }
-        public float ShearY { get { return shearY; } set { shearY = value; } }
-        public float A { get { return a; } }
-        public float B { get { return b; } }
-        public float C { get { return c; } }
-        public float D { get { return d; } }
         public float WorldX { get { return worldX; } }
         public float WorldY { get { return worldY; } }
         public float WorldRotationX { get { return MathUtils.Atan2(c, a) * MathUtils.RadDeg; } }
-        public float WorldRotationY { get { return MathUtils.Atan2(d, b) * MathUtils.RadDeg; } }
         public float WorldScaleX { get { return (float)Math.Sqrt(a * a + c * c); } }
         public float WorldScaleY { get { return (float)Math.Sqrt(b * b + d * d); } }
 
@@ -537,9 +373,6 @@ namespace Spine
             SetToSetupPose();
         }
 
-        public SlotData Data { get { return data; } }
-        public Bone Bone { get { return bone; } }
-        public Skeleton Skeleton { get { return bone.skeleton; } }
         public float R { get { return r; } set { r = value; } }
         public float G { get { return g; } set { g = value; } }
         public float B { get { return b; } set { b = value; } }
@@ -576,7 +409,6 @@ namespace Spine
         public ExposedList<IkConstraint> ikConstraints = new ExposedList<IkConstraint>();
         public Skin skin;
         public float r = 1f, g = 1f, b = 1f, a = 1f;
-        public float time;
         public bool flipX, flipY;
         public float scaleX = 1f, scaleY = 1f;
         public float x, y;
@@ -611,21 +443,11 @@ namespace Spine
         public SkeletonData Data { get { return data; } }
         public ExposedList<Bone> Bones { get { return bones; } }
         public ExposedList<Slot> Slots { get { return slots; } }
-        public ExposedList<Slot> DrawOrder { get { return drawOrder; } }
         public ExposedList<IkConstraint> IkConstraints { get { return ikConstraints; } }
         public Skin Skin { get { return skin; } set { SetSkin(value); } }
-        public float R { get { return r; } set { r = value; } }
-        public float G { get { return g; } set { g = value; } }
-        public float B { get { return b; } set { b = value; } }
         public float A { get { return a; } set { a = value; } }
-        public float Time { get { return time; } set { time = value; } }
-        public float X { get { return x; } set { x = value; } }
-        public float Y { get { return y; } set { y = value; } }
-        public float ScaleX { get { return scaleX; } set { scaleX = value; } }
-        public float ScaleY { get { return scaleY; } set { scaleY = value; } }
         public bool FlipX { get { return flipX; } set { flipX = value; } }
         public bool FlipY { get { return flipY; } set { flipY = value; } }
-        public Bone RootBone { get { return bones.Count == 0 ? null : bones.Items[0]; } }
 
         public void UpdateWorldTransform()
         {
@@ -684,12 +506,6 @@ namespace Spine
             return null;
         }
 
-        public int FindSlotIndex(string slotName)
-        {
-            Slot slot = FindSlot(slotName);
-            return slot == null ? -1 : slot.data.Index;
-        }
-
         /// <summary>Sets the skin by name; throws when the data has no such skin, as Spine does.</summary>
         public void SetSkin(string skinName)
         {
@@ -725,12 +541,6 @@ namespace Spine
             skin = newSkin;
         }
 
-        /// <summary>The attachment from the current skin, else the default skin; null when none.</summary>
-        public Attachment GetAttachment(string slotName, string attachmentName)
-        {
-            return GetAttachment(data.FindSlotIndex(slotName), attachmentName);
-        }
-
         public Attachment GetAttachment(int slotIndex, string attachmentName)
         {
             if (attachmentName == null) throw new ArgumentNullException("attachmentName");
@@ -755,11 +565,6 @@ namespace Spine
                 if (attachment == null) throw new Exception("Attachment not found: " + attachmentName + ", for slot: " + slotName);
             }
             slot.Attachment = attachment;
-        }
-
-        public void Update(float delta)
-        {
-            time += delta;
         }
 
         /// <summary>Sets the skeleton's tint (the project's copy has this as a member).</summary>

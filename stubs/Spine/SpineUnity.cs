@@ -1,7 +1,7 @@
 // Stand-in for spine-unity's components (Spine.Unity, Spine.Unity.Modules; the real runtime can't be had here).
-// No mesh is drawn and no skeleton file is read: a SkeletonDataAsset gives the SkeletonData that code set
-// on it (SetSkeletonData) or one holding just a root bone. SkeletonAnimation advances its AnimationState
-// each frame (Update) and raises UpdateLocal, UpdateWorld and UpdateComplete around the world transform.
+// No mesh is drawn and no skeleton file is read: a SkeletonDataAsset gives a SkeletonData holding just a
+// root bone. SkeletonAnimation advances its AnimationState each frame (Update) and raises UpdateLocal,
+// UpdateWorld and UpdateComplete around the world transform.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,13 +14,10 @@ namespace Spine.Unity
 
     public interface ISkeletonComponent
     {
-        SkeletonDataAsset SkeletonDataAsset { get; }
-        Skeleton Skeleton { get; }
     }
 
     public interface IAnimationStateComponent
     {
-        AnimationState AnimationState { get; }
     }
 
     public interface ISkeletonAnimation
@@ -28,43 +25,25 @@ namespace Spine.Unity
         event UpdateBonesDelegate UpdateLocal;
         event UpdateBonesDelegate UpdateWorld;
         event UpdateBonesDelegate UpdateComplete;
-        Skeleton Skeleton { get; }
     }
 
     public partial class AtlasAsset : ScriptableObject
     {
-        public TextAsset atlasFile;
         public Material[] materials = new Material[0];
     }
 
     public partial class SkeletonDataAsset : ScriptableObject
     {
         public AtlasAsset[] atlasAssets = new AtlasAsset[0];
-        public float scale = 0.01f;
-        public TextAsset skeletonJSON;
         public string[] fromAnimation = new string[0];
         public string[] toAnimation = new string[0];
         public float[] duration = new float[0];
         public float defaultMix;
-        public RuntimeAnimatorController controller;
 
         [NonSerialized]
         private SkeletonData skeletonData;
         [NonSerialized]
         private AnimationStateData stateData;
-
-        /// <summary>Sets the data this asset answers (the real asset reads it from its skeleton file).</summary>
-        public void SetSkeletonData(SkeletonData data)
-        {
-            skeletonData = data;
-            stateData = null;
-        }
-
-        public void Clear()
-        {
-            skeletonData = null;
-            stateData = null;
-        }
 
         public SkeletonData GetSkeletonData(bool quiet)
         {
@@ -104,19 +83,6 @@ namespace Spine.Unity
         public string initialSkinName;
         public bool initialFlipX;
         public bool initialFlipY;
-        public float zSpacing;
-        public bool useClipping = true;
-        public bool immutableTriangles;
-        public bool pmaVertexColors = true;
-        public bool clearStateOnDisable;
-        public bool tintBlack;
-        public bool singleSubmesh;
-        public bool addNormals;
-        public bool calculateTangents;
-        public bool logErrors;
-        public bool disableRenderingOnOverride = true;
-        public List<Slot> separatorSlots = new List<Slot>();
-        public string[] separatorSlotNames = new string[0];
 
         [NonSerialized]
         public bool valid;
@@ -128,11 +94,6 @@ namespace Spine.Unity
 
         [field: NonSerialized]
         public event SkeletonRendererDelegate OnRebuild;
-
-        public SkeletonDataAsset SkeletonDataAsset
-        {
-            get { return skeletonDataAsset; }
-        }
 
         public Skeleton Skeleton
         {
@@ -156,14 +117,6 @@ namespace Spine.Unity
         public virtual void Awake()
         {
             Initialize(false);
-        }
-
-        public virtual void ClearState()
-        {
-            if (skeleton != null)
-            {
-                skeleton.SetToSetupPose();
-            }
         }
 
         /// <summary>Builds the skeleton from the data asset (again when overwrite).</summary>
@@ -223,58 +176,6 @@ namespace Spine.Unity
         public event UpdateBonesDelegate UpdateLocal { add { _UpdateLocal += value; } remove { _UpdateLocal -= value; } }
         public event UpdateBonesDelegate UpdateWorld { add { _UpdateWorld += value; } remove { _UpdateWorld -= value; } }
         public event UpdateBonesDelegate UpdateComplete { add { _UpdateComplete += value; } remove { _UpdateComplete -= value; } }
-
-        public AnimationState AnimationState
-        {
-            get
-            {
-                Initialize(false);
-                return state;
-            }
-        }
-
-        /// <summary>The name of track 0's animation; setting it plays that animation on track 0 (with loop).</summary>
-        public string AnimationName
-        {
-            get
-            {
-                if (!valid)
-                {
-                    return _animationName;
-                }
-                TrackEntry entry = state.GetCurrent(0);
-                return entry == null || entry.Animation == null ? null : entry.Animation.Name;
-            }
-            set
-            {
-                if (_animationName == value && valid && state.GetCurrent(0) != null)
-                {
-                    return;
-                }
-                _animationName = value;
-                if (!valid)
-                {
-                    return;
-                }
-                if (string.IsNullOrEmpty(value))
-                {
-                    state.ClearTrack(0);
-                }
-                else
-                {
-                    state.SetAnimation(0, value, loop);
-                }
-            }
-        }
-
-        public override void ClearState()
-        {
-            base.ClearState();
-            if (state != null)
-            {
-                state.ClearTracks();
-            }
-        }
 
         public override void Initialize(bool overwrite)
         {
@@ -396,9 +297,6 @@ namespace Spine.Unity
         [field: NonSerialized]
         public event UpdateBonesDelegate UpdateComplete;
 
-        public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
-        public Skeleton Skeleton { get { return skeleton; } }
-        public AnimationState AnimationState { get { return state; } }
         public bool IsValid { get { return skeleton != null; } }
 
         protected override void Awake()
@@ -494,7 +392,6 @@ namespace Spine.Unity
     /// <summary>Keeps child SkeletonUtilityBones and constraints updated from the skeleton.</summary>
     public partial class SkeletonUtility : MonoBehaviour
     {
-        public Transform boneRoot;
         [NonSerialized]
         public SkeletonRenderer skeletonRenderer;
         [NonSerialized]
@@ -610,7 +507,6 @@ namespace Spine.Unity
         }
 
         public string boneName;
-        public Transform parentReference;
         public Mode mode;
         public bool position = true;
         public bool rotation = true;
@@ -772,39 +668,6 @@ namespace Spine.Unity
         }
     }
 
-    public partial class SpineAnimation : SpineAttributeBase
-    {
-        public SpineAnimation(string startsWith = "", string dataField = "", bool includeNone = true, bool fallbackToTextField = false)
-        {
-            this.startsWith = startsWith;
-            this.dataField = dataField;
-            this.includeNone = includeNone;
-            this.fallbackToTextField = fallbackToTextField;
-        }
-    }
-
-    public partial class SpineSkin : SpineAttributeBase
-    {
-        public SpineSkin(string startsWith = "", string dataField = "", bool includeNone = true, bool fallbackToTextField = false)
-        {
-            this.startsWith = startsWith;
-            this.dataField = dataField;
-            this.includeNone = includeNone;
-            this.fallbackToTextField = fallbackToTextField;
-        }
-    }
-
-    public partial class SpineEvent : SpineAttributeBase
-    {
-        public SpineEvent(string startsWith = "", string dataField = "", bool includeNone = true, bool fallbackToTextField = false)
-        {
-            this.startsWith = startsWith;
-            this.dataField = dataField;
-            this.includeNone = includeNone;
-            this.fallbackToTextField = fallbackToTextField;
-        }
-    }
-
     public partial class SpineAttachment : SpineAttributeBase
     {
         public bool returnAttachmentPath;
@@ -838,19 +701,13 @@ namespace Spine.Unity.Modules
         public bool additive = true;
         public int maximumGhosts = 10;
         public float fadeSpeed = 10f;
-        public Shader ghostShader;
         [Range(0f, 1f)]
         public float textureFade = 1f;
-        public bool sortWithDistanceOnly;
-        public float zOffset;
     }
 
     /// <summary>Splits a skeleton's rendering at given slots (nothing is drawn here).</summary>
     public partial class SkeletonRenderSeparator : MonoBehaviour
     {
-        public SkeletonRenderer skeletonRenderer;
-        public bool copyPropertyBlock = true;
-        public bool copyMeshRendererFlags = true;
     }
 
     /// <summary>Material overrides applied to its SkeletonRenderer's CustomMaterialOverride/CustomSlotMaterials while enabled.</summary>
@@ -941,28 +798,6 @@ namespace Spine.Unity.Modules
 
 namespace Spine.Unity
 {
-    /// <summary>spine-unity's colour and position helpers on the runtime types.</summary>
-    public static partial class SkeletonExtensions
-    {
-        public static void SetColor(this Slot slot, Color color)
-        {
-            slot.A = color.a;
-            slot.R = color.r;
-            slot.G = color.g;
-            slot.B = color.b;
-        }
-
-        public static Color GetColor(this Skeleton skeleton)
-        {
-            return new Color(skeleton.R, skeleton.G, skeleton.B, skeleton.A);
-        }
-
-        public static Color GetColor(this Slot slot)
-        {
-            return new Color(slot.R, slot.G, slot.B, slot.A);
-        }
-
-    }
 }
 
 namespace Spine

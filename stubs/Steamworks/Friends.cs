@@ -77,7 +77,6 @@ namespace Facepunch.Steamworks
     /// <summary>An RGBA image, 8 bits a channel, rows from the top.</summary>
     public partial class Image
     {
-        public int Id { get; internal set; }
         public int Width { get; internal set; }
         public int Height { get; internal set; }
         public byte[] Data { get; internal set; }

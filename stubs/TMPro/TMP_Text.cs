@@ -10,31 +10,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
-    }
-
-    public enum FontStyles
-    {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64,
-        Superscript = 128, Subscript = 256, Highlight = 512
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked
-    }
-
-    public partial class TMP_FontAsset : ScriptableObject
-    {
-    }
-
     public partial struct TMP_CharacterInfo
     {
         public char character;
@@ -58,12 +33,9 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int characterCount;
-        public int spriteCount;
         public int spaceCount;
         public int wordCount;
-        public int linkCount;
         public int lineCount;
-        public int pageCount = 1;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
 
@@ -84,17 +56,9 @@ namespace TMPro
         [SerializeField]
         protected float m_fontSize = 36f;
         [SerializeField]
-        protected TMP_FontAsset m_fontAsset;
-        [SerializeField]
-        protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
-        [SerializeField]
         protected bool m_enableWordWrapping = true;
         [SerializeField]
         protected int m_maxVisibleCharacters = 99999;
-        [SerializeField]
-        protected int m_maxVisibleLines = 99999;
-        [SerializeField]
-        protected FontStyles m_fontStyle = FontStyles.Normal;
         [SerializeField]
         protected bool m_isRichText = true;
 
@@ -118,75 +82,10 @@ namespace TMPro
             }
         }
 
-        public float alpha
-        {
-            get { return color.a; }
-            set
-            {
-                Color c = color;
-                c.a = value;
-                color = c;
-            }
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set
-            {
-                m_fontSize = value;
-                m_layoutDirty = true;
-            }
-        }
-
-        public TMP_FontAsset font
-        {
-            get { return m_fontAsset; }
-            set { m_fontAsset = value; }
-        }
-
-        public TextAlignmentOptions alignment
-        {
-            get { return m_textAlignment; }
-            set { m_textAlignment = value; }
-        }
-
-        public FontStyles fontStyle
-        {
-            get { return m_fontStyle; }
-            set { m_fontStyle = value; }
-        }
-
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set
-            {
-                m_isRichText = value;
-                m_layoutDirty = true;
-            }
-        }
-
-        public bool enableWordWrapping
-        {
-            get { return m_enableWordWrapping; }
-            set
-            {
-                m_enableWordWrapping = value;
-                m_layoutDirty = true;
-            }
-        }
-
         public int maxVisibleCharacters
         {
             get { return m_maxVisibleCharacters; }
             set { m_maxVisibleCharacters = value; }
-        }
-
-        public int maxVisibleLines
-        {
-            get { return m_maxVisibleLines; }
-            set { m_maxVisibleLines = value; }
         }
 
         /// <summary>The layout of the current text (computed when the text or the size changed).</summary>
@@ -364,11 +263,6 @@ namespace TMPro
 
     /// <summary>TextMesh Pro text in the UI.</summary>
     public partial class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    /// <summary>TextMesh Pro text in the world.</summary>
-    public partial class TextMeshPro : TMP_Text
     {
     }
 }

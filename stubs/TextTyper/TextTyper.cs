@@ -52,16 +52,6 @@ namespace RedBlueGames.Tools.TextTyper
             set { characterDisplayEachTime = Math.Max(1, value); }
         }
 
-        public bool IsTyping
-        {
-            get { return typing; }
-        }
-
-        public bool IsSkippable()
-        {
-            return typing;
-        }
-
         private TMP_Text TextComponent
         {
             get
@@ -104,15 +94,6 @@ namespace RedBlueGames.Tools.TextTyper
         public void UnPause()
         {
             paused = false;
-        }
-
-        public void Skip()
-        {
-            if (!typing)
-            {
-                return;
-            }
-            PrintCharacters(totalCount - visibleCount);
         }
 
         private void CleanupCoroutine()
