@@ -1,4 +1,4 @@
-// Stand-in for the engine's UI layout (UnityEngine.UI LayoutElement, LayoutGroup, Horizontal/VerticalLayoutGroup, LayoutUtility): sizes summed from the children; children are not moved.
+// Stand-in for the engine's UI layout (UnityEngine.UI LayoutElement, LayoutGroup, HorizontalLayoutGroup, LayoutUtility): sizes summed from the children; children are not moved.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -7,14 +7,8 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
         float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
@@ -30,36 +24,19 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MinWidth = -1f;
         [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
-        [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
-        [SerializeField] private float m_FlexibleHeight = -1f;
         [SerializeField] private int m_LayoutPriority = 1;
 
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
-        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
         public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     [Serializable]
     public partial class RectOffset
     {
         public RectOffset() { }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
 
         public int left { get; set; }
         public int right { get; set; }
@@ -108,12 +85,7 @@ namespace UnityEngine.UI
 
         public static float GetMinWidth(RectTransform rect) { return Get(rect, e => e.minWidth, 0f); }
         public static float GetMinHeight(RectTransform rect) { return Get(rect, e => e.minHeight, 0f); }
-        public static float GetPreferredWidth(RectTransform rect) { return Math.Max(GetMinWidth(rect), Get(rect, e => e.preferredWidth, 0f)); }
-        public static float GetPreferredHeight(RectTransform rect) { return Math.Max(GetMinHeight(rect), Get(rect, e => e.preferredHeight, 0f)); }
-        public static float GetFlexibleWidth(RectTransform rect) { return Get(rect, e => e.flexibleWidth, 0f); }
-        public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0f); }
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
-        public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
     }
 
     /// <summary>Layout sizes computed from the active children (padding plus the children's sizes and spacing).</summary>
@@ -121,15 +93,6 @@ namespace UnityEngine.UI
     public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
-
-        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
-
-        protected RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
 
         protected List<RectTransform> rectChildren
         {
@@ -182,30 +145,13 @@ namespace UnityEngine.UI
         }
 
         public virtual float minWidth { get { return Size(0, LayoutUtility.GetMinSize); } }
-        public virtual float preferredWidth { get { return Math.Max(minWidth, Size(0, LayoutUtility.GetPreferredSize)); } }
-        public virtual float flexibleWidth { get { return 0f; } }
         public virtual float minHeight { get { return Size(1, LayoutUtility.GetMinSize); } }
-        public virtual float preferredHeight { get { return Math.Max(minHeight, Size(1, LayoutUtility.GetPreferredSize)); } }
-        public virtual float flexibleHeight { get { return 0f; } }
         public virtual int layoutPriority { get { return 0; } }
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         [SerializeField] protected float m_Spacing;
-        [SerializeField] protected bool m_ChildForceExpandWidth = true;
-        [SerializeField] protected bool m_ChildForceExpandHeight = true;
-        [SerializeField] protected bool m_ChildControlWidth = true;
-        [SerializeField] protected bool m_ChildControlHeight = true;
-
-        public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
 
         internal override float Spacing
         {
@@ -220,36 +166,19 @@ namespace UnityEngine.UI
             get { return 0; }
         }
     }
-
-    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        internal override int MainAxis
-        {
-            get { return 1; }
-        }
-    }
-
 }
 
 namespace UnityEngine.UI
 {
     public partial class Text : ILayoutElement
     {
-        public virtual float flexibleWidth { get { return -1f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
         public virtual int layoutPriority { get { return 0; } }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     public partial class Image : ILayoutElement
     {
         public virtual float minWidth { get { return 0f; } }
         public virtual float minHeight { get { return 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
         public virtual int layoutPriority { get { return 0; } }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 }

@@ -6,20 +6,6 @@ namespace UnityEngine
 {
     public sealed partial class RectTransform
     {
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -59,43 +45,6 @@ namespace UnityEngine
                 var r = AnchorReference;
                 var lp = localPosition;
                 localPosition = new Vector3(r.x + value.x, r.y + value.y, lp.z);
-            }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                var a = anchoredPosition;
-                return new Vector3(a.x, a.y, localPosition.z);
-            }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                var lp = localPosition;
-                localPosition = new Vector3(lp.x, lp.y, value.z);
-            }
-        }
-
-        public Vector2 anchorMin
-        {
-            get { return m_AnchorMin; }
-            set
-            {
-                var keep = anchoredPosition;
-                m_AnchorMin = value;
-                anchoredPosition = keep;
-            }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return m_AnchorMax; }
-            set
-            {
-                var keep = anchoredPosition;
-                m_AnchorMax = value;
-                anchoredPosition = keep;
             }
         }
 
@@ -161,53 +110,6 @@ namespace UnityEngine
                 anchoredPosition = new Vector2(a.x + offset.x * m_Pivot.x, a.y + offset.y * m_Pivot.y);
             }
         }
-
-        /// <summary>Corners in local space: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            var r = rect;
-            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
-            fourCornersArray[1] = new Vector3(r.x, r.y + r.height, 0f);
-            fourCornersArray[2] = new Vector3(r.x + r.width, r.y + r.height, 0f);
-            fourCornersArray[3] = new Vector3(r.x + r.width, r.y, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-    }
-
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
-    public enum AdditionalCanvasShaderChannels
-    {
-        None = 0,
-        TexCoord1 = 1,
-        TexCoord2 = 2,
-        TexCoord3 = 4,
-        Normal = 8,
-        Tangent = 16
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -219,17 +121,9 @@ namespace UnityEngine
 
         private int sortingLayerIDField;
 
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool overridePixelPerfect { get; set; }
         public int sortingOrder { get; set; }
-        public int targetDisplay { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
 
         /// <summary>Set by a CanvasScaler on this object; 1 otherwise.</summary>
         public float scaleFactor { get; set; } = 1f;
@@ -255,39 +149,6 @@ namespace UnityEngine
             }
         }
 
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
-        public int renderOrder
-        {
-            get { return 0; }
-        }
-
-        public int cachedSortingLayerValue
-        {
-            get { return SortingLayer.GetLayerValueFromID(sortingLayerIDField); }
-        }
-
-        public Rect pixelRect
-        {
-            get
-            {
-                var rt = transform as RectTransform;
-                return rt != null ? new Rect(0f, 0f, rt.rect.width * scaleFactor, rt.rect.height * scaleFactor) : new Rect(0f, 0f, 0f, 0f);
-            }
-        }
-
         public static void ForceUpdateCanvases()
         {
             var h = willRenderCanvases;
@@ -308,7 +169,6 @@ namespace UnityEngine
         }
 
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
 
     }
@@ -327,15 +187,6 @@ namespace UnityEngine
         [NonSerialized] private bool colorTween;
         [NonSerialized] private Color colorFrom;
         [NonSerialized] private Color colorTo;
-        private Material materialField;
-        private Texture textureField;
-
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasPopInstruction { get; set; }
-        public int absoluteDepth { get { return 0; } }
-        public int materialCount { get; set; } = 1;
-        public int popMaterialCount { get; set; }
 
         private float Now
         {
@@ -396,14 +247,5 @@ namespace UnityEngine
             }
             return colorField;
         }
-
-        public void SetColor(Color color)
-        {
-            colorTween = false;
-            colorField = color;
-        }
-
-        public void SetTexture(Texture texture) { textureField = texture; }
-        public void Clear() { }
     }
 }

@@ -20,14 +20,12 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private Mode m_Mode;
-        [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp;
         [SerializeField] private Selectable m_SelectOnDown;
         [SerializeField] private Selectable m_SelectOnLeft;
         [SerializeField] private Selectable m_SelectOnRight;
 
         public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-        public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
         public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
         public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
         public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -93,25 +91,6 @@ namespace UnityEngine.UI
         }
     }
 
-    [Serializable]
-    public partial struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
-
-    [Serializable]
-    public partial class AnimationTriggers
-    {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
-        public string disabledTrigger { get; set; } = "Disabled";
-    }
-
     /// <summary>
     /// Interactable state (with parent CanvasGroups), navigation (explicit links, or the nearest
     /// selectable in the direction for automatic modes), selection through EventSystem.current, and the
@@ -142,8 +121,6 @@ namespace UnityEngine.UI
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] private SpriteState m_SpriteState;
-        [SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
 
@@ -160,33 +137,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public static int allSelectableCount
-        {
-            get { return allSelectablesArray.Length; }
-        }
-
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-        public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; OnSetProperty(); }
-        }
-
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
-        }
-
-        public Animator animator
-        {
-            get { return GetComponent<Animator>(); }
-        }
 
         public bool interactable
         {
@@ -278,16 +229,6 @@ namespace UnityEngine.UI
             m_TargetGraphic.CrossFadeColor(c * m_Colors.colorMultiplier, instant ? 0f : m_Colors.fadeDuration, true, true);
         }
 
-        protected bool IsHighlighted()
-        {
-            return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        }
-
-        protected bool IsPressed()
-        {
-            return IsActive() && IsInteractable() && isPointerDown;
-        }
-
         private Selectable FindExplicitOr(Selectable explicitTarget, Vector3 dir, Navigation.Mode axisMode)
         {
             if (m_Navigation.mode == Navigation.Mode.Explicit) return explicitTarget;
@@ -342,24 +283,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            }
-            isPointerDown = true;
-            DoStateTransition(currentSelectionState, false);
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            isPointerDown = false;
-            DoStateTransition(currentSelectionState, false);
-        }
-
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
             isPointerInside = true;
@@ -392,7 +315,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>onClick is invoked by a left click (OnPointerClick) or by Submit, when active and interactable.</summary>
+    /// <summary>onClick is invoked by Submit, when active and interactable.</summary>
     public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
@@ -412,12 +335,6 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable()) return;
             m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
         }
 
         public virtual void OnSubmit(BaseEventData eventData)
@@ -447,15 +364,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private ToggleGroup m_Group;
         [SerializeField] private bool m_IsOn;
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                SetToggleGroup(value, true);
-            }
-        }
 
         private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
         {
@@ -517,12 +425,6 @@ namespace UnityEngine.UI
             isOn = !isOn;
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
-        }
-
         public virtual void OnSubmit(BaseEventData eventData)
         {
             InternalToggle();
@@ -565,23 +467,6 @@ namespace UnityEngine.UI
         {
             return m_Toggles.Exists(t => t.isOn);
         }
-
-        public void SetAllTogglesOff()
-        {
-            SetAllTogglesOff(true);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 
     /// <summary>value clamped to [minValue, maxValue] (rounded with wholeNumbers); onValueChanged sent when it changes.</summary>
@@ -600,19 +485,12 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private RectTransform m_FillRect;
-        [SerializeField] private RectTransform m_HandleRect;
         [SerializeField] private Direction m_Direction;
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
-        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public float minValue
         {
@@ -624,12 +502,6 @@ namespace UnityEngine.UI
         {
             get { return m_MaxValue; }
             set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
         }
 
         public virtual float value
@@ -646,11 +518,6 @@ namespace UnityEngine.UI
                 return Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
             }
             set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         private float ClampValue(float input)
@@ -740,31 +607,14 @@ namespace UnityEngine.UI
     /// <summary>value in [0, 1] (stepped by numberOfSteps), size in [0, 1]; onValueChanged sent when value changes.</summary>
     public partial class Scrollbar : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
-        }
-
         [Serializable]
         public partial class ScrollEvent : UnityEvent<float>
         {
         }
 
-        [SerializeField] private RectTransform m_HandleRect;
-        [SerializeField] private Direction m_Direction;
         [SerializeField] private float m_Value;
-        [SerializeField] private float m_Size = 0.2f;
         [SerializeField] private int m_NumberOfSteps;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
-        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
 
         public float value
         {
@@ -802,8 +652,6 @@ namespace UnityEngine.UI
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get { return m_Text; } set { m_Text = value; } }
             public Sprite image { get { return m_Image; } set { m_Image = value; } }
@@ -822,25 +670,13 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
-        [SerializeField] private Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
         [SerializeField] private int m_Value;
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
 
         [NonSerialized] private bool m_Shown;
-
-        public RectTransform template { get { return m_Template; } set { m_Template = value; RefreshShownValue(); } }
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
-        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float alphaFadeSpeed { get { return m_AlphaFadeSpeed; } set { m_AlphaFadeSpeed = value; } }
 
         public List<OptionData> options
         {
@@ -854,22 +690,12 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
         private void Set(int input, bool sendCallback)
         {
             if (Application.isPlaying && (input == m_Value || options.Count == 0)) return;
             m_Value = Math.Max(0, Math.Min(options.Count - 1, input));
             RefreshShownValue();
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
-        }
-
-        public bool IsExpanded
-        {
-            get { return m_Shown; }
         }
 
         public void RefreshShownValue()
@@ -883,19 +709,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<OptionData> options)
-        {
-            this.options.AddRange(options);
-            RefreshShownValue();
-        }
-
         public void AddOptions(List<string> options)
-        {
-            foreach (var s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
         {
             foreach (var s in options) this.options.Add(new OptionData(s));
             RefreshShownValue();
@@ -919,11 +733,6 @@ namespace UnityEngine.UI
             m_Shown = false;
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Show();
-        }
-
         public virtual void OnSubmit(BaseEventData eventData)
         {
             Show();
@@ -942,57 +751,18 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public partial class ScrollRect : UIBehaviour, IScrollHandler
     {
-        public enum MovementType
-        {
-            Unrestricted = 0,
-            Elastic = 1,
-            Clamped = 2
-        }
-
-        public enum ScrollbarVisibility
-        {
-            Permanent = 0,
-            AutoHide = 1,
-            AutoHideAndExpandViewport = 2
-        }
-
         [Serializable]
         public partial class ScrollRectEvent : UnityEvent<Vector2>
         {
         }
 
         [SerializeField] private RectTransform m_Content;
-        [SerializeField] private bool m_Horizontal = true;
-        [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_Normalized = new Vector2(0f, 1f);
-
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
-        public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
-        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public Vector2 velocity { get; set; }
 
         public RectTransform viewRect
         {
@@ -1007,12 +777,6 @@ namespace UnityEngine.UI
                 SetNormalizedPosition(value.x, 0);
                 SetNormalizedPosition(value.y, 1);
             }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_Normalized.x; }
-            set { SetNormalizedPosition(value, 0); }
         }
 
         public float verticalNormalizedPosition
@@ -1043,14 +807,6 @@ namespace UnityEngine.UI
             if (axis == 0 && m_HorizontalScrollbar != null) m_HorizontalScrollbar.SetValueWithoutNotify(value);
             if (axis == 1 && m_VerticalScrollbar != null) m_VerticalScrollbar.SetValueWithoutNotify(value);
             if (old != m_Normalized) m_OnValueChanged.Invoke(m_Normalized);
-        }
-
-        public virtual void OnScroll(PointerEventData data)
-        {
-        }
-
-        public virtual void Rebuild(CanvasUpdate executing)
-        {
         }
     }
 }
