@@ -174,11 +174,7 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
 
-        public bool applyRootMotion { get; set; }
-
         public AnimatorUpdateMode updateMode { get; set; }
-
-        public AnimatorCullingMode cullingMode { get; set; }
 
         public bool keepAnimatorControllerStateOnDisable { get; set; }
 
@@ -200,11 +196,6 @@ namespace UnityEngine
         public int layerCount
         {
             get { return controller != null ? controller.Layers.Count : 0; }
-        }
-
-        public int parameterCount
-        {
-            get { return parameterOrder.Count; }
         }
 
         public AnimatorControllerParameter[] parameters
@@ -399,27 +390,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Moves the float towards the value as the engine's damped setter does (a critically damped step).</summary>
-        public void SetFloat(string name, float value, float dampTime, float deltaTime)
-        {
-            SetFloat(Remember(name), value, dampTime, deltaTime);
-        }
-
-        public void SetFloat(int id, float value, float dampTime, float deltaTime)
-        {
-            Parameter p = Find(id, AnimatorControllerParameterType.Float, null, true);
-            if (p == null)
-            {
-                return;
-            }
-            if (dampTime <= 0f)
-            {
-                p.f = value;
-                return;
-            }
-            p.f = p.f + (value - p.f) * (1f - MathF.Exp(-deltaTime / dampTime));
-        }
-
         public float GetFloat(string name)
         {
             return GetFloat(StringToHash(name));
@@ -434,11 +404,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value)
         {
             SetInteger(Remember(name), value, name);
-        }
-
-        public void SetInteger(int id, int value)
-        {
-            SetInteger(id, value, null);
         }
 
         private void SetInteger(int id, int value, string name)
@@ -552,16 +517,6 @@ namespace UnityEngine
             Go(stateNameHash, layer, normalizedTime, false, 0f, 0f);
         }
 
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            PlayInFixedTime(Remember(stateName), layer, fixedTime);
-        }
-
-        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            Go(stateNameHash, layer, fixedTime, true, 0f, 0f);
-        }
-
         public void CrossFade(string stateName, float normalizedTransitionDuration)
         {
             CrossFade(Remember(stateName), normalizedTransitionDuration, -1, float.NegativeInfinity, 0f);
@@ -577,44 +532,9 @@ namespace UnityEngine
             CrossFade(Remember(stateName), normalizedTransitionDuration, layer, normalizedTimeOffset, 0f);
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset, float normalizedTransitionTime)
-        {
-            CrossFade(Remember(stateName), normalizedTransitionDuration, layer, normalizedTimeOffset, normalizedTransitionTime);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
-        {
-            CrossFade(stateHashName, normalizedTransitionDuration, -1, float.NegativeInfinity, 0f);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
-        {
-            CrossFade(stateHashName, normalizedTransitionDuration, layer, float.NegativeInfinity, 0f);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
-        {
-            CrossFade(stateHashName, normalizedTransitionDuration, layer, normalizedTimeOffset, 0f);
-        }
-
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset, float normalizedTransitionTime)
         {
             Go(stateHashName, layer, normalizedTimeOffset, false, normalizedTransitionDuration, normalizedTransitionTime);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            CrossFadeInFixedTime(Remember(stateName), fixedTransitionDuration, layer, fixedTimeOffset);
-        }
-
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            Go(stateHashName, layer, fixedTimeOffset, true, fixedTransitionDuration, 0f);
-            LayerRun l = Layer(layer < 0 ? 0 : layer);
-            if (l != null)
-            {
-                l.fixedDuration = true;
-            }
         }
 
         private void Go(int hash, int layer, float offset, bool fixedTime, float duration, float transitionTime)
@@ -754,35 +674,6 @@ namespace UnityEngine
         }
 
         // ---- state scripts ----
-
-        public T GetBehaviour<T>() where T : StateMachineBehaviour
-        {
-            T[] found = GetBehaviours<T>();
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            List<T> result = new List<T>();
-            if (controller != null)
-            {
-                foreach (AnimatorLayerDefinition l in controller.Layers)
-                {
-                    foreach (AnimatorStateDefinition s in l.states)
-                    {
-                        foreach (StateMachineBehaviour b in s.behaviours)
-                        {
-                            T t = b as T;
-                            if (t != null)
-                            {
-                                result.Add(t);
-                            }
-                        }
-                    }
-                }
-            }
-            return result.ToArray();
-        }
 
         // ---- time ----
 

@@ -103,21 +103,6 @@ namespace UnityEngine
         {
         }
 
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return baseController; }
-            set
-            {
-                baseController = value;
-                overrides.Clear();
-            }
-        }
-
         internal override List<AnimatorLayerDefinition> Layers
         {
             get { return baseController != null ? baseController.Layers : layerList; }
@@ -153,48 +138,6 @@ namespace UnityEngine
                     clips[i] = Resolve(clips[i]);
                 }
                 return clips;
-            }
-        }
-
-        public int overridesCount
-        {
-            get { return OriginalClips.Length; }
-        }
-
-        public AnimationClip this[string name]
-        {
-            get
-            {
-                foreach (AnimationClip clip in OriginalClips)
-                {
-                    if (clip != null && clip.name == name)
-                    {
-                        return Resolve(clip);
-                    }
-                }
-                return null;
-            }
-            set
-            {
-                foreach (AnimationClip clip in OriginalClips)
-                {
-                    if (clip != null && clip.name == name)
-                    {
-                        overrides[clip] = value;
-                    }
-                }
-            }
-        }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get { return Resolve(clip); }
-            set
-            {
-                if (clip != null)
-                {
-                    overrides[clip] = value;
-                }
             }
         }
 

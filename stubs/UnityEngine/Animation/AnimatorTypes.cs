@@ -20,13 +20,6 @@ namespace UnityEngine
         UnscaledTime = 2
     }
 
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
-    }
-
     public enum PlayMode
     {
         StopSameLayer = 0,
@@ -43,16 +36,6 @@ namespace UnityEngine
         internal float m_Speed;
         internal bool m_Loop;
 
-        public int fullPathHash
-        {
-            get { return m_FullPath; }
-        }
-
-        public int nameHash
-        {
-            get { return m_FullPath; }
-        }
-
         public int shortNameHash
         {
             get { return m_ShortName; }
@@ -66,11 +49,6 @@ namespace UnityEngine
         public float length
         {
             get { return m_Length; }
-        }
-
-        public float speed
-        {
-            get { return m_Speed; }
         }
 
         public bool loop
@@ -149,11 +127,6 @@ namespace UnityEngine
             get { return m_DefaultBool; }
             set { m_DefaultBool = value; }
         }
-
-        internal AnimatorControllerParameter Copy()
-        {
-            return (AnimatorControllerParameter)MemberwiseClone();
-        }
     }
 
     public sealed partial class AnimationEvent
@@ -164,7 +137,6 @@ namespace UnityEngine
         public float floatParameter;
         public int intParameter;
         public Object objectReferenceParameter;
-        public SendMessageOptions messageOptions;
 
         public AnimationEvent()
         {
@@ -192,10 +164,6 @@ namespace UnityEngine
             get { return lengthField; }
             set { lengthField = Math.Max(0f, value); }
         }
-
-        public float frameRate { get; set; } = 60f;
-
-        public bool legacy { get; set; }
 
         public WrapMode wrapMode { get; set; }
 

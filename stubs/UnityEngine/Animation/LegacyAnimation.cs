@@ -29,12 +29,6 @@ namespace UnityEngine
             get { return clip != null ? clip.length : 0f; }
         }
 
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-
         internal bool Loops
         {
             get
@@ -84,11 +78,6 @@ namespace UnityEngine
                 }
                 return false;
             }
-        }
-
-        public AnimationState this[string name]
-        {
-            get { return GetState(name); }
         }
 
         private AnimationState GetState(string name)
@@ -219,10 +208,6 @@ namespace UnityEngine
                 states[i].playing = false;
                 states[i].time = 0f;
             }
-        }
-
-        public void Sample()
-        {
         }
 
         private static void AdvanceAll()

@@ -117,11 +117,6 @@ namespace UnityEngine
             return LoadFromFile(path, 0u, 0ul);
         }
 
-        public static AssetBundle LoadFromFile(string path, uint crc)
-        {
-            return LoadFromFile(path, crc, 0ul);
-        }
-
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             HookReset();
@@ -157,42 +152,10 @@ namespace UnityEngine
             return LoadFromFileAsync(path, 0u, 0ul);
         }
 
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc)
-        {
-            return LoadFromFileAsync(path, crc, 0ul);
-        }
-
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
         {
             var request = new AssetBundleCreateRequest();
             request.m_AssetBundle = LoadFromFile(path, crc, offset);
-            request.Complete();
-            return request;
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return LoadFromMemory(binary, 0u);
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
-        {
-            HookReset();
-            var bundle = new AssetBundle();
-            bundle.content = ReadPlain(binary);
-            loaded.Add(bundle);
-            return bundle;
-        }
-
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            return LoadFromMemoryAsync(binary, 0u);
-        }
-
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc)
-        {
-            var request = new AssetBundleCreateRequest();
-            request.m_AssetBundle = LoadFromMemory(binary, crc);
             request.Complete();
             return request;
         }
@@ -203,21 +166,11 @@ namespace UnityEngine
             return loaded.ToArray();
         }
 
-        public bool isStreamedSceneAssetBundle
-        {
-            get { return content.scenePaths.Count > 0; }
-        }
-
         /// <summary>Unloads the bundle (it may then be loaded again); the host's objects stay alive.</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
             unloaded = true;
             loaded.Remove(this);
-        }
-
-        public bool Contains(string name)
-        {
-            return Find(name, typeof(Object), out _);
         }
 
         public string[] GetAllAssetNames()
@@ -339,11 +292,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAllAssetsAsync()
         {
             return LoadAllAssetsAsync(typeof(Object));
-        }
-
-        public AssetBundleRequest LoadAllAssetsAsync<T>()
-        {
-            return LoadAllAssetsAsync(typeof(T));
         }
 
         public AssetBundleRequest LoadAllAssetsAsync(Type type)

@@ -218,35 +218,6 @@ namespace UnityEngine
             lock (gate) return upThisFrame.Contains(key);
         }
 
-        public static bool GetKey(string name)
-        {
-            return GetKey(KeyFromName(name));
-        }
-
-        public static bool GetKeyDown(string name)
-        {
-            return GetKeyDown(KeyFromName(name));
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            return GetKeyUp(KeyFromName(name));
-        }
-
-        private static KeyCode KeyFromName(string name)
-        {
-            KeyCode k;
-            if (name != null && name.Length == 1 && char.IsLetterOrDigit(name[0]))
-            {
-                return char.IsDigit(name[0]) ? (KeyCode)((int)KeyCode.Alpha0 + (name[0] - '0')) : (KeyCode)char.ToLowerInvariant(name[0]);
-            }
-            if (Enum.TryParse(name != null ? name.Replace(" ", string.Empty) : string.Empty, true, out k))
-            {
-                return k;
-            }
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
-
         private static KeyCode MouseKey(int button)
         {
             return (KeyCode)((int)KeyCode.Mouse0 + button);
@@ -255,16 +226,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button)
         {
             return GetKey(MouseKey(button));
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return GetKeyDown(MouseKey(button));
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(MouseKey(button));
         }
 
         private static KeyCode[] Button(string name)
@@ -277,21 +238,9 @@ namespace UnityEngine
             return keys;
         }
 
-        public static bool GetButton(string buttonName)
-        {
-            foreach (var k in Button(buttonName)) if (GetKey(k)) return true;
-            return false;
-        }
-
         public static bool GetButtonDown(string buttonName)
         {
             foreach (var k in Button(buttonName)) if (GetKeyDown(k)) return true;
-            return false;
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            foreach (var k in Button(buttonName)) if (GetKeyUp(k)) return true;
             return false;
         }
 
@@ -311,73 +260,15 @@ namespace UnityEngine
             return v;
         }
 
-        public static float GetAxis(string axisName)
-        {
-            return GetAxisRaw(axisName);
-        }
-
         public static Vector3 mousePosition
         {
             get { return mousePositionField; }
         }
-
-        public static Vector2 mouseScrollDelta
-        {
-            get { return Vector2.zero; }
-        }
-
-        public static bool mousePresent
-        {
-            get { return true; }
-        }
-
-        public static bool anyKey
-        {
-            get { lock (gate) return held.Count > 0 || downThisFrame.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { lock (gate) return downThisFrame.Count > 0; }
-        }
-
-        public static string inputString
-        {
-            get { return string.Empty; }
-        }
-
-        public static int touchCount
-        {
-            get { return 0; }
-        }
-
-        public static bool touchSupported
-        {
-            get { return false; }
-        }
-
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-
-    }
-
-    public enum CursorLockMode
-    {
-        None = 0,
-        Locked = 1,
-        Confined = 2
     }
 
     public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
 
-    }
-
-    public enum CursorMode
-    {
-        Auto = 0,
-        ForceSoftware = 1
     }
 }

@@ -1,10 +1,10 @@
-// Stand-in for the engine's Shader, Material and MaterialPropertyBlock (UnityEngine): values kept in dictionaries, nothing drawn.
+// Stand-in for the engine's Shader and Material (UnityEngine): values kept in dictionaries, nothing drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Property values keyed by Shader.PropertyToID, shared by Material, MaterialPropertyBlock and the globals.</summary>
+    /// <summary>Property values keyed by Shader.PropertyToID, shared by Material and the globals.</summary>
     internal sealed class ShaderValues
     {
         public readonly Dictionary<int, float> floats = new Dictionary<int, float>();
@@ -95,15 +95,6 @@ namespace UnityEngine
         /// <summary>Property ids that materials using this shader answer HasProperty for (a host may declare them).</summary>
         private readonly HashSet<int> declared = new HashSet<int>();
 
-        public int maximumLOD { get; set; }
-
-        public bool isSupported
-        {
-            get { return true; }
-        }
-
-        public int renderQueue { get; set; } = 2000;
-
         public Shader()
         {
         }
@@ -137,14 +128,6 @@ namespace UnityEngine
             }
         }
 
-        internal static string IDToName(int id)
-        {
-            lock (ids)
-            {
-                return id >= 1 && id <= idNames.Count ? idNames[id - 1] : null;
-            }
-        }
-
         /// <summary>Returns the shader of that name, made once and then shared (no shader sources exist here).</summary>
         public static Shader Find(string name)
         {
@@ -169,37 +152,15 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(int nameID, float value) { globals.floats[nameID] = value; }
         public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
-        public static void SetGlobalInt(int nameID, int value) { globals.floats[nameID] = value; }
-        public static void SetGlobalInt(string name, int value) { SetGlobalInt(PropertyToID(name), value); }
-        public static void SetGlobalColor(int nameID, Color value) { globals.colors[nameID] = value; }
-        public static void SetGlobalColor(string name, Color value) { SetGlobalColor(PropertyToID(name), value); }
         public static void SetGlobalVector(int nameID, Vector4 value) { globals.vectors[nameID] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(PropertyToID(name), value); }
         public static void SetGlobalTexture(int nameID, Texture value) { globals.textures[nameID] = value; }
         public static void SetGlobalTexture(string name, Texture value) { SetGlobalTexture(PropertyToID(name), value); }
-        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { globals.matrices[nameID] = value; }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) { SetGlobalMatrix(PropertyToID(name), value); }
-        public static void SetGlobalFloatArray(int nameID, float[] values) { globals.floatArrays[nameID] = (float[])values.Clone(); }
-        public static void SetGlobalFloatArray(string name, float[] values) { SetGlobalFloatArray(PropertyToID(name), values); }
-        public static void SetGlobalVectorArray(int nameID, Vector4[] values) { globals.vectorArrays[nameID] = (Vector4[])values.Clone(); }
-        public static void SetGlobalVectorArray(string name, Vector4[] values) { SetGlobalVectorArray(PropertyToID(name), values); }
 
         public static float GetGlobalFloat(int nameID) { return globals.GetFloat(nameID); }
         public static float GetGlobalFloat(string name) { return GetGlobalFloat(PropertyToID(name)); }
-        public static int GetGlobalInt(int nameID) { return (int)globals.GetFloat(nameID); }
-        public static int GetGlobalInt(string name) { return GetGlobalInt(PropertyToID(name)); }
-        public static Color GetGlobalColor(int nameID) { return globals.GetColor(nameID); }
-        public static Color GetGlobalColor(string name) { return GetGlobalColor(PropertyToID(name)); }
         public static Vector4 GetGlobalVector(int nameID) { return globals.GetVector(nameID); }
         public static Vector4 GetGlobalVector(string name) { return GetGlobalVector(PropertyToID(name)); }
-        public static Texture GetGlobalTexture(int nameID) { return globals.GetTexture(nameID); }
-        public static Texture GetGlobalTexture(string name) { return GetGlobalTexture(PropertyToID(name)); }
-        public static Matrix4x4 GetGlobalMatrix(int nameID)
-        {
-            Matrix4x4 m;
-            return globals.matrices.TryGetValue(nameID, out m) ? m : Matrix4x4.identity;
-        }
-        public static Matrix4x4 GetGlobalMatrix(string name) { return GetGlobalMatrix(PropertyToID(name)); }
 
     }
 
@@ -245,44 +206,6 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset("_MainTex"); }
-            set { SetTextureOffset("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
-        }
-
-        public int renderQueue
-        {
-            get { return customRenderQueue >= 0 ? customRenderQueue : (shaderField != null ? shaderField.renderQueue : 2000); }
-            set { customRenderQueue = value; }
-        }
-
-        public bool enableInstancing { get; set; }
-
-        public int passCount
-        {
-            get { return 1; }
-        }
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(keywords).ToArray(); }
-            set
-            {
-                keywords.Clear();
-                if (value != null)
-                {
-                    foreach (var k in value) keywords.Add(k);
-                }
-            }
-        }
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             if (mat == null) return;
@@ -303,9 +226,6 @@ namespace UnityEngine
         public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
 
         public void SetInt(int nameID, int value) { values.floats[nameID] = value; }
-        public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
-        public int GetInt(int nameID) { return (int)values.GetFloat(nameID); }
-        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
 
         public void SetColor(int nameID, Color value) { values.colors[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
@@ -325,82 +245,8 @@ namespace UnityEngine
 
         public void SetTextureOffset(int nameID, Vector2 value) { values.offsets[nameID] = value; }
         public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
-        public Vector2 GetTextureOffset(int nameID)
-        {
-            Vector2 v;
-            return values.offsets.TryGetValue(nameID, out v) ? v : new Vector2(0f, 0f);
-        }
-        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
 
         public void SetTextureScale(int nameID, Vector2 value) { values.scales[nameID] = value; }
         public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
-        public Vector2 GetTextureScale(int nameID)
-        {
-            Vector2 v;
-            return values.scales.TryGetValue(nameID, out v) ? v : new Vector2(1f, 1f);
-        }
-        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
-
-        public void SetMatrix(int nameID, Matrix4x4 value) { values.matrices[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) { SetMatrix(Shader.PropertyToID(name), value); }
-        public Matrix4x4 GetMatrix(int nameID)
-        {
-            Matrix4x4 m;
-            return values.matrices.TryGetValue(nameID, out m) ? m : Matrix4x4.identity;
-        }
-        public Matrix4x4 GetMatrix(string name) { return GetMatrix(Shader.PropertyToID(name)); }
-
-        public void SetFloatArray(int nameID, float[] array) { values.floatArrays[nameID] = (float[])array.Clone(); }
-        public void SetFloatArray(string name, float[] array) { SetFloatArray(Shader.PropertyToID(name), array); }
-        public void SetFloatArray(string name, List<float> array) { SetFloatArray(Shader.PropertyToID(name), array.ToArray()); }
-        public void SetVectorArray(int nameID, Vector4[] array) { values.vectorArrays[nameID] = (Vector4[])array.Clone(); }
-        public void SetVectorArray(string name, Vector4[] array) { SetVectorArray(Shader.PropertyToID(name), array); }
-        public void SetVectorArray(string name, List<Vector4> array) { SetVectorArray(Shader.PropertyToID(name), array.ToArray()); }
-
-    }
-
-    public sealed partial class MaterialPropertyBlock
-    {
-        internal readonly ShaderValues values = new ShaderValues();
-
-        public bool isEmpty
-        {
-            get { return !(values.floats.Count > 0 || values.colors.Count > 0 || values.vectors.Count > 0 || values.textures.Count > 0 || values.matrices.Count > 0); }
-        }
-
-        public void Clear() { values.Clear(); }
-
-        public void SetFloat(int nameID, float value) { values.floats[nameID] = value; }
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-        public float GetFloat(int nameID) { return values.GetFloat(nameID); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public void SetInt(int nameID, int value) { values.floats[nameID] = value; }
-        public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
-        public int GetInt(int nameID) { return (int)values.GetFloat(nameID); }
-        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
-        public void SetColor(int nameID, Color value) { values.colors[nameID] = value; }
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return values.GetColor(nameID); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public void SetVector(int nameID, Vector4 value) { values.vectors[nameID] = value; }
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public Vector4 GetVector(int nameID) { return values.GetVector(nameID); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public void SetTexture(int nameID, Texture value) { values.textures[nameID] = value; }
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-        public Texture GetTexture(int nameID) { return values.GetTexture(nameID); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-        public void SetMatrix(int nameID, Matrix4x4 value) { values.matrices[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) { SetMatrix(Shader.PropertyToID(name), value); }
-        public void SetFloatArray(int nameID, float[] array) { values.floatArrays[nameID] = (float[])array.Clone(); }
-        public void SetFloatArray(string name, float[] array) { SetFloatArray(Shader.PropertyToID(name), array); }
-        public void SetVectorArray(int nameID, Vector4[] array) { values.vectorArrays[nameID] = (Vector4[])array.Clone(); }
-        public void SetVectorArray(string name, Vector4[] array) { SetVectorArray(Shader.PropertyToID(name), array); }
-
-        internal void CopyFrom(MaterialPropertyBlock other)
-        {
-            values.Clear();
-            values.CopyFrom(other.values);
-        }
     }
 }

@@ -4,15 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum MeshTopology
-    {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
-    }
-
     public sealed partial class Mesh : Object
     {
         private Vector3[] verticesField = new Vector3[0];
@@ -52,25 +43,9 @@ namespace UnityEngine
             return copy;
         }
 
-        public bool isReadable
-        {
-            get { return true; }
-        }
-
         public int vertexCount
         {
             get { return verticesField.Length; }
-        }
-
-        public int subMeshCount
-        {
-            get { return subMeshes.Count; }
-            set
-            {
-                int n = Math.Max(1, value);
-                while (subMeshes.Count < n) subMeshes.Add(new int[0]);
-                while (subMeshes.Count > n) subMeshes.RemoveAt(subMeshes.Count - 1);
-            }
         }
 
         public Vector3[] vertices
@@ -97,30 +72,7 @@ namespace UnityEngine
             set { colorsField = value != null ? (Color[])value.Clone() : new Color[0]; }
         }
 
-        public Color32[] colors32
-        {
-            get
-            {
-                var result = new Color32[colorsField.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = colorsField[i];
-                return result;
-            }
-            set
-            {
-                if (value == null)
-                {
-                    colorsField = new Color[0];
-                    return;
-                }
-                colorsField = new Color[value.Length];
-                for (int i = 0; i < value.Length; i++) colorsField[i] = value[i];
-            }
-        }
-
         public Vector2[] uv { get { return GetUVChannel(0); } set { SetUVChannel(0, value); } }
-        public Vector2[] uv2 { get { return GetUVChannel(1); } set { SetUVChannel(1, value); } }
-        public Vector2[] uv3 { get { return GetUVChannel(2); } set { SetUVChannel(2, value); } }
-        public Vector2[] uv4 { get { return GetUVChannel(3); } set { SetUVChannel(3, value); } }
 
         private Vector2[] GetUVChannel(int channel)
         {
@@ -173,10 +125,6 @@ namespace UnityEngine
         {
         }
 
-        public void Optimize()
-        {
-        }
-
         public void RecalculateBounds()
         {
             if (verticesField.Length == 0)
@@ -224,34 +172,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices)
         {
             vertices = inVertices.ToArray();
-        }
-
-        public int[] GetTriangles(int submesh)
-        {
-            return (int[])subMeshes[submesh].Clone();
-        }
-
-        public void SetTriangles(int[] inTriangles, int submesh)
-        {
-            SetTriangles(inTriangles, submesh, true);
-        }
-
-        public void SetTriangles(int[] inTriangles, int submesh, bool calculateBounds)
-        {
-            subMeshCount = Math.Max(subMeshCount, submesh + 1);
-            subMeshes[submesh] = (int[])inTriangles.Clone();
-            if (calculateBounds) RecalculateBounds();
-        }
-
-        public void SetTriangles(List<int> inTriangles, int submesh)
-        {
-            SetTriangles(inTriangles.ToArray(), submesh, true);
-        }
-
-        public void GetTriangles(List<int> result, int submesh)
-        {
-            result.Clear();
-            result.AddRange(subMeshes[submesh]);
         }
     }
 
@@ -311,13 +231,6 @@ namespace UnityEngine
         R8 = 16
     }
 
-    public enum RenderTextureReadWrite
-    {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2
-    }
-
     public partial class Texture : Object
     {
         internal int widthField;
@@ -336,22 +249,12 @@ namespace UnityEngine
         }
 
         public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get { return wrapMode; } set { wrapMode = value; } }
-        public TextureWrapMode wrapModeV { get { return wrapMode; } set { wrapMode = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-
-        public Vector2 texelSize
-        {
-            get { return new Vector2(widthField > 0 ? 1f / widthField : 0f, heightField > 0 ? 1f / heightField : 0f); }
-        }
     }
 
     public sealed partial class Texture2D : Texture
     {
         private static Texture2D white;
-        private static Texture2D black;
         private Color[] pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
@@ -378,33 +281,12 @@ namespace UnityEngine
             get { return white != null ? white : (white = Filled(Color.white, "UnityWhite")); }
         }
 
-        public static Texture2D blackTexture
-        {
-            get { return black != null ? black : (black = Filled(Color.black, "UnityBlack")); }
-        }
-
         private static Texture2D Filled(Color c, string textureName)
         {
             var t = new Texture2D(4, 4);
             t.name = textureName;
             for (int i = 0; i < t.pixels.Length; i++) t.pixels[i] = c;
             return t;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (widthField == 0 || heightField == 0) return new Color(0f, 0f, 0f, 0f);
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                x = ((x % widthField) + widthField) % widthField;
-                y = ((y % heightField) + heightField) % heightField;
-            }
-            else
-            {
-                x = Math.Max(0, Math.Min(widthField - 1, x));
-                y = Math.Max(0, Math.Min(heightField - 1, y));
-            }
-            return pixels[y * widthField + x];
         }
 
         public void SetPixel(int x, int y, Color color)
@@ -427,31 +309,10 @@ namespace UnityEngine
         public void Apply()
         {
         }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
-
-        public bool Resize(int width, int height)
-        {
-            widthField = width;
-            heightField = height;
-            pixels = new Color[width * height];
-            return true;
-        }
-
     }
 
     public partial struct RenderTextureDescriptor
     {
-        public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0)
-        {
-        }
-
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this()
         {
             this.width = width;
@@ -468,10 +329,6 @@ namespace UnityEngine
         public int volumeDepth { get; set; }
         public RenderTextureFormat colorFormat { get; set; }
         public int depthBufferBits { get; set; }
-        public bool sRGB { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
-        public bool enableRandomWrite { get; set; }
     }
 
     public partial class RenderTexture : Texture
@@ -494,11 +351,6 @@ namespace UnityEngine
         }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-            : this(new RenderTextureDescriptor(width, height, format, depth))
-        {
-        }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
             : this(new RenderTextureDescriptor(width, height, format, depth))
         {
         }
@@ -544,36 +396,6 @@ namespace UnityEngine
             set { descriptorField.colorFormat = value; }
         }
 
-        public int depth
-        {
-            get { return descriptorField.depthBufferBits; }
-            set { descriptorField.depthBufferBits = value; }
-        }
-
-        public int antiAliasing
-        {
-            get { return descriptorField.msaaSamples; }
-            set { descriptorField.msaaSamples = value; }
-        }
-
-        public bool useMipMap
-        {
-            get { return descriptorField.useMipMap; }
-            set { descriptorField.useMipMap = value; }
-        }
-
-        public bool autoGenerateMips
-        {
-            get { return descriptorField.autoGenerateMips; }
-            set { descriptorField.autoGenerateMips = value; }
-        }
-
-        public bool enableRandomWrite
-        {
-            get { return descriptorField.enableRandomWrite; }
-            set { descriptorField.enableRandomWrite = value; }
-        }
-
         public bool Create()
         {
             created = true;
@@ -585,22 +407,12 @@ namespace UnityEngine
             created = false;
         }
 
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, 0));
-        }
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
         {
             return GetTemporary(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, depthBuffer));
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
-        {
-            return GetTemporary(new RenderTextureDescriptor(width, height, format, depthBuffer));
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
             return GetTemporary(new RenderTextureDescriptor(width, height, format, depthBuffer));
         }
@@ -651,14 +463,6 @@ namespace UnityEngine
             RenderTexture.active = dest;
         }
 
-        public static void Blit(Texture source, Material mat)
-        {
-        }
-
-        public static void Blit(Texture source, Material mat, int pass)
-        {
-        }
-
         public static void BlitMultiTap(Texture source, RenderTexture dest, Material mat, params Vector2[] offsets)
         {
             RenderTexture.active = dest;
@@ -673,22 +477,7 @@ namespace UnityEngine
 
     public static partial class GL
     {
-        public const int TRIANGLES = 4;
-        public const int TRIANGLE_STRIP = 5;
-        public const int QUADS = 7;
-        public const int LINES = 1;
-        public const int LINE_STRIP = 2;
-
-        public static bool sRGBWrite { get; set; }
-        public static bool invertCulling { get; set; }
-
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
-        public static void Begin(int mode) { }
-        public static void End() { }
-        public static void Vertex(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
-        public static void Color(Color c) { }
     }
 
     public partial class Sprite : Object
@@ -740,11 +529,6 @@ namespace UnityEngine
             get { return rectField; }
         }
 
-        public Vector2 textureRectOffset
-        {
-            get { return Vector2.zero; }
-        }
-
         /// <summary>The pivot in pixels from the rect's lower-left corner, as the engine answers.</summary>
         public Vector2 pivot
         {
@@ -754,16 +538,6 @@ namespace UnityEngine
         public float pixelsPerUnit
         {
             get { return pixelsPerUnitField; }
-        }
-
-        public Vector4 border
-        {
-            get { return borderField; }
-        }
-
-        public bool packed
-        {
-            get { return false; }
         }
 
         public Bounds bounds

@@ -1,4 +1,4 @@
-// Stand-in for engine and package namespaces that the game only names in `using` lines (UnityEngine.Playables, .Animations, .Timeline, .PostProcessing, .UI.Extensions): one small type each, so that the namespace exists in the assembly.
+// Stand-in for engine and package namespaces that the game only names in `using` lines (UnityEngine.Playables, .Animations, .Timeline): one small type each, so that the namespace exists in the assembly.
 using System;
 
 namespace UnityEngine.Playables
@@ -8,13 +8,6 @@ namespace UnityEngine.Playables
         Paused = 0,
         Playing = 1,
         Delayed = 2
-    }
-
-    public enum DirectorWrapMode
-    {
-        Hold = 0,
-        Loop = 1,
-        None = 2
     }
 }
 
@@ -33,20 +26,6 @@ namespace UnityEngine.Animations
 namespace UnityEngine.Timeline
 {
     public partial class TimelineAsset : ScriptableObject
-    {
-    }
-}
-
-namespace UnityEngine.PostProcessing
-{
-    public partial class PostProcessingProfile : ScriptableObject
-    {
-    }
-}
-
-namespace UnityEngine.UI.Extensions
-{
-    public partial class HorizontalScrollSnap : MonoBehaviour
     {
     }
 }

@@ -34,47 +34,6 @@ namespace UnityEngine
         Custom = 2
     }
 
-    public enum ParticleSystemScalingMode
-    {
-        Hierarchy = 0,
-        Local = 1,
-        Shape = 2
-    }
-
-    public enum ParticleSystemShapeType
-    {
-        Sphere = 0,
-        Hemisphere = 2,
-        Cone = 4,
-        Box = 5,
-        Mesh = 6,
-        Circle = 10,
-        Edge = 12,
-        Rectangle = 18
-    }
-
-    public enum ParticleSystemRenderMode
-    {
-        Billboard = 0,
-        Stretch = 1,
-        HorizontalBillboard = 2,
-        VerticalBillboard = 3,
-        Mesh = 4,
-        None = 5
-    }
-
-    public sealed partial class ParticleSystemRenderer : Renderer
-    {
-        public ParticleSystemRenderMode renderMode { get; set; }
-        public Mesh mesh { get; set; }
-        public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
-        public float sortingFudge { get; set; }
-        public Material trailMaterial { get; set; }
-        public float minParticleSize { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
-    }
-
     public sealed partial class ParticleSystem : Component
     {
         // Settings (written through the module structs).
@@ -86,24 +45,13 @@ namespace UnityEngine
         private int maxParticlesField = 1000;
         private MinMaxCurve startDelayField = 0f;
         private MinMaxCurve startLifetimeField = 5f;
-        private MinMaxCurve startSpeedField = 5f;
         private MinMaxCurve startSizeField = 1f;
         private MinMaxCurve startRotationField = 0f;
-        private MinMaxCurve gravityModifierField = 0f;
         private MinMaxGradient startColorField = Color.white;
         private ParticleSystemSimulationSpace simulationSpaceField;
-        private ParticleSystemScalingMode scalingModeField = ParticleSystemScalingMode.Local;
         private bool emissionEnabled = true;
         private MinMaxCurve rateOverTimeField = 10f;
-        private MinMaxCurve rateOverDistanceField = 0f;
         private Burst[] bursts = new Burst[0];
-        private bool shapeEnabled = true;
-        private ParticleSystemShapeType shapeTypeField = ParticleSystemShapeType.Cone;
-        private float shapeRadius = 1f;
-        private float shapeAngle = 25f;
-        private Vector3 shapeScale = new Vector3(1f, 1f, 1f);
-        private Vector3 shapePosition;
-        private Vector3 shapeRotation;
 
         // State.
         [NonSerialized] private bool playing;
@@ -111,13 +59,9 @@ namespace UnityEngine
         [NonSerialized] private bool emitting;
         [NonSerialized] private float timeField;
         [NonSerialized] private float emitAccumulator;
-        [NonSerialized] private int nextBurst;
         [NonSerialized] private float lastSync = float.NaN;
         [NonSerialized] private readonly List<Particle> particles = new List<Particle>();
         [NonSerialized] private readonly System.Random random = new System.Random(1);
-
-        public bool useAutoRandomSeed { get; set; } = true;
-        public uint randomSeed { get; set; }
 
         public MainModule main { get { return new MainModule(this); } }
 
@@ -135,16 +79,10 @@ namespace UnityEngine
             Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
         }
         public EmissionModule emission { get { return new EmissionModule(this); } }
-        public ShapeModule shape { get { return new ShapeModule(this); } }
 
         public bool isPlaying
         {
             get { Sync(); return playing && !paused; }
-        }
-
-        public bool isPaused
-        {
-            get { Sync(); return paused; }
         }
 
         public bool isStopped
@@ -155,22 +93,6 @@ namespace UnityEngine
         public bool isEmitting
         {
             get { Sync(); return playing && !paused && emitting; }
-        }
-
-        public int particleCount
-        {
-            get { Sync(); return particles.Count; }
-        }
-
-        public float time
-        {
-            get { Sync(); return timeField; }
-            set { Sync(); timeField = value; }
-        }
-
-        public float totalTime
-        {
-            get { return time; }
         }
 
         private float Now
@@ -364,41 +286,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause()
-        {
-            Pause(true);
-        }
-
-        public void Pause(bool withChildren)
-        {
-            foreach (var ps in Targets(withChildren))
-            {
-                ps.Sync();
-                if (ps.playing)
-                {
-                    ps.paused = true;
-                }
-            }
-        }
-
-        public void Clear()
-        {
-            Clear(true);
-        }
-
-        public void Clear(bool withChildren)
-        {
-            foreach (var ps in Targets(withChildren))
-            {
-                ps.Sync();
-                ps.particles.Clear();
-                if (!ps.emitting)
-                {
-                    ps.playing = false;
-                }
-            }
-        }
-
         public bool IsAlive()
         {
             return IsAlive(true);
@@ -415,16 +302,6 @@ namespace UnityEngine
                 }
             }
             return false;
-        }
-
-        public void Simulate(float t)
-        {
-            Simulate(t, true, true, true);
-        }
-
-        public void Simulate(float t, bool withChildren)
-        {
-            Simulate(t, withChildren, true, true);
         }
 
         public void Simulate(float t, bool withChildren, bool restart)
@@ -458,21 +335,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetParticles(Particle[] input, int size)
-        {
-            Sync();
-            particles.Clear();
-            for (int i = 0; i < Math.Min(size, input.Length); i++)
-            {
-                if (input[i].remainingLifetime > 0f) particles.Add(input[i]);
-            }
-        }
-
-        public void SetParticles(Particle[] input)
-        {
-            SetParticles(input, input.Length);
-        }
-
         public partial struct MainModule
         {
             private readonly ParticleSystem ps;
@@ -484,19 +346,10 @@ namespace UnityEngine
 
             public float duration { get { return ps.durationField; } set { ps.durationField = value; } }
             public bool loop { get { return ps.loopField; } set { ps.loopField = value; } }
-            public bool playOnAwake { get { return ps.playOnAwakeField; } set { ps.playOnAwakeField = value; } }
-            public float simulationSpeed { get { return ps.simulationSpeedField; } set { ps.simulationSpeedField = value; } }
-            public bool useUnscaledTime { get { return ps.useUnscaledTimeField; } set { ps.useUnscaledTimeField = value; } }
-            public int maxParticles { get { return ps.maxParticlesField; } set { ps.maxParticlesField = value; } }
             public MinMaxCurve startDelay { get { return ps.startDelayField; } set { ps.startDelayField = value; } }
             public MinMaxCurve startLifetime { get { return ps.startLifetimeField; } set { ps.startLifetimeField = value; } }
-            public MinMaxCurve startSpeed { get { return ps.startSpeedField; } set { ps.startSpeedField = value; } }
-            public MinMaxCurve startSize { get { return ps.startSizeField; } set { ps.startSizeField = value; } }
             public MinMaxCurve startRotation { get { return ps.startRotationField; } set { ps.startRotationField = value; } }
-            public MinMaxCurve gravityModifier { get { return ps.gravityModifierField; } set { ps.gravityModifierField = value; } }
             public MinMaxGradient startColor { get { return ps.startColorField; } set { ps.startColorField = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return ps.simulationSpaceField; } set { ps.simulationSpaceField = value; } }
-            public ParticleSystemScalingMode scalingMode { get { return ps.scalingModeField; } set { ps.scalingModeField = value; } }
         }
 
         public partial struct EmissionModule
@@ -510,8 +363,6 @@ namespace UnityEngine
 
             public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return ps.rateOverTimeField; } set { ps.rateOverTimeField = value; } }
-            public MinMaxCurve rateOverDistance { get { return ps.rateOverDistanceField; } set { ps.rateOverDistanceField = value; } }
-            public int burstCount { get { return ps.bursts.Length; } set { Array.Resize(ref ps.bursts, Math.Max(0, value)); } }
 
             public void SetBursts(Burst[] bursts)
             {
@@ -527,31 +378,9 @@ namespace UnityEngine
 
         }
 
-        public partial struct ShapeModule
-        {
-            private readonly ParticleSystem ps;
-
-            internal ShapeModule(ParticleSystem ps)
-            {
-                this.ps = ps;
-            }
-
-            public bool enabled { get { return ps.shapeEnabled; } set { ps.shapeEnabled = value; } }
-            public ParticleSystemShapeType shapeType { get { return ps.shapeTypeField; } set { ps.shapeTypeField = value; } }
-            public float radius { get { return ps.shapeRadius; } set { ps.shapeRadius = value; } }
-            public float angle { get { return ps.shapeAngle; } set { ps.shapeAngle = value; } }
-            public Vector3 scale { get { return ps.shapeScale; } set { ps.shapeScale = value; } }
-            public Vector3 position { get { return ps.shapePosition; } set { ps.shapePosition = value; } }
-            public Vector3 rotation { get { return ps.shapeRotation; } set { ps.shapeRotation = value; } }
-        }
-
         public partial struct Burst
         {
             public Burst(float time, short count) : this(time, (MinMaxCurve)count)
-            {
-            }
-
-            public Burst(float time, short minCount, short maxCount) : this(time, new MinMaxCurve(minCount, maxCount))
             {
             }
 
@@ -569,18 +398,6 @@ namespace UnityEngine
             public int cycleCount { get; set; }
             public float repeatInterval { get; set; }
             public float probability { get; set; }
-
-            public short minCount
-            {
-                get { return (short)count.constantMin; }
-                set { count = new MinMaxCurve(value, count.constantMax); }
-            }
-
-            public short maxCount
-            {
-                get { return (short)count.constantMax; }
-                set { count = new MinMaxCurve(count.constantMin, value); }
-            }
         }
 
         public partial struct MinMaxCurve
@@ -600,36 +417,10 @@ namespace UnityEngine
                 multiplierField = 1f;
             }
 
-            public MinMaxCurve(float min, float max) : this()
-            {
-                modeField = ParticleSystemCurveMode.TwoConstants;
-                minField = min;
-                maxField = max;
-                multiplierField = 1f;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this()
-            {
-                modeField = ParticleSystemCurveMode.Curve;
-                multiplierField = multiplier;
-                curveMaxField = curve;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this()
-            {
-                modeField = ParticleSystemCurveMode.TwoCurves;
-                multiplierField = multiplier;
-                curveMinField = min;
-                curveMaxField = max;
-            }
-
             public ParticleSystemCurveMode mode { get { return modeField; } set { modeField = value; } }
             public float constant { get { return maxField; } set { maxField = value; } }
-            public float constantMin { get { return minField; } set { minField = value; } }
             public float constantMax { get { return maxField; } set { maxField = value; } }
-            public float curveMultiplier { get { return multiplierField; } set { multiplierField = value; } }
             public AnimationCurve curve { get { return curveMaxField; } set { curveMaxField = value; } }
-            public AnimationCurve curveMin { get { return curveMinField; } set { curveMinField = value; } }
             public AnimationCurve curveMax { get { return curveMaxField; } set { curveMaxField = value; } }
 
             public float Evaluate(float time)
@@ -676,33 +467,7 @@ namespace UnityEngine
                 maxColor = color;
             }
 
-            public MinMaxGradient(Color min, Color max) : this()
-            {
-                modeField = ParticleSystemGradientMode.TwoColors;
-                minColor = min;
-                maxColor = max;
-            }
-
-            public MinMaxGradient(Gradient gradient) : this()
-            {
-                modeField = ParticleSystemGradientMode.Gradient;
-                maxGradient = gradient;
-            }
-
-            public MinMaxGradient(Gradient min, Gradient max) : this()
-            {
-                modeField = ParticleSystemGradientMode.TwoGradients;
-                minGradient = min;
-                maxGradient = max;
-            }
-
-            public ParticleSystemGradientMode mode { get { return modeField; } set { modeField = value; } }
             public Color color { get { return maxColor; } set { maxColor = value; } }
-            public Color colorMin { get { return minColor; } set { minColor = value; } }
-            public Color colorMax { get { return maxColor; } set { maxColor = value; } }
-            public Gradient gradient { get { return maxGradient; } set { maxGradient = value; } }
-            public Gradient gradientMin { get { return minGradient; } set { minGradient = value; } }
-            public Gradient gradientMax { get { return maxGradient; } set { maxGradient = value; } }
 
             public Color Evaluate(float time)
             {
@@ -730,11 +495,6 @@ namespace UnityEngine
             {
                 return new MinMaxGradient(color);
             }
-
-            public static implicit operator MinMaxGradient(Gradient gradient)
-            {
-                return new MinMaxGradient(gradient);
-            }
         }
 
         public partial struct Particle
@@ -746,7 +506,6 @@ namespace UnityEngine
             public float startSize { get; set; }
             public Color32 startColor { get; set; }
             public float rotation { get; set; }
-            public float angularVelocity { get; set; }
             public uint randomSeed { get; set; }
 
         }

@@ -128,13 +128,7 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? string.Empty); }
-
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
 
         public static int GetInt(string key, int defaultValue)
         {
@@ -143,21 +137,6 @@ namespace UnityEngine
                 EnsureLoaded();
                 object v;
                 return key != null && values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
-            }
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            lock (gate)
-            {
-                EnsureLoaded();
-                object v;
-                return key != null && values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's renderers (UnityEngine Renderer, MeshRenderer, SpriteRenderer, LineRenderer, TrailRenderer, MeshFilter, TextMesh, Cloth, SortingLayer; UnityEngine.Rendering enums): plain data holders, nothing drawn.
+// Stand-in for the engine's renderers (UnityEngine Renderer, MeshRenderer, SpriteRenderer, LineRenderer, TrailRenderer, MeshFilter, TextMesh, Cloth, SortingLayer; UnityEngine.Rendering.ShadowCastingMode): plain data holders, nothing drawn.
 using System;
 using System.Collections.Generic;
 
@@ -9,13 +9,6 @@ namespace UnityEngine
         Simple = 0,
         Sliced = 1,
         Tiled = 2
-    }
-
-    public enum SpriteMaskInteraction
-    {
-        None = 0,
-        VisibleInsideMask = 1,
-        VisibleOutsideMask = 2
     }
 
     public enum MotionVectorGenerationMode
@@ -32,51 +25,10 @@ namespace UnityEngine
         TransformZ = 1
     }
 
-    public enum LineTextureMode
-    {
-        Stretch = 0,
-        Tile = 1,
-        DistributePerSegment = 2,
-        RepeatPerSegment = 3
-    }
-
     /// <summary>The sorting layers: "Default" is id 0 and value 0; other names get the next id and value on first use.</summary>
     public partial struct SortingLayer
     {
         private static readonly List<string> names = new List<string> { "Default" };
-
-        private int idField;
-
-        public int id
-        {
-            get { return idField; }
-        }
-
-        public string name
-        {
-            get { return IDToName(idField); }
-        }
-
-        public int value
-        {
-            get { return GetLayerValueFromID(idField); }
-        }
-
-        public static SortingLayer[] layers
-        {
-            get
-            {
-                lock (names)
-                {
-                    var result = new SortingLayer[names.Count];
-                    for (int i = 0; i < names.Count; i++)
-                    {
-                        result[i].idField = i;
-                    }
-                    return result;
-                }
-            }
-        }
 
         public static int NameToID(string name)
         {
@@ -103,19 +55,6 @@ namespace UnityEngine
                 return id >= 0 && id < names.Count ? names[id] : "<unknown layer>";
             }
         }
-
-        public static int GetLayerValueFromID(int id)
-        {
-            return id;
-        }
-
-        public static bool IsValid(int id)
-        {
-            lock (names)
-            {
-                return id >= 0 && id < names.Count;
-            }
-        }
     }
 
     public partial class Renderer : Component
@@ -123,7 +62,6 @@ namespace UnityEngine
         private bool enabledField = true;
         private Material[] sharedMaterialsField = new Material[0];
         [NonSerialized] private bool[] instanced = new bool[0];
-        private MaterialPropertyBlock propertyBlock;
         private int sortingLayerIDField;
 
         public bool enabled
@@ -140,19 +78,9 @@ namespace UnityEngine
             set { sortingLayerIDField = value; }
         }
 
-        public string sortingLayerName
-        {
-            get { return SortingLayer.IDToName(sortingLayerIDField); }
-            set { sortingLayerIDField = SortingLayer.NameToID(value); }
-        }
-
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
         public bool receiveShadows { get; set; } = true;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
-        public int lightmapIndex { get; set; } = -1;
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -263,11 +191,6 @@ namespace UnityEngine
             }
         }
 
-        public Bounds localBounds
-        {
-            get { return GetLocalBounds(); }
-        }
-
         internal virtual Bounds GetLocalBounds()
         {
             return new Bounds(Vector3.zero, Vector3.zero);
@@ -276,8 +199,6 @@ namespace UnityEngine
 
     public partial class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
-
         internal override Bounds GetLocalBounds()
         {
             var filter = GetComponent<MeshFilter>();
@@ -358,8 +279,6 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
-        public float adaptiveModeThreshold { get; set; } = 0.5f;
 
         public Vector2 size
         {
@@ -387,18 +306,7 @@ namespace UnityEngine
         }
 
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
 
         public int positionCount
         {
@@ -409,11 +317,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position)
         {
             positions[index] = position;
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            return positions[index];
         }
 
         public void SetPositions(Vector3[] newPositions)
@@ -441,23 +344,6 @@ namespace UnityEngine
 
     public sealed partial class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public float minVertexDistance { get; set; } = 0.1f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-
-        /// <summary>No trail points are kept (nothing moves a trail here), so there is always none.</summary>
-        public int positionCount
-        {
-            get { return 0; }
-        }
-
         public void Clear()
         {
         }
@@ -467,32 +353,11 @@ namespace UnityEngine
     {
         public string text { get; set; } = string.Empty;
         public Color color { get; set; } = Color.white;
-        public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
-        public float lineSpacing { get; set; } = 1f;
-        public float offsetZ { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public TextAnchor anchor { get; set; }
-        public TextAlignment alignment { get; set; }
-        public bool richText { get; set; } = true;
-        public Font font { get; set; }
-    }
-
-    public enum TextAlignment
-    {
-        Left = 0,
-        Center = 1,
-        Right = 2
     }
 
     public sealed partial class Cloth : Component
     {
-        public bool enabled { get; set; } = true;
         public float worldVelocityScale { get; set; } = 0.5f;
-        public float worldAccelerationScale { get; set; } = 1f;
-        public Vector3 externalAcceleration { get; set; }
-        public Vector3 randomAcceleration { get; set; }
-        public float damping { get; set; }
     }
 }
 
@@ -504,33 +369,5 @@ namespace UnityEngine.Rendering
         On = 1,
         TwoSided = 2,
         ShadowsOnly = 3
-    }
-
-    public enum BlendMode
-    {
-        Zero = 0,
-        One = 1,
-        DstColor = 2,
-        SrcColor = 3,
-        OneMinusDstColor = 4,
-        SrcAlpha = 5,
-        OneMinusSrcColor = 6,
-        DstAlpha = 7,
-        OneMinusDstAlpha = 8,
-        SrcAlphaSaturate = 9,
-        OneMinusSrcAlpha = 10
-    }
-
-    public enum CompareFunction
-    {
-        Disabled = 0,
-        Never = 1,
-        Less = 2,
-        Equal = 3,
-        LessEqual = 4,
-        Greater = 5,
-        NotEqual = 6,
-        GreaterEqual = 7,
-        Always = 8
     }
 }

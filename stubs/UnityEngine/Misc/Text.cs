@@ -43,17 +43,6 @@ namespace UnityEngine
         {
             name = string.Empty;
         }
-
-        public Font(string name)
-        {
-            this.name = name;
-        }
-
-        public int fontSize { get; set; } = 14;
-        public bool dynamic { get { return true; } }
-        public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-
     }
 
     public partial struct TextGenerationSettings
@@ -90,21 +79,12 @@ namespace UnityEngine
         {
         }
 
-        public TextGenerator(int initialCapacity)
-        {
-        }
-
         public int lineCount
         {
             get { return lines.Count; }
         }
 
         public int characterCount { get; private set; }
-
-        public int characterCountVisible
-        {
-            get { return characterCount; }
-        }
 
         public Rect rectExtents { get; private set; }
 
@@ -192,11 +172,6 @@ namespace UnityEngine
             float w = 0f;
             foreach (var l in Layout(str, settings)) w = Math.Max(w, l.Length * CharWidth(settings));
             return w;
-        }
-
-        public float GetPreferredHeight(string str, TextGenerationSettings settings)
-        {
-            return Layout(str, settings).Count * LineHeight(settings);
         }
     }
 }

@@ -36,35 +36,17 @@ namespace UnityEngine.Video
         Stretch = 5
     }
 
-    public enum VideoTimeReference
-    {
-        Freerun = 0,
-        InternalTime = 1,
-        ExternalTime = 2
-    }
-
     public sealed partial class VideoClip : Object
     {
         public VideoClip()
         {
             name = string.Empty;
         }
-
-        public string originalPath { get; set; } = string.Empty;
-        public ulong frameCount { get; set; }
-        public double frameRate { get; set; } = 30.0;
-        public double length { get; set; }
-        public uint width { get; set; }
-        public uint height { get; set; }
-        public ushort audioTrackCount { get; set; }
     }
 
     public sealed partial class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public delegate void TimeEventHandler(VideoPlayer source, double seconds);
 
         [NonSerialized] private bool prepared;
         [NonSerialized] private bool playing;
@@ -81,39 +63,21 @@ namespace UnityEngine.Video
         public event EventHandler loopPointReached;
         [field: NonSerialized]
         public event EventHandler started;
-        [field: NonSerialized]
-        public event EventHandler seekCompleted;
-        [field: NonSerialized]
-        public event ErrorEventHandler errorReceived;
-        [field: NonSerialized]
-        public event FrameReadyEventHandler frameReady;
-        [field: NonSerialized]
-        public event EventHandler frameDropped;
-        [field: NonSerialized]
-        public event TimeEventHandler clockResyncOccurred;
 
         public VideoSource source { get; set; }
         public string url { get; set; } = string.Empty;
         public VideoClip clip { get; set; }
         public VideoRenderMode renderMode { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public Camera targetCamera { get; set; }
-        public Renderer targetMaterialRenderer { get; set; }
-        public string targetMaterialProperty { get; set; } = "_MainTex";
-        public float targetCameraAlpha { get; set; } = 1f;
         public VideoAspectRatio aspectRatio { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; }
         public ushort controlledAudioTrackCount { get; set; }
-        public VideoTimeReference timeReference { get; set; }
         public bool isLooping { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool waitForFirstFrame { get; set; } = true;
-        public bool skipOnDrop { get; set; } = true;
-        public bool sendFrameReadyEvents { get; set; }
         public float playbackSpeed { get; set; } = 1f;
         public long frame { get; set; } = -1;
         public double time { get; set; }
-        public double externalReferenceTime { get; set; }
 
         // The engine starts a player with playOnAwake and something to play when it becomes enabled, and stops it when disabled.
         internal override void EngineEnable()
@@ -137,51 +101,6 @@ namespace UnityEngine.Video
         public bool isPlaying
         {
             get { return playing && !paused; }
-        }
-
-        public bool isPaused
-        {
-            get { return paused; }
-        }
-
-        public bool canSetTime
-        {
-            get { return true; }
-        }
-
-        public bool canStep
-        {
-            get { return true; }
-        }
-
-        public ulong frameCount
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? clip.frameCount : 0; }
-        }
-
-        public float frameRate
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? (float)clip.frameRate : 0f; }
-        }
-
-        public double length
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? clip.length : 0.0; }
-        }
-
-        public uint width
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? clip.width : 0u; }
-        }
-
-        public uint height
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? clip.height : 0u; }
-        }
-
-        public ushort audioTrackCount
-        {
-            get { return clip != null && source == VideoSource.VideoClip ? clip.audioTrackCount : (ushort)0; }
         }
 
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source)

@@ -73,28 +73,10 @@ namespace UnityEngine
             get { return heightField; }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
-        public static int sleepTimeout { get; set; } = -2;
-
         public static bool fullScreen
         {
             get { return modeField != FullScreenMode.Windowed; }
             set { modeField = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        }
-
-        public static FullScreenMode fullScreenMode
-        {
-            get { return modeField; }
-            set { modeField = value; }
-        }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; }
         }
 
         /// <summary>The modes of the fixed display the stand-in reports, smallest first.</summary>
@@ -114,11 +96,6 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
@@ -180,12 +157,6 @@ namespace UnityEngine
                 }
                 return null;
             }
-        }
-
-        /// <summary>Only set while a camera renders; nothing renders here.</summary>
-        public static Camera current
-        {
-            get { return null; }
         }
 
         public static Camera[] allCameras
@@ -325,12 +296,6 @@ namespace UnityEngine
             HalfExtents(orthographic ? 1f : position.z, out halfW, out halfH);
             Vector3 v = new Vector3((position.x - 0.5f) * 2f * halfW, (position.y - 0.5f) * 2f * halfH, position.z);
             return FromView(v);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect r = pixelRect;
-            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)

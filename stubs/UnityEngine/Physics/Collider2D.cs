@@ -181,16 +181,6 @@ namespace UnityEngine
             List<RaycastHit2D> hits = PhysicsWorld2D.CastCollider(this, direction, distance, filter, ignoreSiblingColliders);
             return PhysicsWorld2D.CopyHits(hits, results);
         }
-
-        public int Raycast(Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
-        {
-            ContactFilter2D filter = new ContactFilter2D();
-            filter.useTriggers = Physics2D.queriesHitTriggers;
-            filter.SetLayerMask(layerMask);
-            Vector3 p = transform.TransformPoint(new Vector3(offsetField.x, offsetField.y, 0f));
-            List<RaycastHit2D> hits = PhysicsWorld2D.Cast(new Vector2(p.x, p.y), null, direction, distance, filter, this);
-            return PhysicsWorld2D.CopyHits(hits, results);
-        }
     }
 
     public partial class BoxCollider2D : Collider2D
@@ -238,36 +228,6 @@ namespace UnityEngine
         {
             get { return (Vector2[])paths[0].Clone(); }
             set { paths[0] = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
-        public int pathCount
-        {
-            get { return paths.Count; }
-            set
-            {
-                int n = Math.Max(0, value);
-                while (paths.Count > n)
-                {
-                    paths.RemoveAt(paths.Count - 1);
-                }
-                while (paths.Count < n)
-                {
-                    paths.Add(new Vector2[0]);
-                }
-                if (paths.Count == 0)
-                {
-                    paths.Add(new Vector2[0]);
-                }
-            }
-        }
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index >= paths.Count)
-            {
-                pathCount = index + 1;
-            }
-            paths[index] = points != null ? (Vector2[])points.Clone() : new Vector2[0];
         }
 
         public int GetTotalPointCount()

@@ -37,23 +37,11 @@ namespace UnityEngine
 
     public partial class AnchoredJoint2D : Joint2D
     {
-        public Vector2 anchor { get; set; }
         public Vector2 connectedAnchor { get; set; }
     }
 
     public partial class SpringJoint2D : AnchoredJoint2D
     {
         public float distance { get; set; } = 1f;
-        public float dampingRatio { get; set; }
-        public float frequency { get; set; } = 1f;
-    }
-
-    public partial class DistanceJoint2D : AnchoredJoint2D
-    {
-        public float distance { get; set; } = 1f;
-    }
-
-    public partial class HingeJoint2D : AnchoredJoint2D
-    {
     }
 }

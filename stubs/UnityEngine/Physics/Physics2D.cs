@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public static partial class Physics2D
     {
-        public const int IgnoreRaycastLayer = 4;
-        public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
         private static readonly int[] layerMasks = CreateMasks();
@@ -45,19 +43,7 @@ namespace UnityEngine
             return masks;
         }
 
-        /// <summary>Runs one physics step by hand (integration, push-out, contacts and their messages).</summary>
-        public static bool Simulate(float step)
-        {
-            PhysicsWorld2D.Step(step);
-            return true;
-        }
-
         // ------------------------------------------------------------ layers and pairs
-
-        public static void IgnoreLayerCollision(int layer1, int layer2)
-        {
-            IgnoreLayerCollision(layer1, layer2, true);
-        }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
@@ -148,11 +134,6 @@ namespace UnityEngine
             return PhysicsWorld2D.Touching(collider1, collider2);
         }
 
-        public static bool IsTouchingLayers(Collider2D collider)
-        {
-            return IsTouchingLayers(collider, AllLayers);
-        }
-
         public static bool IsTouchingLayers(Collider2D collider, int layerMask)
         {
             if (collider == null || !collider.IsLive)
@@ -219,24 +200,9 @@ namespace UnityEngine
 
         // ------------------------------------------------------------ raycasts
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
-        {
-            return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity);
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
-        {
-            return Raycast(origin, direction, distance, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity);
-        }
-
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             return Raycast(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity);
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth)
-        {
-            return Raycast(origin, direction, distance, layerMask, minDepth, float.PositiveInfinity);
         }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
@@ -244,39 +210,9 @@ namespace UnityEngine
             return First(PhysicsWorld2D.Cast(origin, null, direction, distance, Filter(layerMask, minDepth, maxDepth), null));
         }
 
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction)
-        {
-            return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance)
-        {
-            return RaycastAll(origin, direction, distance, DefaultRaycastLayers);
-        }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
-        {
-            return ToArray(PhysicsWorld2D.Cast(origin, null, direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null));
-        }
-
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results)
-        {
-            return RaycastNonAlloc(origin, direction, results, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance)
-        {
-            return RaycastNonAlloc(origin, direction, results, distance, DefaultRaycastLayers);
-        }
-
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
         {
             return PhysicsWorld2D.CopyHits(PhysicsWorld2D.Cast(origin, null, direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null), results);
-        }
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end)
-        {
-            return Linecast(start, end, DefaultRaycastLayers);
         }
 
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
@@ -286,16 +222,6 @@ namespace UnityEngine
         }
 
         // ------------------------------------------------------------ circle casts
-
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction)
-        {
-            return CircleCast(origin, radius, direction, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance)
-        {
-            return CircleCast(origin, radius, direction, distance, DefaultRaycastLayers);
-        }
 
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask)
         {
@@ -307,116 +233,23 @@ namespace UnityEngine
             return ToArray(PhysicsWorld2D.Cast(origin, Circle(origin, radius), direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null));
         }
 
-        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance)
-        {
-            return CircleCastAll(origin, radius, direction, distance, DefaultRaycastLayers);
-        }
-
         public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
         {
             return PhysicsWorld2D.CopyHits(PhysicsWorld2D.Cast(origin, Circle(origin, radius), direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null), results);
         }
 
-        public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results, float distance)
-        {
-            return CircleCastNonAlloc(origin, radius, direction, results, distance, DefaultRaycastLayers);
-        }
-
         // ------------------------------------------------------------ box casts
-
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance, int layerMask)
-        {
-            return First(PhysicsWorld2D.Cast(origin, Box(origin, size, angle), direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null));
-        }
-
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance)
-        {
-            return BoxCast(origin, size, angle, direction, distance, DefaultRaycastLayers);
-        }
 
         public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance, int layerMask)
         {
             return ToArray(PhysicsWorld2D.Cast(origin, Box(origin, size, angle), direction, distance, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity), null));
         }
 
-        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance)
-        {
-            return BoxCastAll(origin, size, angle, direction, distance, DefaultRaycastLayers);
-        }
-
         // ------------------------------------------------------------ overlaps
-
-        public static Collider2D OverlapPoint(Vector2 point)
-        {
-            return OverlapPoint(point, DefaultRaycastLayers);
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask)
-        {
-            List<Collider2D> found = PhysicsWorld2D.OverlapShape(new List<Hull2D> { new Hull2D(new Vector2[] { point }, 0f) }, Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity));
-            return found.Count > 0 ? found[0] : null;
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius)
-        {
-            return OverlapCircle(point, radius, DefaultRaycastLayers);
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
-        {
-            List<Collider2D> found = PhysicsWorld2D.OverlapShape(Circle(point, radius), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity));
-            return found.Count > 0 ? found[0] : null;
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius)
-        {
-            return OverlapCircleAll(point, radius, DefaultRaycastLayers);
-        }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
         {
             return PhysicsWorld2D.OverlapShape(Circle(point, radius), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)).ToArray();
-        }
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask)
-        {
-            return Copy(PhysicsWorld2D.OverlapShape(Circle(point, radius), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)), results);
-        }
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results)
-        {
-            return OverlapCircleNonAlloc(point, radius, results, DefaultRaycastLayers);
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask)
-        {
-            List<Collider2D> found = PhysicsWorld2D.OverlapShape(Box(point, size, angle), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity));
-            return found.Count > 0 ? found[0] : null;
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle)
-        {
-            return OverlapBox(point, size, angle, DefaultRaycastLayers);
-        }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
-        {
-            return PhysicsWorld2D.OverlapShape(Box(point, size, angle), Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)).ToArray();
-        }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle)
-        {
-            return OverlapBoxAll(point, size, angle, DefaultRaycastLayers);
-        }
-
-        private static int Copy(List<Collider2D> found, Collider2D[] results)
-        {
-            int n = Math.Min(found.Count, results.Length);
-            for (int i = 0; i < n; i++)
-            {
-                results[i] = found[i];
-            }
-            return n;
         }
     }
 }

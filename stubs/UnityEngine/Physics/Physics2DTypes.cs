@@ -35,19 +35,6 @@ namespace UnityEngine
         Extrapolate = 2
     }
 
-    public enum CollisionDetectionMode2D
-    {
-        Discrete = 0,
-        Continuous = 1
-    }
-
-    public enum RigidbodySleepMode2D
-    {
-        NeverSleep = 0,
-        StartAwake = 1,
-        StartAsleep = 2
-    }
-
     public partial struct RaycastHit2D
     {
         internal Collider2D hitCollider;
@@ -74,27 +61,10 @@ namespace UnityEngine
             set { hitNormal = value; }
         }
 
-        public Vector2 centroid
-        {
-            get { return hitCentroid; }
-            set { hitCentroid = value; }
-        }
-
         public float distance
         {
             get { return hitDistance; }
             set { hitDistance = value; }
-        }
-
-        public float fraction
-        {
-            get { return hitFraction; }
-            set { hitFraction = value; }
-        }
-
-        public Rigidbody2D rigidbody
-        {
-            get { return hitCollider != null ? hitCollider.attachedRigidbody : null; }
         }
 
         public Transform transform
@@ -182,21 +152,6 @@ namespace UnityEngine
             get { return contactNormal; }
         }
 
-        public float separation
-        {
-            get { return contactSeparation; }
-        }
-
-        public Collider2D collider
-        {
-            get { return contactCollider; }
-        }
-
-        public Collider2D otherCollider
-        {
-            get { return contactOtherCollider; }
-        }
-
         public Rigidbody2D rigidbody
         {
             get { return contactCollider != null ? contactCollider.attachedRigidbody : null; }
@@ -205,11 +160,6 @@ namespace UnityEngine
         public Rigidbody2D otherRigidbody
         {
             get { return contactOtherCollider != null ? contactOtherCollider.attachedRigidbody : null; }
-        }
-
-        public Vector2 relativeVelocity
-        {
-            get { return contactRelativeVelocity; }
         }
     }
 
@@ -270,19 +220,9 @@ namespace UnityEngine
             get { return incomingCollider; }
         }
 
-        public Collider2D otherCollider
-        {
-            get { return ownCollider; }
-        }
-
         public Rigidbody2D rigidbody
         {
             get { return incomingCollider != null ? incomingCollider.attachedRigidbody : null; }
-        }
-
-        public Rigidbody2D otherRigidbody
-        {
-            get { return ownCollider != null ? ownCollider.attachedRigidbody : null; }
         }
 
         public Transform transform
@@ -327,22 +267,13 @@ namespace UnityEngine
 
     public partial class PhysicsMaterial2D : Object
     {
-        public float friction = 0.4f;
-        public float bounciness;
-
         public PhysicsMaterial2D()
         {
-        }
-
-        public PhysicsMaterial2D(string name)
-        {
-            this.name = name;
         }
     }
 
     // The 3D collider: named by two trigger handlers only.
     public partial class Collider : Component
     {
-        public bool isTrigger;
     }
 }

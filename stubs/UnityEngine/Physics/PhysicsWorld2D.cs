@@ -216,20 +216,6 @@ namespace UnityEngine
             return live;
         }
 
-        internal static List<Collider2D> CollidersOf(Rigidbody2D body)
-        {
-            List<Collider2D> result = new List<Collider2D>();
-            List<Collider2D> live = LiveColliders();
-            for (int i = 0; i < live.Count; i++)
-            {
-                if (ReferenceEquals(live[i].attachedRigidbody, body))
-                {
-                    result.Add(live[i]);
-                }
-            }
-            return result;
-        }
-
         internal static void SetIgnore(Collider2D a, Collider2D b, bool ignore)
         {
             Pair p = new Pair(a, b);

@@ -82,10 +82,6 @@ namespace UnityEngine
 
         public RigidbodyInterpolation2D interpolation { get; set; }
 
-        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-
-        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
-
         public Vector2 centerOfMass { get; set; }
 
         internal Vector2 worldCenterOfMass

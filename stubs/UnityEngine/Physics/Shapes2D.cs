@@ -22,20 +22,6 @@ namespace UnityEngine
             get { return v.Length; }
         }
 
-        public Vector2 Center
-        {
-            get
-            {
-                float x = 0f, y = 0f;
-                for (int i = 0; i < v.Length; i++)
-                {
-                    x += v[i].x;
-                    y += v[i].y;
-                }
-                return new Vector2(x / v.Length, y / v.Length);
-            }
-        }
-
         public void GetAabb(out Vector2 min, out Vector2 max)
         {
             float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;

@@ -36,39 +36,9 @@ namespace UnityEngine
         internal int m_PrevDistance;
         internal int m_CurrentDistance;
 
-        public int index
-        {
-            get { return m_Index; }
-        }
-
         public bool isVisible
         {
             get { return m_IsVisible; }
-        }
-
-        public bool wasVisible
-        {
-            get { return m_WasVisible; }
-        }
-
-        public bool hasBecomeVisible
-        {
-            get { return m_IsVisible && !m_WasVisible; }
-        }
-
-        public bool hasBecomeInvisible
-        {
-            get { return !m_IsVisible && m_WasVisible; }
-        }
-
-        public int currentDistance
-        {
-            get { return m_CurrentDistance; }
-        }
-
-        public int previousDistance
-        {
-            get { return m_PrevDistance; }
         }
     }
 
