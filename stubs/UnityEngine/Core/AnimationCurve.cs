@@ -4,14 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WeightedMode
-    {
-        None = 0,
-        In = 1,
-        Out = 2,
-        Both = 3
-    }
-
     [Serializable]
     public partial struct Keyframe
     {
@@ -42,21 +34,10 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight) : this(time, value, inTangent, outTangent)
-        {
-            m_WeightedMode = (int)WeightedMode.Both;
-            m_InWeight = inWeight;
-            m_OutWeight = outWeight;
-        }
-
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-        public float inWeight { get { return m_InWeight; } set { m_InWeight = value; } }
-        public float outWeight { get { return m_OutWeight; } set { m_OutWeight = value; } }
-        public WeightedMode weightedMode { get { return (WeightedMode)m_WeightedMode; } set { m_WeightedMode = (int)value; } }
-        public int tangentMode { get { return m_TangentMode; } set { m_TangentMode = value; } }
     }
 
     [Serializable]
@@ -88,11 +69,6 @@ namespace UnityEngine
         }
 
         public int length { get { return m_Keys.Length; } }
-
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
-        public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
         private void Sort()
         {
@@ -208,13 +184,6 @@ namespace UnityEngine
             return index;
         }
 
-        public void RemoveKey(int index)
-        {
-            List<Keyframe> list = new List<Keyframe>(m_Keys);
-            list.RemoveAt(index);
-            m_Keys = list.ToArray();
-        }
-
         public void SmoothTangents(int index, float weight)
         {
             if (index < 0 || index >= m_Keys.Length)
@@ -312,24 +281,6 @@ namespace UnityEngine
         {
             m_ColorKeys = new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
             m_AlphaKeys = new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        }
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = SortColor(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = SortAlpha(value); }
-        }
-
-        public GradientMode mode
-        {
-            get { return m_Mode; }
-            set { m_Mode = value; }
         }
 
         private static GradientColorKey[] SortColor(GradientColorKey[] keys)

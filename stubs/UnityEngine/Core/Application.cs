@@ -71,13 +71,6 @@ namespace UnityEngine
         Hungarian = 18
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
     public enum ThreadPriority
     {
         Low = 0,
@@ -93,7 +86,6 @@ namespace UnityEngine
         private static LogCallback s_LogMessageReceived;
         private static LogCallback s_LogMessageReceivedThreaded;
         private static bool s_RunInBackground;
-        private static int s_TargetFrameRate = -1;
         private static ThreadPriority s_BackgroundLoadingPriority = ThreadPriority.BelowNormal;
         internal static bool s_QuitRequested;
 
@@ -101,12 +93,6 @@ namespace UnityEngine
         {
             add { s_LogMessageReceived += value; }
             remove { s_LogMessageReceived -= value; }
-        }
-
-        public static event LogCallback logMessageReceivedThreaded
-        {
-            add { s_LogMessageReceivedThreaded += value; }
-            remove { s_LogMessageReceivedThreaded -= value; }
         }
 
         public static event Action quitting;
@@ -154,29 +140,13 @@ namespace UnityEngine
         public static bool isFocused { get { return true; } }
         public static bool isConsolePlatform { get { return false; } }
         public static bool isMobilePlatform { get { return false; } }
-        public static bool isBatchMode { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-        public static string version { get { return "1.0"; } }
-        public static string unityVersion { get { return "2018.4.0f1"; } }
-        public static string productName { get { return "Game"; } }
-        public static string companyName { get { return "Company"; } }
-        public static string identifier { get { return "com.company.game"; } }
-        public static bool genuine { get { return true; } }
-        public static bool genuineCheckAvailable { get { return false; } }
-        public static string absoluteURL { get { return ""; } }
 
         public static bool runInBackground
         {
             get { return s_RunInBackground; }
             set { s_RunInBackground = value; }
-        }
-
-        public static int targetFrameRate
-        {
-            get { return s_TargetFrameRate; }
-            set { s_TargetFrameRate = value; }
         }
 
         public static ThreadPriority backgroundLoadingPriority
@@ -207,16 +177,6 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath { get { return EngineHost.StreamingAssetsPath.Replace('\\', '/'); } }
-
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string path = Path.Combine(Path.GetTempPath(), "game-cache");
-                Directory.CreateDirectory(path);
-                return path.Replace('\\', '/');
-            }
-        }
 
         public static void Quit()
         {

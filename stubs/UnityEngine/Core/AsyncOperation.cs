@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_Progress; } }
-        public int priority { get; set; }
 
         public bool allowSceneActivation
         {

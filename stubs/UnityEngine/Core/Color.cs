@@ -1,4 +1,4 @@
-// Stand-in for the engine's Color and Color32 (arithmetic, Lerp, HSV conversions, named colours).
+// Stand-in for the engine's Color and Color32 (arithmetic, Lerp, named colours).
 using System;
 
 namespace UnityEngine
@@ -12,7 +12,6 @@ namespace UnityEngine
         public float a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
 
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
@@ -20,43 +19,12 @@ namespace UnityEngine
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
         public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-
-        public Color linear { get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); } }
-        public Color gamma { get { return new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a); } }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -70,50 +38,14 @@ namespace UnityEngine
         }
 
         public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
         public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
         public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
         public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
         public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
         public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
 
         public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
-
-        public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color c = new Color(V, V, V, 1f);
-            if (S == 0f)
-            {
-                return c;
-            }
-            float h = H * 6f;
-            int i = (int)Math.Floor(h);
-            float f = h - i;
-            float p = V * (1f - S);
-            float q = V * (1f - S * f);
-            float t = V * (1f - S * (1f - f));
-            switch (((i % 6) + 6) % 6)
-            {
-                case 0: c = new Color(V, t, p, 1f); break;
-                case 1: c = new Color(q, V, p, 1f); break;
-                case 2: c = new Color(p, V, t, 1f); break;
-                case 3: c = new Color(p, q, V, 1f); break;
-                case 4: c = new Color(t, p, V, 1f); break;
-                default: c = new Color(V, p, q, 1f); break;
-            }
-            if (!hdr)
-            {
-                c.r = Mathf.Clamp01(c.r);
-                c.g = Mathf.Clamp01(c.g);
-                c.b = Mathf.Clamp01(c.b);
-            }
-            return c;
-        }
 
         public override bool Equals(object other) { return other is Color && Equals((Color)other); }
         public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
@@ -135,32 +67,6 @@ namespace UnityEngine
         public byte a;
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-        public byte this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-        }
 
         private static byte ToByte(float f)
         {

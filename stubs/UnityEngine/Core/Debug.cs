@@ -14,18 +14,8 @@ namespace UnityEngine
         ILogHandler logHandler { get; set; }
         bool logEnabled { get; set; }
         LogType filterLogType { get; set; }
-        bool IsLogTypeAllowed(LogType logType);
         void Log(LogType logType, object message);
         void Log(LogType logType, object message, Object context);
-        void Log(LogType logType, string tag, object message);
-        void Log(LogType logType, string tag, object message, Object context);
-        void Log(object message);
-        void Log(string tag, object message);
-        void Log(string tag, object message, Object context);
-        void LogWarning(string tag, object message);
-        void LogWarning(string tag, object message, Object context);
-        void LogError(string tag, object message);
-        void LogError(string tag, object message, Object context);
         void LogFormat(LogType logType, string format, params object[] args);
         void LogException(Exception exception);
     }
@@ -122,24 +112,6 @@ namespace UnityEngine
             if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}", GetString(message));
         }
 
-        public void Log(LogType logType, string tag, object message)
-        {
-            if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}: {1}", tag, GetString(message));
-        }
-
-        public void Log(LogType logType, string tag, object message, Object context)
-        {
-            if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}: {1}", tag, GetString(message));
-        }
-
-        public void Log(object message) { Log(LogType.Log, message); }
-        public void Log(string tag, object message) { Log(LogType.Log, tag, message); }
-        public void Log(string tag, object message, Object context) { Log(LogType.Log, tag, message, context); }
-        public void LogWarning(string tag, object message) { Log(LogType.Warning, tag, message); }
-        public void LogWarning(string tag, object message, Object context) { Log(LogType.Warning, tag, message, context); }
-        public void LogError(string tag, object message) { Log(LogType.Error, tag, message); }
-        public void LogError(string tag, object message, Object context) { Log(LogType.Error, tag, message, context); }
-
         public void LogFormat(LogType logType, string format, params object[] args)
         {
             if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, format, args);
@@ -171,15 +143,12 @@ namespace UnityEngine
         }
 
         public static ILogger unityLogger { get { return s_Logger; } }
-        public static ILogger logger { get { return s_Logger; } }
 
         public static bool isDebugBuild { get { return false; } }
-        public static bool developerConsoleVisible { get; set; }
 
         public static void Log(object message) { s_Logger.Log(LogType.Log, message); }
         public static void Log(object message, Object context) { s_Logger.Log(LogType.Log, message, context); }
         public static void LogFormat(string format, params object[] args) { s_Logger.LogFormat(LogType.Log, format, args); }
-        public static void LogFormat(Object context, string format, params object[] args) { s_Logger.LogFormat(LogType.Log, format, args); }
         public static void LogWarning(object message) { s_Logger.Log(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { s_Logger.Log(LogType.Warning, message, context); }
         public static void LogError(object message) { s_Logger.Log(LogType.Error, message); }
@@ -187,42 +156,9 @@ namespace UnityEngine
         public static void LogException(Exception exception) { s_Logger.LogException(exception); }
         public static void LogException(Exception exception, Object context) { s_Logger.LogException(exception); }
         public static void LogAssertion(object message) { s_Logger.Log(LogType.Assert, message); }
-        public static void LogAssertion(object message, Object context) { s_Logger.Log(LogType.Assert, message, context); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed");
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) s_Logger.Log(LogType.Assert, message);
-        }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition) s_Logger.Log(LogType.Assert, message);
-        }
-
-        public static void Assert(bool condition, Object context)
-        {
-            if (!condition) s_Logger.Log(LogType.Assert, (object)"Assertion failed", context);
-        }
-
-        public static void Assert(bool condition, object message, Object context)
-        {
-            if (!condition) s_Logger.Log(LogType.Assert, message, context);
-        }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
     }
 
     public static partial class StackTraceUtility

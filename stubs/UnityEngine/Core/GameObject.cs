@@ -119,13 +119,6 @@ namespace UnityEngine
             }
         }
 
-        [Obsolete]
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         public void SetActive(bool value)
         {
             if (m_Destroyed || m_ActiveSelf == value)
@@ -134,16 +127,6 @@ namespace UnityEngine
             }
             m_ActiveSelf = value;
             PlayerLoop.RefreshActivation(this);
-        }
-
-        [Obsolete]
-        public void SetActiveRecursively(bool state)
-        {
-            SetActive(state);
-            foreach (Transform child in m_Transform.m_Children.ToArray())
-            {
-                child.gameObject.SetActiveRecursively(state);
-            }
         }
 
         // ---- components ----
@@ -156,17 +139,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(string className)
-        {
-            Type t = TypeLookup.Find(className);
-            if (t == null)
-            {
-                Debug.LogError("AddComponent: class '" + className + "' not found");
-                return null;
-            }
-            return AddComponent(t);
         }
 
         private static bool Matches(Component c, Type type)
@@ -189,28 +161,6 @@ namespace UnityEngine
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string type)
-        {
-            for (int i = 0; i < m_Components.Count; i++)
-            {
-                Component c = m_Components[i];
-                if (!c.m_Destroyed && TypeLookup.NameMatches(c.GetType(), type)) return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && IsDead(o));
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public Component[] GetComponents(Type type)
         {
             List<Component> list = new List<Component>();
@@ -226,15 +176,6 @@ namespace UnityEngine
             List<T> list = new List<T>();
             GetComponents(list);
             return list.ToArray();
-        }
-
-        public void GetComponents(Type type, List<Component> results)
-        {
-            results.Clear();
-            for (int i = 0; i < m_Components.Count; i++)
-            {
-                if (Matches(m_Components[i], type)) results.Add(m_Components[i]);
-            }
         }
 
         public void GetComponents<T>(List<T> results)
@@ -280,11 +221,6 @@ namespace UnityEngine
             {
                 m_Transform.m_Children[i].m_GameObject.CollectInChildren(type, includeInactive, results);
             }
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
         }
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
@@ -349,9 +285,6 @@ namespace UnityEngine
         }
 
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-
-        public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
 
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
@@ -377,12 +310,6 @@ namespace UnityEngine
             T[] result = new T[found.Length];
             for (int i = 0; i < found.Length; i++) result[i] = (T)(object)found[i];
             return result;
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInParent<T>(includeInactive));
         }
 
         // ---- finding ----
@@ -441,7 +368,6 @@ namespace UnityEngine
         // ---- messages ----
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -451,52 +377,6 @@ namespace UnityEngine
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-        }
-
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            Transform t = m_Transform;
-            while (t != null)
-            {
-                if (t.m_GameObject.activeInHierarchy)
-                {
-                    received |= Messages.SendToGameObject(t.m_GameObject, methodName, value);
-                }
-                t = t.m_Parent;
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        private static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            if (!go.activeInHierarchy) return false;
-            bool received = Messages.SendToGameObject(go, methodName, parameter);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray())
-            {
-                received |= Broadcast(child.m_GameObject, methodName, parameter);
-            }
-            return received;
         }
     }
 

@@ -189,47 +189,4 @@ namespace UnityEngine
             return received;
         }
     }
-
-    // Finds types by name (for AddComponent(string), GetComponent(string), Resources types).
-    internal static class TypeLookup
-    {
-        private static readonly Dictionary<string, Type> s_Cache = new Dictionary<string, Type>();
-
-        internal static bool NameMatches(Type t, string name)
-        {
-            return t.Name == name || t.FullName == name;
-        }
-
-        internal static Type Find(string name)
-        {
-            Type found;
-            if (s_Cache.TryGetValue(name, out found))
-            {
-                return found;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try
-                {
-                    types = a.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
-                {
-                    if (t != null && NameMatches(t, name) && typeof(Component).IsAssignableFrom(t))
-                    {
-                        found = t;
-                        break;
-                    }
-                }
-                if (found != null) break;
-            }
-            s_Cache[name] = found;
-            return found;
-        }
-    }
 }

@@ -14,34 +14,6 @@ namespace UnityEngine
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -74,9 +46,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 1f - kEpsilon; }
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static float Angle(Quaternion a, Quaternion b)
@@ -91,9 +60,6 @@ namespace UnityEngine
             if (m < Mathf.Epsilon) return identity;
             return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
-
-        public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized { get { return Normalize(this); } }
 
         public static Quaternion Inverse(Quaternion rotation)
         {
@@ -354,8 +320,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
         public static Matrix4x4 identity
         {
             get
@@ -368,183 +332,12 @@ namespace UnityEngine
 
         public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
 
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            Matrix4x4 r = new Matrix4x4();
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    float s = 0f;
-                    for (int k = 0; k < 4; k++)
-                    {
-                        s += a[i, k] * b[k, j];
-                    }
-                    r[i, j] = s;
-                }
-            }
-            return r;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-        {
-            return new Vector4(
-                lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-                lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-                lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-                lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        }
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = v.x; m.m11 = v.y; m.m22 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            return TRS(Vector3.zero, q, Vector3.one);
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 cx = q * new Vector3(s.x, 0f, 0f);
             Vector3 cy = q * new Vector3(0f, s.y, 0f);
             Vector3 cz = q * new Vector3(0f, 0f, s.z);
             return new Matrix4x4(new Vector4(cx.x, cx.y, cx.z, 0f), new Vector4(cy.x, cy.y, cy.z, 0f), new Vector4(cz.x, cz.y, cz.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-
-        public Vector3 lossyScale { get { return new Vector3(GetColumn(0).magnitude, GetColumn(1).magnitude, GetColumn(2).magnitude); } }
-
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 s = lossyScale;
-                if (s.x == 0f || s.y == 0f || s.z == 0f) return Quaternion.identity;
-                return Quaternion.FromMatrix(m00 / s.x, m01 / s.y, m02 / s.z, m10 / s.x, m11 / s.y, m12 / s.z, m20 / s.x, m21 / s.y, m22 / s.z);
-            }
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++)
-                    {
-                        r[i, j] = this[j, i];
-                    }
-                }
-                return r;
-            }
-        }
-
-        public float determinant { get { return Determinant(this); } }
-
-        public static float Determinant(Matrix4x4 m)
-        {
-            float[] a = new float[16];
-            for (int i = 0; i < 16; i++) a[i] = m[i % 4, i / 4];
-            return Det4(a);
-        }
-
-        private static float Det4(float[] a)
-        {
-            // a is row-major 4x4
-            float s0 = a[0] * a[5] - a[4] * a[1];
-            float s1 = a[0] * a[6] - a[4] * a[2];
-            float s2 = a[0] * a[7] - a[4] * a[3];
-            float s3 = a[1] * a[6] - a[5] * a[2];
-            float s4 = a[1] * a[7] - a[5] * a[3];
-            float s5 = a[2] * a[7] - a[6] * a[3];
-            float c5 = a[10] * a[15] - a[14] * a[11];
-            float c4 = a[9] * a[15] - a[13] * a[11];
-            float c3 = a[9] * a[14] - a[13] * a[10];
-            float c2 = a[8] * a[15] - a[12] * a[11];
-            float c1 = a[8] * a[14] - a[12] * a[10];
-            float c0 = a[8] * a[13] - a[12] * a[9];
-            return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-        }
-
-        public Matrix4x4 inverse { get { return Inverse(this); } }
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            float[] a = new float[16];
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    a[r * 4 + c] = m[r, c];
-                }
-            }
-            float s0 = a[0] * a[5] - a[4] * a[1];
-            float s1 = a[0] * a[6] - a[4] * a[2];
-            float s2 = a[0] * a[7] - a[4] * a[3];
-            float s3 = a[1] * a[6] - a[5] * a[2];
-            float s4 = a[1] * a[7] - a[5] * a[3];
-            float s5 = a[2] * a[7] - a[6] * a[3];
-            float c5 = a[10] * a[15] - a[14] * a[11];
-            float c4 = a[9] * a[15] - a[13] * a[11];
-            float c3 = a[9] * a[14] - a[13] * a[10];
-            float c2 = a[8] * a[15] - a[12] * a[11];
-            float c1 = a[8] * a[14] - a[12] * a[10];
-            float c0 = a[8] * a[13] - a[12] * a[9];
-            float det = s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-            if (det == 0f) return zero;
-            float inv = 1f / det;
-            float[] b = new float[16];
-            b[0] = (a[5] * c5 - a[6] * c4 + a[7] * c3) * inv;
-            b[1] = (-a[1] * c5 + a[2] * c4 - a[3] * c3) * inv;
-            b[2] = (a[13] * s5 - a[14] * s4 + a[15] * s3) * inv;
-            b[3] = (-a[9] * s5 + a[10] * s4 - a[11] * s3) * inv;
-            b[4] = (-a[4] * c5 + a[6] * c2 - a[7] * c1) * inv;
-            b[5] = (a[0] * c5 - a[2] * c2 + a[3] * c1) * inv;
-            b[6] = (-a[12] * s5 + a[14] * s2 - a[15] * s1) * inv;
-            b[7] = (a[8] * s5 - a[10] * s2 + a[11] * s1) * inv;
-            b[8] = (a[4] * c4 - a[5] * c2 + a[7] * c0) * inv;
-            b[9] = (-a[0] * c4 + a[1] * c2 - a[3] * c0) * inv;
-            b[10] = (a[12] * s4 - a[13] * s2 + a[15] * s0) * inv;
-            b[11] = (-a[8] * s4 + a[9] * s2 - a[11] * s0) * inv;
-            b[12] = (-a[4] * c3 + a[5] * c1 - a[6] * c0) * inv;
-            b[13] = (a[0] * c3 - a[1] * c1 + a[2] * c0) * inv;
-            b[14] = (-a[12] * s3 + a[13] * s1 - a[14] * s0) * inv;
-            b[15] = (a[8] * s3 - a[9] * s1 + a[10] * s0) * inv;
-            Matrix4x4 result = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    result[r, c] = b[r * 4 + c];
-                }
-            }
-            return result;
         }
 
         public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }

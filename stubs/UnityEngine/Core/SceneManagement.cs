@@ -27,10 +27,7 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Data != null ? m_Data.handle : 0; } }
         public string name { get { return m_Data != null ? m_Data.name : null; } }
-        public string path { get { return m_Data != null ? m_Data.path : null; } }
-        public int buildIndex { get { return m_Data != null ? m_Data.buildIndex : -1; } }
         public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
-        public bool isDirty { get { return false; } }
         public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public bool IsValid() { return m_Data != null && (m_Data.isLoaded || m_Data == SceneRegistry.DontDestroyScene); }
@@ -334,7 +331,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount { get { return SceneRegistry.s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return SceneRegistry.s_BuildOrder.Count; } }
 
         public static Scene GetActiveScene() { return new Scene(SceneRegistry.ActiveOrDefault); }
 
@@ -390,21 +386,12 @@ namespace UnityEngine.SceneManagement
             op.allowSceneActivation = true;
         }
 
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            LoadScene(SceneRegistry.NameOfIndex(sceneBuildIndex) ?? ("Scene" + sceneBuildIndex), mode);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return SceneRegistry.QueueLoad(sceneName, mode);
         }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
         {
@@ -424,12 +411,5 @@ namespace UnityEngine.SceneManagement
             if (!s.IsValid()) return null;
             return SceneRegistry.QueueUnload(s.data);
         }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.IsValid()) return null;
-            return SceneRegistry.QueueUnload(scene.data);
-        }
-
     }
 }

@@ -18,23 +18,18 @@ namespace UnityEngine
         private static float s_TimeScale = 1f;
         private static float s_FixedDeltaTime = 0.02f;
         private static float s_MaximumDeltaTime = 1f / 3f;
-        private static float s_MaximumParticleDeltaTime = 0.03f;
         private static int s_CaptureFramerate;
 
         public static float time { get { return s_InFixedTimeStep ? (float)s_FixedTime : (float)s_Time; } }
-        public static double timeAsDouble { get { return s_InFixedTimeStep ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return s_InFixedTimeStep ? s_FixedDeltaTime : s_DeltaTime; } }
         public static float unscaledTime { get { return s_InFixedTimeStep ? (float)s_FixedUnscaledTime : (float)s_UnscaledTime; } }
         public static double unscaledTimeAsDouble { get { return s_InFixedTimeStep ? s_FixedUnscaledTime : s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_InFixedTimeStep ? fixedUnscaledDeltaTime : s_UnscaledDeltaTime; } }
         public static float fixedTime { get { return (float)s_FixedTime; } }
-        public static float fixedUnscaledTime { get { return (float)s_FixedUnscaledTime; } }
         public static float fixedUnscaledDeltaTime { get { return s_TimeScale > 0f ? s_FixedDeltaTime / s_TimeScale : s_FixedDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
-        public static double realtimeSinceStartupAsDouble { get { return s_UnscaledTime; } }
         public static float timeSinceLevelLoad { get { return time - (float)s_LevelLoadTime; } }
         public static int frameCount { get { return s_FrameCount; } }
-        public static int renderedFrameCount { get { return s_FrameCount; } }
         public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
         public static bool inFixedTimeStep { get { return s_InFixedTimeStep; } }
 
@@ -56,30 +51,6 @@ namespace UnityEngine
                 }
                 s_TimeScale = value;
             }
-        }
-
-        public static float maximumDeltaTime
-        {
-            get { return s_MaximumDeltaTime; }
-            set { s_MaximumDeltaTime = value; }
-        }
-
-        public static float maximumParticleDeltaTime
-        {
-            get { return s_MaximumParticleDeltaTime; }
-            set { s_MaximumParticleDeltaTime = value; }
-        }
-
-        public static int captureFramerate
-        {
-            get { return s_CaptureFramerate; }
-            set { s_CaptureFramerate = value; }
-        }
-
-        public static float captureDeltaTime
-        {
-            get { return s_CaptureFramerate > 0 ? 1f / s_CaptureFramerate : 0f; }
-            set { s_CaptureFramerate = value > 0f ? (int)Math.Round(1f / value) : 0; }
         }
 
         internal static void BeginFrame()

@@ -106,20 +106,12 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
     [System.Serializable]
     public abstract partial class UnityEventBase { }
     [System.Serializable]
     public partial class UnityEvent : UnityEventBase { }
     [System.Serializable]
     public abstract partial class UnityEvent<T0> : UnityEventBase { }
-    [System.Serializable]
-    public abstract partial class UnityEvent<T0, T1> : UnityEventBase { }
-    [System.Serializable]
-    public abstract partial class UnityEvent<T0, T1, T2> : UnityEventBase { }
-    [System.Serializable]
-    public abstract partial class UnityEvent<T0, T1, T2, T3> : UnityEventBase { }
 }
 
 namespace UnityEngine.Profiling
