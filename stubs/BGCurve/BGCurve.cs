@@ -109,10 +109,6 @@ public partial class BGCurvePoint
         public GameObject gameObject;
         [Range(0f, 1f)]
         public float ratio;
-
-        public GameObjectAndRatio()
-        {
-        }
     }
 
     [SerializeField]

@@ -313,16 +313,10 @@ namespace CinemaDirector
     /// <summary>A track: holds timeline items as children.</summary>
     public abstract partial class TimelineTrack : MonoBehaviour
     {
-        public TimelineTrack()
-        {
-        }
     }
 
     public partial class ActorItemTrack : TimelineTrack
     {
-        public ActorItemTrack()
-        {
-        }
     }
 
     /// <summary>An item on a track, fired once when the cutscene reaches Firetime.</summary>

@@ -372,8 +372,6 @@ namespace HutongGames.PlayMaker
     public partial class FsmAnimationCurve
     {
         public AnimationCurve curve = new AnimationCurve();
-
-        public FsmAnimationCurve() { }
     }
 
     /// <summary>The target of an action: the FSM's owner, or the game object held by GameObject.</summary>

@@ -207,17 +207,5 @@ namespace Rewired.UI.ControlMapper
     public partial class ControlMapper : MonoBehaviour
     {
         public bool isOpen { get; private set; }
-
-        public void Open()
-        {
-            isOpen = true;
-        }
-
-        public void Close(bool save)
-        {
-            isOpen = false;
-            if (save)
-                ReInput.userDataStore.Save();
-        }
     }
 }

@@ -519,8 +519,6 @@ namespace Spine.Unity
         [NonSerialized]
         public Bone bone;
 
-        public bool valid;
-
         protected virtual void OnEnable()
         {
             hierarchy = GetComponentInParent<SkeletonUtility>();
@@ -536,12 +534,6 @@ namespace Spine.Unity
             {
                 hierarchy.UnregisterBone(this);
             }
-        }
-
-        public void Reset()
-        {
-            bone = null;
-            valid = hierarchy != null && hierarchy.skeletonRenderer != null && hierarchy.skeletonRenderer.valid;
         }
 
         public void DoUpdate(UpdatePhase phase)

@@ -507,11 +507,6 @@ namespace UnityEngine
             Play(stateNameHash, -1, float.NegativeInfinity);
         }
 
-        public void Play(int stateNameHash, int layer)
-        {
-            Play(stateNameHash, layer, float.NegativeInfinity);
-        }
-
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             Go(stateNameHash, layer, normalizedTime, false, 0f, 0f);

@@ -99,10 +99,6 @@ namespace UnityEngine
         private RuntimeAnimatorController baseController;
         private readonly Dictionary<AnimationClip, AnimationClip> overrides = new Dictionary<AnimationClip, AnimationClip>();
 
-        public AnimatorOverrideController()
-        {
-        }
-
         internal override List<AnimatorLayerDefinition> Layers
         {
             get { return baseController != null ? baseController.Layers : layerList; }

@@ -137,10 +137,6 @@ namespace UnityEngine
         public float floatParameter;
         public int intParameter;
         public Object objectReferenceParameter;
-
-        public AnimationEvent()
-        {
-        }
     }
 
     public sealed partial class AnimationClip : Object

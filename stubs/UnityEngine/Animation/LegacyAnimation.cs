@@ -200,16 +200,6 @@ namespace UnityEngine
             return s != null && s.playing;
         }
 
-        public void Stop()
-        {
-            queued.Clear();
-            for (int i = 0; i < states.Count; i++)
-            {
-                states[i].playing = false;
-                states[i].time = 0f;
-            }
-        }
-
         private static void AdvanceAll()
         {
             all.RemoveAll(a => ReferenceEquals(a, null) || a == null);

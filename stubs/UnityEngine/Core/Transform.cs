@@ -292,11 +292,4 @@ namespace UnityEngine
             return m_Children.ToArray().GetEnumerator();
         }
     }
-
-    public sealed partial class RectTransform
-    {
-        public RectTransform()
-        {
-        }
-    }
 }

@@ -265,11 +265,6 @@ namespace UnityEngine
             Stop(true, ParticleSystemStopBehavior.StopEmitting);
         }
 
-        public void Stop(bool withChildren)
-        {
-            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-        }
-
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var ps in Targets(withChildren))

@@ -44,9 +44,6 @@ namespace UnityEngine
     [Serializable]
     public sealed partial class GUIStyle
     {
-        public GUIStyle()
-        {
-        }
     }
 
     /// <summary>The GUI event of the immediate-mode GUI; there is never one here (OnGUI is not called).</summary>

@@ -267,9 +267,6 @@ namespace UnityEngine
 
     public partial class PhysicsMaterial2D : Object
     {
-        public PhysicsMaterial2D()
-        {
-        }
     }
 
     // The 3D collider: named by two trigger handlers only.
