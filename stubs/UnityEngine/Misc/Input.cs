@@ -244,7 +244,7 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Keys give -1, 0 or 1 at once (no smoothing is kept, so GetAxis answers as GetAxisRaw).</summary>
+        /// <summary>Keys give -1, 0 or 1 at once (no smoothing is kept).</summary>
         public static float GetAxisRaw(string axisName)
         {
             KeyCode[][] pair;
