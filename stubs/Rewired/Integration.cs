@@ -167,11 +167,6 @@ namespace Rewired.Data.Mapping
             set { controllerName = value; }
         }
 
-        public List<ElementIdentifierEntry> ElementIdentifiers
-        {
-            get { return elementIdentifiers; }
-        }
-
         public ControllerElementIdentifier GetElementIdentifier(int elementIdentifierId)
         {
             foreach (ElementIdentifierEntry e in elementIdentifiers)
@@ -203,17 +198,6 @@ namespace Rewired.Platforms.XboxOne
         {
             motors[(int)motor] = Mathf.Clamp01(motorLevel);
         }
-
-        public float GetVibration(XboxOneGamepadMotorType motor)
-        {
-            return motors[(int)motor];
-        }
-
-        public void StopVibration()
-        {
-            for (int i = 0; i < motors.Length; i++)
-                motors[i] = 0f;
-        }
     }
 }
 
@@ -223,17 +207,5 @@ namespace Rewired.UI.ControlMapper
     public partial class ControlMapper : MonoBehaviour
     {
         public bool isOpen { get; private set; }
-
-        public void Open()
-        {
-            isOpen = true;
-        }
-
-        public void Close(bool save)
-        {
-            isOpen = false;
-            if (save)
-                ReInput.userDataStore.Save();
-        }
     }
 }
