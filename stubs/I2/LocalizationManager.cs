@@ -8,7 +8,7 @@
 //     source.AddLanguage("English", "en");
 //     source.AddLanguage("French", "fr");
 //     source.AddTerm("Menu/Play").Languages = new[] { "Play", "Jouer" };   // one entry per language, in order
-//     LocalizationManager.AddSource(source);       // or a LanguageSource component (adds its SourceData when enabled)
+//     LocalizationManager.AddSource(source);       // or a LanguageSource component (adds its mSource when enabled)
 //     LocalizationManager.CurrentLanguage = "French";   // re-localizes every enabled Localize
 //     LocalizationManager.GetTranslation("Menu/Play");  // "Jouer"
 //
@@ -57,7 +57,6 @@ namespace I2.Loc
     {
         public string Term = string.Empty;
         public eTermType TermType = eTermType.Text;
-        public string Description;
         public string[] Languages = new string[0];
         public byte[] Flags = new byte[0];
 
@@ -75,7 +74,6 @@ namespace I2.Loc
         public List<TermData> mTerms = new List<TermData>();
         public List<LanguageData> mLanguages = new List<LanguageData>();
         public bool CaseInsensitiveTerms;
-        public UnityEngine.Object[] Assets = new UnityEngine.Object[0];
 
         [NonSerialized]
         public LanguageSource owner;
@@ -141,28 +139,6 @@ namespace I2.Loc
             return names;
         }
 
-        public List<string> GetLanguagesCode(bool allowRegions = true, bool skipDisabled = true)
-        {
-            List<string> codes = new List<string>();
-            foreach (LanguageData language in mLanguages)
-            {
-                if (skipDisabled && !language.IsEnabled())
-                {
-                    continue;
-                }
-                string code = language.Code;
-                if (!allowRegions && code != null && code.Length > 2)
-                {
-                    code = code.Substring(0, 2);
-                }
-                if (!string.IsNullOrEmpty(code) && !codes.Contains(code))
-                {
-                    codes.Add(code);
-                }
-            }
-            return codes;
-        }
-
         /// <summary>Adds a language (no change when one of that name exists); every term gets an empty slot for it.</summary>
         public void AddLanguage(string languageName, string languageCode)
         {
@@ -220,19 +196,6 @@ namespace I2.Loc
             UpdateDictionary();
             TermData data;
             return mDictionary.TryGetValue(term, out data) ? data : null;
-        }
-
-        public List<string> GetTermsList(string category = null)
-        {
-            List<string> terms = new List<string>();
-            foreach (TermData term in mTerms)
-            {
-                if (category == null || LocalizationManager.GetCategoryFromFullTerm(term.Term) == category)
-                {
-                    terms.Add(term.Term);
-                }
-            }
-            return terms;
         }
 
         /// <summary>The term's translation in the language (default: the current one); false when the term or its translation is missing.</summary>
@@ -346,21 +309,6 @@ namespace I2.Loc
                 {
                     SetLanguageAndCode(language, value);
                 }
-            }
-        }
-
-        public static string CurrentRegion
-        {
-            get
-            {
-                string language = CurrentLanguage;
-                if (language == null)
-                {
-                    return string.Empty;
-                }
-                int open = language.IndexOf('(');
-                int close = language.LastIndexOf(')');
-                return open >= 0 && close > open ? language.Substring(open + 1, close - open - 1) : string.Empty;
             }
         }
 
@@ -511,45 +459,6 @@ namespace I2.Loc
                 }
             }
             return languages;
-        }
-
-        public static List<string> GetTermsList(string Category = null)
-        {
-            List<string> terms = new List<string>();
-            foreach (LanguageSourceData source in Sources)
-            {
-                foreach (string term in source.GetTermsList(Category))
-                {
-                    if (!terms.Contains(term))
-                    {
-                        terms.Add(term);
-                    }
-                }
-            }
-            return terms;
-        }
-
-        public static TermData GetTermData(string term)
-        {
-            foreach (LanguageSourceData source in Sources)
-            {
-                TermData data = source.GetTermData(term);
-                if (data != null)
-                {
-                    return data;
-                }
-            }
-            return null;
-        }
-
-        public static string GetCategoryFromFullTerm(string FullTerm)
-        {
-            if (FullTerm == null)
-            {
-                return string.Empty;
-            }
-            int slash = FullTerm.LastIndexOfAny(new[] { '/', '\\' });
-            return slash < 0 ? string.Empty : FullTerm.Substring(0, slash);
         }
 
         /// <summary>The translation of Term in the current (or given) language, looked up in the sources in order; false when none has it.</summary>

@@ -39,16 +39,10 @@ namespace I2.Loc
         [NonSerialized]
         public string FinalSecondaryTerm;
         public TermModification PrimaryTermModifier = TermModification.DontModify;
-        public TermModification SecondaryTermModifier = TermModification.DontModify;
         public string TermPrefix;
         public string TermSuffix;
         public bool LocalizeOnAwake = true;
         public bool AlwaysForceLocalize;
-        public bool IgnoreRTL;
-        public int MaxCharactersInRTL;
-        public bool IgnoreNumbersInRTL = true;
-        public bool CorrectAlignmentForRTL = true;
-        public bool AddSpacesToJoinedLanguages;
         public bool AllowLocalizedParameters = true;
         public UnityEngine.Object mTarget;
         public LanguageSourceData Source;
@@ -291,22 +285,6 @@ namespace I2.Loc
     {
         public LanguageSourceData mSource = new LanguageSourceData();
 
-        public LanguageSourceData SourceData
-        {
-            get { return mSource; }
-            set { mSource = value ?? new LanguageSourceData(); }
-        }
-
-        public List<TermData> mTerms
-        {
-            get { return mSource.mTerms; }
-        }
-
-        public List<LanguageData> mLanguages
-        {
-            get { return mSource.mLanguages; }
-        }
-
         private void Awake()
         {
             mSource.owner = this;
@@ -327,36 +305,6 @@ namespace I2.Loc
         public string GetTermTranslation(string term)
         {
             return mSource.GetTranslation(term);
-        }
-
-        public string GetTranslation(string term, string overrideLanguage = null)
-        {
-            return mSource.GetTranslation(term, overrideLanguage);
-        }
-
-        public bool TryGetTranslation(string term, out string translation, string overrideLanguage = null)
-        {
-            return mSource.TryGetTranslation(term, out translation, overrideLanguage);
-        }
-
-        public TermData GetTermData(string term)
-        {
-            return mSource.GetTermData(term);
-        }
-
-        public TermData AddTerm(string term)
-        {
-            return mSource.AddTerm(term);
-        }
-
-        public void AddLanguage(string languageName, string languageCode)
-        {
-            mSource.AddLanguage(languageName, languageCode);
-        }
-
-        public List<string> GetLanguages(bool skipDisabled = true)
-        {
-            return mSource.GetLanguages(skipDisabled);
         }
     }
 
@@ -471,15 +419,6 @@ namespace I2.Loc
         public bool mRTL_ConvertNumbers;
         public bool m_DontLocalizeParameters;
 
-        public LocalizedString(LocalizedString str)
-        {
-            mTerm = str.mTerm;
-            mRTL_IgnoreArabicFix = str.mRTL_IgnoreArabicFix;
-            mRTL_MaxLineLength = str.mRTL_MaxLineLength;
-            mRTL_ConvertNumbers = str.mRTL_ConvertNumbers;
-            m_DontLocalizeParameters = str.m_DontLocalizeParameters;
-        }
-
         public static implicit operator string(LocalizedString s)
         {
             return s.ToString();
@@ -534,19 +473,6 @@ namespace I2.Loc
                 }
                 return instance;
             }
-        }
-
-        public T LoadFromResources<T>(string path) where T : UnityEngine.Object
-        {
-            foreach (IResourceManager_Bundles manager in mBundleManagers)
-            {
-                T found = manager.LoadFromBundle<T>(path);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return Resources.Load<T>(path);
         }
     }
 

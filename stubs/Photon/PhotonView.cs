@@ -17,27 +17,15 @@ public interface IPunObservable
 
 /// <summary>
 /// The values one OnPhotonSerializeView writes and another reads back, in order (a queue).
-/// A test writes with new PhotonStream(true, null), then reads with new PhotonStream(false, written.ToArray()).
 /// </summary>
 public partial class PhotonStream
 {
     private readonly bool write;
     private readonly Queue<object> data;
 
-    public PhotonStream(bool write, object[] incomingData)
-    {
-        this.write = write;
-        data = incomingData == null ? new Queue<object>() : new Queue<object>(incomingData);
-    }
-
     public bool isWriting
     {
         get { return write; }
-    }
-
-    public bool isReading
-    {
-        get { return !write; }
     }
 
     public void SendNext(object obj)
@@ -58,11 +46,6 @@ public partial class PhotonStream
             return null;
         }
         return data.Dequeue();
-    }
-
-    public object[] ToArray()
-    {
-        return data.ToArray();
     }
 }
 

@@ -294,28 +294,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_All.ToArray())
-            {
-                if (c.m_Owner == owner && c.m_Root == routine)
-                {
-                    Kill(c);
-                }
-            }
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in s_All.ToArray())
-            {
-                if (c.m_Owner == owner && c.m_MethodName == methodName)
-                {
-                    Kill(c);
-                }
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             for (int i = s_All.Count - 1; i >= 0; i--)
@@ -436,15 +414,6 @@ namespace UnityEngine
                     s_All.RemoveAt(i);
                 }
             }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string name)
-        {
-            foreach (Entry e in s_All)
-            {
-                if (ReferenceEquals(e.target, target) && (name == null || e.name == name)) return true;
-            }
-            return false;
         }
 
         internal static void Run()

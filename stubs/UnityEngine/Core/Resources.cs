@@ -19,33 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type t = null;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try
-                {
-                    types = a.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type x in types)
-                {
-                    if (x != null && (x.Name == className || x.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(x))
-                    {
-                        t = x;
-                        break;
-                    }
-                }
-                if (t != null) break;
-            }
-            return t == null ? null : CreateInstance(t);
-        }
-
         public static ScriptableObject CreateInstance(Type type)
         {
             return CreateInstanceFilled(type, "", null);
@@ -135,9 +108,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_Bytes, offset, m_Bytes.Length - offset);
             }
         }
-
-        public byte[] bytes { get { return m_Bytes; } }
-        public long dataSize { get { return m_Bytes.Length; } }
 
         public override string ToString() { return text; }
     }
@@ -297,55 +267,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
-            return result;
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> result = new List<Object>();
-            string dir = FullPath(path ?? "");
-            if (Directory.Exists(dir))
-            {
-                string baseDir = FullPath("");
-                HashSet<string> seen = new HashSet<string>();
-                foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                {
-                    string rel = Path.GetRelativePath(baseDir, file).Replace('\\', '/');
-                    string noExt = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
-                    if (!seen.Add(noExt))
-                    {
-                        continue;
-                    }
-                    Object o = Load(noExt, systemTypeInstance);
-                    if (o != null && systemTypeInstance.IsInstanceOfType(o))
-                    {
-                        result.Add(o);
-                    }
-                }
-            }
-            else
-            {
-                Object single = Load(path, systemTypeInstance);
-                if (single != null) result.Add(single);
-            }
-            return result.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return LoadAsync(path, typeof(Object));
         }
 
         public static ResourceRequest LoadAsync<T>(string path) where T : Object

@@ -1,32 +1,9 @@
 // Stand-in for the engine's audio (UnityEngine AudioSource, AudioClip, AudioListener; UnityEngine.Audio AudioMixer): values kept, play time kept by the clock, no sound.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public enum AudioDataLoadState
-    {
-        Unloaded = 0,
-        Loading = 1,
-        Loaded = 2,
-        Failed = 3
-    }
-
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
-    }
-
-    public enum AudioVelocityUpdateMode
-    {
-        Auto = 0,
-        Fixed = 1,
-        Dynamic = 2
-    }
-
     public sealed partial class AudioClip : Object
     {
         private int samplesField;
@@ -56,45 +33,9 @@ namespace UnityEngine
             get { return frequencyField > 0 ? (float)samplesField / frequencyField : 0f; }
         }
 
-        public int samples
-        {
-            get { return samplesField; }
-        }
-
-        public int channels
-        {
-            get { return channelsField; }
-        }
-
         public int frequency
         {
             get { return frequencyField; }
-        }
-
-        public bool loadInBackground
-        {
-            get { return false; }
-        }
-
-        public bool preloadAudioData
-        {
-            get { return true; }
-        }
-
-        public AudioDataLoadState loadState
-        {
-            get { return AudioDataLoadState.Loaded; }
-        }
-
-        public bool SetData(float[] buffer, int offsetSamples)
-        {
-            if (data == null) return false;
-            for (int i = 0; i < buffer.Length; i++)
-            {
-                int j = offsetSamples * channelsField + i;
-                if (j < data.Length) data[j] = buffer[i];
-            }
-            return true;
         }
     }
 
@@ -104,9 +45,6 @@ namespace UnityEngine
 
     public sealed partial class AudioListener : AudioBehaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
     }
 
     /// <summary>
@@ -139,25 +77,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public bool bypassEffects { get; set; }
-        public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
-        public int priority { get; set; } = 128;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
-        public bool spatialize { get; set; }
-        public float reverbZoneMix { get; set; } = 1f;
-        public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying
         {
@@ -176,11 +96,6 @@ namespace UnityEngine
         internal override void EngineDisable()
         {
             Stop();
-        }
-
-        public bool isVirtual
-        {
-            get { return false; }
         }
 
         public float time
@@ -240,17 +155,6 @@ namespace UnityEngine
             startDelay = 0f;
         }
 
-        public void Play(ulong delay)
-        {
-            PlayDelayed(clipField != null && clipField.frequency > 0 ? (float)delay / clipField.frequency : 0f);
-        }
-
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            startDelay = Math.Max(0f, delay);
-        }
-
         public void Stop()
         {
             Sync();
@@ -272,66 +176,19 @@ namespace UnityEngine
         }
 
     }
-
-    public enum FFTWindow
-    {
-        Rectangular = 0,
-        Triangle = 1,
-        Hamming = 2,
-        Hanning = 3,
-        Blackman = 4,
-        BlackmanHarris = 5
-    }
 }
 
 namespace UnityEngine.Audio
 {
-    public partial class AudioMixerGroup : Object
-    {
-        public AudioMixerGroup()
-        {
-            name = string.Empty;
-        }
-
-        public AudioMixer audioMixer { get; internal set; }
-    }
-
-    public partial class AudioMixerSnapshot : Object
-    {
-        public AudioMixerSnapshot()
-        {
-            name = string.Empty;
-        }
-
-        public AudioMixer audioMixer { get; internal set; }
-
-        public void TransitionTo(float timeToReach)
-        {
-            if (audioMixer != null) audioMixer.currentSnapshot = this;
-        }
-    }
-
-    public enum AudioMixerUpdateMode
-    {
-        Normal = 0,
-        UnscaledTime = 1
-    }
-
-    /// <summary>Exposed parameters kept by name; groups and snapshots are made by the host (no mixer assets here).</summary>
+    /// <summary>Exposed parameters kept by name (no mixer assets here).</summary>
     public partial class AudioMixer : Object
     {
         private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-        private readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
-        private readonly List<AudioMixerSnapshot> snapshots = new List<AudioMixerSnapshot>();
 
         public AudioMixer()
         {
             name = string.Empty;
         }
-
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioMixerUpdateMode updateMode { get; set; }
-        public AudioMixerSnapshot currentSnapshot { get; internal set; }
 
         public bool SetFloat(string name, float value)
         {
