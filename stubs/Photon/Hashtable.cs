@@ -9,10 +9,6 @@ namespace ExitGames.Client.Photon
     /// </summary>
     public partial class Hashtable : Dictionary<object, object>
     {
-        public Hashtable()
-        {
-        }
-
         public new object this[object key]
         {
             get

@@ -19,12 +19,10 @@ namespace UnityEngine
 
     public sealed partial class WaitForFixedUpdate
     {
-        public WaitForFixedUpdate() { }
     }
 
     public sealed partial class WaitForEndOfFrame
     {
-        public WaitForEndOfFrame() { }
     }
 
     public abstract partial class CustomYieldInstruction
@@ -92,7 +90,6 @@ namespace UnityEngine
 
         internal MonoBehaviour m_Owner;
         internal string m_MethodName;
-        internal IEnumerator m_Root;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Finished;
         internal Wait m_Wait;
@@ -126,7 +123,6 @@ namespace UnityEngine
             Coroutine c = new Coroutine();
             c.m_Owner = owner;
             c.m_MethodName = methodName;
-            c.m_Root = routine;
             c.m_Stack.Push(routine);
             s_All.Add(c);
             Advance(c);

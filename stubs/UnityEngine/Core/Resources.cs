@@ -15,10 +15,6 @@ namespace UnityEngine
     {
         internal static readonly List<ScriptableObject> s_Live = new List<ScriptableObject>();
 
-        public ScriptableObject()
-        {
-        }
-
         public static ScriptableObject CreateInstance(Type type)
         {
             return CreateInstanceFilled(type, "", null);

@@ -7,9 +7,7 @@ namespace UnityEngine
     public sealed partial class AudioClip : Object
     {
         private int samplesField;
-        private int channelsField = 1;
         private int frequencyField = 44100;
-        private float[] data;
 
         public AudioClip()
         {
@@ -22,9 +20,7 @@ namespace UnityEngine
             var clip = new AudioClip();
             clip.name = name;
             clip.samplesField = Math.Max(0, lengthSamples);
-            clip.channelsField = Math.Max(1, channels);
             clip.frequencyField = Math.Max(1, frequency);
-            clip.data = new float[clip.samplesField * clip.channelsField];
             return clip;
         }
 
@@ -57,7 +53,6 @@ namespace UnityEngine
         [NonSerialized] private bool playing;
         [NonSerialized] private bool paused;
         [NonSerialized] private float position;
-        [NonSerialized] private float startDelay;
         [NonSerialized] private float lastSync = float.NaN;
 
         public AudioClip clip
@@ -124,12 +119,6 @@ namespace UnityEngine
             {
                 return;
             }
-            if (startDelay > 0f)
-            {
-                float used = Math.Min(startDelay, dt);
-                startDelay -= used;
-                dt -= used;
-            }
             position += dt * Math.Abs(pitch);
             float len = clipField != null ? clipField.length : 0f;
             if (position >= len)
@@ -152,7 +141,6 @@ namespace UnityEngine
             playing = clipField != null;
             paused = false;
             position = 0f;
-            startDelay = 0f;
         }
 
         public void Stop()
