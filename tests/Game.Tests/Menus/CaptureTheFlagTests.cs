@@ -34,17 +34,9 @@ namespace Menus
             PlayerUI ui = LoadingWorld.UI;
             MenuWorld.AddPvpEndOfGame(ui);
 
-            // Two local players with their heroes on two teams, as the player chooser leaves them.
+            // Two local players with their heroes on two teams.
+            MenuWorld.ChooseLocalHeroes(2);
             HardwareControllerAndInfo second = PlayerNetSpawner.hardwareController[1];
-            second.SetActive(true);
-            second.pvpData.team = 1;
-            PlayerNetSpawner.hardwareController[0].pvpData.team = 0;
-            for (int i = 0; i < 2; i++)
-            {
-                PlayerNetSpawner.hardwareController[i].playerprefabIndex = i;
-                PlayerNetSpawner.hardwareController[i].playerSubTypeIndex = PlayerSubType.Normal;
-            }
-            PlayerNetSpawner.PvP_PlayerChoiceDone = true;
             try
             {
                 gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.CaptureTheFlag);

@@ -95,6 +95,20 @@ namespace Menus
             SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.slowMotionDuration = 1f;
         }
 
+        // The first `count` local players with their heroes, each on a team of its own, as the player
+        // chooser leaves them.
+        public static void ChooseLocalHeroes(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                PlayerNetSpawner.hardwareController[i].SetActive(true);
+                PlayerNetSpawner.hardwareController[i].pvpData.team = i;
+                PlayerNetSpawner.hardwareController[i].playerprefabIndex = i;
+                PlayerNetSpawner.hardwareController[i].playerSubTypeIndex = PlayerSubType.Normal;
+            }
+            PlayerNetSpawner.PvP_PlayerChoiceDone = true;
+        }
+
         // Presses an action of player 0 for one frame, then releases it.
         public static void Press(string action)
         {

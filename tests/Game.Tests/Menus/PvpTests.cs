@@ -153,14 +153,7 @@ namespace Menus
             MenuWorld.AddPvpEndOfGame(ui);
 
             // Three local players with their heroes, each on a team of its own.
-            for (int i = 0; i < 3; i++)
-            {
-                PlayerNetSpawner.hardwareController[i].SetActive(true);
-                PlayerNetSpawner.hardwareController[i].pvpData.team = i;
-                PlayerNetSpawner.hardwareController[i].playerprefabIndex = i;
-                PlayerNetSpawner.hardwareController[i].playerSubTypeIndex = PlayerSubType.Normal;
-            }
-            PlayerNetSpawner.PvP_PlayerChoiceDone = true;
+            MenuWorld.ChooseLocalHeroes(3);
             try
             {
                 gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.Runner);
