@@ -225,7 +225,7 @@ public static class GlobalParam
 
     /// <summary>
     /// GlobalGameParam must load first because LoadFxList reads its fxList. UnlockableList loads
-    /// after CollectibleList, which its load reads to unlock what the save has earned.
+    /// before the save, so its unlocks are applied again where they are shown.
     /// </summary>
     public static void LoadAll()
     {

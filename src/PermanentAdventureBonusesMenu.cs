@@ -145,6 +145,7 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 
 	public void RefreshAllGetBonuses()
 	{
+		GlobalParam.UnlockableList.RefreshUnlocked();
 		RefreshSpecificBonusType(PermanentAdventureBonuses.PermanentAdventureBonusType.Life, lifeBonus);
 		RefreshSpecificBonusType(PermanentAdventureBonuses.PermanentAdventureBonusType.PowerUp, powerBonus);
 		RefreshSpecificBonusType(PermanentAdventureBonuses.PermanentAdventureBonusType.Attack, attackBonus);
