@@ -487,6 +487,7 @@ public class PvP_PlayerChooser : MonoBehaviour
                         perPlayerData[ply.index].title.gameObject.SetActive(true);
                         perPlayerData[ply.index].pressToJoin.SetActive(false);
                     }
+                    ply.playerSubTypeIndex = PlayerSubType.Normal;
                     perPlayerData[ply.index].choosingState = PerPlayerData.ChoosingState.ChoosingPlayer;
                     PlayerUI.GetPlayerUI().SetControllerIconIA(ply.index, false);
                 }
