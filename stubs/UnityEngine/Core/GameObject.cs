@@ -103,20 +103,20 @@ namespace UnityEngine
 
         public bool activeSelf { get { return m_ActiveSelf; } }
 
-        public bool activeInHierarchy
+        public bool activeInHierarchy { get { return ActiveUp(false); } }
+
+        // Component queries on a prefab asset go by its own active flags; the asset still gets no messages.
+        private bool ActiveUp(bool asAsset)
         {
-            get
+            if (m_Destroyed) return false;
+            Transform t = m_Transform;
+            while (t != null)
             {
-                if (m_Destroyed) return false;
-                Transform t = m_Transform;
-                while (t != null)
-                {
-                    GameObject go = t.m_GameObject;
-                    if (!go.m_ActiveSelf || go.m_IsPrefabAsset) return false;
-                    t = t.m_Parent;
-                }
-                return true;
+                GameObject go = t.m_GameObject;
+                if (!go.m_ActiveSelf || (go.m_IsPrefabAsset && !asAsset)) return false;
+                t = t.m_Parent;
             }
+            return true;
         }
 
         public void SetActive(bool value)
@@ -194,7 +194,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return null;
+            if (!includeInactive && !ActiveUp(true)) return null;
             Component own = GetComponent(type);
             if (own != null) return own;
             for (int i = 0; i < m_Transform.m_Children.Count; i++)
@@ -226,7 +226,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> list = new List<Component>();
-            if (includeInactive || activeInHierarchy)
+            if (includeInactive || ActiveUp(true))
             {
                 CollectInChildrenFromSelf(type, includeInactive, list);
             }
@@ -274,7 +274,7 @@ namespace UnityEngine
             while (t != null)
             {
                 GameObject go = t.m_GameObject;
-                if (includeInactive || go.activeInHierarchy)
+                if (includeInactive || go.ActiveUp(true))
                 {
                     Component c = go.GetComponent(type);
                     if (c != null) return c;
@@ -293,7 +293,7 @@ namespace UnityEngine
             while (t != null)
             {
                 GameObject go = t.m_GameObject;
-                if (includeInactive || go.activeInHierarchy)
+                if (includeInactive || go.ActiveUp(true))
                 {
                     list.AddRange(go.GetComponents(type));
                 }

@@ -8,9 +8,10 @@ namespace Menus
     // the Steam client is never valid, so lobby and invite calls answer as with no Steam.
     public class OnlineTests
     {
-        static CustomNetworkManager BootWithNetworkManager()
+        static CustomNetworkManager BootWithNetworkManager(bool withHero = false)
         {
             LoadingWorld.Reset();
+            if (withHero) LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0) };
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
             GameObject prefab = EngineHost.CreatePrefab("NetworkManager");
             prefab.AddComponent<DontDestroyOnLoad>();
@@ -71,22 +72,33 @@ namespace Menus
         [Fact]
         public void InARoomTheOnlineHeroSpawnsFromResourcesWithItsView()
         {
-            BootWithNetworkManager();
-            // The hero prefab, with its view, in Resources.
-            GameObject hero = Players.PlayerBuilder.PlayerPrefab(0);
+            BootWithNetworkManager(true);
+            // The hero prefab, with its view, in Resources; its transformation manager prefab has a view too.
+            GameObject hero = LoadingWorld.Heroes[0];
             hero.AddComponent<PhotonView>();
+            GameObject manager = hero.GetComponent<OnSpawnPlayer>().transformationGameObject;
+            manager.AddComponent<PhotonView>();
             PhotonNetwork.PhotonServerSettings.HostType = ServerSettings.HostingOption.OfflineMode;
             try
             {
                 Connect();
                 Object.FindObjectOfType<CustomNetworkManager>().StartPrivateMatch();
                 EngineHost.Step(2);
+                // What the end of a map load does online.
+                CustomNetworkManager.AddPlayersToNetworkInstatiablesList();
+                Assert.Contains(manager, CustomNetworkManager.allRuntimeInstantiablesPrefabs.Values);
 
                 GameObject spawned = PlayerNetSpawner.SpawnPlayerNetworkPhoton(hero.name, 0);
                 Assert.NotNull(spawned);
-                PhotonView view = spawned.GetComponent<PlayerControllerCustom>().MyPhotonView;
+                PlayerControllerCustom pc = spawned.GetComponent<PlayerControllerCustom>();
+                PhotonView view = pc.MyPhotonView;
                 Assert.True(view.isMine);
                 Assert.Same(view, PhotonView.Find(view.viewID));
+                // A frame later OnSpawnPlayer spawns its transformation manager on the network and links it.
+                EngineHost.Step(2);
+                Assert.NotNull(pc.transformationManager);
+                Assert.NotSame(manager, pc.transformationManager.gameObject);
+                Assert.Contains(spawned, pc.transformationManager.gameObjects);
             }
             finally
             {
