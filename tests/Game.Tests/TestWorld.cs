@@ -7,8 +7,8 @@ using UnityEngine;
 // Puts the engine stand-in back to a fresh world before a test: no objects, no scenes, time at
 // zero, and a save folder of the test's own. The game's statics that a test may leave changed go
 // back to their start values: flags (pause, spawning allowed, god mode count, camera path use,
-// end-of-versus fade), the player spawner's lists of players, controllers and characters, the
-// map's checkpoints and the text language (none chosen).
+// end-of-versus fade, versus players chosen), the player spawner's lists of players, controllers
+// and characters, the map's checkpoints and the text language (none chosen).
 static class TestWorld
 {
     public static void Reset()
@@ -22,6 +22,7 @@ static class TestWorld
         PlayerState_GodMode.playersInGodMode = 0;
         CameraPath.UseCameraPath = true;
         GlobalGameplayManager.FadingEndOfPVP = false;
+        PlayerNetSpawner.PvP_PlayerChoiceDone = false;
         foreach (FieldInfo field in typeof(PlayerNetSpawner).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             if (field.Name != "possibleId" && field.GetValue(null) is IList list && !list.IsFixedSize)
                 list.Clear();

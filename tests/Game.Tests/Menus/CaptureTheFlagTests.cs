@@ -16,15 +16,7 @@ namespace Menus
             // The game's four heroes, the first two playable.
             LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0), Players.PlayerBuilder.PlayerPrefab(1), EngineHost.CreatePrefab("Hero2"), EngineHost.CreatePrefab("Hero3") };
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
-            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
-            countdown.AddComponent<Animator>();
-            countdown.AddComponent<CanvasGroup>();
-            MenuWorld.RegisterArena("FlagArena", GlobalGameplayManager.GameMode.CaptureTheFlag, countdown, system =>
-            {
-                Players.PlayerBuilder.Ground(0f);
-                new GameObject("Spawn1") { tag = "PVPRespawnPlayer1" }.transform.position = new Vector3(-5f, 0f, 0f);
-                new GameObject("Spawn2") { tag = "PVPRespawnPlayer2" }.transform.position = new Vector3(5f, 0f, 0f);
-            });
+            MenuWorld.RegisterArena("FlagArena", GlobalGameplayManager.GameMode.CaptureTheFlag, MenuWorld.Countdown(), system => MenuWorld.AddSpawnPoints(2));
             LoadingWorld.Build(LoadingWorld.Menu);
             GlobalGameplayManager gameplay = SingletonMagic<GlobalGameplayManager>.singleton;
             gameplay.captureTheFlagBehavior = LoadingWorld.Child<CaptureTheFlagBehavior>(gameplay.gameObject, "CaptureTheFlagBehavior");

@@ -1,6 +1,7 @@
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Menus
 {
@@ -109,13 +110,115 @@ namespace Menus
             PlayerNetSpawner.PvP_PlayerChoiceDone = true;
         }
 
-        // Presses an action of player 0 for one frame, then releases it.
-        public static void Press(string action)
+        // The versus menu's player chooser panel as the menu scene holds it: its four slots, one
+        // portrait per hero, one creature, and the prefabs of the markers and of the colour and
+        // team menus. It becomes the menu's chooser.
+        public static PvP_PlayerChooser AddPlayerChooser(Pvp_Menu menu, int heroes)
         {
-            ReInput.HostPress(0, action);
+            GameObject panel = AddMenu(menu.transform, "PlayerChooser");
+            panel.AddComponent<CanvasGroup>();
+            PvP_PlayerChooser chooser = panel.AddComponent<PvP_PlayerChooser>();
+            LoadingWorld.FillSerialized(chooser, 0);
+            chooser.pvpMenu = menu;
+            chooser.onlineTimerText = LoadingWorld.Child<Text>(panel, "OnlineTimer");
+            chooser.readyObject = LoadingWorld.Child<Animator>(panel, "Ready");
+            chooser.portraitObject = LoadingWorld.Child<CanvasGroup>(panel, "Portraits");
+            chooser.teamInfoObject = LoadingWorld.ChildTransform(panel, "TeamInfo").gameObject;
+            chooser.pressToAddAi = LoadingWorld.ChildTransform(panel, "PressToAddAi").gameObject;
+            chooser.pvpChooserSceneObject = LoadingWorld.ChildTransform(panel, "ChooserScene").gameObject;
+            LoadingWorld.Child<CameraTargetEditor>(chooser.pvpChooserSceneObject, "CameraTarget");
+            chooser.slotSelectionIconPrefab = EngineHost.CreatePrefab("SlotIcon");
+            chooser.allPossiblePlayers = new PvP_PlayerChooser.PlayerPortraitAndData[heroes];
+            for (int i = 0; i < heroes; i++)
+            {
+                chooser.allPossiblePlayers[i] = new PvP_PlayerChooser.PlayerPortraitAndData { iconPos = LoadingWorld.ChildTransform(panel, "Portrait" + i), playerName = "", data = new PvP_PlayerChooser.PlayerIndexAndSubType { index = i } };
+            }
+            chooser.allPossibleControlled = new[] { new PvP_PlayerChooser.ControlledPortraitAndData { controlledAssetBundleName = "creature" } };
+            chooser.playerSelectionPrefab = EngineHost.CreatePrefab("PlayerSelection");
+            chooser.playerSelectionPrefab.AddComponent<Animator>();
+            for (int i = 0; i < 4; i++)
+            {
+                LoadingWorld.ChildTransform(chooser.playerSelectionPrefab, "Corner" + i);
+            }
+            chooser.playerSelectionVisualPrefab = EngineHost.CreatePrefab("PlayerSelectionVisual");
+            chooser.selectedControlledIconPrefab = EngineHost.CreatePrefab("ControlledIcon");
+            chooser.selectedControlledIconPrefab.AddComponent<Image>();
+            chooser.colorSelectionPrefab = EngineHost.CreatePrefab("ColorSelection");
+            PvP_PlayerChooser_ColorChoose colors = chooser.colorSelectionPrefab.AddComponent<PvP_PlayerChooser_ColorChoose>();
+            colors.allButtons = new GameObject[4];
+            colors.allColors = new Image[4];
+            colors.unlockImages = new Image[4];
+            for (int i = 0; i < 4; i++)
+            {
+                colors.allButtons[i] = LoadingWorld.Child<Animator>(chooser.colorSelectionPrefab, "Colour" + i).gameObject;
+                colors.allColors[i] = LoadingWorld.Child<Image>(colors.allButtons[i], "Colour");
+                colors.unlockImages[i] = LoadingWorld.Child<Image>(colors.allButtons[i], "Lock");
+            }
+            chooser.teamSelectionPrefab = EngineHost.CreatePrefab("TeamSelection");
+            PvP_PlayerChooser_TeamChoose teams = chooser.teamSelectionPrefab.AddComponent<PvP_PlayerChooser_TeamChoose>();
+            teams.selector = EngineHost.CreatePrefab("TeamSelector");
+            teams.selector.AddComponent<Image>();
+            teams.allTexts = new Text[4];
+            for (int i = 0; i < 4; i++)
+            {
+                teams.allTexts[i] = LoadingWorld.Child<Text>(chooser.teamSelectionPrefab, "Team" + i);
+            }
+            chooser.perPlayerData = new PvP_PlayerChooser.PerPlayerData[4];
+            for (int i = 0; i < 4; i++)
+            {
+                PvP_PlayerChooser.PerPlayerData slot = new PvP_PlayerChooser.PerPlayerData();
+                LoadingWorld.FillSerialized(slot, 1);
+                GameObject slotObject = LoadingWorld.ChildTransform(panel, "Slot" + i).gameObject;
+                slot.title = LoadingWorld.Child<Text>(slotObject, "Title");
+                slot.title.gameObject.SetActive(false);
+                slot.playerName = LoadingWorld.Child<Text>(LoadingWorld.ChildTransform(slotObject, "NamePanel").gameObject, "Name");
+                slot.pressToJoin = LoadingWorld.ChildTransform(slotObject, "PressToJoin").gameObject;
+                slot.readyIcon = LoadingWorld.ChildTransform(slotObject, "ReadyIcon").gameObject;
+                slot.slotPosition = LoadingWorld.ChildTransform(slotObject, "SlotPosition");
+                slot.previsualisationPosition = LoadingWorld.ChildTransform(chooser.pvpChooserSceneObject, "Previsualisation" + i).gameObject;
+                slot.ColorChoosePosition = LoadingWorld.ChildTransform(slotObject, "ColorChoose");
+                slot.ControlledIconPosition = LoadingWorld.ChildTransform(slotObject, "ControlledIcon");
+                chooser.perPlayerData[i] = slot;
+            }
+            menu.pvpPlayerChooserCmp = chooser;
+            return chooser;
+        }
+
+        // Presses an action of a player (0 by default) for one frame, then releases it.
+        public static void Press(string action, int player = 0)
+        {
+            ReInput.HostPress(player, action);
             EngineHost.Step();
-            ReInput.HostRelease(0, action);
+            ReInput.HostRelease(player, action);
             EngineHost.Step();
+        }
+
+        // Pushes an axis of a player fully to the positive side for one frame, then lets it go.
+        public static void Tilt(int player, string axis)
+        {
+            ReInput.HostSetAxis(player, axis, 1f);
+            EngineHost.Step();
+            ReInput.HostSetAxis(player, axis, 0f);
+            EngineHost.Step();
+        }
+
+        // The versus fight's 3-2-1 countdown prefab.
+        public static GameObject Countdown()
+        {
+            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
+            countdown.AddComponent<Animator>();
+            countdown.AddComponent<CanvasGroup>();
+            return countdown;
+        }
+
+        // A versus map's ground and its players' spawn points (tagged PVPRespawnPlayer1, 2, ...), 10 apart.
+        public static void AddSpawnPoints(int count)
+        {
+            Players.PlayerBuilder.Ground(0f);
+            for (int i = 0; i < count; i++)
+            {
+                new GameObject("Spawn" + (i + 1)) { tag = "PVPRespawnPlayer" + (i + 1) }.transform.position = new Vector3(i * 10f - 5f, 0f, 0f);
+            }
         }
     }
 }

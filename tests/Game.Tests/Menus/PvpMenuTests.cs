@@ -1,5 +1,5 @@
+using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Menus
@@ -13,10 +13,7 @@ namespace Menus
         {
             LoadingWorld.Reset();
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
-            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
-            countdown.AddComponent<Animator>();
-            countdown.AddComponent<CanvasGroup>();
-            MenuWorld.RegisterArena("PvpArena", GlobalGameplayManager.GameMode.PvP, countdown);
+            MenuWorld.RegisterArena("PvpArena", GlobalGameplayManager.GameMode.PvP, MenuWorld.Countdown());
             LoadingWorld.BootTo(LoadingWorld.Menu);
             SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.maxGameDuration = 60f;   // as the options leave it
 
@@ -71,10 +68,12 @@ namespace Menus
         }
 
         [Fact]
-        public void PlayerChooserOpensWithTwoControllersEachChoosingItsHero()
+        public void FirstPlayerTakingTheHeroShownAndTheSecondAnotherBothSpawnInTheChosenMap()
         {
             LoadingWorld.Reset();
+            LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0), Players.PlayerBuilder.PlayerPrefab(1) };
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            MenuWorld.RegisterArena("PvpArena", GlobalGameplayManager.GameMode.PvP, MenuWorld.Countdown(), system => MenuWorld.AddSpawnPoints(2));
             LoadingWorld.Build(LoadingWorld.Menu);
             // The HUD's four controllers, each with its prefab, of which it makes the icon.
             PlayerUI ui = LoadingWorld.UI;
@@ -84,51 +83,42 @@ namespace Menus
                 ui.controllerUIData[i] = new ControllerUIData { livesPrefab = EngineHost.CreatePrefab("Lives" + i) };
             }
             EngineHost.StepSeconds(6f);
+            SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.maxGameDuration = 60f;   // as the options leave it
 
             GameObject go = new GameObject("PvpMenu");
             go.SetActive(false);
             Pvp_Menu menu = go.AddComponent<Pvp_Menu>();
             LoadingWorld.FillSerialized(menu, 0);
-            GameObject panel = MenuWorld.AddMenu(go.transform, "PlayerChooser");
-            panel.AddComponent<CanvasGroup>();
-            PvP_PlayerChooser chooser = panel.AddComponent<PvP_PlayerChooser>();
-            LoadingWorld.FillSerialized(chooser, 0);
-            chooser.pvpMenu = menu;
-            chooser.onlineTimerText = LoadingWorld.Child<Text>(panel, "OnlineTimer");
-            chooser.readyObject = LoadingWorld.Child<Animator>(panel, "Ready");
-            chooser.teamInfoObject = LoadingWorld.ChildTransform(panel, "TeamInfo").gameObject;
-            chooser.pressToAddAi = LoadingWorld.ChildTransform(panel, "PressToAddAi").gameObject;
-            chooser.pvpChooserSceneObject = LoadingWorld.ChildTransform(panel, "ChooserScene").gameObject;
-            LoadingWorld.Child<CameraTargetEditor>(chooser.pvpChooserSceneObject, "CameraTarget");
-            chooser.slotSelectionIconPrefab = EngineHost.CreatePrefab("SlotIcon");
-            chooser.perPlayerData = new PvP_PlayerChooser.PerPlayerData[4];
-            for (int i = 0; i < 4; i++)
-            {
-                PvP_PlayerChooser.PerPlayerData slot = new PvP_PlayerChooser.PerPlayerData();
-                LoadingWorld.FillSerialized(slot, 1);
-                GameObject slotObject = LoadingWorld.ChildTransform(panel, "Slot" + i).gameObject;
-                slot.title = LoadingWorld.Child<Text>(slotObject, "Title");
-                slot.title.gameObject.SetActive(false);
-                slot.playerName = LoadingWorld.Child<Text>(LoadingWorld.ChildTransform(slotObject, "NamePanel").gameObject, "Name");
-                slot.pressToJoin = LoadingWorld.ChildTransform(slotObject, "PressToJoin").gameObject;
-                slot.readyIcon = LoadingWorld.ChildTransform(slotObject, "ReadyIcon").gameObject;
-                slot.slotPosition = LoadingWorld.ChildTransform(slotObject, "SlotPosition");
-                chooser.perPlayerData[i] = slot;
-            }
-            menu.pvpPlayerChooserCmp = chooser;
+            PvP_PlayerChooser chooser = MenuWorld.AddPlayerChooser(menu, LoadingWorld.Heroes.Length);
+            ui.pvpData.pvp_PlayerChooser = chooser;   // as the versus menu's Init leaves it
             go.SetActive(true);
-            // Two local players, as the map chooser leaves them.
+            // Two local players, the map and its mode, as the map chooser leaves them.
             PlayerNetSpawner.hardwareController[1].SetActive(true);
+            chooser.destination = new Destination { scene = "PvpArena" };
+            SingletonMagic<GlobalGameplayManager>.singleton.ChangeGameMode(GlobalGameplayManager.GameMode.PvP, true);
 
             menu.Activate_PVP_PlayerChooser(true);
-            Assert.Same(panel, ui.menuManager.currentMenu);
-            for (int i = 0; i < 2; i++)
+            // P1 validates the hero shown, its creature, colour and team; P2 steps to the next hero,
+            // validates it, its creature and colour, steps to the next team and validates it.
+            for (int i = 0; i < 4; i++)
             {
-                Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.ChoosingPlayer, chooser.perPlayerData[i].choosingState);
-                Assert.Equal("P" + (i + 1), chooser.perPlayerData[i].title.text);
-                Assert.False(chooser.perPlayerData[i].pressToJoin.activeSelf);
+                MenuWorld.Press("MenuValidate");
             }
-            Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.Empty, chooser.perPlayerData[2].choosingState);
+            MenuWorld.Tilt(1, "Move Horizontal");
+            for (int i = 0; i < 3; i++)
+            {
+                MenuWorld.Press("MenuValidate", 1);
+            }
+            MenuWorld.Tilt(1, "Move Horizontal");
+            MenuWorld.Press("MenuValidate", 1);
+            Assert.All(chooser.perPlayerData.Take(2), slot => Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.ready, slot.choosingState));
+
+            chooser.EffectiveStartGame();
+            EngineHost.StepSeconds(10f);
+
+            Assert.Equal("PvpArena", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.NotNull(PlayerNetSpawner.hardwareController[0].spawnedPlayer);
+            Assert.NotNull(PlayerNetSpawner.hardwareController[1].spawnedPlayer);
         }
     }
 }

@@ -13,10 +13,7 @@ namespace Menus
         {
             LoadingWorld.Reset();
             EngineHost.RegisterScene(LoadingWorld.Menu, null);
-            GameObject countdown = EngineHost.CreatePrefab("Countdown321");
-            countdown.AddComponent<Animator>();
-            countdown.AddComponent<CanvasGroup>();
-            MenuWorld.RegisterArena("Arena", GlobalGameplayManager.GameMode.PvP, countdown);
+            MenuWorld.RegisterArena("Arena", GlobalGameplayManager.GameMode.PvP, MenuWorld.Countdown());
             LoadingWorld.BootTo(LoadingWorld.Menu);
             PlayerUI ui = LoadingWorld.UI;
             MenuWorld.AddPvpEndOfGame(ui);
