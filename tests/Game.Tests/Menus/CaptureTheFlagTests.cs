@@ -29,31 +29,24 @@ namespace Menus
             // Two local players with their heroes on two teams.
             MenuWorld.ChooseLocalHeroes(2);
             HardwareControllerAndInfo second = PlayerNetSpawner.hardwareController[1];
-            try
-            {
-                gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.CaptureTheFlag);
-                CustomSceneManager.CompleteLoadScene("FlagArena", false);
-                EngineHost.StepSeconds(8f);
-                Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
-                Assert.Equal(GlobalGameplayManager.GameMode.CaptureTheFlag, gameplay.GetCurrentGameMode());
+            gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.CaptureTheFlag);
+            CustomSceneManager.CompleteLoadScene("FlagArena", false);
+            EngineHost.StepSeconds(8f);
+            Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+            Assert.Equal(GlobalGameplayManager.GameMode.CaptureTheFlag, gameplay.GetCurrentGameMode());
 
-                // Player 2's hero brings the flag home three times.
-                GameObject hero = second.spawnedPlayer.gameObject;
-                for (int i = 0; i < 3; i++)
-                {
-                    Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
-                    new GameObject("FlagZone").AddComponent<PlayMakerFSM>().Fsm.AddState("Score", new ScoreCaptureTheFlag { target = new HutongGames.PlayMaker.FsmGameObject { Value = hero } });
-                    EngineHost.Step(3);
-                }
-                EngineHost.StepSeconds(8f);
-                Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
-                Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
-                Assert.DoesNotContain("Team 0", ui.pvpData.pvp_WinnerName.text);
-            }
-            finally
+            // Player 2's hero brings the flag home three times.
+            GameObject hero = second.spawnedPlayer.gameObject;
+            for (int i = 0; i < 3; i++)
             {
-                PlayerNetSpawner.PvP_PlayerChoiceDone = false;
+                Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
+                new GameObject("FlagZone").AddComponent<PlayMakerFSM>().Fsm.AddState("Score", new ScoreCaptureTheFlag { target = new HutongGames.PlayMaker.FsmGameObject { Value = hero } });
+                EngineHost.Step(3);
             }
+            EngineHost.StepSeconds(8f);
+            Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
+            Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
+            Assert.DoesNotContain("Team 0", ui.pvpData.pvp_WinnerName.text);
         }
     }
 }

@@ -151,30 +151,23 @@ namespace Menus
 
             // Three local players with their heroes, each on a team of its own.
             MenuWorld.ChooseLocalHeroes(3);
-            try
-            {
-                gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.Runner);
-                CustomSceneManager.CompleteLoadScene("RunnerMap", false);
-                EngineHost.StepSeconds(8f);
-                Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
+            gameplay.ChangeGameMode(GlobalGameplayManager.GameMode.Runner);
+            CustomSceneManager.CompleteLoadScene("RunnerMap", false);
+            EngineHost.StepSeconds(8f);
+            Assert.True(PlayerNetSpawner.MyInstance.firstPlayersAlreadySpawned);
 
-                // Player 3 falls out of the race; two teams are still in, so it goes on to its end.
-                Custom2DController third = PlayerNetSpawner.hardwareController[2].spawnedPlayer;
-                third.HealthManager.EffectiveApplyDamage(third.HealthManager.CurrentLife + 1f, null);
-                EngineHost.StepSeconds(6f);
-                Assert.True(third.IsDead);
-                Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
+            // Player 3 falls out of the race; two teams are still in, so it goes on to its end.
+            Custom2DController third = PlayerNetSpawner.hardwareController[2].spawnedPlayer;
+            third.HealthManager.EffectiveApplyDamage(third.HealthManager.CurrentLife + 1f, null);
+            EngineHost.StepSeconds(6f);
+            Assert.True(third.IsDead);
+            Assert.False(ui.pvpData.pvp_EndOfGame.activeSelf);
 
-                EngineHost.StepSeconds(20f);
-                Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
-                Assert.Contains("Team 0", ui.pvpData.pvp_WinnerName.text);
-                Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
-                Assert.DoesNotContain("Team 2", ui.pvpData.pvp_WinnerName.text);
-            }
-            finally
-            {
-                PlayerNetSpawner.PvP_PlayerChoiceDone = false;
-            }
+            EngineHost.StepSeconds(20f);
+            Assert.True(ui.pvpData.pvp_EndOfGame.activeSelf);
+            Assert.Contains("Team 0", ui.pvpData.pvp_WinnerName.text);
+            Assert.Contains("Team 1", ui.pvpData.pvp_WinnerName.text);
+            Assert.DoesNotContain("Team 2", ui.pvpData.pvp_WinnerName.text);
         }
     }
 }
