@@ -56,7 +56,22 @@ public class ObjectSpawnerActivable : Activable {
     {
         if (repeat)
         {
-            spawned.RemoveAll(go => go == null);
+            spawned.RemoveAll(go =>
+            {
+                if (go != null)
+                {
+                    return false;
+                }
+
+                ToSpawn entry;
+                if (!ReferenceEquals(go, null) && linkToPrefab.TryGetValue(go, out entry))
+                {
+                    entry.needToBeSpawned++;
+                    linkToPrefab.Remove(go);
+                }
+
+                return true;
+            });
         }
         else if (spawned.Count >= quantity)
         {

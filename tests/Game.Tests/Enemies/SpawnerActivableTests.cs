@@ -55,6 +55,36 @@ namespace Enemies
             Assert.DoesNotContain(first[0], now);
         }
 
+        // A repeating object spawner (no enemies, nothing unspawns them) replaces an object it
+        // spawned once that object is destroyed, and stays on.
+        [Fact]
+        public void RepeatingObjectSpawnerReplacesADestroyedObject()
+        {
+            TestWorld.Reset();
+            GameObject crate = EngineHost.CreatePrefab("Crate");
+            ObjectSpawnerActivable spawner = EnemyBuilder.Add<ObjectSpawnerActivable>(new GameObject("crates"));
+            spawner.repeat = true;
+            spawner.quantityToSpawn = 2;
+            spawner.timeBetweenSpawn.rangeStart = 0.2f;
+            spawner.timeBetweenSpawn.rangeEnd = 0.2f;
+            ObjectSpawnerActivable.ToSpawn crates = EnemyBuilder.Filled(new ObjectSpawnerActivable.ToSpawn());
+            crates.prefab = crate;
+            crates.quantity = 2;
+            spawner.toSpawn = new List<ObjectSpawnerActivable.ToSpawn> { crates };
+            List<GameObject> spawned = new List<GameObject>();
+            spawner.SpawnEvent += spawned.Add;
+            EngineHost.Step();
+
+            spawner.Activate();
+            EngineHost.StepSeconds(1f);
+            Assert.Equal(2, spawned.Count);
+
+            Object.Destroy(spawned[0]);
+            EngineHost.StepSeconds(1f);
+            Assert.Equal(3, spawned.Count);
+            Assert.True(spawner.activated);
+        }
+
         private static AI2DController[] Alive()
         {
             return System.Array.FindAll(Object.FindObjectsOfType<AI2DController>(), e => !e.IsDead);
