@@ -125,6 +125,11 @@ public class OnSpawnPlayer : MonoBehaviour, IFxReferences
                 {
                     foreach (GameObject go in allTransformationGameObjects)
                     {
+                        if (go == null)
+                        {
+                            MagicDebug.DebugLogError("Missing transformation GO in list", this.gameObject);
+                            continue;
+                        }
                         GameObject transformation = CustomNetworkManager.InstantiateOnNetwork(go, go.transform.position, go.transform.rotation);
                         TransformLinkV2(transformation);
                         // Each transformation is linked locally first and then announced by view
@@ -153,8 +158,8 @@ public class OnSpawnPlayer : MonoBehaviour, IFxReferences
             {
                 foreach (GameObject go in allTransformationGameObjects)
                 {
-                    // A null entry is logged and skipped offline; the online loop above has no
-                    // such check.
+                    // A null entry is logged and skipped offline, as in the online loop
+                    // above.
                     if (go == null)
                     {
                         MagicDebug.DebugLogError("Missing transformation GO in list", this.gameObject);
