@@ -10,11 +10,12 @@ public class OverideAbilityRule : SpecialRules.SpecialRule
     {
         // Needs at least one bool per AbilityType value. Fewer leaves the overrides untouched.
         int abilityTypesCount = Enum.GetValues(typeof(AbilityType)).Length;
-        if (parameters.boolValues != null && parameters.boolValues.Length >= abilityTypesCount)
+        if (parameters.boolValues != null && parameters.boolValues.Length >= abilityTypesCount
+            && parameters.floatValues != null && parameters.floatValues.Length >= abilityTypesCount)
         {
-            // The count comes from boolValues, but the values come from floatValues, cast to
+            // The count comes from AbilityType, and the values come from floatValues, cast to
             // OverideAbilityType by index.
-            for(int i = 0; i < parameters.boolValues.Length; i++)
+            for(int i = 0; i < abilityTypesCount; i++)
                 GlobalAbilitySet.SetOveride((AbilityType)i, (OverideAbilityType) parameters.floatValues[i]);
         }
 
