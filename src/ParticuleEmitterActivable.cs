@@ -132,7 +132,7 @@ public class ParticuleEmitterActivable : Activable {
     public override void Deactivate() { Invoke("EffectiveDesactivate", delay); }
 
     /// <summary>
-    /// Only the explicit arrays are reversed; the child-based lists are left as Activate set them.
+    /// Reverses both the explicit arrays and the child-based lists set by Activate.
     /// </summary>
     private void EffectiveDesactivate()
     {
@@ -157,6 +157,40 @@ public class ParticuleEmitterActivable : Activable {
             var emission = ps.emission;
             emission.enabled = true;
             ps.Play();
+        }
+
+        SetChildsEmission(childsParticleSystemsToEnable, false);
+        SetChildsEmission(childsParticleSystemsToDisable, true);
+    }
+
+    private static void SetChildsEmission(Object target, bool enabled)
+    {
+        GameObject[] gos = target is GameObject
+            ? new[] { (GameObject)target }
+            : target is Reference
+                ? (target as Reference).References.Where(refe => refe is GameObject)
+                                                  .Select(refe => refe as GameObject)
+                                                  .ToArray()
+                : new GameObject[0];
+        foreach (var go in gos)
+        {
+            if (!go)
+            {
+                continue;
+            }
+
+            foreach (var ps in go.GetComponentsInChildren<ParticleSystem>())
+            {
+                if (ps)
+                {
+                    var emission = ps.emission;
+                    emission.enabled = enabled;
+                    if (enabled)
+                    {
+                        ps.Play();
+                    }
+                }
+            }
         }
     }
 }
