@@ -55,6 +55,8 @@ public class ParticuleSystemEvents : MonoBehaviour
         {
             if (item)
             {
+                ParticleSystem.EmissionModule em = item.emission;
+                em.enabled = true;
                 item.Play();
                 yield return new WaitForSeconds(delayBetweenPlay);
             }
