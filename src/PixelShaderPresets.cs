@@ -101,8 +101,8 @@ public class PixelShaderPresets : MonoBehaviour {
         // Runs on the global manager so the wait continues even if this object's own coroutines
         // are stopped; Update skips all work until initialPreset is set.
         SingletonMagic<GlobalGameplayManager>.singleton.StartCoroutine(GetInitialMat());
-		// Entries are created once and recycled by ApplyChange, so no allocation happens per
-		// applied preset.
+		// Entries are created once and recycled by ApplyChange, so usually no allocation happens
+		// per applied preset.
 		for (int i = 0 ; i < buffer.Length ; i++)
 		{
 			buffer[i] = new PresetToApply();
@@ -276,8 +276,11 @@ public class PixelShaderPresets : MonoBehaviour {
             // blend; use UpdateBlend to change it.
             if (!alreadyContains)
             {
-                // Only three entries are recycled in turn: a fourth preset applied while three are
-                // active reuses an entry still in the list and replaces that preset's data.
+                // Only three entries are recycled in turn: an entry still in the list is replaced by
+                // a new one so that preset's data is kept.
+                if (allPresetsToApply.Contains(buffer[currentPresetBufferIndex])) {
+                    buffer[currentPresetBufferIndex] = new PresetToApply();
+                }
                 buffer[currentPresetBufferIndex].preset = preset;
                 buffer[currentPresetBufferIndex].priority = priority;
                 buffer[currentPresetBufferIndex].blend = blend;
@@ -305,9 +308,9 @@ public class PixelShaderPresets : MonoBehaviour {
     /// <param name="blend">Blend value wanted of the desired preset</param>
     public void UpdateBlend(string presetName, float blend) {
         PresetToApply toChange = null;
+        // Resolved the same way as in ApplyChange so the stored name is found.
+        presetName = CheckOverridePreset(presetName);
         for (int i = 0; i < allPresetsToApply.Count; i++) {
-            // No override lookup here, unlike ApplyChange and RemoveChanges, so a preset applied
-            // under an override name only updates when called with the override name.
             if (allPresetsToApply[i].preset.Name == presetName) {
                 toChange = allPresetsToApply[i];
                 break;
