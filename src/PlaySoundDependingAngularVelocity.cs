@@ -20,7 +20,7 @@ public class PlaySoundDependingAngularVelocity : MonoBehaviour
         for (int i = 0; i < soundLoops.Length; i++)
         {
             // A loop stops at or below its threshold and restarts as soon as it goes above it.
-            if (soundLoops[i].soundLoop.toCheckSpeed.angularVelocity <= soundLoops[i].stopWhenAngularVelocityUnder)
+            if (Mathf.Abs(soundLoops[i].soundLoop.toCheckSpeed.angularVelocity) <= soundLoops[i].stopWhenAngularVelocityUnder)
                 soundLoops[i].soundLoop.Stop();
             else
                 soundLoops[i].soundLoop.Play(false);
