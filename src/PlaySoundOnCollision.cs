@@ -47,12 +47,13 @@ public class PlaySoundOnCollision : MonoBehaviour
     public void OnDisable()
     {
         inTrigger.Clear();
+        inContact = false;
     }
 
     public void Update()
     {
         // Contact loops are updated only while at least one collider is being touched.
-        if (!inContact || duringContact == null || duringContact.Length == 0)
+        if (!inContact || toCheckSpeed == null || duringContact == null || duringContact.Length == 0)
             return;
 
         for (int i = 0; i < duringContact.Length; i++)
