@@ -68,6 +68,20 @@ public class PlayStudioVideo : MonoBehaviour
     {
         player.StopAllCoroutines();
         StopAllCoroutines();
+        // A load that cuts the logo short ends it as DisplayVideo would.
+        if (displayRun != null)
+        {
+            Time.timeScale = 1;
+            ScenesLoader.singleton.IsStudioLogoDone = true;
+            isVideoPlaying = false;
+            PlayerNetSpawner.canSpawnPlayer = true;
+            Destroy(transform.root.gameObject);
+        }
+    }
+
+    void OnDestroy()
+    {
+        EventManager.RemoveListener(CustomMessage.BeforeSceneLoading, OnLoad);
     }
 
 

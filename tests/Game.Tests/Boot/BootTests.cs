@@ -112,5 +112,29 @@ namespace Boot
             ReInput.HostRelease(0, "Jump");
             Assert.False(buttons.activeSelf);
         }
+
+        // A scene load that begins while the logo holds the game frozen (its black screen fading
+        // in) ends the logo: time runs again, players may spawn and the loaded scene comes in.
+        [Fact]
+        public void SceneLoadDuringTheStudioLogoEndsIt()
+        {
+            TestWorld.Reset();
+            Scenes.Register();
+            EngineHost.Start(typeof(ScenesLoader).Assembly, Scenes.First);
+            for (int i = 0; i < 600 && (ScenesLoader.singleton == null || Time.timeScale != 0f); i++)
+            {
+                EngineHost.Step();
+            }
+            Assert.Equal(0f, Time.timeScale);
+            string menu = ScenesLoader.singleton.mainMenuSceneName;
+
+            CustomSceneManager.CompleteLoadScene(menu);
+            EngineHost.StepSeconds(8f);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(PlayerNetSpawner.canSpawnPlayer);
+            Assert.True(ScenesLoader.singleton.IsStudioLogoDone);
+            Assert.True(SceneManager.GetSceneByName(menu).isLoaded);
+            Assert.Null(Object.FindObjectOfType<PlayStudioVideo>(true));
+        }
     }
 }
