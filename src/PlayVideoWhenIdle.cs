@@ -49,6 +49,8 @@ public class PlayVideoWhenIdle : MonoBehaviour
     Coroutine displayRun;
 
     readonly System.Collections.Generic.List<Custom2DController> toReEnable = new System.Collections.Generic.List<Custom2DController>();
+    bool stateFrozen = false;
+    GameObject hiddenMenu;
 
     // Start is called before the first frame update
     public void Start()
@@ -72,6 +74,32 @@ public class PlayVideoWhenIdle : MonoBehaviour
     {
         player.StopAllCoroutines();
         StopAllCoroutines();
+        if (stateFrozen)
+        {
+            stateFrozen = false;
+            Time.timeScale = 1.0f;
+            PlayerNetSpawner.canSpawnPlayer = true;
+            foreach (var item in toReEnable)
+            {
+                if (item != null)
+                {
+                    item.WillNeverMove = false;
+                }
+            }
+            toReEnable.Clear();
+            if (ShowMenuAtEnd && hiddenMenu != null && PlayerUI.GetPlayerUI() != null)
+            {
+                PlayerUI.GetPlayerUI().menuManager.ShowMenu(hiddenMenu);
+            }
+            hiddenMenu = null;
+            subtitleAnimator.gameObject.SetActive(false);
+            blackScreen.enabled = false;
+        }
+    }
+
+    void OnDestroy()
+    {
+        EventManager.RemoveListener(CustomMessage.BeforeSceneLoading, OnLoad);
     }
 
     void PickPlayer()
@@ -168,11 +196,13 @@ public class PlayVideoWhenIdle : MonoBehaviour
         }
         Time.timeScale = 0.0f;
         PlayerNetSpawner.canSpawnPlayer = false;
+        stateFrozen = true;
 
 
 
         // The current menu is saved before hiding it so it can be shown again at the end.
         GameObject menu = PlayerUI.GetPlayerUI().menuManager.currentMenu;
+        hiddenMenu = menu;
         if (hideMenuAtStart)
         {
             PlayerUI.GetPlayerUI().menuManager.HideCurrentMenu();
@@ -220,6 +250,7 @@ public class PlayVideoWhenIdle : MonoBehaviour
         {
             PlayerUI.GetPlayerUI().menuManager.ShowMenu(menu);
         }
+        hiddenMenu = null;
 
         yield return null;
 
@@ -231,6 +262,7 @@ public class PlayVideoWhenIdle : MonoBehaviour
         {
             item.WillNeverMove = false;
         }
+        stateFrozen = false;
 
         yield return FadeOverTime(ShowMenuAtEnd ? 1.0f : 2.0f, 0);
 
