@@ -1126,7 +1126,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 			if (ratio >= 1f)
 			{
 				// Since t equals normalFollowYValue (1), this sets followY to exactly the normal
-				// value. The X branch instead stops on the last step's value.
+				// value. The X branch does the same for followX.
 				followY = Mathf.Lerp(followYValueWhenLerpStarted, normalFollowYValue, normalFollowYValue);
 				startedLerpFollowY = false;
 			}
@@ -1142,6 +1142,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 			float ratio = timeSinceStartedLerpFollowX / totalTimeLerpFollowX;
 			if (ratio >= 1f)
 			{
+				followX = normalFollowXValue;
 				startedLerpFollowX = false;
 			}
 			else
