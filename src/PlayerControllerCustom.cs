@@ -357,7 +357,7 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
     }
     private void AirXInertia()
     {
-        if (isPlayer && inputHandler && stateMachine.IsStateActive("NormalMovement") && !Frozen)
+        if (enableAirInertia && isPlayer && inputHandler && stateMachine.IsStateActive("NormalMovement") && !Frozen)
             EffectiveAirXInertia();
     }
 
@@ -1733,12 +1733,12 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
             int mask = 0;
             if (SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp())
             {
-                // Layer indexes are OR-ed here rather than being shifted into bit masks.
-                mask = LayerMask.NameToLayer("PlayerCharacterCollision") | LayerMask.NameToLayer("CharacterCollision");
+                // Layer indexes are shifted into bit masks and OR-ed together.
+                mask = (1 << LayerMask.NameToLayer("PlayerCharacterCollision")) | (1 << LayerMask.NameToLayer("CharacterCollision"));
             }
             else
             {
-                mask = LayerMask.NameToLayer("CharacterCollision");
+                mask = 1 << LayerMask.NameToLayer("CharacterCollision");
             }
 
             lastEnableCharacterColRoutine = StartCoroutine(MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(CharacterCollider.LastCustom(), mask, () =>
@@ -1765,6 +1765,8 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
         // ResetPreset restores that first snapshot.
         if (saveInitialValue && controllerInitialPreset == null)
             controllerInitialPreset = new PlayerPropertiesPreset.PlayerModifiers(preset);
+        else
+            saveInitialValue = false;
 
         // controller
         if (preset.PlayerControllerCustomModifier.propertyNames.Length > 0)
@@ -2265,7 +2267,8 @@ public partial class PlayerControllerCustom : Custom2DController, ICustomAnimato
             gravityBonusRatio = 1;
             if (soul.isElasticJumping)
             {
-                soul.sounds.soundDuringSlide.Stop();
+                if (soul.sounds.soundDuringSlide)
+                    soul.sounds.soundDuringSlide.Stop();
                 SetIsPullingElastic(soul, false);
                 Animator.SetBool(AnimToHashCode.isElasticJump, false);
                 soul.isElasticJumping = false;
