@@ -361,7 +361,7 @@ public class PlayerFight : Controller2DFightComponent
 		return controller.inputHandler.GetInputValue(InputType.heavyAttack, DisabledType.none) &&
             !PauseManager.IsTimePaused && controller.PVPCanMoveHit
 				&& (!GlobalGameParam.singleton.chargedAttackAvailable ||  //No charged attack Condition
-				controller.inputHandler.data.horizontal >= 0.9f || controller.inputHandler.data.horizontal <= -0.75f || //Horizontal Move or Down Attack (no down attack for aerial)
+				Mathf.Abs(controller.inputHandler.data.horizontal) >= 0.9f || controller.inputHandler.data.vertical <= -0.75f || //Horizontal Move or Down Attack (no down attack for aerial)
 				controller.inputHandler.data.vertical >= 0.9f || !controller.IsGrounded //Vertical Move or Aerial
 				);
     }
@@ -429,6 +429,8 @@ public class PlayerFight : Controller2DFightComponent
             controller.FlipCharacter(false);
         }
         controller.SetCanFlipCharacter(false);
+        controller.CanPerformUturn = false;
+        controller.Animator.ResetTrigger("Uturn");
 
         if (lastReadyForNextAttackCoroutine != null)
         {
@@ -457,6 +459,10 @@ public class PlayerFight : Controller2DFightComponent
         {
             controller.stateMachine.TransitionTo("Attack");
         }
+        else // In this case, we have to disable a collider manually at then end, because Collider off is never called by anything
+        {
+            StartCoroutine(DisableColliderAtEndOfAttackAnim());
+        }
     }
     /// <summary>
     /// Online, the owner sends the attack to others first; with a positive start delay the local
@@ -471,6 +477,7 @@ public class PlayerFight : Controller2DFightComponent
             Controller2D.MyPhotonView.RPC("PerformAttackRPC", PhotonTargets.Others, currentAttackSet.type, CurrentAttackIndex, horizontal);
             if (GlobalNetworkParam.instance.attackStartDelay > 0.0f)
             {
+                CanAttack = false;
                 StartCoroutine(DelayedEffectivePerformAttack(horizontal, skipAttackState));
                 return;
             }

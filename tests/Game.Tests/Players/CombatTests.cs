@@ -35,5 +35,21 @@ namespace Players
             Assert.False(pc.Fight.attackColliders.attackCol.enabled);
             Assert.True(pc.stateMachine.IsStateActive("NormalMovement"));
         }
+
+        [Fact]
+        public void HeavyAttackWithTheStickHeldDownSwingsTheHeavyAttackNotTheChargedOne()
+        {
+            PlayerControllerCustom pc = MovementTests.SpawnOnGround();
+            Assert.True(GlobalGameParam.singleton.chargedAttackAvailable);
+
+            ReInput.HostSetAxis(0, "Move Vertical", -1f);
+            EngineHost.Step(2);
+            ReInput.HostPress(0, "Heavy Attack");
+            EngineHost.Step(1);
+            ReInput.HostRelease(0, "Heavy Attack");
+            ReInput.HostSetAxis(0, "Move Vertical", 0f);
+            Assert.True(pc.stateMachine.IsStateActive("Attack"));
+            Assert.Equal(8, pc.FightP.CurrentAnimAttackSetIndex);
+        }
     }
 }

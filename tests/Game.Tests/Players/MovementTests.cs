@@ -7,7 +7,7 @@ namespace Players
     // Job 11: the player controller, its state machine and input on a ground collider.
     public class MovementTests
     {
-        static PlayerControllerCustom SpawnOnGround()
+        internal static PlayerControllerCustom SpawnOnGround()
         {
             TestWorld.Reset();
             GameObject hero = PlayerBuilder.PlayerPrefab();
