@@ -1190,15 +1190,15 @@ public class PlayerIA:MonoBehaviour {
 			else if(randValue < normalAttack + heavyAttack + upAttack + (canUseCharged ? charged : 0.0f)) {
 				return NextAttack.charged;
 			}
-			else if(randValue < normalAttack + heavyAttack + upAttack + charged + (canUsePowerup ? powerup : 0.0f)) {
+			else if(randValue < normalAttack + heavyAttack + upAttack + (canUseCharged ? charged : 0.0f) + (canUsePowerup ? powerup : 0.0f)) {
 				return NextAttack.powerup;
 			}
 			else if (closestController.Fight2D.canBeGrabbed) {
-				if(randValue < normalAttack + heavyAttack + upAttack + charged + (canUsePowerup ? powerup : 0.0f) + grab)
+				if(randValue < normalAttack + heavyAttack + upAttack + (canUseCharged ? charged : 0.0f) + (canUsePowerup ? powerup : 0.0f) + grab)
 				return NextAttack.grab;
 			}
 			if(SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentModeData().useControlled) {
-				if(randValue < normalAttack + heavyAttack + upAttack + charged + (canUsePowerup ? powerup : 0.0f) + grab + (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentModeData().useControlled? controlled : 0)) {
+				if(randValue < normalAttack + heavyAttack + upAttack + (canUseCharged ? charged : 0.0f) + (canUsePowerup ? powerup : 0.0f) + grab + (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentModeData().useControlled? controlled : 0)) {
 					return NextAttack.controlled;
 				}
 			}
