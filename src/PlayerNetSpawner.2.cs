@@ -989,7 +989,7 @@ public partial class PlayerNetSpawner : MonoBehaviour
 
                 // Controlled bodies with no input owner are tracked, so players can later take
                 // them over.
-                if (temp.isControlled && temp.stateMachine.IsStateActive("WaitForControl") &&
+                if (temp && temp.isControlled && temp.stateMachine.IsStateActive("WaitForControl") &&
                     temp.playerIdInputs == -1)
                 {
                     EmptyControlledControllers.Add(temp);
@@ -2902,7 +2902,7 @@ public partial class PlayerNetSpawner : MonoBehaviour
 
         hardContrInfo.respawnInfo.timeSinceDead += Time.deltaTime;
         if (hardContrInfo.respawnInfo.timeSinceDead < DELAY_AFTER_DEATH
-        || hardContrInfo.spawnedPlayer.HealthManager.CurrentLifeRatio <= 0)
+        || (hardContrInfo.spawnedPlayer && hardContrInfo.spawnedPlayer.HealthManager.CurrentLifeRatio <= 0))
             return;
 
         if (!hardContrInfo.respawnInfo.soundEventDone)
@@ -3053,8 +3053,9 @@ public partial class PlayerNetSpawner : MonoBehaviour
                             timeSinceLastMove = 0;
                             if (!availablePlayers[hardwareController[player.id].firstChooseIndex].choosed)
                                 ReleaseThisPlayer(hardwareController[player.id].firstChooseIndex);
-                            hardwareController[player.id].firstChooseIndex =
-                                GetNextAvailable(hardwareController[player.id].firstChooseIndex);
+                            int nextIndex = GetNextAvailable(hardwareController[player.id].firstChooseIndex);
+                            if (nextIndex != -1)
+                                hardwareController[player.id].firstChooseIndex = nextIndex;
                             PreChooseThisPlayer(hardwareController[player.id].firstChooseIndex, player.id);
                         }
                     }
@@ -3066,8 +3067,9 @@ public partial class PlayerNetSpawner : MonoBehaviour
                             timeSinceLastMove = 0;
                             if (!availablePlayers[hardwareController[player.id].firstChooseIndex].choosed)
                                 ReleaseThisPlayer(hardwareController[player.id].firstChooseIndex);
-                            hardwareController[player.id].firstChooseIndex =
-                                GetPreviousAvailable(hardwareController[player.id].firstChooseIndex);
+                            int previousIndex = GetPreviousAvailable(hardwareController[player.id].firstChooseIndex);
+                            if (previousIndex != -1)
+                                hardwareController[player.id].firstChooseIndex = previousIndex;
                             PreChooseThisPlayer(hardwareController[player.id].firstChooseIndex, player.id);
                         }
                     }

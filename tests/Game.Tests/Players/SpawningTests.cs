@@ -113,5 +113,17 @@ namespace Players
             Assert.True(PlayerNetSpawner.availablePlayers[0].Available);
             Assert.False(PlayerNetSpawner.availablePlayers[1].Available);
         }
+
+        [Fact]
+        public void AnObjectTaggedPlayerWithoutAControllerLeavesThePlayerListWhole()
+        {
+            TwoHeroMap();
+            new GameObject("PlayerTaggedProp").tag = "Player";
+            EventManager.SendMessage(null, CustomMessage.EndOfLoading);
+            EngineHost.StepSeconds(2f);
+            SecondPadJoins();
+            Assert.Equal(2, PlayerNetSpawner.SpawnedPlayers.Count);
+            Assert.NotNull(PlayerNetSpawner.hardwareController[1].spawnedPlayer);
+        }
     }
 }
