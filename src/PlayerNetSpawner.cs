@@ -185,6 +185,8 @@ public class ChangePlayerData //variables to modify the spawned player when bein
 			// Gliding is copied only when some glide ratio is above zero.
 			if (from.underworldSoul.glidingRatio > 0 || from.underworldSoul.glideOutSpeedRatio > 0)
 			{
+				float glideRatio = from.underworldSoul.glidingRatio;
+				float glideSpeedRatio = from.underworldSoul.glideOutSpeedRatio;
 				MagicUtility.RunWhenTrue(to,() =>
 				{
 					if (!to)
@@ -193,9 +195,9 @@ public class ChangePlayerData //variables to modify the spawned player when bein
 					}
 					if (to.underworldSoul)
 					{
-						// Ratios are read from the old soul when the action runs, not when it is
-						// queued.
-						to.underworldSoul.ForceGlideAtRatio(from.underworldSoul.glidingRatio, from.underworldSoul.glideOutSpeedRatio);
+						// Ratios are read from the old soul when the action is queued, not when it
+						// runs.
+						to.underworldSoul.ForceGlideAtRatio(glideRatio, glideSpeedRatio);
 					}
 				}, () => { return !to || to.underworldSoul; });
 			}
