@@ -50,7 +50,7 @@ public class PlayerOverrideAnimationManager : SingletonNoEdit<PlayerOverrideAnim
         }
 
         /// <summary>
-        /// Returns null for any type outside the four cases, and callers stop at a null clip.
+        /// Returns null for any type outside the four cases, and callers skip an entry with a null clip.
         /// </summary>
         public AnimationClip GetNewAnimationForPlayerType(PlayerPrefabType type)
         {
@@ -214,10 +214,10 @@ public class PlayerOverrideAnimationManager : SingletonNoEdit<PlayerOverrideAnim
         foreach (OverrideAnimationList animToOverride in overrideByPlayer[playerIndex])
         {
             AnimationClip anim = animToOverride.GetNewAnimationForPlayerType(playerType);
-            // A missing replacement for this type ends the whole call, so none of the earlier
-            // swaps in the loop get applied.
+            // A missing replacement for this type skips only this entry; the other swaps are
+            // still applied.
             if (anim == null)
-                return;
+                continue;
 
             int index = overrides.FindIndex(a => a.Key.name.Equals(animToOverride.animationName.name));
             if (index != -1)
@@ -259,10 +259,10 @@ public class PlayerOverrideAnimationManager : SingletonNoEdit<PlayerOverrideAnim
                 continue;
 
             AnimationClip anim = animToOverride.GetInitialAnimationForPlayerType(playerType);
-            // Returns with nothing applied if the type has no recorded first clip, for example
+            // Skips the entry if the type has no recorded first clip, for example
             // when the override was never applied.
             if (anim == null)
-                return;
+                continue;
 
             int index = overrides.FindIndex(a => a.Key.name.Equals(animToOverride.animationName.name));
             if (index != -1)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;
@@ -94,6 +95,41 @@ namespace Level
             Assert.False(a.activated);
             Assert.False(b.activated);
             Assert.Equal("Done", fsm.ActiveStateName);
+        }
+
+        [Fact]
+        public void OverriddenHeroClipsGoBackBeforeTheNextSceneLoads()
+        {
+            TestWorld.Reset();
+            GameObject prefab = Players.PlayerBuilder.PlayerPrefab();
+            Players.PlayerBuilder.Level(prefab);
+            Players.PlayerBuilder.Ground(0f);
+            PlayerControllerCustom hero = Players.PlayerBuilder.Player(prefab, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+            Assert.Same(hero, PlayerNetSpawner.hardwareController[0].spawnedPlayer);
+            // The hero's override controller gives its own look to the shared Idle and Run clips.
+            AnimationClip idle = new AnimationClip("Idle", 1f);
+            AnimationClip run = new AnimationClip("Run", 1f);
+            AnimationClip heroIdle = new AnimationClip("HeroIdle", 1f);
+            AnimatorOverrideController looks = new AnimatorOverrideController();
+            looks.AddState("Idle").clip = idle;
+            looks.AddState("Run").clip = run;
+            looks.ApplyOverrides(new[] { new KeyValuePair<AnimationClip, AnimationClip>(idle, heroIdle) });
+            hero.Animator.runtimeAnimatorController = looks;
+
+            // The level swaps Run for another character only, then Idle for this hero.
+            PlayMakerFSM fsm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Override",
+                new OverrideCharacterAnimation { characterController = hero.gameObject, animToOverride = run, ShiffuNewAnim = new AnimationClip("OtherRun", 1f) },
+                new OverrideCharacterAnimation { characterController = hero.gameObject, animToOverride = idle, MonkeyKingNewAnim = new AnimationClip("TiredIdle", 1f) });
+            EngineHost.Step(2);
+            List<KeyValuePair<AnimationClip, AnimationClip>> overrides = new List<KeyValuePair<AnimationClip, AnimationClip>>();
+            looks.GetOverrides(overrides);
+            Assert.Equal("TiredIdle", overrides.Find(o => o.Key == idle).Value.name);
+
+            Magic.Helpers.EventManager.SendMessage(CustomMessage.BeforeSceneLoading);
+            looks.GetOverrides(overrides);
+            Assert.Same(heroIdle, overrides.Find(o => o.Key == idle).Value);
         }
     }
 }
