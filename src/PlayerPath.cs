@@ -23,7 +23,7 @@ public class PlayerPath : MonoBehaviour {
             // The edge collider is only a source of points; it is removed once they are copied
             // into the polyline.
             MagicGameObject.Destroy(ed2d);
-            pl2d.SetPointsLocalSpace2D(pathPoints);
+            pl2d.SetPointsLocalSpace2D(pathPoints.Select(pt => pt - (Vector2)transform.position).ToArray());
         }
         else
         {
