@@ -254,8 +254,8 @@ public class AI2DController : Custom2DController {
             }
             // In PvP both character layers block re-enabling; otherwise only the player layer
             // does. Controlled enemies outside PvP wait on CharacterCollision instead.
-            int layerToIgnoreFrom = SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? LayerMask.NameToLayer("PlayerCharacterCollision")|LayerMask.NameToLayer("CharacterCollision") : LayerMask.NameToLayer("PlayerCharacterCollision");
-            lastEnableCharacterColRoutine = StartCoroutine(MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(CharacterCollider.LastCustom(), GetIsControlled() && !SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? LayerMask.NameToLayer("CharacterCollision") : layerToIgnoreFrom, () => {EnableCharacterCollider(true);}));
+            int layerToIgnoreFrom = SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? (1 << LayerMask.NameToLayer("PlayerCharacterCollision"))|(1 << LayerMask.NameToLayer("CharacterCollision")) : 1 << LayerMask.NameToLayer("PlayerCharacterCollision");
+            lastEnableCharacterColRoutine = StartCoroutine(MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(CharacterCollider.LastCustom(), GetIsControlled() && !SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? 1 << LayerMask.NameToLayer("CharacterCollision") : layerToIgnoreFrom, () => {EnableCharacterCollider(true);}));
         }
     }
 

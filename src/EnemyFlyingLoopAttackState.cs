@@ -185,8 +185,8 @@ public class EnemyFlyingLoopAttackState : State
         {
             //Avoid collider coinciding with character layer again
             var layerMask = SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ?
-                LayerMask.NameToLayer("CharacterCollision") | LayerMask.NameToLayer("PlayerCharacterCollision") :
-                LayerMask.NameToLayer("PlayerCharacterCollision");
+                (1 << LayerMask.NameToLayer("CharacterCollision")) | (1 << LayerMask.NameToLayer("PlayerCharacterCollision")) :
+                1 << LayerMask.NameToLayer("PlayerCharacterCollision");
             
             // The layer is restored only once the first collider no longer touches the given
             // layers.

@@ -415,9 +415,8 @@ public class EnemyGroundLoopAttackState : State
 
         if (controller.FightE.CurrentEnemyAttack.removeCharacterCollider)
         {
-            // In PvP the collision check also includes CharacterCollision; the two layer indices
-            // are combined with OR as the code stands.
-            int layer = GlobalGameplayManager.singleton.CurrentGameModeImplyPvp() ? LayerMask.NameToLayer("CharacterCollision") | LayerMask.NameToLayer("PlayerCharacterCollision") : LayerMask.NameToLayer("PlayerCharacterCollision");
+            // In PvP the collision check also includes CharacterCollision.
+            int layer = GlobalGameplayManager.singleton.CurrentGameModeImplyPvp() ? (1 << LayerMask.NameToLayer("CharacterCollision")) | (1 << LayerMask.NameToLayer("PlayerCharacterCollision")) : 1 << LayerMask.NameToLayer("PlayerCharacterCollision");
 
             controller.StartCoroutine(
             MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(controller.PhysicColComp.FirstOrDefault(), layer

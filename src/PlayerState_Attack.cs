@@ -486,8 +486,8 @@ public class PlayerState_Attack : State, IFxReferences
 
 			// Enable collider 
 			var layers = (SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp()) ?
-				LayerMask.NameToLayer("PlayerCharacterCollision") | LayerMask.NameToLayer("CharacterCollision") :
-				LayerMask.NameToLayer("CharacterCollision");
+				(1 << LayerMask.NameToLayer("PlayerCharacterCollision")) | (1 << LayerMask.NameToLayer("CharacterCollision")) :
+				(1 << LayerMask.NameToLayer("CharacterCollision"));
 
 			// Cache for GC
 			var co = playerStatemachine.controller.CharacterCollider.LastCustom()

@@ -294,10 +294,10 @@ namespace Magic.Helpers
 			yield return new WaitForSeconds (0.2f);
 			// The size is captured once, but the centre is read again on every cast, so a moving
 			// collider is tracked.
-			RaycastHit2D[] results = Physics2D.BoxCastAll((Vector2)col.bounds.center, size, 0, Vector2.down,0.1f, 1 << (int)layer);
+			RaycastHit2D[] results = Physics2D.BoxCastAll((Vector2)col.bounds.center, size, 0, Vector2.down,0.1f, layer);
 			while (results != null && results.Count() > 0) {
 				yield return new WaitForSeconds (0.2f);
-				results = Physics2D.BoxCastAll((Vector2)col.bounds.center, size,0, Vector2.down,0.1f, 1 << (int)layer);
+				results = Physics2D.BoxCastAll((Vector2)col.bounds.center, size,0, Vector2.down,0.1f, layer);
 			}
 			if (toApply != null)
 				toApply ();

@@ -111,5 +111,45 @@ namespace Players
             Assert.False(pc.stateMachine.IsStateActive("StickOnWall"));
             Assert.True(pc.transform.position.x < x - 0.3f, "wall jump from " + x + " to " + pc.transform.position.x);
         }
+
+        // In versus, a hero who lands inside another character keeps its character collider off until
+        // it is clear of both character-collision layers.
+        [Fact]
+        public void InVersusALandingHeroGetsItsCharacterColliderBackOnlyOnceClearOfOtherCharacters()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.PlayerPrefab();
+            GameObject body = new GameObject("CharacterCollider");
+            body.transform.SetParent(hero.transform, false);
+            body.transform.localPosition = new Vector3(0f, 1f, 0f);
+            body.layer = LayerMask.NameToLayer("PlayerCharacterCollision");
+            body.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.8f);
+            hero.GetComponent<PlayerControllerCustom>().characterColliderGameObject = body;
+            PlayerBuilder.Level(hero);
+            PlayerBuilder.Ground(0f);
+            // The project's layer matrix: a character's body only pushes other characters' bodies.
+            int other = LayerMask.NameToLayer("CharacterCollision");
+            Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), other, true);
+            Physics2D.IgnoreLayerCollision(PlayerBuilder.GroundLayer, other, true);
+            GameObject standing = new GameObject("OtherCharacter");
+            standing.layer = other;
+            standing.transform.position = new Vector3(0f, 1f, 0f);
+            standing.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.8f);
+            GlobalGameplayManager.singleton.ChangeGameMode(GlobalGameplayManager.GameMode.PvP);
+            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+            Collider2D heroBody = pc.CharacterCollider[0];
+
+            PressJumpAndTrackTop(pc, 20);
+            EngineHost.StepSeconds(2f);
+            Assert.True(pc.GetIsGrounded());
+            Assert.False(heroBody.enabled, "still inside the other character");
+
+            ReInput.HostSetAxis(0, "Move Horizontal", 1f);
+            EngineHost.StepSeconds(0.5f);
+            ReInput.HostSetAxis(0, "Move Horizontal", 0f);
+            EngineHost.StepSeconds(0.5f);
+            Assert.True(heroBody.enabled, "clear of it at " + pc.transform.position.x);
+        }
     }
 }
