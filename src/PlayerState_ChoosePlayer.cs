@@ -251,8 +251,8 @@ public class PlayerState_ChoosePlayer : State
 
 
     /// <summary>
-    /// Always releases the pre-chosen index, including after a successful swap; the solo exit sound
-    /// can fire here a second time after UpdateState.
+    /// Releases the pre-chosen index unless it is this player's own or a confirmed slot; the solo exit
+    /// sound can fire here a second time after UpdateState.
     /// </summary>
     public override void Exit()
     {
@@ -262,7 +262,10 @@ public class PlayerState_ChoosePlayer : State
         }
         playerStatemachine.controller.EnableInputs = true;
         EventManager.RemoveListener(CustomMessage.PlayerReceiveHit, LeaveState);
-        PlayerNetSpawner.ReleaseThisPlayer(choosePlayerIndex);
+        if (choosePlayerIndex != -1 && choosePlayerIndex != playerStatemachine.controller.UniquePlayerPrefabID && PlayerNetSpawner.availablePlayers[choosePlayerIndex].choosed == false)
+        {
+            PlayerNetSpawner.ReleaseThisPlayer(choosePlayerIndex);
+        }
         base.Exit();
 
     }
