@@ -287,7 +287,7 @@ public class PlayerState_ControlNPC : State
         playerStatemachine.controller.EnableCharacterCollider(false);
         // Player collisions are turned back on only once the collider no longer touches the
         // checked layers, so the player does not spawn inside an enemy.
-        int mask = SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? LayerMask.NameToLayer("PlayerCharacterCollision") | LayerMask.NameToLayer("CharacterCollision") : LayerMask.NameToLayer("CharacterCollision");
+        int mask = SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() ? LayerMask.GetMask("PlayerCharacterCollision", "CharacterCollision") : LayerMask.GetMask("CharacterCollision");
         playerStatemachine.controller.StartCoroutine(MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(playerStatemachine.controller.CharacterCollider.LastCustom(), mask, () => { playerStatemachine.controllerPlayer.EnableCharacterCollider(true); }));
         playerStatemachine.controller.ShowAll();
         playerStatemachine.controller.SetFXEmitterActive(true);
