@@ -393,7 +393,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		playerStatemachine.controller.Animator.SetBool("Dashing", false);
 		// Collider waits to turn back on until it no longer overlaps character layers. In PvP,
 		// player collision layers are included.
-		int layer = ((!SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp()) ? LayerMask.NameToLayer("CharacterCollision") : (LayerMask.NameToLayer("CharacterCollision") | LayerMask.NameToLayer("PlayerCharacterCollision")));
+		int layer = ((!SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp()) ? (1 << LayerMask.NameToLayer("CharacterCollision")) : ((1 << LayerMask.NameToLayer("CharacterCollision")) | (1 << LayerMask.NameToLayer("PlayerCharacterCollision"))));
 		playerStatemachine.controller.EnableCharacterCollider(false);
 		playerStatemachine.controller.StartCoroutine(MagicGameObject.ApplyActionIfCollisionIfNotTouchingLayer(MagicLinq.LastCustom(playerStatemachine.controller.CharacterCollider), layer, delegate
 		{
