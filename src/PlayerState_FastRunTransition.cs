@@ -114,9 +114,8 @@ public class PlayerState_FastRunTransition : State
 		}
 		if (IAGraph.atLeastOneAiGraphInCurrentMap && IAGraph.CurrentAIGraph)
 		{
-			// In follow mode the AI aims at target plus offset, not at followTarget's live
-			// position.
-			Vector2 target = this.fastRunTransitionParam.exitWhenReachingTarget ? this.fastRunTransitionParam.target : (this.fastRunTransitionParam.target + this.fastRunTransitionParam.followOffset);
+			// In follow mode the AI aims at followTarget's live position plus offset.
+			Vector2 target = this.fastRunTransitionParam.exitWhenReachingTarget ? this.fastRunTransitionParam.target : ((Vector2)this.fastRunTransitionParam.followTarget.position + this.fastRunTransitionParam.followOffset);
 			base.StateMachine.controller.playerAI.GoToTarget(target);
 		}
 	}
