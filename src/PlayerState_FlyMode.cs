@@ -98,6 +98,8 @@ public class PlayerState_FlyMode : State
 
 	private bool physicInitDone;
 
+	private bool maxSpeedYReduced;
+
 	private bool instantTpFollowingObject;
 
 	private bool nextIsSlowMoHit;
@@ -160,6 +162,7 @@ public class PlayerState_FlyMode : State
 			// so it must not be zero. For example, 0.1 cuts the cap to a tenth, and StartInit
 			// multiplies by 10 to restore it.
 			this.playerStatemachine.controller.maxSpeedY *= this.maxYSpeedRatioBeforeObjectAttached;
+			this.maxSpeedYReduced = true;
 		}
 		if (this.objectFollowingPlayerInstance)
 		{
@@ -222,9 +225,10 @@ public class PlayerState_FlyMode : State
 		this.playerStatemachine.controller.DisabledGravity = true;
 		this.playerStatemachine.controller.ResetGravityInertia();
 		this.newValuesOnActivation.ApplyChanges(this.playerStatemachine.controller.RigidB2D);
-		if (this.onlyFlyIfObjectAttached)
+		if (this.maxSpeedYReduced)
 		{
 			this.playerStatemachine.controller.maxSpeedY *= 1f / this.maxYSpeedRatioBeforeObjectAttached;
+			this.maxSpeedYReduced = false;
 		}
 	}
 
@@ -455,11 +459,6 @@ public class PlayerState_FlyMode : State
 
 	public override void FixedUpdateState()
 	{
-		// Before the cloud attaches in attach-only mode, flight physics is skipped entirely.
-		if (this.onlyFlyIfObjectAttached && !this.objectAttached)
-		{
-			return;
-		}
 		float horizontal = (!PauseManager.IsPaused && !CinematicManager.isInCinematic) ? this.playerStatemachine.controller.inputHandler.data.horizontal : 0f;
 		float vertical = (!PauseManager.IsPaused && !CinematicManager.isInCinematic) ? this.playerStatemachine.controller.inputHandler.data.vertical : 0f;
 		this.FlyModeMovement(horizontal, vertical);
@@ -485,8 +484,8 @@ public class PlayerState_FlyMode : State
 		this.MakeObjectFollowPlayerFixed();
 		if (this.onlyFlyIfObjectAttached && !this.objectAttached)
 		{
-			this.playerStatemachine.controller.NormalMovement(horizontal, this.playerStatemachine.controller.groundLayer, false);
-			this.playerStatemachine.controller.HandleGravity(this.playerStatemachine.controller.groundLayer, true);
+			this.playerStatemachine.controller.NormalMovement(horizontal, 1 << this.playerStatemachine.controller.groundLayer, false);
+			this.playerStatemachine.controller.HandleGravity(1 << this.playerStatemachine.controller.groundLayer, true);
 		}
 		base.FixedUpdateState();
 	}
@@ -563,6 +562,11 @@ public class PlayerState_FlyMode : State
 		}
 		this.playerStatemachine.controller.Fight.AttackColliderOff();
 		this.playerStatemachine.controller.DisabledGravity = false;
+		if (this.maxSpeedYReduced)
+		{
+			this.playerStatemachine.controller.maxSpeedY *= 1f / this.maxYSpeedRatioBeforeObjectAttached;
+			this.maxSpeedYReduced = false;
+		}
 		this.playerStatemachine.controller.ForceShadowHidden(false);
 		// Revert only when StartInit applied the overrides and they were not already reverted by
 		// the jump exit.

@@ -34,5 +34,35 @@ namespace Level
             Assert.False(player.CanEnterFlyMode);
             Assert.True(player.GetFlyModeObject() == null);
         }
+
+        // With attach-only flight the hero flies once its cloud reaches it; leaving before that gives
+        // back the fall speed cap lowered meanwhile.
+        [Fact]
+        public void AttachOnlyFlightStartsWhenTheCloudArrivesAndLeavingBeforeRestoresTheFallCap()
+        {
+            TestWorld.Reset();
+            GameObject hero = Players.PlayerBuilder.PlayerPrefab();
+            PlayerState_FlyMode fly = hero.GetComponent<PlayerStateMachine>().flyMode;
+            fly.objectFollowingPlayerPrefab = EngineHost.CreatePrefab("Cloud");
+            fly.onlyFlyIfObjectAttached = true;
+            Players.PlayerBuilder.Level(hero);
+            Players.PlayerBuilder.Ground(0f);
+            PlayerControllerCustom player = Players.PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.3f);
+            SpecialRules rules = GlobalGameplayManager.singleton.specialRules;
+            float maxSpeedY = player.maxSpeedY;
+
+            rules.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            rules.DisableRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            EngineHost.StepSeconds(0.3f);
+            Assert.True(player.stateMachine.IsStateActive("NormalMovement"));
+            Assert.Equal(maxSpeedY, player.maxSpeedY, 3);
+
+            rules.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            EngineHost.StepSeconds(0.3f);
+            Assert.True(player.stateMachine.IsStateActive("FlyMode"));
+            Assert.True(player.DisabledGravity, "flying on the cloud");
+            Assert.Equal(maxSpeedY, player.maxSpeedY, 3);
+        }
     }
 }
