@@ -126,7 +126,7 @@ public class PlayerState_GodMode : State
             }
 
             // Toggle Smoke Test
-            if (controller.PlayerInput.GetButtonLongPress("Attack"))
+            if (controller.PlayerInput.GetButtonLongPressDown("Attack"))
             {
                 GlobalGameParam.singleton.smokeTest = !GlobalGameParam.singleton.smokeTest;
             }
@@ -138,7 +138,7 @@ public class PlayerState_GodMode : State
             }
 
             // Toggle Quality
-            if (controller.PlayerInput.GetButtonLongPress("Grab"))
+            if (controller.PlayerInput.GetButtonLongPressDown("Grab"))
             {
                 GlobalGameParam.singleton.ToggleSwitchQuality();
             }
