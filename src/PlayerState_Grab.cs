@@ -264,6 +264,7 @@ public class PlayerState_Grab : Magic.StateMachine.State {
         }
 
         this.target = null;
+        this.targetController = null;
     }
 
     /// <summary>
