@@ -49,7 +49,7 @@ public class PlayerState_Grabbed_NeedInput : State
             UI_Input_Instantiated = GameObject.Instantiate(UIprefab);
             UI_Input_Instantiated.name = "UI_PlayerState_Grabbed_NeedInput_" + controller.gameObject.name;
             var renderer = UI_Input_Instantiated.GetComponent<SpriteRenderer>();
-            renderer.sprite = sprite;
+            if (sprite != null) renderer.sprite = sprite;
             UI_Input_Instantiated.transform.position = playerStatemachine.controller.transform.position + UI_offset;
 
             base.Enter();
