@@ -129,7 +129,7 @@ public class PlayerState_InflatablePig_Fly : State
         // Forces and both caps are all scaled by mass, keeping the behaviour the same across
         // masses.
         MovementUtility.AddForceXY(new Vector2(horizontal * playerStatemachine.controller.RunSpeed, vertical * YSpeed) * ratio, playerStatemachine.controller, playerStatemachine.controller.MaxRunSpeedX * ratio, playerStatemachine.controller.maxSpeedY * ratio);
-        playerStatemachine.controller.DesiredSpeedX = Mathf.Lerp(playerStatemachine.controller.DesiredSpeedX, Mathf.Abs(horizontal), Time.fixedDeltaTime * 5f) * ratio;
+        playerStatemachine.controller.DesiredSpeedX = Mathf.Lerp(playerStatemachine.controller.DesiredSpeedX, Mathf.Abs(horizontal), Time.fixedDeltaTime * 5f);
     }
 
     private void UpdateDeflate()
