@@ -680,6 +680,7 @@ public partial class PlayerState_PowerUp : State
         }
         else
         {
+            powerUpIndex = playerStatemachine.controller.CurrentPowerUpIndex;
             playerStatemachine.controller.Animator.SetFloat("PowerUpIndex", powerUpIndex);
             playerStatemachine.controller.AnimatorCrossFade("PowerUp", .15f);
             playerStatemachine.controller.Animator.SetBool("PowerUp", true);
@@ -691,8 +692,8 @@ public partial class PlayerState_PowerUp : State
             playerStatemachine.controller.FightP.CurrentPowerUpRessource -= playerStatemachine.controller.FightP.powerUpUseRessource;
         }
 
-        // powerUpIndex is read after the one-shot crossfade above, so that crossfade uses the
-        // index from the previous entry.
+        // powerUpIndex is read here for every version; the one-shot version already read it before
+        // its crossfade above.
         powerUpIndex = playerStatemachine.controller.CurrentPowerUpIndex;
 
         playerStatemachine.controller.EnableInputs = false;
