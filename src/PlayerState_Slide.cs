@@ -49,6 +49,11 @@ public class PlayerState_Slide : Magic.StateMachine.State
     /// </summary>
     private bool needToResetStickForNewDash = true;
 
+    /// <summary>
+    /// Set once the Enter multipliers have been divided out, so they are not divided out again.
+    /// </summary>
+    private bool playerValuesReverted = false;
+
     private SlideTriggerParam oldParamValues;
 
     #region Sound
@@ -94,9 +99,11 @@ public class PlayerState_Slide : Magic.StateMachine.State
         this.playerStatemachine.controller.Slide = true;
         fisrtTimeSlideGrounded = true;
         slideZones = 1;
+        oldParamValues = null;
         // Every multiplier applied here (gravity, alignToGroundSpeed) must be divided out by
         // RevertPlayerValues, or the values compound across slides.
         this.playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
+        playerValuesReverted = false;
 
         this.playerStatemachine.controller.alignToGroundSpeed *= this.alignToGroundSpeedMultiplier;
         this.playerStatemachine.controller.SetCollidersBoneFollowersToFixedUpdate(true);
@@ -216,7 +223,7 @@ public class PlayerState_Slide : Magic.StateMachine.State
                 && (Mathf.Abs(lDash) + Mathf.Abs(lVertDash) > .8f || this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.dashButton)))
             {
                 // Revert before the transition so gravity and radius are normal during the dash;
-                // Exit reverts again, so the multipliers are divided out twice on this path.
+                // Exit reverts again, but the multipliers are only divided out once.
                 RevertPlayerValues();
 
                 // The dash requires the 0.8 threshold or the dash button, above the 0.65 re-arm
@@ -384,11 +391,15 @@ public class PlayerState_Slide : Magic.StateMachine.State
     {
         this.playerStatemachine.controller.EnableCollidersBoneFollowers(true);
         this.playerStatemachine.controller.SetCollidersBoneFollowersToFixedUpdate(false);
-        // Inverse of the multiply in Enter; with the default of 2 this is a halving.
-        this.playerStatemachine.controller.alignToGroundSpeed *= 1 / this.alignToGroundSpeedMultiplier;
-        // Divides by the current zone's ratio, which must equal the one last multiplied in, or
-        // gravity drifts.
-        this.playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
+        if (!playerValuesReverted)
+        {
+            // Inverse of the multiply in Enter; with the default of 2 this is a halving.
+            this.playerStatemachine.controller.alignToGroundSpeed *= 1 / this.alignToGroundSpeedMultiplier;
+            // Divides by the current zone's ratio, which must equal the one last multiplied in, or
+            // gravity drifts.
+            this.playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
+            playerValuesReverted = true;
+        }
         this.playerStatemachine.controller.GroundCheckCollider.radius = minimimGroundCheckColliderRadius;
         this.StopSound();
     }
@@ -426,7 +437,9 @@ public class PlayerState_Slide : Magic.StateMachine.State
                 // not restore the outer ones.
                 if (oldParamValues != null)
                 {
+                    this.playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
                     slideParam = oldParamValues;
+                    this.playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
                 }
                 break;
             case PlayerStateMachineMessage.dashResetTimer:

@@ -151,5 +151,52 @@ namespace Players
             EngineHost.StepSeconds(0.5f);
             Assert.True(heroBody.enabled, "clear of it at " + pc.transform.position.x);
         }
+
+        // A slide zone as the level holds it: a trigger of the level design layer, tagged for the
+        // controller's slide check, whose slide doubles gravity.
+        static GameObject SlideZone(float x, float width)
+        {
+            GameObject zone = new GameObject("SlideZone");
+            zone.SetActive(false);
+            zone.layer = LayerMask.NameToLayer("Level Design");
+            zone.tag = "SlideTrigger";
+            zone.transform.position = new Vector3(x, 1f, 0f);
+            BoxCollider2D box = zone.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(width, 4f);
+            box.isTrigger = true;
+            zone.AddComponent<SlideTrigger>().gravityRatio = 2f;
+            zone.SetActive(true);
+            return zone;
+        }
+
+        // A dash in a slide that is left by a jump (not back into the slide) undoes the slide's
+        // gravity and ground alignment once, so the player falls as before the slide.
+        [Fact]
+        public void JumpingOutOfADashInASlideGivesBackTheGravityOfBeforeTheSlide()
+        {
+            PlayerControllerCustom pc = SpawnOnGround();
+            float gravity = pc.CustomGravity;
+            float align = pc.alignToGroundSpeed;
+            GameObject zone = SlideZone(0f, 30f);
+            EngineHost.Step(3);
+            Assert.True(pc.stateMachine.IsStateActive("Slide"));
+            Assert.Equal(gravity * 2f, pc.CustomGravity);
+
+            ReInput.HostSetAxis(0, RewiredActions.dash, 1f);
+            EngineHost.Step(3);
+            ReInput.HostSetAxis(0, RewiredActions.dash, 0f);
+            Assert.True(pc.stateMachine.IsStateActive("SlideDash"));
+            EngineHost.StepSeconds(0.25f);
+            ReInput.HostPress(0, "Jump");
+            EngineHost.Step(1);
+            ReInput.HostRelease(0, "Jump");
+            Assert.True(pc.stateMachine.IsStateActive("NormalMovement"));
+            zone.SetActive(false);
+            EngineHost.StepSeconds(1f);
+
+            Assert.True(pc.stateMachine.IsStateActive("NormalMovement"));
+            Assert.Equal(gravity, pc.CustomGravity);
+            Assert.Equal(align, pc.alignToGroundSpeed);
+        }
     }
 }
