@@ -35,9 +35,13 @@ public class PlayerState_Slide_BigPig : State
         // Entering always counts as being inside one slide zone.
         fisrtTimeSlideGrounded = true;
         slideZones = 1;
+        oldParamValues = null;
         // Gravity is scaled by the zone's ratio here and divided by it again on Exit; every
         // multiply must be matched by a divide, or gravity drifts after each slide.
-        playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
+        if (slideParam != null)
+        {
+            playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
+        }
         // Undone in Exit by multiplying by the inverse, so alignToGroundMultiplier must not change
         // while in the state and must not be zero.
         playerStatemachine.controller.alignToGroundSpeed *= alignToGroundMultiplier;
@@ -151,7 +155,10 @@ public class PlayerState_Slide_BigPig : State
         playerStatemachine.controller.Slide = false;
         // Divides by the ratio of the current parameter, which must be the same one the gravity
         // was last multiplied with.
-        playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
+        if (slideParam != null)
+        {
+            playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
+        }
         slideLastForce = Vector2.zero;
         playerStatemachine.controller.alignToGroundSpeed *= 1f / alignToGroundMultiplier;
         base.Exit();
@@ -187,7 +194,9 @@ public class PlayerState_Slide_BigPig : State
                 slideZones--;
                 if (oldParamValues != null)
                 {
+                    playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
                     slideParam = oldParamValues;
+                    playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
                 }
                 break;
         }
