@@ -44,6 +44,7 @@ public class PlayerState_Slide_Tiger : State
 		playerStatemachine.controller.Slide = true;
 		fisrtTimeSlideGrounded = true;
 		slideZones = 1;
+		oldParamValues = null;
 		// Gravity is scaled on enter and divided back on exit, so gravityRatio must be non-zero
 		// and must not change in between or the controller keeps a drifted value.
 		playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
@@ -134,7 +135,7 @@ public class PlayerState_Slide_Tiger : State
 	public override void Exit()
 	{
 		playerStatemachine.controller.Slide = false;
-		// Undoes the scaling from Enter and from the latest SlideEnterNew.
+		// Undoes the scaling by the current slideParam's gravity ratio.
 		playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
 		slideLastForce = Vector2.zero;
 		base.Exit();
@@ -164,7 +165,9 @@ public class PlayerState_Slide_Tiger : State
 			// Restores only one level back; oldParamValues keeps a single previous value.
 			if (oldParamValues != null)
 			{
+				playerStatemachine.controller.CustomGravity /= slideParam.gravityRatio;
 				slideParam = oldParamValues;
+				playerStatemachine.controller.CustomGravity *= slideParam.gravityRatio;
 			}
 			break;
 		}
