@@ -137,7 +137,7 @@ public class PlayerState_Thrown : State {
 			{
 				// Dash threshold 0.8 sits above the 0.65 reset threshold, so the stick must be
 				// pushed out again.
-				if (Mathf.Abs(dash) + Mathf.Abs(verticalDash) > 0.8f || controller.inputHandler.GetInputValue(InputType.dashButton, DisabledType.none))
+				if ((!needToResetStickForNewDash && Mathf.Abs(dash) + Mathf.Abs(verticalDash) > 0.8f) || controller.inputHandler.GetInputValue(InputType.dashButton, DisabledType.none))
 				{
 					StateMachine.TransitionTo("Dash", null, false);
 					return;
@@ -206,7 +206,7 @@ public class PlayerState_Thrown : State {
 		// Character collider stays off until it is clear of player and character collision layers,
 		// so bodies are not pushed apart on exit.
 		controller.EnableCharacterCollider(false);
-		controller.StartCoroutine(controller.CharacterCollider.LastCustom<Collider2D>().ApplyActionIfCollisionIfNotTouchingLayer((LayerMask)(LayerMask.NameToLayer("PlayerCharacterCollision") | LayerMask.NameToLayer("CharacterCollision")), delegate
+		controller.StartCoroutine(controller.CharacterCollider.LastCustom<Collider2D>().ApplyActionIfCollisionIfNotTouchingLayer((LayerMask)((1 << LayerMask.NameToLayer("PlayerCharacterCollision")) | (1 << LayerMask.NameToLayer("CharacterCollision"))), delegate
 		{
 			controller.EnableCharacterCollider(true);
 		}));
