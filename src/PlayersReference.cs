@@ -27,8 +27,8 @@ public class PlayersReference : Reference
         {
             List<UnityEngine.Object> objList = new List<UnityEngine.Object>();
 
-            // In this branch a zero playerType removes every controller, unlike the live-only
-            // branch where zero means no filter.
+            // In this branch, as in the live-only branch, a zero playerType means no type
+            // filter.
             if(deadPlayersToo)
             {
                 List<Custom2DController> controllers = new List<Custom2DController>(PlayerNetSpawner.SpawnedPlayersAndDeadPlayers);
@@ -40,7 +40,7 @@ public class PlayersReference : Reference
                     if (controller.isPlayer) type |= CustomControllerType.Player;
                     if (controller.isControllable) type |= CustomControllerType.Controllable;
                     if (controller.isControlled) type |= CustomControllerType.Controlled;
-                    if ((playerType & type) == 0) toRemove.Add(controller);
+                    if (playerType > 0 && (playerType & type) == 0) toRemove.Add(controller);
 
                     // A zero playerPrefabType disables prefab filtering.
                     if (playerPrefabType > 0 && !controller.IsPlayerPrefabType(playerPrefabType)) toRemove.Add(controller);

@@ -134,5 +134,32 @@ namespace Level
             EngineHost.Step(2);
             Assert.False(target.activated);
         }
+
+        // A door whose switch counts the players, the dead ones too, with no type chosen: the
+        // hero standing in the level counts, and the door opens.
+        [Fact]
+        public void PlayerCountWithTheDeadTooAndNoTypeChosenCountsTheHero()
+        {
+            TestWorld.Reset();
+            GameObject hero = Players.PlayerBuilder.PlayerPrefab();
+            Players.PlayerBuilder.Level(hero);
+            Players.PlayerBuilder.Ground(0f);
+            Players.PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+
+            GameObject level = new GameObject("Level");
+            level.SetActive(false);
+            ToggleActivable door = level.AddComponent<ToggleActivable>();
+            level.AddComponent<PlayersReference>().deadPlayersToo = true;
+            PlayerCountSwitchCondition count = level.AddComponent<PlayerCountSwitchCondition>();
+            count.valueNeeded = 1;
+            count.conditionType = Magic.Helpers.MagicMath.FloatConditionType.SuperiorOrEquals;
+            Switch sw = level.AddComponent<Switch>();
+            sw.conditions = new[] { Cond(count) };
+            sw.activations = new[] { Act(door) };
+            level.SetActive(true);
+            EngineHost.Step(3);
+            Assert.True(door.activated);
+        }
     }
 }
