@@ -77,8 +77,8 @@ public class PreLoadingDataPerMap : ScriptableObject
 			ScenesLoader.singleton.PlayerPrefabSubTypeToLoad = levelDescriptor.playerType;
 			ScenesLoader.singleton.LevelTypeToLoad = levelDescriptor.levelType;
 			
-			// Starts from the map's FX. Character FX are added below, and the combined list is
-			// written back into fxPerMap before the loader gets it.
+			// Starts from the map's FX. Character FX are added below, and the combined list goes to
+			// the loader in a list of its own, so the map's stored list stays as it is.
 			var prewarmedObject = new List<PooledObjectInfo>(selectedMapping.fxPerMap.objects);
 			var soundBanks = selectedMapping.GetAllSoundBanks();
 			foreach (var needSoundBank in levelDescriptor.neededSoundBanks)
@@ -118,10 +118,9 @@ public class PreLoadingDataPerMap : ScriptableObject
 					}
 				}
 			}
-			selectedMapping.fxPerMap.objects = prewarmedObject.ToArray();
 			
 			
-			ScenesLoader.singleton.CurrentFXToLoad = selectedMapping.fxPerMap;
+			ScenesLoader.singleton.CurrentFXToLoad = new ObjectsPerMap { objects = prewarmedObject.ToArray() };
 			ScenesLoader.singleton.CurrentSkinsToLoad = selectedMapping.skinsPerMap;
 			// Copies the keys first because the loop removes entries from the dictionary.
 			var oldSoundBanks = ScenesLoader.CurrentlyLoadedSoundBanks.Keys.ToList();
