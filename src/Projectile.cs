@@ -112,6 +112,8 @@ public class Projectile : MonoBehaviour, IFxReferences, PrefabPool.IPooled
 	bool setZToZero;
 	Vector3 initialPos;
 	bool initialMvmtDone;
+	float forceBeforeOverride;
+	bool initialForceOverridden;
 	string initialTag;
 	Collider2D[] allCols;
 	FightCollider[] allFightCols;
@@ -324,7 +326,11 @@ public class Projectile : MonoBehaviour, IFxReferences, PrefabPool.IPooled
 		// This scaling is undone in OnDisable so a pooled projectile does not compound the factor
 		// across uses.
 		initialForce *= t.initialForceFactor;
-		if (changeInitialForce) { initialForce = t.baseTrajectory.sqrMagnitude; }
+		if (changeInitialForce)
+		{
+			if (!initialForceOverridden) { forceBeforeOverride = initialForce; initialForceOverridden = true; }
+			initialForce = t.baseTrajectory.sqrMagnitude;
+		}
 		float angle = MagicGeometry.AngleFromVector2(trajectoryParam.baseTrajectory.normalized, true);
 		if (transform.localScale.x < 0f) { angle += 180f; }
 		// A default Quaternion argument means no override was given. In that case the rotation
@@ -441,7 +447,11 @@ public class Projectile : MonoBehaviour, IFxReferences, PrefabPool.IPooled
 	/// Divides out the initialForceFactor that InitTrajectoryParam multiplied in. A factor of 0 is
 	/// skipped to avoid dividing by zero.
 	/// </summary>
-	public void OnDisable() { if (trajectoryParam != null && trajectoryParam.initialForceFactor != 0f) { initialForce /= trajectoryParam.initialForceFactor; } }
+	public void OnDisable()
+	{
+		if (initialForceOverridden) { initialForce = forceBeforeOverride; initialForceOverridden = false; }
+		if (trajectoryParam != null && trajectoryParam.initialForceFactor != 0f) { initialForce /= trajectoryParam.initialForceFactor; }
+	}
 	/// <summary>
 	/// Restores everything DestroyProjectile turned off, then starts the lifetime timer that forces
 	/// an explosion after maximumAliveTime.
@@ -450,6 +460,7 @@ public class Projectile : MonoBehaviour, IFxReferences, PrefabPool.IPooled
 	{
 		CheckComp();
 		initialMvmtDone = false;
+		timeSinceStarted = 0f;
 		if (disableSpriteRendererOnHit && spriteR) { spriteR.enabled = true; }
 		if (particuleEmitter)
 		{

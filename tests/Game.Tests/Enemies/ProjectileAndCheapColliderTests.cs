@@ -117,5 +117,47 @@ namespace Enemies
             projectile.disableFightColliderOnHit = true;
             return root;
         }
+
+        // A pooled shot is fired, spent and fired again from the pool. A straight shot that
+        // slows to a stop over its movement time flies its second time as far as its first; a
+        // launched shot first fired with its force taken from the aim (as the PlayMaker spawn
+        // action fires it) is launched the second time with its prefab's force.
+        [Fact]
+        public void AShotFiredAgainFromThePoolFliesAsOnItsFirstUse()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            Projectile slowing = ShotPrefab().GetComponent<Projectile>();
+            slowing.movementDuration = 1f;
+            slowing.speedXDuringTime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+            slowing.maximumAliveTime = 1.5f;
+            float firstX = Fire(slowing.gameObject, false, 0.5f, body => body.position.x);
+            Assert.Equal(firstX, Fire(slowing.gameObject, false, 0.5f, body => body.position.x), 2);
+
+            Projectile launched = ShotPrefab().GetComponent<Projectile>();
+            launched.gameObject.name = "LaunchedShot";   // a pool of its own
+            launched.projectileType = Projectile.ProjectileMovementType.InitialForce;
+            launched.maximumAliveTime = 1.5f;
+            launched.freezeOnHit = true;
+            Fire(launched.gameObject, true, 0.1f, body => body.velocity.x);
+            Assert.Equal(launched.initialForce, Fire(launched.gameObject, false, 0.1f, body => body.velocity.x), 1);
+        }
+
+        // Fires a shot of `prefab` from the pool from x 1 toward x 5 (its force taken from the aim
+        // if `aimedForce`), reads its body after `seconds`, and lets it expire back to the pool.
+        private static float Fire(GameObject prefab, bool aimedForce, float seconds, System.Func<Rigidbody2D, float> read)
+        {
+            GameObject shot = PrefabPool.Instantiate(prefab, new Vector3(1f, 5f, 0f), Quaternion.identity);
+            TrajectoryParam aim = new TrajectoryParam();
+            aim.target = new Vector3(5f, 5f, 0f);
+            aim.baseTrajectory = aim.target - shot.transform.position;
+            aim.initialForceFactor = 1f;
+            shot.GetComponent<Projectile>().InitTrajectoryParam(aim, aimedForce);
+            EngineHost.StepSeconds(seconds);
+            float value = read(shot.GetComponent<Rigidbody2D>());
+            EngineHost.StepSeconds(2.5f);
+            Assert.False(shot.activeSelf, "back in the pool");
+            return value;
+        }
     }
 }
