@@ -73,13 +73,12 @@ public class AdditionalMenuUI : MonoBehaviour {
 		if (soundBankBundle == null || soundBankBundle.BundleName == string.Empty)
 			yield break;
 		
-		// The platform directory plus the bundle name is both the file path and the name compared
-		// against already loaded bundles, so an open bundle is reused rather than loaded a second
-		// time.
+		// The platform directory plus the bundle name is the file path; loaded bundles are matched
+		// by the bundle name, so an open bundle is reused rather than loaded a second time.
 		var path = AssetBundleCustomManager.GetDirectoryDependingOnPlatform() + "/" + soundBankBundle.BundleName;
 		
 		// Search in a currently loaded bundle
-		soundBankAssetBundle = AssetBundle.GetAllLoadedAssetBundles().FirstOrDefault(b => b.name == path);
+		soundBankAssetBundle = AssetBundle.GetAllLoadedAssetBundles().FirstOrDefault(b => b.name == soundBankBundle.BundleName);
 
 		if (soundBankAssetBundle == null)
 		{

@@ -135,9 +135,9 @@ public class PvP_BeginFightUI : MonoBehaviour
         }
         string path = AssetBundleCustomManager.GetDirectoryDependingOnPlatform() + "/" + soundBankBundle.BundleName;
 
-        // Reuses a bundle that is already loaded, matched by its full path, because loading the
+        // Reuses a bundle that is already loaded, matched by its bundle name, because loading the
         // same bundle twice fails.
-        soundBankAssetBundle = AssetBundle.GetAllLoadedAssetBundles().FirstOrDefault(b => b.name == path);
+        soundBankAssetBundle = AssetBundle.GetAllLoadedAssetBundles().FirstOrDefault(b => b.name == soundBankBundle.BundleName);
 
         AssetBundleCreateRequest abcr = null;
         if(soundBankAssetBundle == null)
@@ -275,10 +275,13 @@ public class PvP_BeginFightUI : MonoBehaviour
             }, 0.11f);
             
         }
-        // Runs even when the spawn returned null, so a failed spawn throws here.
-        foreach (Canvas tmp in characterCloneGameObject.GetComponentsInChildren<Canvas>())
+        // Only a successful spawn has canvases to move to the UI sorting layer.
+        if (characterCloneGameObject)
         {
-            tmp.sortingLayerID = layerId;
+            foreach (Canvas tmp in characterCloneGameObject.GetComponentsInChildren<Canvas>())
+            {
+                tmp.sortingLayerID = layerId;
+            }
         }
         spawnedPrevisualisationObject[hard.index] = characterCloneGameObject;
     }
