@@ -255,7 +255,7 @@ public class PvP_EndOfPvp : MonoBehaviour
 		component.onlineScore.SetActive(false);
 		if (PlayerNetSpawner.isOnline)
 		{
-			statCompTable.Add(controller.onlineUserID, component);
+			statCompTable[controller.onlineUserID] = component;
 		}
 		component.playerNameText.text = endMenu.GetControllerName(controller);
 		Color colorOfTeam = SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.GetColorOfTeam(controller.pvpData.team);
