@@ -512,6 +512,7 @@ public class PvP_PlayerChooser : MonoBehaviour
 
                 perPlayerData[0].title.text = "P" + 1;
                 perPlayerData[0].CurrentlyChoosedIndex = 0;
+                perPlayerData[0].currentSlotIndex = 0;
                 perPlayerData[0].title.gameObject.SetActive(true);
                 perPlayerData[0].pressToJoin.SetActive(false);
                 perPlayerData[0].choosingState = PerPlayerData.ChoosingState.ChoosingPlayer;
@@ -606,7 +607,6 @@ public class PvP_PlayerChooser : MonoBehaviour
                     if(onlineTimer <= 0 && !readyTimerDone)
                     {
                         onlineTimer = 0;
-                        readyTimerDone = true;
                         // If the timer runs out before a choice was made, hero and creature
                         // indices fall back to 0 so that later array lookups stay in range.
                         if (perPlayerData[ply.id].CurrentlyChoosedIndex < 0)
@@ -627,8 +627,8 @@ public class PvP_PlayerChooser : MonoBehaviour
                         }
                         int[] tab = { ply.id, 4 };
                         // The timer forces a ready broadcast with state 4. It runs once per enable
-                        // because readyTimerDone latches, so only the first local Rewired player
-                        // in the loop is forced ready when it runs out.
+                        // for each local Rewired player, because readyTimerDone latches after the
+                        // loop.
                         PhotonNetwork.RaiseEvent(7, tab, true, null);
                         if (confirmWndComp != null)
                         {
@@ -670,6 +670,11 @@ public class PvP_PlayerChooser : MonoBehaviour
                         CompleteKickPlayer(ply.id);
                     }
                 }
+            }
+
+            if (onlineTimer <= 0)
+            {
+                readyTimerDone = true;
             }
         }
         // While a match is starting, a menu is loading, the options menu is open or a confirmation
@@ -1317,8 +1322,11 @@ public class PvP_PlayerChooser : MonoBehaviour
         EndChoosePlayerColor(dataIndex);
         ChooseTeam(dataIndex, player);
         EndChooseTeam(dataIndex);
-        // Unlike the guarded call above, this assumes the slot icon for player.id exists.
-        perPlayerData[player.id].spawnedSlotSelectionIcon.SetActive(false);
+        // As with the call above, the slot icon for player.id is hidden only if it exists.
+        if (perPlayerData[player.id].spawnedSlotSelectionIcon)
+        {
+            perPlayerData[player.id].spawnedSlotSelectionIcon.SetActive(false);
+        }
     }
 
     public void ChoosingPlayerBehavior(int dataIndex, Rewired.Player player)
@@ -1984,14 +1992,19 @@ public class PvP_PlayerChooser : MonoBehaviour
     {
         // A locked skin keeps the skin step open and plays the refusal sound. Skin 0 is always
         // treated as unlocked.
-        if (!IsSkinUnlocked(PlayerNetSpawner.hardwareController[playerIndex].playerprefabIndex, perPlayerData[playerIndex].previsualisationPlayerData.skinID))
+        int previewSkinId = perPlayerData[PlayerNetSpawner.hardwareController[playerIndex].index].previsualisationPlayerData.skinID;
+        if (previewSkinId < 0)
+        {
+            previewSkinId = PlayerNetSpawner.hardwareController[playerIndex].pvpData.skinId;
+        }
+        if (!IsSkinUnlocked(PlayerNetSpawner.hardwareController[playerIndex].playerprefabIndex, previewSkinId))
         {
             MasterAudio.FireCustomEvent(cantChooseSkinSound, transform);
             return;
         }
-        // The skin is read from the preview data, which holds the skin that was last shown, not
-        // the one stored in the hardware controller.
-        PlayerNetSpawner.hardwareController[playerIndex].pvpData.skinId = perPlayerData[PlayerNetSpawner.hardwareController[playerIndex].index].previsualisationPlayerData.skinID;
+        // The skin is read from the preview data, which holds the skin that was last shown. When
+        // no preview skin is set, the one stored in the hardware controller is kept.
+        PlayerNetSpawner.hardwareController[playerIndex].pvpData.skinId = previewSkinId;
         if (PlayerNetSpawner.isOnline)
         {
             int[] tabOnline = {playerIndex, PlayerNetSpawner.hardwareController[playerIndex].pvpData.skinId};
@@ -2854,10 +2867,13 @@ public class PvP_PlayerChooser : MonoBehaviour
                             allPossibleControlled[perPlayerData[dataIndex].CurrentlyChoosedControlledIndex].controlledAssetBundleName;
                         break;
                     case PerPlayerData.ChoosingState.ChoosingColor:
-                        // This case reads spawnedControlledIcon with no check first, so the icon
-                        // must already exist on this client when code 7 with state 2 arrives.
-                        Image image = perPlayerData[dataIndex].spawnedControlledIcon.GetComponent<Image>();
-                        image.sprite = allPossibleControlled[perPlayerData[dataIndex].CurrentlyChoosedControlledIndex].controlledAssetSprite;
+                        // The creature icon is updated only if it exists on this client, since
+                        // modes without creatures never create it.
+                        if (perPlayerData[dataIndex].spawnedControlledIcon)
+                        {
+                            Image image = perPlayerData[dataIndex].spawnedControlledIcon.GetComponent<Image>();
+                            image.sprite = allPossibleControlled[perPlayerData[dataIndex].CurrentlyChoosedControlledIndex].controlledAssetSprite;
+                        }
 
                         MasterAudio.FireCustomEvent(validationSound, transform);
 

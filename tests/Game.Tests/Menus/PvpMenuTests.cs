@@ -120,5 +120,42 @@ namespace Menus
             Assert.NotNull(PlayerNetSpawner.hardwareController[0].spawnedPlayer);
             Assert.NotNull(PlayerNetSpawner.hardwareController[1].spawnedPlayer);
         }
+
+        // With no controller active when the chooser opens, the first slot is turned on, and the
+        // first player picks through it as usual.
+        [Fact]
+        public void WithNoActiveControllerTheFirstPlayerPicksThroughTheSlotTurnedOnForIt()
+        {
+            LoadingWorld.Reset();
+            LoadingWorld.Heroes = new[] { Players.PlayerBuilder.PlayerPrefab(0) };
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            LoadingWorld.Build(LoadingWorld.Menu);
+            LoadingWorld.UI.controllerUIData = new ControllerUIData[4];
+            for (int i = 0; i < 4; i++)
+            {
+                LoadingWorld.UI.controllerUIData[i] = new ControllerUIData { livesPrefab = EngineHost.CreatePrefab("Lives" + i) };
+            }
+            EngineHost.StepSeconds(6f);
+            GameObject go = new GameObject("PvpMenu");
+            go.SetActive(false);
+            Pvp_Menu menu = go.AddComponent<Pvp_Menu>();
+            LoadingWorld.FillSerialized(menu, 0);
+            PvP_PlayerChooser chooser = MenuWorld.AddPlayerChooser(menu, 1);
+            LoadingWorld.UI.pvpData.pvp_PlayerChooser = chooser;
+            go.SetActive(true);
+            foreach (HardwareControllerAndInfo hard in PlayerNetSpawner.hardwareController)
+            {
+                hard.SetActive(false);
+            }
+            SingletonMagic<GlobalGameplayManager>.singleton.ChangeGameMode(GlobalGameplayManager.GameMode.PvP, true);
+
+            menu.Activate_PVP_PlayerChooser(true);
+            for (int i = 0; i < 4; i++)
+            {
+                MenuWorld.Press("MenuValidate");
+            }
+            Assert.True(PlayerNetSpawner.hardwareController[0].activated);
+            Assert.Equal(PvP_PlayerChooser.PerPlayerData.ChoosingState.ready, chooser.perPlayerData[0].choosingState);
+        }
     }
 }
