@@ -222,9 +222,9 @@ public class PvpSystem : SingletonNoEdit<PvpSystem>, IGpeReferences
             }
             else
             {
-                // The countdown is already over. Inputs, music and pause are enabled and the
-                // coroutine returns here, so pvpStarted and eventPvpStart are not set on this
-                // path.
+                // The countdown is already over. Inputs, music and pause are enabled, pvpStarted
+                // is set and eventPvpStart is raised before the coroutine returns here.
+                MagicGameObject.DestroySelf(countdownAnimator.gameObject);
                 foreach (var player in PlayerNetSpawner.SpawnedPlayers)
                 {
                     player.EnableInputs = true;
@@ -234,6 +234,12 @@ public class PvpSystem : SingletonNoEdit<PvpSystem>, IGpeReferences
                     MasterAudio.FireCustomEvent(startPvpMusicEvent, receiver, "Fired by FireCustomSoundEvent", gameObject);
                 }
                 PlayerUI.GetPlayerUI().canPause = true;
+                pvpStarted = true;
+                OnPvpStart lateHandler = eventPvpStart;
+                if (lateHandler != null)
+                {
+                    lateHandler();
+                }
                 yield break;
             }
         }
