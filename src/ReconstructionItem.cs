@@ -61,7 +61,8 @@ public class ReconstructionItem : MonoBehaviour
                 if (Vector2.Distance(transform.position, target.position) < 2)
                 {
                     transform.position = Vector3.Lerp(transform.position, target.position, 1f);
-                    goTo.enabled = false;
+                    if (goTo)
+                        goTo.enabled = false;
                     rigid.isKinematic = true;
                     reachedTarget = true;
                     // Parented before the scale is restored so it follows the enemy, and the state
@@ -86,8 +87,11 @@ public class ReconstructionItem : MonoBehaviour
         // Sets scale to one, not to initialScale.
         transform.localScale = Vector3.one;
         reachedTarget = false;
-        goTo.enabled = true;
-        goTo.Reset();
+        if (goTo)
+        {
+            goTo.enabled = true;
+            goTo.Reset();
+        }
         target = null;
     }
 

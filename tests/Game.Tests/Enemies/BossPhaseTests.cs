@@ -5,6 +5,21 @@ namespace Enemies
 {
     public class BossPhaseTests : EnemyTestsBase
     {
+        // A reconstructing boss whose one slot, a head bone, takes a head piece.
+        static AI2DController BossWithAHeadBone(out Transform head)
+        {
+            AI2DController boss = EnemyBuilder.GroundEnemy<EnemyGroundStateMachine_Boss_HV>("boss", Vector3.zero, 20f);
+            EnemyGroundStateMachine_Boss_HV machine = boss.GetComponent<EnemyGroundStateMachine_Boss_HV>();
+            head = new GameObject("headBone").transform;
+            head.SetParent(boss.graphics.transform, false);
+            head.localPosition = new Vector3(0f, 2f, 0f);
+            EnemyReconstruction.SpineBoneTargetType slot = EnemyBuilder.Filled(new EnemyReconstruction.SpineBoneTargetType());
+            slot.bone = head;
+            slot.typeOfItems = ReconstructionItem.ReconstructionObjectType.Head;
+            machine.enemyReconstruction.spineBonesAndTargetType = new[] { slot };
+            return boss;
+        }
+
         // The reconstructing boss builds itself first: its pieces lying in the arena fly to its
         // bones, and it fights once all are in place. Hurt to zero it falls apart
         // (its "Dead" is the deconstruction): the pieces drop off, and after the delay the boss
@@ -15,15 +30,8 @@ namespace Enemies
             TestWorld.Reset();
             EnemyBuilder.FightScene(1);
             AI2DController nextForm = EnemyBuilder.GroundEnemyPrefab("Grunt");
-            AI2DController boss = EnemyBuilder.GroundEnemy<EnemyGroundStateMachine_Boss_HV>("boss", Vector3.zero, 20f);
+            AI2DController boss = BossWithAHeadBone(out Transform head);
             EnemyGroundStateMachine_Boss_HV machine = boss.GetComponent<EnemyGroundStateMachine_Boss_HV>();
-            Transform head = new GameObject("headBone").transform;
-            head.SetParent(boss.graphics.transform, false);
-            head.localPosition = new Vector3(0f, 2f, 0f);
-            EnemyReconstruction.SpineBoneTargetType slot = EnemyBuilder.Filled(new EnemyReconstruction.SpineBoneTargetType());
-            slot.bone = head;
-            slot.typeOfItems = ReconstructionItem.ReconstructionObjectType.Head;
-            machine.enemyReconstruction.spineBonesAndTargetType = new[] { slot };
             machine.enemyDeconstruction.delayBeforeReconstruction = 1f;
             machine.enemyDeconstruction.newObjectToContruct = nextForm.gameObject;
             ReconstructionItem piece = Piece(new Vector3(-4f, 0f, 0f));
@@ -227,6 +235,37 @@ namespace Enemies
             item.speed = 5f;
             go.SetActive(true);
             return item;
+        }
+
+        // A piece with no pull of its own that already lies by its bone snaps in place, so the
+        // boss still builds itself, and lets the piece go when it falls apart.
+        [Fact]
+        public void APieceWithNoPullLyingByItsBoneSnapsInAndDropsOffWhenTheBossFallsApart()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController boss = BossWithAHeadBone(out Transform head);
+            EnemyGroundStateMachine_Boss_HV machine = boss.GetComponent<EnemyGroundStateMachine_Boss_HV>();
+            GameObject go = new GameObject("helmet");
+            go.SetActive(false);
+            go.transform.position = new Vector3(1f, 2f, 0f);
+            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+            go.AddComponent<CircleCollider2D>().radius = 0.3f;
+            ReconstructionItem piece = EnemyBuilder.Add<ReconstructionItem>(go);
+            piece.type = ReconstructionItem.ReconstructionObjectType.Head;
+            go.SetActive(true);
+            EngineHost.Step(1);
+            boss.gameObject.SetActive(true);
+            EngineHost.StepSeconds(1f);
+
+            Assert.Same(head, piece.transform.parent);
+            Assert.True(machine.IsStateActive("NormalMoveState"));
+
+            boss.HealthManager.ApplyDamage(20f, null);
+            EngineHost.Step(2);
+            Assert.True(machine.IsStateActive("Dead"));
+            Assert.Null(piece.transform.parent);
+            Assert.Null(piece.target);
         }
     }
 }
