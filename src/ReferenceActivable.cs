@@ -43,7 +43,7 @@ public abstract class ReferenceActivable : Activable, IUseReference
         // Reference's own list.
         if (!activationCallbacks.ContainsKey(typeof(Reference))) activationCallbacks[typeof(Reference)] = ActivateReference;
         // Objects added to a Reference later are initialized as they arrive.
-        if (!initCallbacks.ContainsKey(typeof(Reference))) initCallbacks[typeof(Reference)] = (reference) => { (reference as Reference).AddEvent += Initialize; };
+        if (!initCallbacks.ContainsKey(typeof(Reference))) initCallbacks[typeof(Reference)] = (reference) => { (reference as Reference).AddEvent -= Initialize; (reference as Reference).AddEvent += Initialize; };
         foreach (UnityEngine.Object reference in References)
             Initialize(reference);
     }
