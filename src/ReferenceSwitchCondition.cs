@@ -96,7 +96,12 @@ public abstract class ReferenceSwitchCondition : SwitchCondition, IUseReference
   private bool RespectsCondition(Object obj)
   {
     // Looks up a callback by the object's runtime type; a type with no callback counts as not
-    // respecting the condition.
+    // respecting the condition. A destroyed object still has its type and goes to its callback;
+    // only an unassigned entry has none.
+    if (ReferenceEquals(obj, null))
+    {
+      return false;
+    }
     var cb = this.respectsConditionCallback.GetValueInTypeDict(obj.GetType());
     bool res = false;
     if (cb != null)
