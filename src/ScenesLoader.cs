@@ -1044,6 +1044,13 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
             toUnload = toUnload.Where(p => !alwaysLoadedSkins.Exists(o => o.Name == p.Name)).ToList();
 
             list.RemoveFrom(toUnload);
+            foreach (var dropped in toUnload)
+            {
+                if (dropped != null && dropped.bundle != null)
+                {
+                    dropped.bundle.Unload(false);
+                }
+            }
 
             foreach (var skin in onlyGoodToLoad)
             {

@@ -95,5 +95,35 @@ namespace Menus
             Assert.True(LoadingWorld.Loader.loaded);
             Assert.True(LoadingWorld.UI.loadingScreen.isHiden);
         }
+
+        // A skin that the next map leaves out is unloaded with it, so a later map that needs it
+        // again reads its file anew.
+        [Fact]
+        public void ASkinLeftOutByOneMapIsLoadedAgainByALaterMap()
+        {
+            LoadingWorld.Reset();
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            string skin = "skins/wolfskin";
+            string file = AssetBundleCustomManager.GetDirectoryDependingOnPlatform() + "/" + skin;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "assets/wolfskin.mat\n");
+            string[] levels = { "Wolves1", "Town", "Wolves2" };
+            foreach (string level in levels)
+            {
+                EngineHost.RegisterScene(level, null);
+                LoadingWorld.AddLevel(level);
+                GlobalParam.PreLoadingDataPerMap.allMapping.Find(m => m.Name == level).skinsPerMap.objects = level == "Town"
+                    ? new PooledObjectInfo[0]
+                    : new[] { new PooledObjectInfo(skin, AssetBundleCustomManager.AssetBundleType.Skin, 1) };
+            }
+            LoadingWorld.BootTo(LoadingWorld.Menu);
+            foreach (string level in levels)
+            {
+                CustomSceneManager.CompleteLoadScene(level);
+                EngineHost.StepSeconds(6f);
+            }
+            Assert.Equal("Wolves2", SceneManager.GetActiveScene().name);
+            Assert.Contains(LoadingWorld.Loader.CurrentLoadedSkins, s => s.Name == skin && s.bundle != null);
+        }
     }
 }
