@@ -113,8 +113,8 @@ public class ScrollViewerUI : AdditionalMenuUI
     public string unlockScrollFSMEvent = "unlockScroll";
     public string scrollCompleteFSMEvent = "scrollComplete";
     /// <summary>
-    /// One entry per page, filled only by InitAllArtwork. In UnlockScroll mode it stays empty, so
-    /// DisplayLevelName and DisplayOrnement would index past its end there.
+    /// One entry per page, filled by InitAllArtwork, or by InitUnlockedArtwork with the single
+    /// unlocked page in UnlockScroll mode.
     /// </summary>
     private List<bool> unlockArtworkList = new List<bool>();
 
@@ -299,7 +299,11 @@ public class ScrollViewerUI : AdditionalMenuUI
                 GameObject instanceScrollPage = Instantiate(artworkUnlockedPagePrefab, scrollRoot);
                 ScrollArtworkPageUI currentArtworkPage = instanceScrollPage.GetComponent<ScrollArtworkPageUI>();
 
-                currentArtworkPage.SetImage(scrollInfo, SaveManager.GetSavedData().collectibleSaveData.IsCollected(GlobalParam.CollectibleList.GetCollectible(scrollInfo.associatedScrollmap, 0, CollectibleData.CollectibleType.Scroll)), 0);
+                bool unlock = SaveManager.GetSavedData().collectibleSaveData.IsCollected(GlobalParam.CollectibleList.GetCollectible(scrollInfo.associatedScrollmap, 0, CollectibleData.CollectibleType.Scroll));
+
+                currentArtworkPage.SetImage(scrollInfo, unlock, 0);
+
+                unlockArtworkList.Add(unlock);
 
                 scrollInfo.scrollArtwork = currentArtworkPage;
 

@@ -108,5 +108,58 @@ namespace Menus
             Assert.Equal("Levels/Map2", open.currentLevelName.Term);
             Assert.True(open.scrollRoot.localPosition.x < -600f);
         }
+
+        // A scroll picked up in a level opens the viewer in unlock mode on that scroll's page alone,
+        // the collected scroll unveiled and its level named.
+        [Fact]
+        public void UnlockModeShowsTheCollectedScrollAndNamesItsLevel()
+        {
+            LoadingWorld.Reset();
+            var maps = new List<CollectibleMapGroup> { new CollectibleMapGroup { Name = "Map1", collectibleGroup = new List<CollectibleData> { Scroll("Map1") } } };
+            GlobalParam.CollectibleList.AllCollectibleData = new CollectibleDataDirectory
+            {
+                subDirectories = new List<CollectibleGroup> { new CollectibleGroup { type = CollectibleData.CollectibleType.Scroll, collectibleMapGroup = maps } }
+            };
+            EngineHost.RegisterScene(LoadingWorld.Menu, null);
+            LoadingWorld.Build(LoadingWorld.Menu);
+            ScrollViewerUI viewer = LoadingWorld.AddAdditionalMenu<ScrollViewerUI>(AdditionalMenuData.AdditionalMenuType.ScrollViewer);
+            GameObject root = viewer.gameObject;
+            viewer.UICanvas = root.AddComponent<Canvas>();
+            viewer.scrollRoot = LoadingWorld.Child<RectTransform>(root, "Pages");
+            viewer.playerHelpRef = Child(root, "Help");
+            viewer.continuePanelRef = Child(root, "Continue");
+            viewer.firstUnlockMessageRef = Child(root, "FirstUnlock");
+            viewer.backgroundRef = Child(root, "Background");
+            viewer.leftArrowRef = Child(root, "Left");
+            viewer.rightArrowRef = Child(root, "Right");
+            viewer.currentLevelName = LoadingWorld.Child<Localize>(root, "LevelName");
+            viewer.currentLevelName.gameObject.AddComponent<CanvasGroup>();
+            viewer.fsmRef = root.AddComponent<PlayMakerFSM>();
+            GameObject page = EngineHost.CreatePrefab("UnlockedScrollPage");
+            ScrollArtworkPageUI pageUI = page.AddComponent<ScrollArtworkPageUI>();
+            pageUI.rectTransform = page.AddComponent<RectTransform>();
+            pageUI.artworkImage = Child(page, "Artwork").AddComponent<Image>();
+            pageUI.artworkImage.gameObject.SetActive(false);
+            viewer.artworkUnlockedPagePrefab = page;
+            viewer.worldList = new[]
+            {
+                new ScrollViewerUI.WorldInfo { scrollList = new[] { new ScrollViewerUI.ScrollInfo { associatedScrollmap = "Map1", levelName = "Levels/Map1" } } }
+            };
+            EngineHost.StepSeconds(6f);
+            SaveManager.GetSavedData().collectibleSaveData.SetCollected("Map1", 0, CollectibleData.CollectibleType.Scroll);
+
+            LoadingWorld.UI.EnableAdditionalMenu(AdditionalMenuData.AdditionalMenuType.ScrollViewer, false, false, false, () =>
+            {
+                ScrollViewerUI opening = (ScrollViewerUI)LoadingWorld.UI.GetCurrentAdditionalMenu;
+                opening.OpenMenuFrom = ScrollViewerUI.MenuSource.UnlockScroll;
+                opening.scrollToUnlock = "Map1";
+            });
+            EngineHost.StepSeconds(0.5f);
+            ScrollViewerUI open = (ScrollViewerUI)LoadingWorld.UI.GetCurrentAdditionalMenu;
+            ScrollArtworkPageUI[] pages = open.scrollRoot.GetComponentsInChildren<ScrollArtworkPageUI>(true);
+            Assert.Single(pages);
+            Assert.True(pages[0].artworkImage.gameObject.activeSelf);
+            Assert.Equal("Levels/Map1", open.currentLevelName.Term);
+        }
     }
 }
