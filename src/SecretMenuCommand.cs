@@ -137,11 +137,13 @@ public class SecretMenuCommand : MonoBehaviour
             tmpNav.selectOnUp = referenceButton;
             hiddenButton.navigation = tmpNav;
 
-            // Assumes the reference button had a neighbour in that direction; a null one throws
-            // here.
-            tmpNav = oldSelectable.navigation;
-            tmpNav.selectOnUp = hiddenButton;
-            oldSelectable.navigation = tmpNav;
+            // The old neighbour, if there is one, is pointed back at the hidden button.
+            if (oldSelectable)
+            {
+                tmpNav = oldSelectable.navigation;
+                tmpNav.selectOnUp = hiddenButton;
+                oldSelectable.navigation = tmpNav;
+            }
         }
         else
         {
@@ -154,9 +156,12 @@ public class SecretMenuCommand : MonoBehaviour
             tmpNav.selectOnDown = referenceButton;
             hiddenButton.navigation = tmpNav;
 
-            tmpNav = oldSelectable.navigation;
-            tmpNav.selectOnDown = hiddenButton;
-            oldSelectable.navigation = tmpNav;
+            if (oldSelectable)
+            {
+                tmpNav = oldSelectable.navigation;
+                tmpNav.selectOnDown = hiddenButton;
+                oldSelectable.navigation = tmpNav;
+            }
 
         }
 

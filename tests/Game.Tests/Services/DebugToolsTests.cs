@@ -120,5 +120,40 @@ namespace Services
                 Assert.Equal(args[1], MagicUtility.GetCmdArgument(args[0]));
             }
         }
+
+        // The bonus level's button goes under the menu's last button, which has no neighbour below:
+        // it still shows the level's name and a click sets the level to load.
+        [Fact]
+        public void TheSecretLevelButtonUnderTheLastButtonSetsItsLevel()
+        {
+            ServicesWorld.Reset();
+            GameObject menu = new GameObject("Menu");
+            Button last = MenuButton(menu.transform, "Options");
+            Button hidden = MenuButton(null, "Bonus");
+            GameObject loader = new GameObject("LoadBonus");
+            loader.SetActive(false);
+            LoadSceneActivable load = loader.AddComponent<LoadSceneActivable>();
+            SecretMenuCommand secret = menu.AddComponent<SecretMenuCommand>();
+            secret.platform = Application.platform;
+            secret.triggerButton = RewiredActionTable.Select;
+            secret.secretButton = true;
+            secret.hiddenButton = hidden;
+            secret.referenceButton = last;
+            secret.goUnderReference = true;
+            secret.secretButtonIsLevel = true;
+            secret.loadSceneComp = loader;
+            Destination bonus = new Destination { scene = "Bonus", checkpointID = 0, descriptor = "Bonus" };
+            secret.bonusMap = new GameModeMenu.MapToLoad { ButtonText = "Bonus level", destination = bonus };
+            EngineHost.Step();
+
+            ReInput.HostPress(0, RewiredActionTable.Select);
+            EngineHost.StepSeconds(1.2f);
+            hidden.onClick.Invoke();
+
+            Assert.True(hidden.gameObject.activeSelf);
+            Assert.Same(hidden, last.navigation.selectOnDown);
+            Assert.Equal("Bonus level", hidden.GetComponentInChildren<Text>().text);
+            Assert.Same(bonus, load.checkPointToLoad);
+        }
     }
 }
