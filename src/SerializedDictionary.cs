@@ -66,9 +66,9 @@ public class SerializedDictionary<TKey, TValue> : Dictionary<TKey, TValue>,
                 Add(keys[i], values[i]);
         }
         
-        // The lists are dropped after loading and only come back as new lists at the next
-        // serialization; until then OnBeforeSerialize sees null and adds nothing.
-        keys = null;
-        values = null;
+        // The lists are emptied after loading and refilled from the dictionary at the next
+        // serialization by OnBeforeSerialize.
+        keys.Clear();
+        values.Clear();
     }
 }
