@@ -211,10 +211,10 @@ public class ShakeCam : MonoBehaviour {
         }
 
         var calcMovementFactor = movementFactor;
-        if (source != null)
+        if (source != null && PlayerNetSpawner.SpawnedPlayers.Any())
         {
-            // Uses the nearest spawned player; with no spawned players Min throws on the empty
-            // sequence.
+            // Uses the nearest spawned player; with no spawned players the shake is not
+            // attenuated.
             float dist = PlayerNetSpawner.SpawnedPlayers.Min(obj => Vector3.Distance(source.Value, obj.transform.position));
             calcMovementFactor = movementFactor * Mathf.Max(0,(dist*-maxDistanceFromSourceInv+1f));
         }
