@@ -88,11 +88,11 @@ public class SoundEventReceiver : MonoBehaviour
         {
             foreach (GameObject instance in spawnedSoundEventReceiver)
             {
-                // The event name is this object's name, not the sound argument.
-                DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(gameObject.name, instance , "Event from SoundEventReceiver");
+                // Uses the sound argument as the event name.
+                DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(sound, instance , "Event from SoundEventReceiver");
             }
             return;
         }
-        DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(gameObject.name, gameObject, "Event from SoundEventReceiver");
+        DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(sound, gameObject, "Event from SoundEventReceiver");
     }
 }

@@ -147,11 +147,11 @@ public class SoundEventReceiverV2 : MonoBehaviour
         {
             foreach (GameObject instance in spawnedSoundEventReceivers)
             {
-                // Uses this object's name as the event name; the sound argument is not used.
-                DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(gameObject.name, instance , "Event from SoundEventReceiver");
+                // Uses the sound argument as the event name.
+                DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(sound, instance , "Event from SoundEventReceiver");
             }
             return;
         }
-        DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(gameObject.name, gameObject, "Event from SoundEventReceiver ");
+        DarkTonic.MasterAudio.MasterAudio.FireCustomEvent(sound, gameObject, "Event from SoundEventReceiver ");
     }
 }

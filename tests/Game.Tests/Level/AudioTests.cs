@@ -112,5 +112,23 @@ namespace Level
             Assert.Equal(-20f, GlobalAudioManager.GetSFXVolume());
             Assert.Equal(-5f, GlobalAudioManager.GetMusicVolume());
         }
+
+        // An animation's custom sound event plays the sound that it names, on the prop's receiver.
+        [Fact]
+        public void SoundEventReceiverV2FiresTheCustomSoundItIsGiven()
+        {
+            TestWorld.Reset();
+            MasterAudio.HostClearLog();
+            GameObject prop = new GameObject("Torch");
+            prop.SetActive(false);
+            SoundEventReceiverV2 receiver = prop.AddComponent<SoundEventReceiverV2>();
+            receiver.soundEventReceiverPrefabs = new[] { EngineHost.CreatePrefab("TorchReceiver") };
+            prop.SetActive(true);
+            EngineHost.Step();
+
+            receiver.FireSoundCustomEvent("Torch_Light");
+            MasterAudio.FiredEvent fired = Assert.Single(MasterAudio.HostFiredEvents.Where(e => e.customEventName == "Torch_Light"));
+            Assert.Same(prop.transform, fired.targetObject.transform.parent);
+        }
     }
 }
