@@ -35,6 +35,7 @@ public class SpawnerReference : Reference
     private void OnDisable()
     { //Special case for Enemy Spawner when it spawns a ControllableEnemy
         EventManager.RemoveListener(CustomMessage.StartOfControlNPC, OnControlNPCStart);
+        GetComponent<ObjectSpawnerActivable>().SpawnEvent -= OnSpawn;
     }
 
     private void OnSpawn(GameObject instance)
