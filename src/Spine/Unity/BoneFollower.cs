@@ -257,7 +257,7 @@ namespace Spine.Unity
 					Vector3 euler = skeletonTransform.rotation.eulerAngles;
 					transform.rotation = Quaternion.Euler(
 						0, 0,
-						rotOffset + (offsetDependOnFlip ? Mathf.Sign(transform.localScale.x) * rotOffset : rotOffset));
+						(offsetDependOnFlip ? Mathf.Sign(transform.localScale.x) * rotOffset : rotOffset));
 				}
 			} else
 			{
