@@ -62,7 +62,12 @@ public class SpineShadow : MonoBehaviour
 	{
 		if (e.Data.Name == "Ghosting")
 		{
-			SpineShadowEnabled = e.Int > 0;
+			bool enable = e.Int > 0;
+			if (!enable || e.String != null)
+			{
+				StopRenderingShadow();
+			}
+			SpineShadowEnabled = enable;
 			if (e.String != null)
 			{
 				color = HexToColor(e.String);
