@@ -45,7 +45,7 @@ public class SpineShadowRenderer : MonoBehaviour
 
 		meshRenderer.sortingLayerID = sortingLayerID;
 		meshRenderer.sortingOrder = sortingOrder;
-		meshFilter.sharedMesh = mesh;
+		meshFilter.sharedMesh = Instantiate(mesh);
 		colors = meshFilter.sharedMesh.colors;
 
 		this.color = color;
