@@ -309,12 +309,18 @@ public class StoryTextUI : MonoBehaviour
 				if(inPause)
 				{
 					yield return null;
+					continue;
 				}
 
 				if(dialogDone)
 				{
 					// Wait a while after dialog is done
 					yield return new WaitForSeconds(dialogDuration);
+					// A pause during the wait holds the next line until the dialog is unpaused.
+					while(inPause)
+					{
+						yield return null;
+					}
 					yield return ContinueToNextDialog();
 					displayDialogCoroutine = null;
 					yield break;

@@ -65,8 +65,9 @@ namespace Level
             return list;
         }
 
-        [Fact]
-        public void DialogTypesEachLineAndGoesOnWhenAPlayerValidates()
+        // The dialog asset and the English text of its lines, as the boot loads them; what it
+        // returns puts both back.
+        static System.Action WithDialogs()
         {
             TestWorld.Reset();
             if (GlobalParam.GlobalGameParam == null)
@@ -80,6 +81,17 @@ namespace Level
             source.AddTerm("Dialog/Bye").Languages = new[] { "Bye" };
             LocalizationManager.AddSource(source);
             GlobalParam.DialogList = Dialogs();
+            return () =>
+            {
+                GlobalParam.DialogList = before;
+                LocalizationManager.RemoveSource(source);
+            };
+        }
+
+        [Fact]
+        public void DialogTypesEachLineAndGoesOnWhenAPlayerValidates()
+        {
+            System.Action restore = WithDialogs();
             try
             {
                 MasterAudio.HostClearLog();
@@ -115,8 +127,37 @@ namespace Level
             }
             finally
             {
-                GlobalParam.DialogList = before;
-                LocalizationManager.RemoveSource(source);
+                restore();
+            }
+        }
+
+        // Online the pause menu leaves time running: a timed dialog holds its line while paused
+        // and goes on once the game resumes.
+        [Fact]
+        public void TimedDialogHoldsItsLineWhileTheGameIsPausedOnline()
+        {
+            System.Action restore = WithDialogs();
+            try
+            {
+                StoryTextUI story = StoryBox();
+                DialogManager manager = new GameObject("DialogManager").AddComponent<DialogManager>();
+                EngineHost.Step();
+                manager.StartDialog(new[] { "Hello", "Bye" }, false, 1f);
+                EngineHost.StepSeconds(0.8f);                         // typed out, the line's time runs
+
+                PlayerNetSpawner.isOnline = true;
+                PlayerUI.GetPlayerUI().EffectivePausePlayerUI(false);
+                EngineHost.StepSeconds(2f);
+                Assert.Contains("Hello there", story.textMeshProRef.text);
+
+                PlayerUI.GetPlayerUI().EffectiveUnPausePlayerUI();
+                EngineHost.StepSeconds(0.5f);
+                Assert.Contains("Bye", story.textMeshProRef.text);
+            }
+            finally
+            {
+                PlayerNetSpawner.isOnline = false;
+                restore();
             }
         }
     }
