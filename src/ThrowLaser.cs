@@ -298,6 +298,7 @@ public class ThrowLaser : MonoBehaviour
 
 	private void EffectiveEnableLaser()
 	{
+		CancelInvoke("EffectiveResetLaser");
 		MasterAudio.FireCustomEvent(this.startLaserSound, (this.soundReceiver != null) ? this.soundReceiver : base.gameObject, "Event from ThrowLaser", null);
 		this.startedLaser = true;
 		this.toEnable.SetActive(true);

@@ -120,6 +120,11 @@ namespace UnityEngine
             }
             Invokes.Add(this, methodName, time, repeatRate);
         }
+
+        public void CancelInvoke(string methodName)
+        {
+            Invokes.Cancel(this, methodName);
+        }
     }
 
     public partial class UnityException : Exception
