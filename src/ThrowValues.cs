@@ -2,7 +2,7 @@ using Magic.Helpers;
 using UnityEngine;
 
 [System.Serializable]
-public class ThrowValues : Object
+public class ThrowValues
 {
 	/// <summary>
 	/// Hidden from the inspector, so it is set from code.
