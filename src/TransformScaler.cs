@@ -52,6 +52,7 @@ public class TransformScaler : MonoBehaviour , IFxReferences
     private bool canBeHit = true;
 
     private Coroutine transformationR;
+    private bool toScaleDefaulted;
 
     public List<string> FxReferences { get { return new List<string>() { fxToPlayOnhit }; } }
 
@@ -142,7 +143,7 @@ public class TransformScaler : MonoBehaviour , IFxReferences
     private void OnEnable()
     {
         // With disableEnable the object stays hidden until a transformation starts.
-        if(disableEnable && toScale)
+        if(disableEnable && toScale && !toScaleDefaulted)
         {
             toScale.gameObject.SetActive(false);
         }
@@ -151,6 +152,7 @@ public class TransformScaler : MonoBehaviour , IFxReferences
         if(toScale == null)
         {
             toScale = transform;
+            toScaleDefaulted = true;
         }
 
         if(triggerOnEnable)
