@@ -626,8 +626,9 @@ public class TransformationManager : MonoBehaviour
 	}
 
     /// <summary>
-    /// The same two-pass pattern as IN. The first call still has IsTransformed set, swaps the
-    /// controllers and clears the flags; the lines after that block then run.
+    /// Unlike IN, one call does it all: with IsTransformed still set it swaps the controllers,
+    /// clears the flags and leaves the transition on the normal form; the lines after that block
+    /// then run. The first block only runs for an OUT forced before IN swapped the forms.
     /// </summary>
     public void EffectiveEndTransitionOUT()
     {
@@ -644,18 +645,7 @@ public class TransformationManager : MonoBehaviour
 
             IsInTransitionTransform_Out = false;
             IsInTransitionTransform_In = false;
-
-            if(!ChangeController.from.IsDead)
-            {
-                ChangeController.to.Animator.SetTrigger("GoToIdle");        // Leave the animation out transform
-            }
-
-            if (transformationSpineSlot)
-            {
-                ChangeController.to.SetAllButTransformationVisible();
-                StartCoroutine(ResetSetupPose(ChangeController.to, 0.1f));
-            }
-            ChangeController.to.ActivateCape(true);
+            LeaveTransitionOUT(ChangeController);
         }
 
         // Keeps the state machine from being set to NormalMovement twice when fastRun or the
@@ -698,6 +688,7 @@ public class TransformationManager : MonoBehaviour
             
             IsInTransitionTransform_Out = false;
             IsInTransitionTransform_In = false;
+            LeaveTransitionOUT(ChangeController);
         }
 
         ChangeController.to.SkipNextLandingAnim = true;
@@ -726,6 +717,25 @@ public class TransformationManager : MonoBehaviour
             ChangeController.to.Death(null);
         }
 	}
+
+    /// <summary>
+    /// Sends the normal form to idle (unless the other form died), shows its slots again with the
+    /// setup pose, and turns its cape back on after EffectiveStartTransitionIN turned it off.
+    /// </summary>
+    void LeaveTransitionOUT(ChangeController ChangeController)
+    {
+        if(!ChangeController.from.IsDead)
+        {
+            ChangeController.to.Animator.SetTrigger("GoToIdle");        // Leave the animation out transform
+        }
+
+        if (transformationSpineSlot)
+        {
+            ChangeController.to.SetAllButTransformationVisible();
+            StartCoroutine(ResetSetupPose(ChangeController.to, 0.1f));
+        }
+        ChangeController.to.ActivateCape(true);
+    }
 
     /// <summary>
     /// Hands position, facing, ground contact, velocity, the team arrow icon and the life bar from

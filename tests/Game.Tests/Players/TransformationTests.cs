@@ -44,5 +44,31 @@ namespace Players
             Assert.False(tiger.isControllerInUse);
             Assert.True(Mathf.Abs(pc.transform.position.x - tiger.transform.position.x) < 2f, "the hero comes back where the tiger was");
         }
+
+        // The cape, put away when the hero turns into the tiger, is worn again when it turns back.
+        [Fact]
+        public void TheHeroGetsItsCapeBackWhenTheTigerTurnsBack()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.TransformingHeroPrefab();
+            hero.GetComponent<OnSpawnPlayer>().cape = EngineHost.CreatePrefab("Cape");
+            PlayerBuilder.Level(hero);
+            PlayerBuilder.Ground(0f);
+            Level.LevelScene.CameraRig();
+            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+            Assert.True(pc.capeGameObject.activeSelf);
+
+            pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
+            ReInput.HostPress(0, "PowerUp");
+            EngineHost.StepSeconds(1f);
+            ReInput.HostRelease(0, "PowerUp");
+            Assert.True(pc.transformationManager.IsTransformed);
+            Assert.False(pc.capeGameObject.activeSelf);
+
+            EngineHost.StepSeconds(3f);
+            Assert.False(pc.transformationManager.IsTransformed);
+            Assert.True(pc.capeGameObject.activeSelf, "the hero wears its cape again");
+        }
     }
 }
