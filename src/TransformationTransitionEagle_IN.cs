@@ -17,10 +17,9 @@ public class TransformationTransitionEagle_IN : TransformationTransition {
 	
 	public override void ApplyTransitionMovement(PlayerControllerCustom playerController, Rigidbody2D rigidBod) {
 		base.ApplyTransitionMovement(playerController, rigidBod);
-		// The curve is sampled at duration divided by elapsed time, not elapsed over duration, so
-		// the key grows past 1 once elapsed is shorter than duration; e.g. duration 1 and elapsed
-		// 0.5 samples the curve at 2.
-		Vector3 finalForceToApply = forceToApply * curveForce.Evaluate(this.transitionDuration / this.transitionSince);
+		// The curve is sampled at elapsed time divided by duration, so the key runs from 0 to 1
+		// over the transition; e.g. duration 1 and elapsed 0.5 samples the curve at 0.5.
+		Vector3 finalForceToApply = forceToApply * curveForce.Evaluate(this.transitionSince / this.transitionDuration);
 		// Only the horizontal part follows the sprite direction, so the vertical push stays upward
 		// whichever way the character faces.
 		finalForceToApply.x *= playerController.GetSpriteDirection();

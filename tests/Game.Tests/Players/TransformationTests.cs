@@ -70,5 +70,31 @@ namespace Players
             Assert.False(pc.transformationManager.IsTransformed);
             Assert.True(pc.capeGameObject.activeSelf, "the hero wears its cape again");
         }
+
+        // The eagle's IN transition pushes along its force curve from the start of the curve: a
+        // push that fades out lifts the hero as it turns into the eagle.
+        [Fact]
+        public void TheEagleTakesOffOnTheStartOfItsForceCurve()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.TransformingHeroPrefab(typeof(PlayerStateMachine_Eagle),
+                Transformation_Type.Eagle_IN, typeof(TransformationTransitionEagle_IN),
+                Transformation_Type.Eagle_OUT, typeof(TransformationTransitionEagle_OUT));
+            TransformationTransitionEagle_IN rise = hero.GetComponent<OnSpawnPlayer>().transformationGameObject.GetComponent<TransformationTransitionEagle_IN>();
+            rise.forceToApply = new Vector3(0f, 100f, 0f);
+            rise.curveForce = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+            PlayerBuilder.Level(hero);
+            PlayerBuilder.Ground(0f);
+            Level.LevelScene.CameraRig();
+            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+
+            pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
+            ReInput.HostPress(0, "PowerUp");
+            EngineHost.StepSeconds(0.6f);
+            ReInput.HostRelease(0, "PowerUp");
+            Assert.True(pc.transformationManager.IsTransformed);
+            Assert.True(pc.transformationManager.Controllers[1].transform.position.y > 1f, "the eagle rises");
+        }
     }
 }
