@@ -11,7 +11,7 @@ public class TransformationTransitionEagle_OUT : TransformationTransition {
 	/// </summary>
 	public override void ApplyTransitionMovement(PlayerControllerCustom playerController, Rigidbody2D rigidBod) {
 		base.ApplyTransitionMovement(playerController, rigidBod);
-		playerController.AddForceToRigidBody(forceToApply * playerController.GetSpriteDirection() * curveForce.Evaluate(this.transitionDuration / this.transitionSince));
+		playerController.AddForceToRigidBody(forceToApply * playerController.GetSpriteDirection() * curveForce.Evaluate(this.transitionSince / this.transitionDuration));
 	}
 	
 	/// <summary>
