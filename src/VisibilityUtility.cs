@@ -232,7 +232,7 @@ public static class VisibilityUtility
 		if (playersList != null && playersList.Count > 0)
 		{
 			int controllerIndexClosestAndInGoodDirection = TordeLinGeometry.GetControllerIndexClosestAndInGoodDirection(playersList, position, controller.GetSpriteDirection());
-			Custom2DController closestPlayer = playersList[controllerIndexClosestAndInGoodDirection];
+			Custom2DController closestPlayer = (controllerIndexClosestAndInGoodDirection >= 0) ? playersList[controllerIndexClosestAndInGoodDirection] : null;
 			if (closestPlayer != null)
 			{
 				range += closestPlayer.xOffsetOtherEnemiesAttackDistance;

@@ -209,8 +209,8 @@ namespace VelveTec {
         }
 
         public static int GetControllerIndexClosestAndInGoodDirection(List<Custom2DController> arrayToSort, Vector2 position, float dir) {
-            // Returns 0 when nothing matches, so a caller cannot tell no match from index 0.
-            int indexBestChoice = 0;
+            // Returns -1 when nothing matches or the list is empty.
+            int indexBestChoice = -1;
             
             int currentIndex = -1;
             float minDist = float.MaxValue;
