@@ -216,8 +216,8 @@ public class Vibration : SingletonMagic<Vibration>
 			if (timeRemainingPerPlayerLeftTrigger[j].time <= 0f)
 			{
 				timeRemainingPerPlayerLeftTrigger[j].time = -100f;
-				// This stops the main motors of the player's pads, not the trigger motor.
-				StopVibration(timeRemainingPerPlayerLeftTrigger[j].player);
+				// This stops the trigger motor of the player's pads.
+				StopLeftTriggerVibration(timeRemainingPerPlayerLeftTrigger[j].player);
 			}
 			else
 			{
