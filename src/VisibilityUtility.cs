@@ -635,9 +635,8 @@ public static class VisibilityUtility
 		float distToClosest = float.MaxValue;
 		if (playersList != null && playersList.Count > 0)
 		{
-			// This is a squared distance, yet it is compared against the same ranges that
-			// AttackPlayerCheck compares with a real distance.
-			distToClosest = (TordeLinGeometry.GetClosestController(playersList, position).GetPosition() - controller.GetPosition()).sqrMagnitude;
+			// Real distance, compared against the same ranges that AttackPlayerCheck uses.
+			distToClosest = (TordeLinGeometry.GetClosestController(playersList, position).GetPosition() - controller.GetPosition()).magnitude;
 		}
 		if (attackParam.attackIndex != -1)
 		{
