@@ -999,9 +999,9 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
     {
         if (AnimationEventHandler && AnimationEventHandler.OverrideForces())
         {
-            // The offset is inversely proportional to drag. A drag of 0 would give an infinite
-            // step.
-            var stepValue = 1f / RigidB2D.drag * 0.01f;
+            // The offset is inversely proportional to drag, floored at 0.1 as in ApplySimilarForces
+            // so a drag of 0 does not give an infinite step.
+            var stepValue = 1f / Mathf.Max(RigidB2D.drag, 0.1f) * 0.01f;
             AnimationEventHandler.AddOffsetToNextMagicBoxPos(stepValue * force * windForceRatio);
         }
         else

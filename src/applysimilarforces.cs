@@ -141,7 +141,7 @@ public class ApplySimilarForces : MonoBehaviour , IRegisterControllers
                     {
                         // While animation overrides forces, the push becomes a position offset
                         // scaled by 0.01 over drag times mass.
-                        float additionnalForce = (1f/(othersController[i].RigidB2D.drag*othersController[i].RigidB2D.mass))*0.01f;
+                        float additionnalForce = (1f/(Mathf.Max(othersController[i].RigidB2D.drag, MINIMUM_MASS_DRAG)*Mathf.Max(othersController[i].RigidB2D.mass, MINIMUM_MASS_DRAG)))*0.01f;
                         othersController[i].AnimationEventHandler.AddOffsetToNextMagicBoxPos(additionnalForce * force * forceRatio);
                         groundMovement.x = force.x * additionnalForce;
                     }
