@@ -100,12 +100,7 @@ namespace Level
         [Fact]
         public void OverriddenHeroClipsGoBackBeforeTheNextSceneLoads()
         {
-            TestWorld.Reset();
-            GameObject prefab = Players.PlayerBuilder.PlayerPrefab();
-            Players.PlayerBuilder.Level(prefab);
-            Players.PlayerBuilder.Ground(0f);
-            PlayerControllerCustom hero = Players.PlayerBuilder.Player(prefab, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
+            PlayerControllerCustom hero = Players.MovementTests.SpawnOnGround();
             Assert.Same(hero, PlayerNetSpawner.hardwareController[0].spawnedPlayer);
             // The hero's override controller gives its own look to the shared Idle and Run clips.
             AnimationClip idle = new AnimationClip("Idle", 1f);

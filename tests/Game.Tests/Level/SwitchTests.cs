@@ -140,12 +140,7 @@ namespace Level
         [Fact]
         public void PlayerCountWithTheDeadTooAndNoTypeChosenCountsTheHero()
         {
-            TestWorld.Reset();
-            GameObject hero = Players.PlayerBuilder.PlayerPrefab();
-            Players.PlayerBuilder.Level(hero);
-            Players.PlayerBuilder.Ground(0f);
-            Players.PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
+            Players.MovementTests.SpawnOnGround();
 
             GameObject level = new GameObject("Level");
             level.SetActive(false);

@@ -8,16 +8,23 @@ namespace Players
     // form's power runs out it turns back through the OUT transition.
     public class TransformationTests
     {
-        [Fact]
-        public void HoldingPowerUpTransformsIntoTheTigerUntilItsPowerRunsOut()
+        // The hero spawned on ground in a level with its camera, settled.
+        static PlayerControllerCustom OnGround(GameObject hero)
         {
-            TestWorld.Reset();
-            GameObject hero = PlayerBuilder.TransformingHeroPrefab();
             PlayerBuilder.Level(hero);
             PlayerBuilder.Ground(0f);
             Level.LevelScene.CameraRig();
             PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
             EngineHost.StepSeconds(0.5f);
+            return pc;
+        }
+
+        [Fact]
+        public void HoldingPowerUpTransformsIntoTheTigerUntilItsPowerRunsOut()
+        {
+            TestWorld.Reset();
+            GameObject hero = PlayerBuilder.TransformingHeroPrefab();
+            PlayerControllerCustom pc = OnGround(hero);
             TransformationManager tm = pc.transformationManager;
             Assert.Equal(2, tm.Controllers.Length);
             PlayerControllerCustom tiger = tm.Controllers[1];
@@ -52,11 +59,7 @@ namespace Players
             TestWorld.Reset();
             GameObject hero = PlayerBuilder.TransformingHeroPrefab();
             hero.GetComponent<OnSpawnPlayer>().cape = EngineHost.CreatePrefab("Cape");
-            PlayerBuilder.Level(hero);
-            PlayerBuilder.Ground(0f);
-            Level.LevelScene.CameraRig();
-            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
+            PlayerControllerCustom pc = OnGround(hero);
             Assert.True(pc.capeGameObject.activeSelf);
 
             pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
@@ -83,11 +86,7 @@ namespace Players
             TransformationTransitionEagle_IN rise = hero.GetComponent<OnSpawnPlayer>().transformationGameObject.GetComponent<TransformationTransitionEagle_IN>();
             rise.forceToApply = new Vector3(0f, 100f, 0f);
             rise.curveForce = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-            PlayerBuilder.Level(hero);
-            PlayerBuilder.Ground(0f);
-            Level.LevelScene.CameraRig();
-            PlayerControllerCustom pc = PlayerBuilder.Player(hero, new Vector2(0f, 0.05f));
-            EngineHost.StepSeconds(0.5f);
+            PlayerControllerCustom pc = OnGround(hero);
 
             pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
             ReInput.HostPress(0, "PowerUp");
