@@ -362,11 +362,11 @@ public class AI2DController : Custom2DController {
 		float minDist = float.MaxValue;
 		Vector3 closestPos = Vector3.zero;
 
-        // The count comes from the manager's list. In the copy branch of GetplayersList that count
-        // is zero, so no player is checked and zero is returned.
-        var playersCount = GetplayersCount();
-        List<Custom2DController> playersList = null;
+        // The count comes from the list that GetplayersList fills, so players copied from the
+        // spawner are checked too.
+        List<Custom2DController> playersList = new List<Custom2DController>();
         GetplayersList(ref playersList);
+        var playersCount = playersList.Count;
 		for (int i = 0; i < playersCount; i++) {
 			if (!playersList[i])
 				continue;
@@ -1079,11 +1079,7 @@ public class AI2DController : Custom2DController {
 
             for (int i = 0; i < preset.EnemyFightModifier.propertyNames.Length; i++)
             {
-                var initValue = ProcessPresetProperty(type, comp, preset.EnemyFightModifier.propertyNames[i], preset.EnemyFightModifier.propertyVarValues[i]);
-                if (saveInitialValue)
-                {
-                    controllerInitialPreset.EnemyFightModifier.propertyVarValues[i].SetValue(initValue);
-                }
+                ProcessPresetProperty(type, comp, preset.EnemyFightModifier.propertyNames[i], preset.EnemyFightModifier.propertyVarValues[i]);
             }
         }
 
@@ -1284,9 +1280,12 @@ public class AI2DController : Custom2DController {
             PlayerNetSpawner.disabledAnimators.Remove(this.gameObject);
         }
 
-        for (int i = 0; i < Animator.transform.childCount; i++)
+        if (Animator)
         {
-            Animator.transform.GetChild(i).gameObject.SetActive(true);
+            for (int i = 0; i < Animator.transform.childCount; i++)
+            {
+                Animator.transform.GetChild(i).gameObject.SetActive(true);
+            }
         }
 
         if (Animator && Animator.isInitialized)
