@@ -56,7 +56,7 @@ public class AchievementList : ScriptableObject
 		{
             if (achievementGroup.ContainsKey(c.achievementName))
 			{
-				c.uniqueName += "_copy";
+				continue;
 			}
 			achievementGroup.Add(c.achievementName, c);
 		}
