@@ -174,7 +174,7 @@ public class AchievementManager : SingletonNoEdit<AchievementManager> {
 	/// checks.
 	/// </summary>
 	public void CheckEndLevelAchievement() {
-        if (GlobalSettingsInfo.singleton.demoMode && !PlatformManager.Current.IsStartOK())
+        if (GlobalSettingsInfo.singleton.demoMode || PlatformManager.Current == null || !PlatformManager.Current.IsStartOK())
         {
             return;
         }
