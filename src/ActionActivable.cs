@@ -181,6 +181,8 @@ public class ActionActivable : ReferenceActivable
     /// </summary>
     private T GetComponentToFace<T>(UnityEngine.Object obj) where T : Component
     {
+        if (obj == null)
+            return null;
         if (obj.GetType() == typeof(T))
             return obj as T;
         Transform transform = obj as Transform;
