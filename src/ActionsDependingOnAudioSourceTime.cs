@@ -215,7 +215,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 	{
 		for (int i = 0; i < allCycles.Length; i++)
 		{
-			if (!ShouldContinueTrigger(allCycles[i], currentTime))
+			if (currentTime < allCycles[i].startAtSecond || !ShouldContinueTrigger(allCycles[i], currentTime))
 			{
 				continue;
 			}
