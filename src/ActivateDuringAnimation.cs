@@ -57,8 +57,8 @@ public class ActivateDuringAnimation : StateMachineBehaviour
 
     override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        // Every entry whose flag is not yet set calls the whole list, so a list of n items is run
-        // n times on the first matching frame.
+        // Every entry whose flag is not yet set runs its own item, so each item of the list is run
+        // once on the first matching frame.
         for (int i = 0; i < OnTransitionActivateDone.Length; i++)
         {
             // Fires only while a transition is active on this layer and the state has passed the
@@ -66,10 +66,7 @@ public class ActivateDuringAnimation : StateMachineBehaviour
             if (!OnTransitionActivateDone[i] && animator.IsInTransition(layerIndex) && stateInfo.normalizedTime > 0.5f)
             {
                 OnTransitionActivateDone[i] = true;
-                foreach (Activable activable in OnTransitionToActivate)
-                {
-                    activable.Activate();
-                }
+                OnTransitionToActivate[i].Activate();
             }
         }
         for (int i = 0; i < OnTransitionDesactivateDone.Length; i++)
@@ -77,10 +74,7 @@ public class ActivateDuringAnimation : StateMachineBehaviour
             if (!OnTransitionDesactivateDone[i] && animator.IsInTransition(layerIndex) && stateInfo.normalizedTime > 0.5f)
             {
                 OnTransitionDesactivateDone[i] = true;
-                foreach (Activable activable in OnTransitionToDesactivate)
-                {
-                    activable.Deactivate();
-                }
+                OnTransitionToDesactivate[i].Deactivate();
             }
         }
 
