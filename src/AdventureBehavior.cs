@@ -269,7 +269,7 @@ public class AdventureBehavior : GlobalGameplayManager.MultiplayerGameMode
             mapCollectedScroll = SaveManager.GetSavedData().collectibleSaveData.GetMapCollectibleCount(currentLevel.levelName, CollectibleData.CollectibleType.Scroll, currentLevel.collectibleScrollCount);
             // On a fresh start with no checkpoint, large-coin indices begin right after the small
             // coins.
-            if (SaveManager.GetSavedData().savedGameValues.checkPointID == 0)
+            if (SaveManager.GetSavedData().savedGameValues.checkPointID == 0 || !StatisticsManager.IsSameLevelAsLast())
             {
                 spawnedLargeCoinCpt = currentLevel.smallCoinCountToSpawn;
             }
