@@ -9,12 +9,11 @@ public class AiImportanceManager : SingletonNoEdit<AiImportanceManager>
     /// <summary>
     /// Per-object weight, emptied after each scene load.
     /// </summary>
-    private Dictionary<GameObject, float> importances;
+    private Dictionary<GameObject, float> importances = new Dictionary<GameObject, float>();
 
 
     void Start()
     {
-        importances = new Dictionary<GameObject, float>();
         EventManager.AddListener(CustomMessage.AllScenesLoaded, Clear);
     }
 
