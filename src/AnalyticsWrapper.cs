@@ -17,7 +17,7 @@ public static class AnalyticsWrapper
 	/// One parameter dictionary per event name, reused across calls, so keys set by an earlier call
 	/// stay in it and are sent again with later events of that name.
 	/// </summary>
-	private static Dictionary<string, Dictionary<string, object>> buffers;
+	private static Dictionary<string, Dictionary<string, object>> buffers = new Dictionary<string, Dictionary<string, object>> ();
 	private static string currentScene;
 	/// <summary>
 	/// Set once TooManyRequests is seen so that error is logged a single time per run.
