@@ -44,9 +44,9 @@ public class AnimateColorByDistance : SettingSphere {
 
 
         mode = eMode.LateUpdate;
-        // An empty property name still yields an ID. A zero ID is treated below as the sprite
+        // An empty property name maps to a zero ID. A zero ID is treated below as the sprite
         // colour mode.
-        colorIdMat = Shader.PropertyToID(colorPropertieMat);
+        colorIdMat = string.IsNullOrEmpty(colorPropertieMat) ? 0 : Shader.PropertyToID(colorPropertieMat);
 
         if (players == null)
             players = new HashSet<Custom2DController>();
