@@ -395,8 +395,8 @@ public class AnimationEventsHandler : MonoBehaviour
 
         // A delta is taken only when the animation is unchanged since the last frame. On an
         // animation switch, the jump between the two clips' bone positions is skipped.
-        // lastMagicBoxPos is not updated on that frame, so the first delta in the new clip is
-        // measured from the old clip's last sample.
+        // lastMagicBoxPos is seeded from the new clip's sample on that frame, so the first delta
+        // in the new clip is measured within that clip.
         if (canMoveMagicBox && lastPlayingAnim == playingAnimName)
         {
             Vector2 currentMagicBoxPos = new Vector2(magicBox.x * graphics.localScale.x, magicBox.y * graphics.localScale.y);
@@ -410,6 +410,10 @@ public class AnimationEventsHandler : MonoBehaviour
 
             lastMagicBoxPos = currentMagicBoxPos;
         }
+        else
+        {
+            lastMagicBoxPos = new Vector2(magicBox.x * graphics.localScale.x, magicBox.y * graphics.localScale.y);
+        }
 
         lastPlayingAnim = playingAnimName;
     }
@@ -418,9 +422,10 @@ public class AnimationEventsHandler : MonoBehaviour
     {
         totalMagicBoxPosDiff = Vector2.zero;
 
-        // Zero is used as the reference for the next delta. A bone that starts away from zero
-        // would give a jump on the first sampled frame after a reset.
+        // The reference for the next delta is re-seeded from the first sampled frame after a
+        // reset, so a bone that starts away from zero gives no jump.
         lastMagicBoxPos = Vector2.zero;
+        lastPlayingAnim = null;
 
         offsetMagicBox = Vector2.zero;
 
