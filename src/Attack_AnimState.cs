@@ -24,7 +24,7 @@ public class Attack_AnimState : StateMachineBehaviour
 	{
 		if (this.stateMachine.IsStateActive("Attack"))
 		{
-			if (!stateInfo.IsTag("Attack"))
+			if (!animator.GetCurrentAnimatorStateInfo(layerIndex).IsTag("Attack"))
 			{
 				this.stateMachine.TransitionTo(tagAfterAttack, null, false);
 				return;
