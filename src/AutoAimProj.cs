@@ -109,14 +109,17 @@ public class AutoAimProj : MonoBehaviour
 
     public void FixedUpdate()
     {
+        if (customMove && (!target || !target.activeInHierarchy))
+        {
+            NoTargetInit();
+        }
         if (customMove)
         {
             // Thrust along the facing axis each physics step; the high moveDrag caps the resulting
             // speed.
             rigid.AddForce((moveSpeed + moveSpeedBonus) * (basedOnRight ? transform.right : transform.up));
 
-            // The target is read every step with no null check, so customMove must only stay true
-            // while target exists.
+            // The target is read every step; customMove is cleared above once the target is gone.
             Vector3 angle = target.transform.position - transform.position;
             float rightClock = Magic.Helpers.MagicGeometry.GetClockWiseAngleBetween(basedOnRight ? transform.right : transform.up, angle);
             float rightCounterClock = Magic.Helpers.MagicGeometry.GetCounterClockWiseAngleBetween(basedOnRight ? transform.right : transform.up, angle);
