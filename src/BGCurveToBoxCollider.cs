@@ -470,6 +470,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 								totalRatio += artObjectsForThisPoint[lastIndex].scaleDependingOfBox;
 								continue;
 							}
+							lastIndex = ((followingObjects.Count > 0) ? artObjectsForThisPoint.IndexOf(followingObjects[followingObjects.Count - 1]) : artIndex);
 							remainingRoom = 0f;
 							break;
 						}
@@ -1574,9 +1575,9 @@ public class BGCurveToBoxCollider : MonoBehaviour
 	private List<Vector3>[] CreateContinuousGround(ref ContinousFriezeData cd)
 	{
 		List<Vector3> points = Curve.points.Select((BGCurvePoint bgPoint) => bgPoint.PositionWorldScaled).ToList();
-		// Indices are removed in the order added without adjustment, so each removal shifts the
-		// points behind it.
-		foreach (int skipIndex in indexToSkipForMeshGeneration)
+		// Indices are removed from the highest down, so each removal leaves the lower indices in
+		// place.
+		foreach (int skipIndex in indexToSkipForMeshGeneration.OrderByDescending((int index) => index))
 		{
 			if (points.Count > skipIndex)
 			{
@@ -2077,14 +2078,18 @@ public class BGCurveToBoxCollider : MonoBehaviour
 				newOrientations.Add(pointOrientations[p]);
 			}
 		}
-		// These reassignments only change the local lists. cd still holds the lists that were
-		// filled before the split, except isBroken and pointColors, which were appended to
-		// directly. CreatePopulateObjects reads cd.
+		// The split lists replace the local lists and those held by cd, so cd matches isBroken
+		// and pointColors. CreatePopulateObjects reads cd.
 		pointV = newPoints;
 		angleNormals = newNormals;
 		sizeAdjustements = newSizes;
 		pointDistances = newDistances;
 		pointOrientations = newOrientations;
+		cd.pointV2 = pointV;
+		cd.angleNormals = angleNormals;
+		cd.sizeAdjustements = sizeAdjustements;
+		cd.pointDistances = pointDistances;
+		cd.pointOrientations = pointOrientations;
 		// Adds one closing vertex marked broken, so the quad loop below never reads past the row
 		// end. On a closed curve the closing vertex repeats point 0 at the full loop distance, so
 		// UVs do not jump back to 0.
