@@ -10,7 +10,7 @@ public class BlockPlayerRule : SpecialRules.SpecialRule
     public override void OnApplyRule(SpecialRules.SpecialRuleParameters parameters)
     {
         //Index of bool value to block character
-        if (parameters.boolValues != null && parameters.boolValues.Length >= 5)
+        if (parameters.boolValues != null && parameters.boolValues.Length >= 4)
         {
             PlayerNetSpawner.MyInstance.runtimePlayerBlocked.monkey = parameters.boolValues[0];
             PlayerNetSpawner.MyInstance.runtimePlayerBlocked.shifu = parameters.boolValues[1];
