@@ -224,7 +224,15 @@ public class BomberChargeState : State, IBundleReferences
                 {
                     // Missing waypoints are handled through MagicUtility.RemoveAt and the index
                     // restarts from 0.
-                    MagicUtility.RemoveAt(allTargetsToUse, currentTargetIndex);
+                    MagicUtility.RemoveAt(ref allTargetsToUse, currentTargetIndex);
+                    if (allTargetsOverride.Length > 0)
+                    {
+                        allTargetsOverride = allTargetsToUse;
+                    }
+                    else
+                    {
+                        allTargets = allTargetsToUse;
+                    }
                     currentTargetIndex = 0;
                 }
             }
