@@ -59,7 +59,7 @@ public class BonusSpawner : MonoBehaviour, IGpeReferences
             {
                 if (bonusList[i].bonus != null && bonusList[i].bonus.Prefab && bonusList[i].bonus.Prefab.name == "BonusSmallOthers")
                 {
-                    MagicUtility.RemoveAt(bonusList, i);
+                    MagicUtility.RemoveAt(ref bonusList, i);
                     i--;
                 }
             }
