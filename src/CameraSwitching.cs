@@ -480,6 +480,15 @@ public class CameraSwitching : MonoBehaviour
             yield return null;
         }
 
+        if (timeTransOut <= 0f)
+        {
+            playerCameraScriptComponent.SetCineLocalPosition(Vector3.zero);
+            if (modifiedByTriggersSwitchingTime == 0 || !playerCameraScriptComponent.CanTakeInterpolateTriggerDuringCine)
+            {
+                playerCameraScriptComponent.DesiredFieldOfView = GlobalGameParam.singleton.normalCameraFoV;
+            }
+        }
+
         PlayerCamera.ChangeAllMovementMultiplier(playerCameraScriptComponent.GetMaxAllMovementMultiplier(), 1, 2, PlayerCamera.AllMov.both, true);
 
         playerCameraScriptComponent.MaxTimeOffCam = oldMaxTimeOffCamVal;
@@ -523,6 +532,10 @@ public class CameraSwitching : MonoBehaviour
                 playerCameraScriptComponent.SetCamTarget(playerCameraScriptComponent.GetPosition(true));
                 // The Z saved here is what StopCineCoroutines restores.
                 zBeforeCine = playerCameraScriptComponent.GetPosition(true).z;
+                if (mainCameraFollowCine != null)
+                {
+                    StopCoroutine(mainCameraFollowCine);
+                }
                 mainCameraFollowCine = base.StartCoroutine(MainCameraFollowCineCam());
             }
         }
@@ -541,6 +554,8 @@ public class CameraSwitching : MonoBehaviour
                 };
                 timeTransIn = transIn;
                 timeTransOut = transOut;
+                this.transitionCurveIn = transitionCurveIn;
+                this.transitionCurveOut = transitionCurveOut;
 
                 //Set la camera a la position de celle du jeu
                 cameraTargetComponent.transform.position = playerCameraScriptComponent.GetPosition(true);
