@@ -144,11 +144,10 @@ public class CaptureTheFlagBehavior : GlobalGameplayManager.MultiplayerGameMode 
 
 		// Win with best score
 		if(maxScoreWin) {
-			// Max throws on an empty dictionary, and the lookup below throws for a team that had
-			// no entry at Init.
-			int maxScore = scorePerTeam.Max(score => score.Value);
+			// An empty table gives no winner, and a team that had no entry at Init never wins.
+			int maxScore = scorePerTeam.Select(score => score.Value).DefaultIfEmpty(0).Max();
 			foreach(HardwareControllerAndInfo hard in activeHardWareController) {
-				if(scorePerTeam[hard.pvpData.team] >= maxScore) {
+				if(scorePerTeam.ContainsKey(hard.pvpData.team) && scorePerTeam[hard.pvpData.team] >= maxScore) {
 					winners.Add(hard.pvpData);
 				}
 			}
