@@ -62,6 +62,7 @@ public class CentipedeTired : State
         controller.AnimatorCrossFade(tiredAnimName, 0.1f);
         timeSinceStarted = 0;
         end = false;
+        currentLife = maxLifeDuringTired;
 
         
         base.Enter();
