@@ -127,7 +127,7 @@ public class ChangeImgDependingOnAction : MonoBehaviour
             done = true;
             // Recentres the label after a short delay, letting the layout settle first.
             MagicUtility.RunAfter(SingletonMagic<InputVisual>.singleton, () =>
-            { text.transform.localPosition = Vector3.zero; }, Time.deltaTime * 10f, true);
+            { if (text) text.transform.localPosition = Vector3.zero; }, Time.deltaTime * 10f, true);
         }
     }
 }
