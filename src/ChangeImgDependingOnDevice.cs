@@ -302,7 +302,7 @@ public class ChangeImgDependingOnDevice : MonoBehaviour
                 }
 
                 if (image &&
-                    (!image.enabled || image.sprite != glyph.img || text.text != glyph.txt))
+                    (!image.enabled || image.sprite != glyph.img || (text != null && text.text != glyph.txt)))
                 {
                     InputVisual.ChangeImageSpriteAndSize(glyph, image, text, initialImageHeight);
                     done = true;
@@ -330,7 +330,7 @@ public class ChangeImgDependingOnDevice : MonoBehaviour
             }
 
             if (image &&
-                (!image.enabled || image.sprite != glyph.img || text.text != glyph.txt))
+                (!image.enabled || image.sprite != glyph.img || (text != null && text.text != glyph.txt)))
             {
                 InputVisual.ChangeImageSpriteAndSize(glyph, image, text, initialImageHeight);
                 done = true;
