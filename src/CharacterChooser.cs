@@ -225,8 +225,8 @@ public class CharacterChooser : MonoBehaviour {
         }
 
         // verif de si on change d'ecran
-        bool allChosen = true;
-        // This is also true when no controller is active at all.
+        bool allChosen = PlayerNetSpawner.hardwareController.Any(contr => contr.activated);
+        // This stays false while no controller is active at all.
         for(int i = 0; i < PlayerNetSpawner.hardwareController.Length; i++) {
             if(PlayerNetSpawner.hardwareController[i].activated && !playerCharacterChosen[i]) {
                 allChosen = false;
