@@ -210,6 +210,7 @@ public class CharacterFX : MonoBehaviour, PrefabPool.IPooled
                 break;
         }
 
+        scaleValue = 1f;
         // If the object is inactive, placement has happened but options, animation and particles
         // are not started, while isActive stays true.
         if (!gameObject.activeInHierarchy)
