@@ -92,9 +92,9 @@ public class CheckPoint : MonoBehaviour
 		int lastCheckPointID = SaveManager.GetSavedData().savedGameValues.checkPointID;
 		CheckPoint lastCheckpoint = currentMapCheckpoints.FirstOrDefault(cp => cp != null && cp.id == lastCheckPointID);
 
-		// A list holding only destroyed entries leaves checkpointList empty, and lastCheckpoint
-		// stays null on the next lines.
-		if (lastCheckpoint == null && currentMapCheckpoints.Count > 0)
+		// A list holding only destroyed entries skips the fallback, and lastCheckpoint
+		// stays null.
+		if (lastCheckpoint == null && currentMapCheckpoints.Any(cp => cp != null))
 		{
 			List<CheckPoint> checkpointList = currentMapCheckpoints.Where(cp => cp != null).ToList();
 			lastCheckpoint = checkpointList.OrderByCustom(cp => cp.id).FirstOrDefault();
@@ -343,7 +343,8 @@ public class CheckPoint : MonoBehaviour
 			this.RunAfter(() => { collider.enabled = true; }, 0.05f, false);
 		}
 
-		inputNeeded.enabled = false;
+		if (inputNeeded)
+			inputNeeded.enabled = false;
 
 		PlayerNetSpawner.ResurectEveryOne(transform.position);
 
