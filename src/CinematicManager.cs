@@ -257,8 +257,8 @@ public class CinematicManager : MonoBehaviour {
     {
         if (invisibleControllers != null) {
             foreach (Custom2DController controller in invisibleControllers) {
-                // Transformation controllers are skipped and stay invisible.
-                if (!controller || controller.isTransformation) { continue; }
+                // Every controller hidden here, transformations included, is shown again.
+                if (!controller) { continue; }
                 if (controller.isPlayer || controller.isControlled) {
                     controller.Invisible = false;
                 }
