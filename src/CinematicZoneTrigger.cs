@@ -170,6 +170,7 @@ public class CinematicZoneTrigger : Activable
         if (!cinematicCameraStart) { return; }
 
         if (!triggerOnlyOnce || !hasBeenTriggered) {
+            hasBeenTriggered = true;
             // Deferred by one fixed frame, which lets the physics step that detected the entry
             // finish first.
             this.RunAfterOneFixedFrame(() => {
