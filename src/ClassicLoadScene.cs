@@ -56,9 +56,10 @@ public class ClassicLoadScene : MonoBehaviour
          yield return request;
         // If the file failed to load, assetBundle is null and this throws. It also throws if the
         // bundle contains no scenes.
-        string toload = request.assetBundle.GetAllScenePaths()[0];
+        AssetBundle loadedBundle = request.assetBundle;
+        string toload = loadedBundle.GetAllScenePaths()[0];
         AsyncOperation asO = SceneManager.LoadSceneAsync(toload);
-        asO.completed += (param) => { Debug.Log("Scene finished loading : " + Time.time); };
+        asO.completed += (param) => { Debug.Log("Scene finished loading : " + Time.time); loadedBundle.Unload(false); };
         
     }
 }
