@@ -41,7 +41,7 @@ public class ColliderToMesh : MonoBehaviour
 
     private void BuildMesh()
     {
-        int totalPoints = myPc2.GetTotalPointCount();
+        int totalPoints = myPc2.points.Length;
         List<Vector2> vertices2D = new List<Vector2>(totalPoints);
         List<Vector3> vertices = new List<Vector3>(totalPoints);
 
