@@ -71,6 +71,7 @@ public class CollidingEnumerator : MonoBehaviour {
 
 	void OnDisable() {
         Clear();
+		checking = false;
 	}
 
 	void OnEnable() {
@@ -136,6 +137,11 @@ public class CollidingEnumerator : MonoBehaviour {
         if(!onCollision) {
             return;
         }
+
+		GameObject exitObj = testRootObject ? col.transform.root.gameObject : col.gameObject;
+		if((mask.value & (1<<exitObj.layer)) == 0 || (needToBePlayerOrControlled && !IsPlayer(exitObj))) {
+			return;
+		}
         
 		if(testRootObject) {
 			objectsColliding.Remove(col.transform.root.gameObject);
