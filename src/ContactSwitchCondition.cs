@@ -75,6 +75,7 @@ public class ContactSwitchCondition : SwitchCondition
             yield return new WaitForSeconds(checkEvery);
         }
 
+        check = null;
         OnConditionChanged(false);
     }
 
