@@ -1591,10 +1591,10 @@ public class Controller2DFightComponent : FightComponent
 
     private void GetRealForceDuration(ref Vector2 force, ref float hitForceDuration)
     {
-        // The threshold is maxHitForceMagnitude² × mass, but the clamp below scales by
-        // maxHitForceMagnitude × mass. The two agree only when mass is 1. With max 10 and mass 4,
-        // the test fires above a magnitude of 20, yet the force is cut down to 40.
-        if (force.sqrMagnitude > GlobalGameParam.singleton.maxHitForceMagnitude * GlobalGameParam.singleton.maxHitForceMagnitude * Controller2D.RigidB2D.mass)
+        // The threshold and the clamp below both use maxHitForceMagnitude × mass, so a clamped
+        // force is always reduced. With max 10 and mass 4, forces above a magnitude of 40 are cut
+        // down to 40.
+        if (force.sqrMagnitude > (GlobalGameParam.singleton.maxHitForceMagnitude * Controller2D.RigidB2D.mass) * (GlobalGameParam.singleton.maxHitForceMagnitude * Controller2D.RigidB2D.mass))
         {
             float tempForceMag = force.sqrMagnitude;
             force = force.normalized * GlobalGameParam.singleton.maxHitForceMagnitude * Controller2D.RigidB2D.mass;
