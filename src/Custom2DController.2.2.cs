@@ -303,7 +303,7 @@ public partial class Custom2DController
             sizeBonusRatio,
             1, 0.5f));
         // The cape comes back after the 0.5 s shrink, and only if the player is alive.
-        if (PlayerController.IsDead == false)
+        if (PlayerController && PlayerController.IsDead == false)
         {
             MagicUtility.RunAfter(this, () =>
             {
