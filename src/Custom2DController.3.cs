@@ -334,7 +334,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
         speedBonusRemainingTime = 0;
 
         damageBonusRatio = 1;
-        damageBonusRatio = 0;
+        damageBonusRemainingTime = 0;
 
         if (WallFrontComp)
         {
@@ -777,12 +777,15 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
                 i.gameObject.SetActive(true);
         }
 
-        // Children tagged NoChangeOnShowAll keep their current active state. RelatedGameObject is
-        // used here without a null check.
-        foreach (Transform i in RelatedGameObject.transform)
+        // Children tagged NoChangeOnShowAll keep their current active state. Nothing is done when
+        // RelatedGameObject is unset.
+        if (RelatedGameObject)
         {
-            if (i && !i.gameObject.CompareTag("NoChangeOnShowAll"))
-                i.gameObject.SetActive(true);
+            foreach (Transform i in RelatedGameObject.transform)
+            {
+                if (i && !i.gameObject.CompareTag("NoChangeOnShowAll"))
+                    i.gameObject.SetActive(true);
+            }
         }
 
         SetFXEmitterActive(true);
