@@ -361,8 +361,11 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
     /// <returns>The current skin name.</returns>
     public string GetCurrentSkinName()
     {
-        // With no skeleton the id is -1 and indexing throws.
+        // With no skeleton the id is -1 and no name is returned.
         var id = GetCurrentSkinID();
+
+        if (id < 0)
+            return null;
 
         return allSkinData[id].Name;
     }
