@@ -843,12 +843,12 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
             if (playOverrideAnim.Length > 1 && Animator)
             {
                 Animator.SetBool("alwaysPlayingOverride2", true);
-                Animator.SetLayerWeight(1, playOverrideAnim[1]);
+                Animator.SetLayerWeight(2, playOverrideAnim[1]);
             }
             if (playOverrideAnim.Length > 2 && Animator)
             {
                 Animator.SetBool("alwaysPlayingOverride3", true);
-                Animator.SetLayerWeight(1, playOverrideAnim[2]);
+                Animator.SetLayerWeight(3, playOverrideAnim[2]);
             }
 
 
