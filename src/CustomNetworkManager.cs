@@ -375,6 +375,8 @@ public class CustomNetworkManager : SingletonNoEdit<CustomNetworkManager> {
 	private void FindRoomWithSettings (short settingsBitMask, bool additionalPlayer) {
 		this.currentGameSettings = settingsBitMask;
 		this.HasAdditionalPlayer = additionalPlayer;
+		this.additionalPlayer = additionalPlayer;
+		PhotonNetwork.player.SetCustomProperties (new ExitGames.Client.Photon.Hashtable () { { GlobalNetworkParam.instance.gameSettingsBitMask, settingsBitMask } });
 		this.availableRoomNames.Clear ();
 		if (PhotonNetwork.insideLobby) {
 			string[] expectedPlayers = GetExpectedPlayers ();
