@@ -116,19 +116,20 @@ public class CustomSceneManager : SingletonMagic<CustomSceneManager>
         ScenesLoader.StepPrint(">>> finished loading effective MasterAudio.InstanceOnlyGet ");
         while (Time.realtimeSinceStartup < timeWaitFade + 1.5f)
             yield return null;
-        foreach (var asyncOperation in singleton.asyncFinishedOperationList)
+        var activatedOperations = new List<AsyncOperation>(singleton.asyncFinishedOperationList);
+        foreach (var asyncOperation in activatedOperations)
         {
             asyncOperation.allowSceneActivation = true;
         }
 
         ScenesLoader.StepPrint(">>> finished asyncFinishedOperationList scene activation ");
         // Null entries are ignored so a destroyed operation cannot block the wait forever.
-        while (singleton.asyncFinishedOperationList.AnyCustom(op => op != null && !op.isDone))
+        while (activatedOperations.AnyCustom(op => op != null && !op.isDone))
             yield return null;
         ScenesLoader.StepPrint(">>> finished asyncFinishedOperationList scene done ");
-        // Cleared only after every activated operation is done, so Update cannot add to the list
-        // while it is being activated.
-        singleton.asyncFinishedOperationList.Clear();
+        // Only the activated operations are removed once done, so any that Update adds meanwhile
+        // stay in the list for a later activation.
+        singleton.asyncFinishedOperationList.RemoveAll(activatedOperations.Contains);
         // The map just loaded over "Empty" becomes the active scene: CheckPoint, AdventureBehavior
         // and the map selector read the active scene's name as the current map.
         if (ScenesLoader.singleton.scenesNameToLoad.Count > 0)
