@@ -10,6 +10,12 @@ public class DestroyOverTime : MonoBehaviour
 
 	public void Start()
     {
+        // A pooled object is reset by its Destructible when reused, which turns this back on.
+        destructible.ResetEvent += () => enabled = true;
+    }
+
+    public void OnEnable()
+    {
         destructible = GetComponent<Destructible>();
         destructible.DestroyedEvent += Disable;
     }
