@@ -133,6 +133,7 @@ public class Destructible : Savable, IFxReferences
     [PunRPC]
     public void DoDestroyRPC()
     {
+        currentHealth = 0;
         // Coroutines cannot start on an inactive object, so the RPC is skipped there.
         if (gameObject.activeInHierarchy)
         {
