@@ -212,6 +212,7 @@ public class DestructibleGPE : UpdateOnVisible, IFxReferences, IForce2DReceiver 
     }
 
     bool isPhysicActivated;
+    bool physicPausedOffCam;
     public bool IsPhysicActivated {
         get {
             return isPhysicActivated;
@@ -234,6 +235,7 @@ public class DestructibleGPE : UpdateOnVisible, IFxReferences, IForce2DReceiver 
         }
         isDestroyCompleted = false;
         IsPhysicActivated = false;
+        physicPausedOffCam = false;
         ResetVariables();
         ResetPhysicalPart();
         // The state machine runs only while at least one renderer is visible.
@@ -249,6 +251,7 @@ public class DestructibleGPE : UpdateOnVisible, IFxReferences, IForce2DReceiver 
         }
         if (IsPhysicActivated) {
             EnablePhysicalPart(false);
+            physicPausedOffCam = true;
         }
         if (autoResetOffCam) {
             resetTimeStart = Time.time;
@@ -280,11 +283,13 @@ public class DestructibleGPE : UpdateOnVisible, IFxReferences, IForce2DReceiver 
             // not reset together.
             float timeElapsed = Time.time - (autoResetCooldown + Random.Range(0, autoResetCooldown));
             if (resetTimeStart < timeElapsed) {
+                physicPausedOffCam = false;
                 ResetVariables();
                 ResetPhysicalPart();
             }
         }
-        if (IsPhysicActivated) {
+        if (physicPausedOffCam) {
+            physicPausedOffCam = false;
             EnablePhysicalPart(true);
         }
         enabled = true;
@@ -627,6 +632,8 @@ public class DestructibleGPE : UpdateOnVisible, IFxReferences, IForce2DReceiver 
             if (fightCollider != null && fightCollider.attachedGameObject != null) {
                 //detect attack of a player (include reference in the visual part of the destroyable)
                 LastAttacker = fightCollider.attachedGameObject.GetComponent<Custom2DController>();
+            } else {
+                LastAttacker = null;
             }
 
             // True when the object is not limited to one hero, or when the last attacker is the
