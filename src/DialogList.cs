@@ -67,9 +67,8 @@ public class DialogList : ScriptableObject
                     continue;
 
                 // A duplicate name gets "_copy" added to the asset's own Name, so the change
-                // persists. The suffixed name is not rechecked, so a third duplicate still makes
-                // Add throw.
-                if (dialogGroup.ContainsKey(dialog.Name))
+                // persists. The suffix is added again until the name is unique.
+                while (dialogGroup.ContainsKey(dialog.Name))
                     dialog.Name += "_copy";
 
                 dialogGroup.Add(dialog.Name, dialog);
