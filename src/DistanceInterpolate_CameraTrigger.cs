@@ -101,8 +101,11 @@ public class DistanceInterpolate_CameraTrigger : DistanceInterpolate
                 if (DistanceInterpolate_CameraTrigger.activeCameraInterpolates.Count() <= 0)
                 {
                     cameraToChange.ResetChangesFromTrigger(switchingTime);
-                    playerCam.MultiPlayerZOffsetOverrideFromTrigger = -1f;
-                    playerCam.MultiPlayerZMinimumOffsetOverrideFromTrigger = 0f;
+                    if (playerCam)
+                    {
+                        playerCam.MultiPlayerZOffsetOverrideFromTrigger = -1f;
+                        playerCam.MultiPlayerZMinimumOffsetOverrideFromTrigger = 0f;
+                    }
                 }
             }
 
