@@ -44,7 +44,7 @@ public class DistanceSwitchCondition : ReferenceSwitchCondition
            
             if (obj is Reference)
             {
-                refes.AddRange((obj as Reference).References.Select(refe => ((Vector2)(refe as GameObject).transform.position)).ToList());
+                refes.AddRange((obj as Reference).References.Select(refe => ((Vector2)(refe is Component ? (refe as Component).transform : (refe as GameObject).transform).position)).ToList());
             }
             else if (obj is GameObject)
             {
