@@ -214,7 +214,7 @@ public class EnemiesManager : SingletonMagic<EnemiesManager> {
                     }
                 }
 
-                float lavaMonsterDestroyedDistance = 20 * 20;
+                float lavaMonsterDestroyedDistance = 20;
                 for (int j = 0; j < allNoControllerEnemyComp.Count; j++)
                 {
                     if (allNoControllerEnemyComp[j].enabled)
@@ -423,6 +423,7 @@ public class EnemiesManager : SingletonMagic<EnemiesManager> {
                 if (!allEnemiesPerCategory[i].enemyList[j])
                 {
                     allEnemiesPerCategory[i].enemyList.RemoveAt(j);
+                    allEnemiesPerCategory[i].fightCompList.RemoveAt(j);
                     j--;
                 }
                 else if (!allEnemiesPerCategory[i].enemyList[j].activeInHierarchy)
