@@ -105,10 +105,10 @@ public class EnemyControlledByFSM : State
         float dist = (this.Target - (Vector2)this.controller.transform.position).sqrMagnitude;
         float visibilityDetectionDist =
             this.controller.maxDistanceVisibility * this.controller.maxDistanceVisibility;
-        // && binds tighter than ||, so a successful raycast sets the target even when the enemy is
-        // heading into a wall or the target is out of range.
+        // The wall and range checks always apply; the raycast runs only when raycast detection is
+        // on and those checks have passed.
         if (!this.controller.IsGoingToWall() && dist <= visibilityDetectionDist &&
-            !this.controller.rayCastForDetection || RaycastDetection(this.Target))
+            (!this.controller.rayCastForDetection || RaycastDetection(this.Target)))
         {
             this.controller.SetTarget(this.Target);
         }
