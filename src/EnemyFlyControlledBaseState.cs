@@ -129,7 +129,8 @@ public class EnemyFlyControlledBaseState : State
 		// flags are cleared for the next exit.
 		if(!nextStateIsStun && !nextStateIsGodMode)
 		{
-			PlayerGetOut ();
+			if (enemyStatemachine.playerController)
+				PlayerGetOut ();
 		}		
 		else
 		{
