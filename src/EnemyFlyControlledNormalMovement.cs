@@ -150,7 +150,10 @@ public class EnemyFlyControlledNormalMovement : State
 		{
 		case PlayerStateMachineMessage.dashResetTimer:
 			{
-				dashTimer.ResetTimer ();
+				if (dashTimer != null)
+				{
+					dashTimer.ResetTimer ();
+				}
 				break;
 			}
 		}
