@@ -244,6 +244,7 @@ public class EnemyFlyingAttackState : State
                 {
                     controller.Animator.ResetTrigger("Uturn");
                     controller.SetCanFlipCharacter(true);
+                    controller.CanPerformUturn = true;
                     controller.SetAlwaysFace(true);
                     controller.AnimatorCrossFade("ExitLoopAttack", 0.1f);
                 }
