@@ -145,7 +145,8 @@ public class EnemyFlyingFightGoNearTarget : State
         // ended.
         if (controller.IsAnimatorStateWithTagActive("Hit")) return false;
         
-        if (VisibilityUtility.AttackPlayerCheck(controller, sizeCategory, ref attackWaitTime,
+        if (!controller.FightE.canAttackWhileInHitAnim
+            && VisibilityUtility.AttackPlayerCheck(controller, sizeCategory, ref attackWaitTime,
                 "Attack",
                 true))
         {
