@@ -39,6 +39,13 @@ public class EnemyFlyingSpawning : State
     {
         base.Enter();
 
+        elapsedTime = 0f;
+        if (controller.SpawningTarget != Vector3.zero)
+        {
+            startPosition = controller.Transform.position;
+            timeToTarget = Mathf.Min(MAX_SPAWN_TIME, Vector2.Distance((Vector2)startPosition, (Vector2)controller.SpawningTarget) / controller.SpawningSpeed);
+        }
+
         enemyCollider = controller.Transform.Find("Colliders").gameObject;
         if (controller.spawnWithoutColliders) enemyCollider.SetActive(false);
 
