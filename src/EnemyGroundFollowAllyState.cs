@@ -217,8 +217,8 @@ public class EnemyGroundFollowAllyState : Magic.StateMachine.State
     /// </summary>
     public void GoOutOfLoopAttack(Custom2DController controller)
     {
-        if (controller.stateMachine.IsStateActive("LoopAttack") &&
-            !controller.stateMachine.IsStateActive("Attack"))
+        if (this.controller.stateMachine.IsStateActive("LoopAttack") &&
+            !this.controller.stateMachine.IsStateActive("Attack"))
         {
             for (int i = 0; i < PlayerNetSpawner.SpawnedPlayers.Count; i++)
             {
@@ -229,7 +229,7 @@ public class EnemyGroundFollowAllyState : Magic.StateMachine.State
                 }
             }
 
-            controller.stateMachine.TransitionTo("AfterAttack");
+            this.controller.stateMachine.TransitionTo("AfterAttack");
         }
     }
 
