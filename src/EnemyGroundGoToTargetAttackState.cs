@@ -66,12 +66,12 @@ public class EnemyGroundGoToTargetAttackState : Magic.StateMachine.State
 
         startedOut = false;
 
+        controller.FightE.ChooseAttack(attackIndex, (int) attackSet, true);
+
         if (controller.FightE.CurrentEnemyAttack.removeCharacterCollider)
         {
             controller.physicCol.gameObject.layer = LayerMask.NameToLayer("Enemy");
         }
-
-        controller.FightE.ChooseAttack(attackIndex, (int) attackSet, true);
 
         controller.AnimatorCrossFade("EnterLoopAttack", 0.15f);
         controller.Animator.SetBool("LoopAttack", true);
@@ -133,7 +133,7 @@ public class EnemyGroundGoToTargetAttackState : Magic.StateMachine.State
 
                 // Speed falls from 1 to 0 as the gap closes: start gap 10 and gap left 5 give half
                 // speed. Clamping to 0 keeps it from pushing backward once past the target.
-                float speedY = Mathf.Clamp(diffY/startDist,0, 1);
+                float speedY = Mathf.Clamp(diffY*direction/startDist,0, 1);
 
                 controller.AddForceToRigidBody(speedY * direction*Vector2.up*controller.RunSpeed*speedRatio);
                 break;
@@ -142,7 +142,7 @@ public class EnemyGroundGoToTargetAttackState : Magic.StateMachine.State
                 
                 float diffX = target.GetPosition().x - controller.GetPosition().x;
 
-                float speedX = Mathf.Clamp(diffX/startDist,0,1);
+                float speedX = Mathf.Clamp(diffX*direction/startDist,0,1);
                 controller.NoGravityNextFrame = true;
                 controller.AddForceToRigidBody(speedX * direction*Vector2.right*controller.RunSpeed*speedRatio);
                 break;
