@@ -41,6 +41,12 @@ public class EnemyGroundGoToTargetState : Magic.StateMachine.State
             return;
         }
         
+        if (!closestController)
+        {
+            base.FixedUpdateState();
+            return;
+        }
+        
         // Uses the closest player's root bone position as the target.
         Vector3 targetPos = closestController.GetRootBonePosition();
 
