@@ -289,8 +289,8 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 		}
 		Vector2 vector3 = vector - (Vector2)this.controller.GetPosition();
 		// Beyond 1.75 × distanceWhenStartSlowing the enemy faces where it is walking. Closer than
-		// that, or when idle, it faces the nearest player.
-		Vector2 target = (vector3.magnitude > this.sizeCategory.distanceWhenStartSlowing * 1.75f && vector != (Vector2)this.controller.transform.position) ? vector : (Vector2)closestController.transform.position;
+		// that, or when idle, it faces the nearest player, if there is one.
+		Vector2 target = (vector3.magnitude > this.sizeCategory.distanceWhenStartSlowing * 1.75f && vector != (Vector2)this.controller.transform.position) ? vector : (flag3 ? (Vector2)closestController.transform.position : vector);
 		this.controller.SetFaceTarget(target);
 		base.FixedUpdateState();
 	}
