@@ -51,6 +51,7 @@ public class EnemyGroundLoopAttackState : State
     private GameObject spawnedAimingUI;
     private Coroutine changeBoneAimingOverride;
     private GameObject spawnedFx;
+    private Animator configuredVisualAnimator;
     private bool wasDoingAimingUturn = false;
     /// <summary>
     /// -1 means no stored angle; otherwise it is in degrees, 0 facing right and 180 facing left.
@@ -74,6 +75,7 @@ public class EnemyGroundLoopAttackState : State
     public override void Init()
     {
         controller = StateMachine.controllerAI;
+        configuredVisualAnimator = visualAnimator;
         angle = -1f;
 
         base.Init();
@@ -435,13 +437,13 @@ public class EnemyGroundLoopAttackState : State
         {
             goToActivateDuringLoop.SetActive(false);
         }
-        // A pooled effect's Animator belongs to the pool, so the reference is cleared before the
-        // serialized-animator cleanup below.
+        // A pooled effect's Animator belongs to the pool, so the serialized reference is restored
+        // before the serialized-animator cleanup below.
         if (spawnedFx)
         {
             PrefabPool.Release(spawnedFx);
-            if (visualAnimator)
-                visualAnimator = null;
+            spawnedFx = null;
+            visualAnimator = configuredVisualAnimator;
         }
         if (visualAnimator)
         {
