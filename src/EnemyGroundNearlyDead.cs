@@ -257,7 +257,8 @@ public class EnemyGroundNearlyDead : State
 					// jump.
 					controlledController.Animator.Play ("Idle", 0, controller.GetAnimatorStateTime ());
 				}
-				UIHandler.enabled = false;
+				if (UIHandler)
+					UIHandler.enabled = false;
 				controlledController.ActivateAllForShowingTransformOrControl ();
 				controlledController.LastAverageAngle = StateMachine.controllerAI.LastAverageAngle;
 				// The controlled object is placed at offsetControlledFromControllable from this
@@ -370,7 +371,8 @@ public class EnemyGroundNearlyDead : State
 				// again.
 				if (!desactivatedUIButton) 
 				{
-					UIHandler.enabled = true;
+					if (UIHandler)
+						UIHandler.enabled = true;
 				}
 			}
 			break;
