@@ -148,11 +148,12 @@ public class EnemyReconstruction : Magic.StateMachine.State
         case EnemyStateMachineMessage.ReconstructionObjectTargetReached:
             foreach (SpineBoneTargetType currentSBT in spineBonesAndTargetType)
             {
-                // Matches by bone transform, so every slot that shares the bone is updated.
-                if (currentSBT.bone == (Transform)value)
+                // Matches by bone transform; only the first slot of that bone with a piece on the way is updated.
+                if (currentSBT.bone == (Transform)value && currentSBT.numberOfCommingObjects > 0)
                 {
                     currentSBT.numberOfCommingObjects--;
                     currentSBT.numberOfFinishedObjects++;
+                    break;
                 }
             }
                 break;
