@@ -121,9 +121,9 @@ public class EnemySpawnerTrigger : MonoBehaviour
 							}
 							else
 							{
-								// The timers advance by fixedDeltaTime while running in Update, so
-								// their speed depends on the frame rate.
-								spawner.SetElapsedTime(spawner.GetElapsedTime() + Time.fixedDeltaTime);
+								// The timers advance by deltaTime while running in Update, so
+								// their speed follows real elapsed time.
+								spawner.SetElapsedTime(spawner.GetElapsedTime() + Time.deltaTime);
 							}
 						}
 					}
@@ -144,7 +144,7 @@ public class EnemySpawnerTrigger : MonoBehaviour
 					{
 						// The remaining time is stored back into the wave, so a reused wave starts
 						// with zero delay.
-						waves[currentWaveIndex].timeAfterFinishingWave -= Time.fixedDeltaTime;
+						waves[currentWaveIndex].timeAfterFinishingWave -= Time.deltaTime;
 					}
 				}
 			}
