@@ -167,7 +167,10 @@ public class EnemySpawning : Magic.StateMachine.State
 		// already at the target with no velocity snaps to the target.
 		if (this.routine == null && (this.timeSinceSpawning > this.maxTimeSpawning || this.timeSinceNoMovement > 0.5f || (this.controller.SpawningTarget == this.controller.transform.position && this.velocity == Vector3.zero)))
 		{
-			this.controller.SetPosition(this.controller.SpawningTarget);
+			if (this.controller.SpawningTarget != Vector3.zero)
+			{
+				this.controller.SetPosition(this.controller.SpawningTarget);
+			}
 			this.GoToNormal(this.controller.Animator);
 		}
 	}
