@@ -89,7 +89,7 @@ public class EnemyStun : Magic.StateMachine.State
 				this.animFreezeFinished = true;
 				this.controller.UnFreezeAnimation();
 			}
-			if (!this.animFreezeApplyied && this.controller.IsAnimatorStateWithTagActive("Hit") && !this.controller.Animator.IsInTransition(0) && this.animDuration > 0f && this.controller.GetAnimatorStateTime(false) > this.controller.GetAnimatorStateTime(false) / 2f)
+			if (!this.animFreezeApplyied && this.controller.IsAnimatorStateWithTagActive("Hit") && !this.controller.Animator.IsInTransition(0) && this.animDuration > 0f && this.controller.GetAnimatorStateTime(false) > 0.5f)
 			{
 				this.controller.FreezeAnimation(false);
 				this.animFreezeApplyied = true;
