@@ -118,7 +118,6 @@ public class Enemy_GroundAndAir_FlyAttack : State
             doNothing = true;
             controller.Animator.SetFloat(AnimToHashCode.fly, 1f);
             controller.AnimatorPlay("Falling");
-            GoToAir();
         }
     }
 
