@@ -67,7 +67,7 @@ public class Enemy_GroundAndAir_GroundGoToTarget : State
         }
 
         //If IsAnimatorStateWithTagActive true, the enemy is preparing to attack
-        if (controller.IsAnimatorStateWithTagActive("Attack") && controller.GetAnimatorStateTime(false) <= 0.8f && controller.GetAnimatorStateTime(false) >= 0.8f)
+        if (controller.IsAnimatorStateWithTagActive("Attack") && controller.GetAnimatorStateTime(false) <= 0.8f && controller.GetAnimatorStateTime(false) >= 0f)
         {
             return;
         }
