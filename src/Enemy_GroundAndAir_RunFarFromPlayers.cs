@@ -118,7 +118,7 @@ public class Enemy_GroundAndAir_RunFarFromPlayers : State
             return;
 
         //Random jump if in ground state
-        if (controller.randomlyJumpRatioWhenRunning >= 1f)
+        if (controller.randomlyJumpRatioWhenRunning > 0f)
         {
             if (UnityEngine.Random.Range(0f, 1f) < controller.randomlyJumpRatioWhenRunning)
             {
