@@ -99,6 +99,10 @@ public class ErrorLogHandler : ILogHandler
 			{
 				AddError(scene, param, ErrorLog.Sound);
 			}
+			else if (param.StartsWith(ErrorMarkupBundle))
+			{
+				AddError(scene, param, ErrorLog.Bundle);
+			}
 			else
 			{
 				// Lower-cased so "Sound" also matches. "sound" and "bus" are checked before
