@@ -88,6 +88,10 @@ public class FastRunObjectiveActivable : ReferenceActivable
         if (activated)
         {
             int num = objects.IndexOf(controller.gameObject);
+            if (num == -1)
+            {
+                num = objects.IndexOf(controller);
+            }
             // Each controller gets its own offset from its index in the flattened references, so a
             // group spreads out. Example: index 2 with targetOffsetPerReference (1, 0) gives (2,
             // 0); a controller not in the list gets zero.
