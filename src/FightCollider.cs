@@ -253,7 +253,7 @@ public class FightCollider : MonoBehaviour
                                   FightComp.CurrentAttack.onlyHitOneTimePerTarget;
             alreadyHit          = hitOneTimePerTarget && targetHit.Contains(otherFight);
 
-            if (!alreadyHit && FightComp.CustomBehavior.GetIsPlayer() &&
+            if (!alreadyHit && FightComp.CustomBehavior.GetIsPlayer() && FightComp.CurrentAttack is PlayerAttack &&
                 (FightComp.CurrentAttack as PlayerAttack).OnlyHitOneTime)
             {
                 // With a player attack flagged OnlyHitOneTime, any earlier target blocks every
