@@ -779,7 +779,7 @@ public class Fluid2D : MonoBehaviour
 
 	private void CreateRenderTextures()
 	{
-		CreateBuffer(ref velocityBufferRT, (int)velocityNoise.width, simulationSizeHeight);
+		CreateBuffer(ref velocityBufferRT, simulationSizeWidth, simulationSizeHeight);
 		CreateBuffer(ref pressureBufferRT, simulationSizeWidth, simulationSizeHeight);
 		CreateBuffer(ref divergenceRT, simulationSizeWidth, simulationSizeHeight);
 
@@ -840,6 +840,7 @@ public class Fluid2D : MonoBehaviour
 		if (rendering_FrontBlend_Rt != null)
 		{
 			DestroyBuffer(ref rendering_FrontBlend_Rt);
+			rendering_FrontBlend_Rt = null;
 		}
 
 		if (groundEraser)
