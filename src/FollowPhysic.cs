@@ -36,9 +36,10 @@ public class FollowPhysic : MonoBehaviour, IRegisterControllers
     {
         foreach (Custom2DController current in controllers)
         {
-            // Scaled by mass and drag so the resulting motion does not depend on each body's
-            // settings.
-            current.AddForceToRigidBody(force * current.RigidB2D.mass * current.RigidB2D.drag);
+            // Scaled by mass and, when it is set, drag so the resulting motion does not depend
+            // on each body's settings.
+            float dragScale = current.RigidB2D.drag > 0f ? current.RigidB2D.drag : 1f;
+            current.AddForceToRigidBody(force * current.RigidB2D.mass * dragScale);
         }
     }
 
