@@ -45,12 +45,12 @@ public class FollowPosition : MonoBehaviour,INeedTransform,PrefabPool.IPooled
 	        return;
 	    }
         var toItem = followThis.position;
-	    // A locked axis keeps moveThis's own coordinate; globalOffset is added after locking, so
-	    // it shifts even locked axes.
-	    moveThis.position = globalOffset + new Vector3(
-	                            isXLocked?moveThis.position.x: toItem.x- offset.x,
-                                isYLocked ? moveThis.position.y : toItem.y - offset.y,
-                            isZLocked ? moveThis.position.z : toItem.z - offset.z);
+	    // A locked axis keeps moveThis's own coordinate; globalOffset is added only to unlocked
+	    // axes, so locked axes stay where they are.
+	    moveThis.position = new Vector3(
+	                            isXLocked?moveThis.position.x: toItem.x- offset.x + globalOffset.x,
+                                isYLocked ? moveThis.position.y : toItem.y - offset.y + globalOffset.y,
+                            isZLocked ? moveThis.position.z : toItem.z - offset.z + globalOffset.z);
         if (followRotation)
 	    {
 	        moveThis.rotation = followThis.rotation;
