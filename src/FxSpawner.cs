@@ -33,7 +33,7 @@ public static class FxSpawner {
 				{
 					if(characterFxToDelete[j].controller == controller)
 					{
-						toDelete.Add(characterFxToDelete[j].gameObject);
+						toDelete.Add(ScenesLoader.fxParent.transform.GetChild(i).gameObject);
 						// One match is enough to mark this child; the break stops it from being
 						// added twice.
 						break;
@@ -58,6 +58,8 @@ public static class FxSpawner {
 	/// </summary>
 	public static GameObject SpawnFx(string fxName, Vector3 position, Quaternion rotation = new Quaternion(), bool pooling = true)
 	{
+		if (rotation.Equals(new Quaternion()))
+			rotation = Quaternion.identity;
 		if (!GlobalParam.FxList.fxDictionary.ContainsKey(fxName))
 		{
 			MagicDebug.DebugLogError("!#F! " + fxName + " is missing from fxDictionary");
