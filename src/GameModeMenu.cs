@@ -780,8 +780,11 @@ public class GameModeMenu : MonoBehaviour
                 MagicAnimation.CrossFadeAlphaCanvasGroup(this, canvasGroup, 1f, 0.5f);
             }
         }
-        // userInfoUI is used here without a null check, unlike where it is hidden.
-        userInfoUI.SetActive(true);
+        // userInfoUI is optional, so it is checked here as where it is hidden.
+        if (userInfoUI)
+        {
+            userInfoUI.SetActive(true);
+        }
         PlatformManager.Current.RichPresenceToDisplay(RichPresence.Adventure);
     }
 
