@@ -134,10 +134,10 @@ public class GenericMenuCustom : MonoBehaviour {
                             break;
                     }
                 }
-				else
+				else if (i == 0)
 				{
-                    // Subtracted once per player per frame, so with 4 players the cooldown runs
-                    // out about four times faster.
+                    // Subtracted once per frame, on the first player's pass, whatever the number
+                    // of players.
                     currentCD -= Time.unscaledDeltaTime;
                 }
                 // Almost any gameplay button, cancel included, counts as validation here, so the
