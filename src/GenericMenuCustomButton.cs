@@ -75,7 +75,7 @@ public class GenericMenuCustomButton : MonoBehaviour {
             {
                 Rewired.Player player = ReInput.players.AllPlayers[i];
                 // The cooldown is shared by all players and only one move happens per cooldown; it
-                // shrinks once for each player checked on a frame.
+                // shrinks once per frame, while the first player is checked.
                 if (currentCD <= 0)
                 {
                     switch (navigationType)
@@ -129,7 +129,7 @@ public class GenericMenuCustomButton : MonoBehaviour {
                             break;
                     }
                 }
-                else
+                else if (i == 0)
                 {
                     currentCD -= Time.unscaledDeltaTime;
                 }
