@@ -742,6 +742,8 @@ public class GlobalGameplayManager : SingletonMagic<GlobalGameplayManager>
                     }
                     else if (PhotonNetwork.room.CustomProperties.ContainsKey(GlobalNetworkParam.instance.gameStartTime))
                     {
+                        gameStartTime = (double)PhotonNetwork.room.CustomProperties[GlobalNetworkParam.instance.gameStartTime];
+
                         if (!networkTimeWrap && !wrapDone && (double)PhotonNetwork.room.CustomProperties[GlobalNetworkParam.instance.gameStartTime] > GlobalNetworkParam.instance.MAX_SERVER_TIME)
                         {
                             // A start time above the limit while local time is more than 4 s below
@@ -762,8 +764,6 @@ public class GlobalGameplayManager : SingletonMagic<GlobalGameplayManager>
                             gameStartTime = ((double)PhotonNetwork.room.CustomProperties[GlobalNetworkParam.instance.gameStartTime]) - GlobalNetworkParam.instance.MAX_SERVER_TIME;
                             wrapDone = true;
                         }
-
-                        gameStartTime = (double)PhotonNetwork.room.CustomProperties[GlobalNetworkParam.instance.gameStartTime];
 
                         if (timeSinceStarted <= 0)
                         {
