@@ -41,7 +41,7 @@ public class Grabbable : MonoBehaviour
     }
 
     /// <summary>
-    /// Calls IgnoreCollision with the given flag for every pair of toDisableOnGrab collider and
+    /// Calls IgnoreCollision with the inverse of the given flag for every pair of toDisableOnGrab collider and
     /// grabber physics collider. It does nothing if no grabber has been recorded.
     /// </summary>
     void EnableCols(bool enable)
@@ -56,7 +56,7 @@ public class Grabbable : MonoBehaviour
                     {
                         if (lastGrabController.PhysicColComp[j])
                         {
-                            Physics2D.IgnoreCollision(lastGrabController.PhysicColComp[j], toDisableOnGrab[i], enable);
+                            Physics2D.IgnoreCollision(lastGrabController.PhysicColComp[j], toDisableOnGrab[i], !enable);
                         }
                     }
                 }
