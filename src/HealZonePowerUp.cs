@@ -194,11 +194,12 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 				item.Fight.ReceivedDamage(info, attack, false, true);
 				GameObject fx = FxSpawner.SpawnFx(fxToSpawnFreeze, item.GetPosition());
 				CustomBehavior target = item;
+				Vector3 lastPosition = item.GetPosition();
 				// The freeze FX is released after 1 second on the global manager, which outlives
 				// this zone.
 				MagicUtility.RunAfter(SingletonMagic<GlobalGameplayManager>.singleton, delegate
 				{
-					ReleaseFx(fx, target.GetPosition());
+					ReleaseFx(fx, target ? target.GetPosition() : lastPosition);
 				}, 1f);
 			}
 		}
@@ -361,9 +362,8 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 
 	private void OnTriggerExit2D(Collider2D col)
 	{
-		// Only Custom2DController is removed on exit. Other CustomBehaviours stay listed until
-		// they are destroyed or the zone is disabled.
-		Custom2DController componentInParent = col.GetComponentInParent<Custom2DController>();
+		// Any CustomBehaviour in the parent chain is removed on exit.
+		CustomBehavior componentInParent = col.GetComponentInParent<CustomBehavior>();
 		if ((bool)componentInParent)
 		{
 			controllerToHeal.Remove(componentInParent);
