@@ -304,8 +304,8 @@ public class HealthManager : HealthManagerGeneric
         if (this.controller is Custom2DController)
         {
             var controller2D = this.controller as Custom2DController;
-            // lowLifeRun is the single flag that the flash is running; both coroutines start and
-            // stop together.
+            // lowLifeRun is the single flag that the flash is running; the portrait coroutine
+            // follows it when the player has a UI portrait.
             if (this.lowLife && !NerverLowLifeFeedBackException(controller2D) && !this.controller.IsDead)
             {
                 if (this.lowLifeRun == null)
@@ -346,21 +346,27 @@ public class HealthManager : HealthManagerGeneric
             GlobalGameParam.singleton.redDurationDependingOnLifeRatio.Evaluate(1f - (CurrentLifeRatio / GlobalGameParam.singleton.lowLifeRatio)),
             float.MaxValue, true));
 
-        lowLifeRun_Portrait = StartCoroutine(
-            Magic.Helpers.MagicAnimation.SwitchBetweenColors(PlayerUI.GetPlayerUI().playerUIData[controller2D.GetIdPlayerUI_ID()].portrait,
-            Color.white, GlobalGameParam.singleton.playerAndUIColorOnLowLife,
-            GlobalGameParam.singleton.whiteDurationDependingOnLifeRatio.Evaluate(1f - (CurrentLifeRatio / GlobalGameParam.singleton.lowLifeRatio)),
-            GlobalGameParam.singleton.redDurationDependingOnLifeRatio.Evaluate(1f - (CurrentLifeRatio / GlobalGameParam.singleton.lowLifeRatio)),
-            float.MaxValue, true));
+        if (controller2D.GetIdPlayerUI_ID() >= 0)
+        {
+            lowLifeRun_Portrait = StartCoroutine(
+                Magic.Helpers.MagicAnimation.SwitchBetweenColors(PlayerUI.GetPlayerUI().playerUIData[controller2D.GetIdPlayerUI_ID()].portrait,
+                Color.white, GlobalGameParam.singleton.playerAndUIColorOnLowLife,
+                GlobalGameParam.singleton.whiteDurationDependingOnLifeRatio.Evaluate(1f - (CurrentLifeRatio / GlobalGameParam.singleton.lowLifeRatio)),
+                GlobalGameParam.singleton.redDurationDependingOnLifeRatio.Evaluate(1f - (CurrentLifeRatio / GlobalGameParam.singleton.lowLifeRatio)),
+                float.MaxValue, true));
+        }
     }
 
     private void StopLowLife(Custom2DController controller2D)
     {
-        // Both coroutines are stopped under the portrait handle, which is assigned together with
-        // lowLifeRun in StartLowLife.
-        if (this.lowLifeRun_Portrait != null)
+        // Both coroutines are stopped under the lowLifeRun handle; the portrait one only exists
+        // when the player has a UI portrait.
+        if (this.lowLifeRun != null)
         {
-            StopCoroutine(this.lowLifeRun_Portrait);
+            if (this.lowLifeRun_Portrait != null)
+            {
+                StopCoroutine(this.lowLifeRun_Portrait);
+            }
             this.lowLifeRun_Portrait = null;
 
             StopCoroutine(this.lowLifeRun);
