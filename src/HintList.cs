@@ -84,9 +84,8 @@ public class HintList : ScriptableObject {
                 }
 
                 // Renames a duplicate instead of skipping it. The name change is written onto the
-                // serialized hint, and a third duplicate would collide with the earlier "_copy"
-                // entry and make Add throw.
-                if (hintGroup.ContainsKey(hint.Name))
+                // serialized hint, and "_copy" is appended repeatedly until the name is unused.
+                while (hintGroup.ContainsKey(hint.Name))
                 {
                     hint.Name += "_copy";
                 }
