@@ -60,6 +60,7 @@ public class HintTextUI : MonoBehaviour {
     public Hint lastHint { get; set; }
 
     Coroutine removeHintCoroutine;
+    Coroutine applyHintCoroutine;
     Coroutine fadeCoroutine;
     Coroutine removeFadeCoroutine;
 
@@ -123,7 +124,11 @@ public class HintTextUI : MonoBehaviour {
 	{
         gameObject.SetActive(true);
 
-        StartCoroutine(EffectiveApplyHint(hint, duration));
+        if (applyHintCoroutine != null)
+        {
+            StopCoroutine(applyHintCoroutine);
+        }
+        applyHintCoroutine = StartCoroutine(EffectiveApplyHint(hint, duration));
     }
     public IEnumerator EffectiveApplyHint(Hint hint,float duration)
     {
@@ -137,6 +142,7 @@ public class HintTextUI : MonoBehaviour {
         {
             // The last hint's prefab goes back to the pool before a new one may be taken.
             PrefabPool.Release(instantiatePrefab);
+            instantiatePrefab = null;
         }
 
         #region Background
