@@ -34,9 +34,9 @@ namespace HutongGames.PlayMaker.Actions
 			    || !applyAlpha.IsSafe()
 			    || !applyToControllerOtherObjects.IsSafe())
 			{
-				     // This log reads the first array entry, so it requires renderersToChange to
-				     // hold at least one value.
-				     MagicDebug.DebugLog("Missing Link" + renderersToChange.Values[0].ToString(),null);
+				     // This log reads no array entry, so it also works when renderersToChange
+				     // is unset or empty.
+				     MagicDebug.DebugLog("Missing Link",null);
                      Finish();
                      return;
 			}
