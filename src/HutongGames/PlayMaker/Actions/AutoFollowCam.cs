@@ -117,7 +117,7 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnUpdate()
 		{
 			// A rail needs at least two points to form a segment.
-			if (pathPoints.Length <= 1 || Finished)
+			if (pathPoints == null || pathPoints.Length <= 1 || Finished)
 			{
 				return;
 			}
