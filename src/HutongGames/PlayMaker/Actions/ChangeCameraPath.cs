@@ -26,9 +26,9 @@ namespace HutongGames.PlayMaker.Actions {
             }
             if(useCameraPath && newCameraPath != null)
             {
-                // With hidePathAtStart the chosen path starts enabled here; it is enabled again in
+                // With hidePathAtStart the chosen path starts disabled here; it is enabled again in
                 // OnEnter anyway.
-                newCameraPath.enabled = hidePathAtStart;
+                newCameraPath.enabled = !hidePathAtStart;
             }
         }
 
