@@ -17,7 +17,8 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 			PlayerUI.GetPlayerUI().ChangeLoadingScreen(newParams);
-			PlayerUI.GetPlayerUI().OverrideNextLoading();
+			if (overrideNextLoading)
+				PlayerUI.GetPlayerUI().OverrideNextLoading();
 		}
 	}
 }
