@@ -28,6 +28,11 @@ namespace HutongGames.PlayMaker.Actions
 			camInCol = false;
 		}
 
+		public override void OnEnter()
+		{
+			camInCol = false;
+		}
+
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
