@@ -37,7 +37,7 @@ namespace HutongGames.PlayMaker.Actions
                 if (ownerDefault.GameObject.IsNone) {
                     continue;
                 }
-                GameObject targetObject = ownerDefault.GameObject.Value;
+                GameObject targetObject = Fsm.GetOwnerDefaultTarget(ownerDefault);
                 EnemyFight enemyFight = targetObject.GetComponent<EnemyFight>();
                 
                 foreach (var info in attackToEdit) {
