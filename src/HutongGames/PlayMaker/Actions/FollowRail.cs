@@ -195,6 +195,7 @@ namespace HutongGames.PlayMaker.Actions
                 SingletonNoEdit<PlayerCamera>.singleton.UseSafeZone = true;
                 SingletonNoEdit<PlayerCamera>.singleton.SafeZoneSizeRatio = 1f;
                 influenceTarget.influence = 0f;
+                firstTime = true;
             }
             wasActive = true;
 
