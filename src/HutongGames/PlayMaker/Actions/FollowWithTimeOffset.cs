@@ -127,6 +127,9 @@ namespace HutongGames.PlayMaker.Actions
 		/// </summary>
 		public void CheckExistObject()
 		{
+			if (target.Value != null && (allFollowerData.Count == 0 || allFollowerData[0].target != target.Value))
+				allFollowerData.Insert (0, new FollowerData() { target = target.Value });
+
 			foreach (object obj in followers.Values) {
 
 				if (obj != null && !allFollowerData.Select(follData => follData.target).ContainsCustomWithAlloc (obj as GameObject))
