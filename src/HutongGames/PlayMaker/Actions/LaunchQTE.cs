@@ -65,6 +65,7 @@ namespace HutongGames.PlayMaker.Actions
         /// </summary>
         private Queue<Custom2DController> successfulPlayers = new Queue<Custom2DController>(); // will store when everyone reach the last input
         private Queue<Custom2DController> failedPlayers = new Queue<Custom2DController>();
+        private HashSet<Custom2DController> failedInQTE = new HashSet<Custom2DController>();
         private GameObject buttonDisplay;
         private InputVisual.GlyphInfo glyph = new InputVisual.GlyphInfo();
         private bool glyphInitDone;
@@ -211,6 +212,7 @@ namespace HutongGames.PlayMaker.Actions
             // clear previous value
             storePlayer.Value = null;
             downTime = 0f;
+            failedInQTE.Clear();
 
             // With an empty inputs array the QTE ends at once, and onQTEEnd fires inside OnEnter.
             if (!NextInput())
@@ -268,7 +270,11 @@ namespace HutongGames.PlayMaker.Actions
             if (inputIdx < inputs.Length)
             {
                 input.Reset();
-                startTime = Time.time;
+                foreach (var p in failedInQTE)
+                {
+                    input.PlayerFails(p);
+                }
+                startTime = Time.time + downTime;
                 // Cleared so UpdatePlayers sees everyone as new next frame and disables inputs for
                 // the new entry.
                 playerList.Clear();
@@ -458,6 +464,7 @@ namespace HutongGames.PlayMaker.Actions
                 foreach (var p in input.wrongInputPlayers)
                 {
                     failedPlayers.Enqueue(p);
+                    failedInQTE.Add(p);
                     // Marks the player failed so they drop out of activePlayers; the wrong-input
                     // event stays queued as well.
                     input.PlayerFails(p);
@@ -470,6 +477,7 @@ namespace HutongGames.PlayMaker.Actions
                 foreach (var p in activePlayers)
                 {
                     failedPlayers.Enqueue(p);
+                    failedInQTE.Add(p);
                     input.PlayerFails(p);
                 }
             }
