@@ -111,6 +111,7 @@ namespace HutongGames.PlayMaker.Actions
                             // STOP
                             Fsm.Event(reachTargetEvent);
                             Finish();
+                            yield break;
                         }
                         else
                         {
