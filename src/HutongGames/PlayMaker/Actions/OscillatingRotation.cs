@@ -89,7 +89,7 @@ namespace HutongGames.PlayMaker.Actions
                     if (currentAngle > 180)
                         currentAngle -= 360;
 
-                    float diff = targetAngle - currentAngle;
+                    float diff = Mathf.DeltaAngle(currentAngle, targetAngle);
                     diff /= Time.fixedDeltaTime;
                     rigidbody2D.angularVelocity = diff;
                 }
