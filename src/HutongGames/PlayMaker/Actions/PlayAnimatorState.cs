@@ -37,8 +37,8 @@ namespace HutongGames.PlayMaker.Actions
 				if(anim)
 				{
 					// A layer of -1 means "any layer" for Play, but HasState needs a real index,
-					// so layer 0 is checked instead.
-					if(!anim.HasState((layer == -1) ? 0 : layer, Animator.StringToHash(stateToPlay)))
+					// so every layer is checked instead.
+					if(!StateExists(anim))
 					{
 						Magic.Helpers.MagicDebug.DebugLogError("PlayAnimatorState Error : "+Fsm.GameObject+" tried to play anim on " + go.name +" , but the animator does not have the state : "+stateToPlay);
 					}
@@ -46,7 +46,7 @@ namespace HutongGames.PlayMaker.Actions
 				
 				if(anim != null)
 				{
-					if(anim.HasState((layer == -1) ? 0 : layer, Animator.StringToHash(stateToPlay)) && anim.gameObject.activeSelf && anim.enabled)
+					if(StateExists(anim) && anim.gameObject.activeSelf && anim.enabled)
 					{
 						if(blend <= 0)
 							anim.Play(stateToPlay, layer, playAtTime.IsNone?0f:playAtTime.Value);
@@ -63,6 +63,19 @@ namespace HutongGames.PlayMaker.Actions
 			else
 				Magic.Helpers.MagicDebug.DebugLogError("PlayAnimatorState Error : " + Fsm.GameObject + " tried to play anim on null gameobject ");
 			Finish();
+		}
+
+		private bool StateExists(Animator anim)
+		{
+			int hash = Animator.StringToHash(stateToPlay);
+			if(layer != -1)
+				return anim.HasState(layer, hash);
+			for(int i = 0; i < anim.layerCount; i++)
+			{
+				if(anim.HasState(i, hash))
+					return true;
+			}
+			return false;
 		}
 
 		/// <summary>
