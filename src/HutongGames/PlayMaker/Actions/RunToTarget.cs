@@ -23,6 +23,8 @@ namespace HutongGames.PlayMaker.Actions
 		public FsmGameObject target;
 		public FsmEvent targetReachedEvent;
 
+		private bool runStarted;
+
 		public override void OnEnter()
 		{
 			GameObject playerGO = Fsm.GetOwnerDefaultTarget(playerGameObject);
@@ -43,6 +45,7 @@ namespace HutongGames.PlayMaker.Actions
 			}
 			// The transition is deferred until CinematicZoneTrigger.CanStartMovingPlayers is true.
 			// The target position is read at that moment, not when the action enters.
+			runStarted = false;
 			controller.RunWhenTrue(delegate
 			{
 				FastRunTransitionParam hashtable = new FastRunTransitionParam();
@@ -54,6 +57,7 @@ namespace HutongGames.PlayMaker.Actions
 				hashtable.followOffset = followOffset.Value;
 				hashtable.followTarget = target.Value.transform;
 				controller.stateMachine.TransitionTo("FastRunTransition", hashtable, false);
+				runStarted = true;
 			}, CinematicZoneTrigger.CanStartMovingPlayers);
 			// The action finishes right away. targetReachedEvent fires only once the controller's
 			// state machine is back in NormalMovement.
@@ -63,6 +67,10 @@ namespace HutongGames.PlayMaker.Actions
 
 		public IEnumerator WaitTargetReached(Custom2DController player)
 		{
+			while (!runStarted)
+			{
+				yield return null;
+			}
 			while (!player.stateMachine.IsStateActive("NormalMovement"))
 			{
 				yield return null;
