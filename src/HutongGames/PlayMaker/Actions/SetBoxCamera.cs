@@ -86,6 +86,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnExit()
 		{
+			EventManager.RemoveListener(CustomMessage.BeforeSceneLoading, StopBox);
 			// Skips cleanup if the action was never active or the camera is already gone, such as
 			// during teardown.
 			if (!Active || !SingletonNoEdit<PlayerCamera>.singleton)
@@ -99,7 +100,6 @@ namespace HutongGames.PlayMaker.Actions
 			}
 			SingletonNoEdit<PlayerCamera>.singleton.GetCamTargetInUpdate = true;
 			stoppedBox = false;
-			EventManager.RemoveListener(CustomMessage.BeforeSceneLoading, StopBox);
 		}
 
 		public void StopBox(object param = null)
@@ -183,9 +183,9 @@ namespace HutongGames.PlayMaker.Actions
             float scaleYToApply = scaleYRatioOnMinCamZoom - diffWhenMinZoom * ratioDist;
 
             // apply scale with speed
-            float xScaleToSet = applyX ? Mathf.Lerp(boxCameraObject.GameObject.Value.transform.localScale.x, scaleXToApply, Time.deltaTime * changeScaleSpeedX) : boxCameraObject.GameObject.Value.transform.localScale.x;
-            float yScaleToSet =  applyY ? Mathf.Lerp(boxCameraObject.GameObject.Value.transform.localScale.y, scaleYToApply, Time.deltaTime * changeScaleSpeedY) : boxCameraObject.GameObject.Value.transform.localScale.y;
-            boxCameraObject.GameObject.Value.transform.localScale = new Vector3(xScaleToSet, yScaleToSet, boxCameraObject.GameObject.Value.transform.localScale.z);
+            float xScaleToSet = applyX ? Mathf.Lerp(myCol.transform.localScale.x, scaleXToApply, Time.deltaTime * changeScaleSpeedX) : myCol.transform.localScale.x;
+            float yScaleToSet =  applyY ? Mathf.Lerp(myCol.transform.localScale.y, scaleYToApply, Time.deltaTime * changeScaleSpeedY) : myCol.transform.localScale.y;
+            myCol.transform.localScale = new Vector3(xScaleToSet, yScaleToSet, myCol.transform.localScale.z);
         }
 	}
 
