@@ -23,7 +23,7 @@ namespace HutongGames.PlayMaker.Actions
         public override void OnEnter()
         {
             // The action does nothing unless the AlwaysFlyMode rule is active.
-            if(target == null || !SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.AlwaysFlyMode))
+            if(target == null || target.Value == null || !SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.AlwaysFlyMode))
             {
                 Finish();
                 return;
