@@ -11,6 +11,7 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 			CustomNetworkManager.singleton.CanStartTestingForEnd = true;
+			Fsm.Event(finishEvent);
 			Finish ();
 		}
 	}
