@@ -145,11 +145,14 @@ namespace HutongGames.PlayMaker.Actions
                 }
             }
 
-            // This loop has no null or empty-name checks, unlike the two above, and it always
-            // reloads the prefab.
+            // This loop applies the same null and empty-name checks as the two above.
             foreach (ToSpawn toSpawn in this.fourPlayers)
             {
-                toSpawn.prefab.gameObjectValue = ScenesLoader.GetPrefab(AssetBundleCustomManager.AssetBundleType.Enemy, toSpawn.assetBundle.stringValue);
+                if (toSpawn != null && toSpawn.assetBundle.stringValue != string.Empty)
+                {
+                    if (toSpawn.prefab == null || toSpawn.prefab.gameObjectValue == null)
+                        toSpawn.prefab.gameObjectValue = ScenesLoader.GetPrefab(AssetBundleCustomManager.AssetBundleType.Enemy, toSpawn.assetBundle.stringValue);
+                }
             }
         }
 
