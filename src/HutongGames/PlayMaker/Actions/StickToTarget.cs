@@ -77,7 +77,7 @@ namespace HutongGames.PlayMaker.Actions
             {
 
                 // Read each physics step, so a moving target is followed.
-                Vector3 diff = (target.Value.transform.position - myObject.GameObject.Value.transform.position); 
+                Vector3 diff = (target.Value.transform.position - selfRigidbody.transform.position); 
 
                 if (diff.magnitude < reachTargetDistance.Value)
                 {
