@@ -59,6 +59,7 @@ namespace HutongGames.PlayMaker.Actions
 			// animator moves on.
 			AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo (0);
 			var currentAnimAsh = state.shortNameHash;
+			float startCycle = Mathf.Floor (state.normalizedTime);
 			
 			// Skips one frame before checking, so the first check does not see the starting time
 			// of the same frame.
@@ -76,9 +77,9 @@ namespace HutongGames.PlayMaker.Actions
 					// boundary, e.g. time 2.995 gives 0.995.
 					float normalisedTime = state.normalizedTime % 1;
 					
-					// Ends near the end or start of a cycle, or when the state changes; this may
-					// also fire right after the one frame wait.
-					if (normalisedTime >= 0.99f || normalisedTime < 0.01f || currentAnimAsh != state.shortNameHash)
+					// Ends near the end of a cycle, when a new cycle is reached, or when the state
+					// changes.
+					if (normalisedTime >= 0.99f || Mathf.Floor (state.normalizedTime) > startCycle || currentAnimAsh != state.shortNameHash)
 					{
 						break;
 					}
