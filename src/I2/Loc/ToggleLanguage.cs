@@ -24,6 +24,8 @@ namespace I2.Loc
 				LanguageIdx = 0;
 			else
 				LanguageIdx = (LanguageIdx+1)%Languages.Count;
+			if (LanguageIdx < Languages.Count)
+				LocalizationManager.CurrentLanguage = Languages[LanguageIdx];
 			
 			Invoke("test", 3 );
 		}
