@@ -674,7 +674,7 @@ public class InputHandler : MonoBehaviour
 
                 // The raw axis must reach the needed size in the same direction. For example, with
                 // neededValue -0.5, a value of -0.7 passes and 0.7 fails.
-                inputRespected = Mathf.Abs(value) >= axisParam.neededValue && Mathf.Sign(value) == Mathf.Sign(axisParam.neededValue);
+                inputRespected = Mathf.Abs(value) >= Mathf.Abs(axisParam.neededValue) && Mathf.Sign(value) == Mathf.Sign(axisParam.neededValue);
             }
             else
             {
