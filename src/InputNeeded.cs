@@ -135,7 +135,7 @@ public class InputNeeded : MonoBehaviour {
     private void Update() { // Run when player perform the input.
         // During the cooldown the collider stays off and nothing else runs. When the timer crosses
         // zero, the collider is switched back on.
-        if (nextReactivate > 0f) {
+        if (nextReactivate > 0f || !shouldRun) {
             nextReactivate -= Time.deltaTime;
             if (nextReactivate <= 0f) {
                 shouldRun = true;
