@@ -179,9 +179,10 @@ public class InputNeededFromEveryOne : MonoBehaviour
                             playerRatio += 1f / (float)spawnedPlayer.Count;
                             noPlayerOk = false;
 
-                            // When success is delayed, per-player success actions fire here at
-                            // timeout instead of when the input completes.
-                            if (parameters.perPlayerQTEParam.delayToEndofAllPlayer)
+                            // When success is delayed and no early cut is configured, per-player
+                            // success actions fire here at timeout instead of when the input
+                            // completes.
+                            if (parameters.perPlayerQTEParam.delayToEndofAllPlayer && parameters.cutQTEAfterRatioOfSuccess < 0)
                             {
                                 SuccessOnePlayer(contr);
                             }
@@ -464,19 +465,14 @@ public class InputNeededFromEveryOne : MonoBehaviour
             iconAnimator.SetTrigger("FadeOut");
         }
 
-        // The action must be non-zero for re-enabling, while the disabling in OneIconStart has no
-        // such check.
+        // Re-enabling mirrors the disabling in OneIconStart, for any action id.
         if (parameters.disableNeededInput)
         {
-            if (parameters.actionNeeded != 0)
+            // Re-enables input for the players spawned now, which can differ from the list
+            // captured at start.
+            foreach (Custom2DController contr in PlayerNetSpawner.SpawnedPlayers)
             {
-
-                // Re-enables input for the players spawned now, which can differ from the list
-                // captured at start.
-                foreach (Custom2DController contr in PlayerNetSpawner.SpawnedPlayers)
-                {
-                    contr.inputHandler.SetDisabledInputValue(InputHandler.RewiredActionToInputType(ReInput.mapping.GetAction(parameters.actionNeeded)), DisabledType.none);
-                }
+                contr.inputHandler.SetDisabledInputValue(InputHandler.RewiredActionToInputType(ReInput.mapping.GetAction(parameters.actionNeeded)), DisabledType.none);
             }
         }
 
