@@ -58,11 +58,19 @@ public class InputSwitchCondition : SwitchCondition
   public void OnEnable()
   {
     EventManager.AddListener(CustomMessage.PlayerUnspawned, this.OnPlayerDeath);
+    if (!this.waitingForInput && this.controllers.Count > 0)
+    {
+      StartCoroutine(this.CheckControllerInput());
+    }
   }
 
   public void OnDisable()
   {
     EventManager.RemoveListener(CustomMessage.PlayerUnspawned, this.OnPlayerDeath);
+    if (!this.gameObject.activeInHierarchy)
+    {
+      this.waitingForInput = false;
+    }
   }
 
   public void Start()
@@ -142,6 +150,10 @@ public class InputSwitchCondition : SwitchCondition
     {
       // Dead or invisible players are pruned each step so they neither trigger nor keep the loop
       // running.
+      foreach (var invisible in this.controllers.Where(c => c != null && c.Invisible).ToList())
+      {
+        this.RemovePlayer(invisible);
+      }
       this.controllers.RemoveWhere(controller => controller == null || controller.Invisible);
 
       foreach (var controller in this.controllers)
@@ -185,7 +197,10 @@ public class InputSwitchCondition : SwitchCondition
     {
       this.textRenderer.text = string.Empty;
     }
-    this.inputRenderer.sprite = null;
+    if (this.inputRenderer)
+    {
+      this.inputRenderer.sprite = null;
+    }
     this.waitingForInput = false;
   }
 
