@@ -548,11 +548,14 @@ public class InputVisual : SingletonMagic<InputVisual>
 				}
 				img.enabled = true;
 				img.sprite = glyphInfo.img;
-				float num = img.sprite.rect.size.y / img.sprite.rect.size.x;
-				// Sized in world units: 1 unit wide plus 30% per text character; with text the
-				// height is fixed at 1 and the sprite is sliced so its border is not stretched.
-				float num2 = 1f * (1f + 0.3f * (float)glyphInfo.txt.Length);
-				img.size = new Vector2(num2, (!((float)glyphInfo.txt.Length > 0f)) ? (num2 * num) : 1f);
+				if (img.sprite != null)
+				{
+					float num = img.sprite.rect.size.y / img.sprite.rect.size.x;
+					// Sized in world units: 1 unit wide plus 30% per text character; with text the
+					// height is fixed at 1 and the sprite is sliced so its border is not stretched.
+					float num2 = 1f * (1f + 0.3f * (float)glyphInfo.txt.Length);
+					img.size = new Vector2(num2, (!((float)glyphInfo.txt.Length > 0f)) ? (num2 * num) : 1f);
+				}
 			}
 			if ((bool)text)
 			{
