@@ -585,6 +585,7 @@ public class LavaMonsterBehavior : CustomBehavior, IFxReferences, PrefabPool.IPo
         EventManager.SendMessage(this.gameObject, CustomMessage.EnemyUnspawned);
 
         EventManager.RemoveListener(CustomMessage.PlayerHitEnemy, OnPlayerHitEnemy);
+        allyOfPlayer = false;
 
         SpawnLume();
 
