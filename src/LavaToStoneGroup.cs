@@ -477,7 +477,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 
 		if (this.orientation == eOrientation.Down || this.orientation == eOrientation.Up)
 		{
-			this.lavaToStoneItems[i].gameObject.tag = "NoGround";
+			this.lavaToStoneItems[(this.orientation == eOrientation.Down) ? i + 1 : i].gameObject.tag = "NoGround";
 		}
 		
 		tab[i].transform.parent = null;
@@ -649,7 +649,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 		int i = (int)((float)this.lavaToStoneItems.Length * this.animationTime);
 		if (i >= this.lavaToStoneItems.Length)
 		{
-			return;
+			i = this.lavaToStoneItems.Length - 1;
 		}
 
 		// This loop catches up on every block skipped in one step, so no block misses its Stoned
