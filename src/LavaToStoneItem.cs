@@ -221,7 +221,7 @@ public class LavaToStoneItem : MonoBehaviour
 				{
 					this.collisionDirection = new Vector2((float)custom2DController.GetSpriteDirection(), 0f);
 				}
-				else if (!(custom2DController.Fight != null) || custom2DController.Fight.CurrentAnimAttackSetIndex != 6)
+				else if (custom2DController == null || !(custom2DController.Fight != null) || custom2DController.Fight.CurrentAnimAttackSetIndex != 6)
 				{
 					
 					return;
