@@ -109,7 +109,7 @@ public class LightDeadState : State
 
     public override void UpdateState()
     {
-        // A time cap that releases the object even if the "Death" animation never completes.
+        // A time cap that releases the object even if the death animation never completes.
         if (timeSinceInState > maxDeathTime)
         {
             PrefabPool.Release(controller.gameObject);
@@ -119,7 +119,7 @@ public class LightDeadState : State
         {
             var animatorState = controller.Animator.GetCurrentAnimatorStateInfo(0);
 
-            if (animatorState.IsName("Death"))
+            if (animatorState.IsName(animToPlay))
             {
                 float normalizedTime = animatorState.normalizedTime;
                 float currentLegnth = animatorState.length;
@@ -136,7 +136,7 @@ public class LightDeadState : State
             }
             else
             {
-                controller.AnimatorPlay("Death");
+                controller.AnimatorPlay(animToPlay);
             }
         }
 
