@@ -91,13 +91,14 @@ public class LockCameraActivable : Activable {
         // drive the camera at once.
         StopAllCoroutines();
 
+        Vector3 end = useMultiTargets ? Vector3.zero : target.position;
         if (physicMvmt)
         {
-            StartCoroutine(MoveCameraToTargetPhysic(target.position));
+            StartCoroutine(MoveCameraToTargetPhysic(end));
         }
         else
         {
-            StartCoroutine(MoveCameraToTarget(target.position));
+            StartCoroutine(MoveCameraToTarget(end));
         }
          // The camera's own follow behaviour is switched off so it does not fight the scripted
          // movement.
