@@ -45,6 +45,7 @@ public class LockGamePosition : MonoBehaviour
     Vector3 InitialScale;
 
     Transform trans;
+    bool applyingOnce;
     void OnEnable()
     {
         trans = GetComponent<Transform>();
@@ -53,20 +54,23 @@ public class LockGamePosition : MonoBehaviour
         {
             // Captured on every enable, so re-enabling takes the current transform as the new lock
             // target.
-            InitialPosition = trans.position;
-            InitialRotation = trans.rotation.eulerAngles;
+            InitialPosition = isWorldPosition ? trans.position : trans.localPosition;
+            InitialRotation = isWorldRotation ? trans.rotation.eulerAngles : trans.localRotation.eulerAngles;
             InitialScale = trans.localScale;
         }
         
-        // Applies the lock once at enable, but LateUpdate returns early under this flag, so
-        // nothing is applied.
+        // Applies the lock once at enable; LateUpdate returns early on later frames under this flag.
         if(OnlyOneTimeOnStart)
+        {
+            applyingOnce = true;
             LateUpdate();
+            applyingOnce = false;
+        }
     }
 
     void LateUpdate()
     {
-        if(OnlyOneTimeOnStart) return;
+        if(OnlyOneTimeOnStart && !applyingOnce) return;
 
         Vector3 pos = isWorldPosition ? trans.position : trans.localPosition;   
         Vector3 scale = trans.localScale;
@@ -145,14 +149,14 @@ public class LockGamePosition : MonoBehaviour
         else trans.localPosition = pos;
 
 
-        // Divides by each ancestor's absolute scale, so parent (2, 2, 2) with scale 1 gives local
-        // 0.5 and world size stays 1; a parent axis of 0 divides by zero.
+        // Divides each locked axis by each ancestor's absolute scale, so parent (2, 2, 2) with
+        // scale 1 gives local 0.5 and world size stays 1; a parent axis of 0 divides by zero.
         if (isIgnoringParentLocalScale)
         {
             Transform temp = trans.parent;
             while (temp)
             {
-                scale = new Vector3(scale.x / Mathf.Abs(temp.localScale.x), scale.y / Mathf.Abs(temp.localScale.y), scale.z / Mathf.Abs(temp.localScale.z));
+                scale = new Vector3(lockXScale ? scale.x / Mathf.Abs(temp.localScale.x) : scale.x, lockYScale ? scale.y / Mathf.Abs(temp.localScale.y) : scale.y, lockZScale ? scale.z / Mathf.Abs(temp.localScale.z) : scale.z);
                 temp = temp.parent;
             }
 
