@@ -25,7 +25,7 @@ public class LockMemLayer : MonoBehaviour
         // remembered layer, so every copy restores the same one.
         if( sameScripts.Length > 1 )
         {
-            int sameScriptLayer = 0;
+            int sameScriptLayer = gameObject.layer;
 
             foreach(LockMemLayer script in sameScripts )
             {
@@ -36,6 +36,7 @@ public class LockMemLayer : MonoBehaviour
             }
 
             thisLayer = sameScriptLayer;
+            gameObject.layer = 2;
             return;
         }
 
