@@ -86,7 +86,7 @@ namespace Magic.Helpers
             {
                 if (!delayedMessages[i].stop)
                 {
-                    delayedMessages[i].remainingTime -= Time.fixedDeltaTime;
+                    delayedMessages[i].remainingTime -= Time.deltaTime;
                     if (delayedMessages[i].remainingTime <= 0)
                     {
                         delayedMessages[i].stop = true;
