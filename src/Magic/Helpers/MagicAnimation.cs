@@ -44,7 +44,7 @@ namespace Magic.Helpers
 			{
 				// This uses scaled time, so the move freezes while timeScale is 0. A timeToMove of
 				// 0 gives an infinite t and the loop ends after one frame.
-				t = (Time.time - startTime) / timeToMove;
+				t = timeToMove == 0 ? float.PositiveInfinity : (Time.time - startTime) / timeToMove;
 
 				toMove.position = Vector3.Lerp(startPos, endPos, t);
 				yield return null;
@@ -287,9 +287,9 @@ namespace Magic.Helpers
             {
                 // Every renderer gets the same t. Only the alpha is lerped, while RGB is read
                 // again from each renderer's current colour.
+                t = ((realTime ? Time.unscaledTime : Time.time) - startTime) / timeToFade;
                 foreach (var spr in renderers)
                 {
-                    t = ((realTime ? Time.unscaledTime : Time.time) - startTime) / timeToFade;
                     spr.color = Color.Lerp(new Color(spr.color.r, spr.color.g, spr.color.b, startingAlpha),
                         new Color(spr.color.r, spr.color.g, spr.color.b, newAlpha), t);
                 }
