@@ -280,14 +280,15 @@ namespace Magic.Helpers
 		}
 		
 		public static bool isInsideBox(this BoxCollider2D box, Vector2 toTest) {
-			// This is the corner at +up and +right from the centre. The extents come from the
-			// world-aligned bounds while the directions follow the box rotation.
-			var pointOfInterest = box.GetCenter() + (Vector2) box.transform.up * box.bounds.extents.y + (Vector2) box.transform.right * box.bounds.extents.x;
+			// This is the corner at +up and +right from the centre. The half sizes come from the
+			// collider size and scale while the directions follow the box rotation.
+			var halfSize = Vector2.Scale(box.size, box.transform.lossyScale) * 0.5f;
+			var pointOfInterest = box.GetCenter() + (Vector2) box.transform.up * halfSize.y + (Vector2) box.transform.right * halfSize.x;
 
 			// squareA is the corner opposite along right, and squareC the one opposite along up.
 			// Together with pointOfInterest they span the box.
-			var squareA = pointOfInterest + (Vector2) box.transform.right * -2 * box.bounds.extents.x;
-			var squareC = pointOfInterest + (Vector2) box.transform.up * -2 * box.bounds.extents.y;
+			var squareA = pointOfInterest + (Vector2) box.transform.right * -2 * halfSize.x;
+			var squareC = pointOfInterest + (Vector2) box.transform.up * -2 * halfSize.y;
 			
 			return isInsideSquareV2(pointOfInterest, squareA, squareC, toTest);
 		}
@@ -523,10 +524,11 @@ namespace Magic.Helpers
 
 			foreach (var point in points)
 			{
-				// A skipped object does not reach ++index, so the returned index counts only the
-				// objects that were not excluded, not positions in the list.
+				// A skipped object still advances index, so the returned index is a position in
+				// the list.
 				if (tagException != string.Empty && point.CompareTag(tagException))
 				{
+					++index;
 					continue;
 				}
 				
@@ -811,6 +813,14 @@ namespace Magic.Helpers
 				return false;
 			}
 			if (closestPoint.x < Mathf.Min(lineB3.x, lineB4.x) || closestPoint.x > Mathf.Max(lineB3.x, lineB4.x))
+			{
+				return false;
+			}
+			if (closestPoint.y < Mathf.Min(lineA1.y, lineA2.y) || closestPoint.y > Mathf.Max(lineA1.y, lineA2.y))
+			{
+				return false;
+			}
+			if (closestPoint.y < Mathf.Min(lineB3.y, lineB4.y) || closestPoint.y > Mathf.Max(lineB3.y, lineB4.y))
 			{
 				return false;
 			}

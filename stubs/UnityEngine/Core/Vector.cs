@@ -73,6 +73,7 @@ namespace UnityEngine
         }
 
         public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
+        public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 
         public static float Dot(Vector2 lhs, Vector2 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y; }
 
