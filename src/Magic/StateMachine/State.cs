@@ -318,6 +318,7 @@ namespace Magic.StateMachine
 			{
 				if (TransitionOverride())
 				{
+					GetTransitionParam(param);
 					result = true;
 					isActive = true;
 				}
@@ -533,7 +534,7 @@ namespace Magic.StateMachine
 			// Must not be called on the root, since parentState would be null.
 			if (parentState.activeChildState == this)
 			{
-				parentState.activeChildState = null;
+				parentState.ActiveChildState = null;
 			}
 			parentState.childstates.Remove(this);
 			parentState = null;
