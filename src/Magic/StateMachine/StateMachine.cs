@@ -191,9 +191,10 @@ namespace Magic.StateMachine
             if (!initStateMachineAlreadyCalled)
             {
 
-                if (overrideFirstState != string.Empty)
+                string firstStateTag = null;
+                if (!string.IsNullOrEmpty(overrideFirstState))
                 {
-                    tag = overrideFirstState;
+                    firstStateTag = overrideFirstState;
                 }
 
                 initStateMachineAlreadyCalled = true;
@@ -201,7 +202,14 @@ namespace Magic.StateMachine
 
                 InitAll();
 
-                rootState.ActivateStateType<StateType>(ref interrupt, param);
+                if (firstStateTag != null)
+                {
+                    rootState.ActivateStateType(firstStateTag, ref interrupt, param);
+                }
+                else
+                {
+                    rootState.ActivateStateType<StateType>(ref interrupt, param);
+                }
                 rootState.Enter();
 
             }
@@ -606,7 +614,7 @@ namespace Magic.StateMachine
         {
             State currentState = GetLowestActiveState(rootState);
 
-            if (currentState.CanExitState(tag) || forceTransition)
+            if (currentState.CanExitState(previousState != null ? previousState.tags.FirstOrDefault() : null) || forceTransition)
             {
                 State oldState = currentState;
                 State parent = currentState;
