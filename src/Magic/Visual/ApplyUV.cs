@@ -38,12 +38,12 @@ namespace Magic.Visual
             {
                 Vector3 currentPos = mesh.vertices[i];
 
-                // The else-if means a single vertex updates only min or max, so a mesh with one
-                // vertex leaves max at float.MinValue.
+                // Min and max are checked separately, so every vertex can update both.
                 if (currentPos.x < minX)
                 {
                     minX = currentPos.x;
-                } else if (currentPos.x > maxX)
+                }
+                if (currentPos.x > maxX)
                 {
                     maxX = currentPos.x;
                 }
@@ -51,7 +51,8 @@ namespace Magic.Visual
                 if (currentPos.y < minY)
                 {
                     minY = currentPos.y;
-                } else if (currentPos.y > maxY)
+                }
+                if (currentPos.y > maxY)
                 {
                     maxY = currentPos.y;
                 }
