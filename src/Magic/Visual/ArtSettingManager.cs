@@ -809,9 +809,9 @@ namespace Magic.Visual {
             if (artsettingLayerChanged == false) {
                 for (int i = 0; i < length - 1; i++) {
                     int index = i + (fullSettingIndex == -1 ? 0 : fullSettingIndex);
-                    // && binds tighter than ||, so callUpdate on this layer forces a rebuild even
-                    // when the stored setting differs from this one.
-                    if (artsettings[index] == lastArtsettingLayers[i + 1].artsetting && blends[index] != lastArtsettingLayers[i + 1].blend ||
+                    // A layer whose setting or blend differs from the stored one, or whose
+                    // callUpdate is set, forces a rebuild.
+                    if (artsettings[index] != lastArtsettingLayers[i + 1].artsetting || blends[index] != lastArtsettingLayers[i + 1].blend ||
                         artsettings[index].callUpdate) {
                         artsettings[index].callUpdate = false;
                         artsettingLayerChanged = true;
@@ -1074,9 +1074,13 @@ namespace Magic.Visual {
         /// </summary>
         void ApplyArtSettingToComponent(int layer) {
             // constantly set
-            LensFilter.LockHotSpotPosition();
-            this.AnimateShadow.UpdateParametes(this.shadowSpeed, this.shadowDistorsion,
-                this.shadowIntensity[layer], this.shadowIntensityOffset[layer], this.scrollShadowSpeed[layer].x, this.scrollShadowSpeed[layer].y, this.shadowScale * ArtsettingScene.shadowScale);
+            if (LensFilter) {
+                LensFilter.LockHotSpotPosition();
+            }
+            if (this.AnimateShadow) {
+                this.AnimateShadow.UpdateParametes(this.shadowSpeed, this.shadowDistorsion,
+                    this.shadowIntensity[layer], this.shadowIntensityOffset[layer], this.scrollShadowSpeed[layer].x, this.scrollShadowSpeed[layer].y, this.shadowScale * ArtsettingScene.shadowScale);
+            }
 
             // Everything past this point is pushed only when a layer changed, to avoid resetting
             // materials and components each frame.
