@@ -164,14 +164,14 @@ public class ClothVerlet : MonoBehaviour,IColor
 	}
 
 
-	private Vector2 lastPosition;
+	private Vector3 lastPosition;
     void LateUpdate()
     {
 
 		Vector3 attachedAPosition = attachedA.position;
 		Vector3 attachedBPosition = attachedB.position;
 		
-		// lastPosition is a Vector2, so the comparison ignores the anchor's Z.
+		// lastPosition is a Vector3, so the comparison includes the anchor's Z.
 		float travelDistance = Vector3.Distance(attachedAPosition, lastPosition);
 		
 		lastPosition = attachedAPosition;
@@ -260,8 +260,8 @@ public class ClothVerlet : MonoBehaviour,IColor
 			{
 				TempVector   = constraints[j].v2.currentPosition - constraints[j].v1.currentPosition;
 				TempDistance = TempVector.magnitude;
-				// Relative error, (length - rest) / length; a zero length would divide by zero.
-				TempError    = (TempDistance - constraints[j].lengh) / TempDistance;
+				// Relative error, (length - rest) / length; a zero length gives no correction.
+				TempError    = TempDistance > 0f ? (TempDistance - constraints[j].lengh) / TempDistance : 0f;
 
 	
 
