@@ -26,7 +26,9 @@ namespace Magic.Visual
 
 		public void OnEnable()
 		{
-			// Only index 0 is auto played; an empty array would throw on directArtSetting[0].
+			// Only index 0 is auto played; an empty array gets the same fallback entry as in Start.
+			if (directArtSetting != null && directArtSetting.Length == 0)
+				directArtSetting = new ArtSetting[] { GetComponent<ArtSetting>() };
 			if (autoPlay && directArtSetting != null && directArtSetting[0] != null)
 				PlayArtsetting(0);
 		}
