@@ -159,9 +159,9 @@ namespace Magic.Visual
 			{
 				Vector2 sourcePos = vertices[i];
 
-				// The difference between the vertex rotated 10 degrees and scaled by
-				// rotationValue, and the original vertex.
-				Vector2 attractForceVector = rotationValue != 0.0f ? (Vector2) (torqueRot * (Vector3) sourcePos) * rotationValue - sourcePos : Vector2.zero;
+				// The difference between the vertex rotated 10 degrees and the original
+				// vertex, scaled by rotationValue.
+				Vector2 attractForceVector = rotationValue != 0.0f ? ((Vector2) (torqueRot * (Vector3) sourcePos) - sourcePos) * rotationValue : Vector2.zero;
 
 				attractForceVector += radial != 0 ? sourcePos * radial : Vector2.zero;
 
