@@ -639,11 +639,9 @@ namespace Magic.Visual
                     for (int i = 1; i < frieze.pointV2.Count; i++)
                     {
                         // A segment is skipped when it or a nearby point was marked broken, or
-                        // when its source point sets noSubPrefabs. The ternaries bind looser than
-                        // ||, so the grouping of these tests differs from how the lines are laid
-                        // out.
-                        if(frieze.isBroken[i-1] || i == 1 ? frieze.isBroken[frieze.isBroken.Count-1] : frieze.isBroken[i-2] || 
-                            i == frieze.isBroken.Count-1 ? frieze.isBroken[0] : frieze.isBroken[i+1] || 
+                        // when its source point sets noSubPrefabs.
+                        if(frieze.isBroken[i-1] || (i == 1 ? frieze.isBroken[frieze.isBroken.Count-1] : frieze.isBroken[i-2]) || 
+                            (i == frieze.isBroken.Count-1 ? frieze.isBroken[0] : frieze.isBroken[i+1]) || 
                             (polyline2D.points[i /polyline2D.smoothingLevel].data as FriezePointData).noSubPrefabs)
                             continue;
                         
