@@ -95,9 +95,12 @@ namespace Magic.Visual
 
         public void OnEnable()
         {
-            // Assumes the renderer reference is already set, since OnEnable reads it without a
-            // null check.
-            myMeshRenderer.enabled = true;
+            // Fetches the renderer reference first, since it may still be unset when the
+            // component was just added.
+            CheckComponentReference();
+            if (myMeshRenderer) {
+                myMeshRenderer.enabled = true;
+            }
         }
 
         /// <summary>
