@@ -50,9 +50,11 @@ namespace Magic.Visual
             // Without a sprite this gives 100, and the plane becomes 100 units by 100 units.
             float unitRatio = sprite ? 1f / sprite.pixelsPerUnit : 100f;
 
-            // Plane size in world units equals texture pixels divided by pixelsPerUnit; for
+            // Plane size in world units equals sprite rect pixels divided by pixelsPerUnit; for
             // example, 256 pixels at 100 pixels per unit gives 2.56 units.
-            Vector3 planeSize = new Vector3(unitRatio / spriteTexelSize.x, unitRatio / spriteTexelSize.y, 10f);
+            Vector3 planeSize = sprite
+                                    ? new Vector3(sprite.rect.width * unitRatio, sprite.rect.height * unitRatio, 10f)
+                                    : new Vector3(unitRatio / spriteTexelSize.x, unitRatio / spriteTexelSize.y, 10f);
             Vector2 totalCut = new Vector2(planeSize.x / (resolutionX - 1), planeSize.y / (resolutionY - 1));
             Vector2 cropRatioPlane = Vector2.one;
             if (sprite) {
