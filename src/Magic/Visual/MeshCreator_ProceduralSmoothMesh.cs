@@ -242,8 +242,10 @@ namespace Magic.Visual
                                                           polyline2D.points[nextPoint].localPosition);
                         float previousDist = Vector2.Distance(polyline2D.points[i].localPosition,
                                                               polyline2D.points[previousPoint].localPosition);
-                        data.size = Mathf.SmoothStep((polyline2D.points[previousPoint].data as SizePointData).size,
-                                                     (polyline2D.points[nextPoint].data as SizePointData).size, 1f / ((nextDist + previousDist) / previousDist));
+                        SizePointData previousData = polyline2D.points[previousPoint].data as SizePointData;
+                        float nextSize = (polyline2D.points[nextPoint].data as SizePointData).size;
+                        data.size = Mathf.SmoothStep(previousData != null ? previousData.size : nextSize,
+                                                     nextSize, 1f / ((nextDist + previousDist) / previousDist));
                     }
                     polyline2D.points[i].data = data;
                 }
