@@ -210,7 +210,7 @@ namespace Magic.Visual
 					// This scales the total U down to a whole number so the texture tiles exactly.
 					// Example: dist 3.6 gives 3/3.6, so it ends at U 3. If dist is below 1 the
 					// result is 0.
-					float offsetEnding = Mathf.FloorToInt(dist) / dist;
+					float offsetEnding = dist > 0 ? Mathf.FloorToInt(dist) / dist : 0;
 					for (int i = 0; i < distances.Length; i++)
 					{
 						distances[i] *= offsetEnding;
@@ -390,7 +390,7 @@ namespace Magic.Visual
 				// The reduction is pushed to a divisor of smoothingLevel so that the collider
 				// samples land on whole smoothed points. The upward search stops at most at
 				// smoothingLevel itself.
-				colReductionFixed = colliderReduction;
+				colReductionFixed = Mathf.Max(1, colliderReduction);
 
 				if (polyline2D.smoothingLevel > colReductionFixed)
 				{
@@ -664,10 +664,12 @@ namespace Magic.Visual
 		{
 			if (cornerTrans != null)
 				foreach (var t in cornerTrans)
-					t.gameObject.SetActive(isEnable);
+					if (t != null)
+						t.gameObject.SetActive(isEnable);
 			if (cliffTrans != null)
 				foreach (var t in cliffTrans)
-					t.gameObject.SetActive(isEnable);
+					if (t != null)
+						t.gameObject.SetActive(isEnable);
 			if (pc2)
 				pc2.enabled = isEnable;
 		}
@@ -720,8 +722,9 @@ namespace Magic.Visual
 						// This equals prevDistance/(prev+next), so f is 0 at the previous point
 						// and 1 at the next one.
 						float f = 1 / ((nextDistance + prevDistance) / prevDistance);
-						newP.size = Mathf.SmoothStep((polyline2D.points[prevIndex].data as ColorSizePoint).size, (polyline2D.points[nextIndex].data as ColorSizePoint).size, f);
-						newP.color = Color.Lerp((polyline2D.points[prevIndex].data as ColorSizePoint).color, (polyline2D.points[nextIndex].data as ColorSizePoint).color, f);
+						ColorSizePoint prevP = (polyline2D.points[prevIndex].data ?? polyline2D.points[nextIndex].data) as ColorSizePoint;
+						newP.size = Mathf.SmoothStep(prevP.size, (polyline2D.points[nextIndex].data as ColorSizePoint).size, f);
+						newP.color = Color.Lerp(prevP.color, (polyline2D.points[nextIndex].data as ColorSizePoint).color, f);
 					}
 					polyline2D.points[i].data = newP;
 				}
