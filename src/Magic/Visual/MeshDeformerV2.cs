@@ -45,18 +45,18 @@ namespace Magic.Visual
             float minYmax = float.MinValue;
             float minZmin = float.MaxValue;
             float minZmax = float.MinValue;
-            // Because of the else-if, a value that sets the min is not checked against the max, so
-            // a single-vertex mesh keeps max at float.MinValue.
+            // Each value is checked against both the min and the max, so a single-vertex mesh
+            // gets equal min and max.
             for (int i = 0; i < mesh.vertices.Length; i++)
             {
                 Vector3 currentMeshFilterVertex = mesh.vertices[i];
 
                 if (currentMeshFilterVertex.x < minXmin) { minXmin = currentMeshFilterVertex.x; }
-                else if (currentMeshFilterVertex.x > minXmax) { minXmax = currentMeshFilterVertex.x; }
+                if (currentMeshFilterVertex.x > minXmax) { minXmax = currentMeshFilterVertex.x; }
                 if (currentMeshFilterVertex.y < minYmin) { minYmin = currentMeshFilterVertex.y; }
-                else if (currentMeshFilterVertex.y > minYmax) { minYmax = currentMeshFilterVertex.y; }
+                if (currentMeshFilterVertex.y > minYmax) { minYmax = currentMeshFilterVertex.y; }
                 if (currentMeshFilterVertex.z < minZmin) { minZmin = currentMeshFilterVertex.z; }
-                else if (currentMeshFilterVertex.z > minZmax) { minZmax = currentMeshFilterVertex.z; }
+                if (currentMeshFilterVertex.z > minZmax) { minZmax = currentMeshFilterVertex.z; }
             }
 
             float lengthX = minXmax - minXmin;
