@@ -39,7 +39,7 @@ namespace Magic.Visual
                 if (value >= 2)
                 {
                     _minimalPoints = value;
-                    if (points == null) points = new List<Polyline2DPoint>(_minimalPoints);
+                    if (points == null || points.Count == 0) { points = null; Start(); }
                     while (points.Count < _minimalPoints)
                     {
                             // Each insert puts the new point halfway between index Count/2 and the
