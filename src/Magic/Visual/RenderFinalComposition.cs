@@ -13,11 +13,11 @@ namespace Magic.Visual
 		// Use this for initialization
 		public void Start ()
 		{
-			// Full and medium blend with the two-texture shader. Low gets no material, and the
+			// Full blends with the three-texture shader, medium with the two-texture shader. Low gets no material, and the
 			// playground image is copied straight through.
 			switch (dof.quality) {
 			case DepthOfField.eDoFSetting.full:
-				blendMat = new Material (blendRender2Textures);
+				blendMat = new Material (blendRender3Textures);
 				break;
 			case DepthOfField.eDoFSetting.medium:
 				blendMat = new Material (blendRender2Textures);
