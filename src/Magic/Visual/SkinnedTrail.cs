@@ -84,7 +84,7 @@ namespace Magic.Visual
                 Quaternion originRd = Quaternion.LookRotation(bones[i].localPosition - bones[boneIdx].localPosition);
                 // Read at boneIdx, so rotationAdaptation needs at least bones.Length entries;
                 // index 0 is never used.
-                bones[boneIdx].localRotation = Quaternion.Lerp(rotationsOriginZ[i], originRd, rotationAdaptation[boneIdx]);
+                bones[boneIdx].localRotation = Quaternion.Lerp(rotationsOriginZ[boneIdx], originRd, rotationAdaptation[boneIdx]);
             }
         }
 
