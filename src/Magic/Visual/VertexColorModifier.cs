@@ -14,6 +14,8 @@ namespace Magic.Visual
 		MeshFilter myMeshFilter;
 		ProceduralGridMesh myProceduralGridMesh;
 		MeshDeformer myMeshDeformer;
+		Mesh sourceMesh;
+		Mesh tintedMesh;
 
 		[Header("Color")]
 		public Color colorAdd = Color.black;
@@ -41,9 +43,11 @@ namespace Magic.Visual
 
 		Mesh ColorVertex ()
 		{
-			// Without meshOrigin, the filter's current mesh is read, which after an earlier apply
-			// is the already tinted copy.
-			Mesh ori = meshOrigin ? meshOrigin : myMeshFilter.sharedMesh;
+			// Without meshOrigin, the filter's current mesh is read, unless it is the copy tinted
+			// by the previous apply, in which case that copy's source is read again.
+			if (myMeshFilter.sharedMesh != tintedMesh || !sourceMesh)
+				sourceMesh = myMeshFilter.sharedMesh;
+			Mesh ori = meshOrigin ? meshOrigin : sourceMesh;
 
 			Color[] newCol = new Color[ori.vertices.Length];
 
@@ -66,6 +70,7 @@ namespace Magic.Visual
 			newMesh.RecalculateBounds ();
 			newMesh.RecalculateNormals ();
 
+			tintedMesh = newMesh;
 			return newMesh;
 		}
 
