@@ -46,7 +46,7 @@ namespace Magic.Visual
 		void Update ()
 		{
 			// Sway pauses while the renderer is off-screen.
-			if (!rend.isVisible)
+			if (rend && !rend.isVisible)
 				return;
 
 			_windPower = Mathf.Abs (windDirection);
