@@ -38,9 +38,9 @@ namespace Magic.Visual
                 force2DReceivers = new HashSet<IForce2DReceiver>();
             }
             // Seeds receivers already inside, since trigger enter does not fire for overlaps
-            // existing at enable. The radius is scaled here by hand; 23 is passed as a layer mask
-            // value.
-            Collider2D[] cols = Physics2D.OverlapCircleAll(transform.position, (main + blend) *Mathf.Max(transform.localScale.x,transform.localScale.y), 23);
+            // existing at enable. The radius is scaled here by hand; the mask holds the layers
+            // that collide with layer 23.
+            Collider2D[] cols = Physics2D.OverlapCircleAll(transform.position, (main + blend) *Mathf.Max(transform.localScale.x,transform.localScale.y), Physics2D.GetLayerCollisionMask(23));
             for (int i = 0; i < cols.Length; i++)
             {
                 IForce2DReceiver f = GetForceReceiver(cols[i]);
