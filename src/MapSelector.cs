@@ -218,6 +218,7 @@ public class MapSelector : AdditionalMenuUI
 	void ReInit()
 	{
 		currentlyLoadingLevel = false;
+		menuDisable = false;
 		DesactivateNotUnlockedLevels();
 		DisableAllWorldsLevels();
 		if (currentChooseMode == ChooseMode.Level)
@@ -584,7 +585,7 @@ public class MapSelector : AdditionalMenuUI
 		// While a world/level transition timer runs, all input and selection syncing is skipped.
 		if (inWorldLevelTransition <= 0 && allWorldInfos[currentWorldInfoIndex] != null && allWorldInfos[currentWorldInfoIndex].allLevelsInfos != null)
 		{
-			LevelInfos currentLevel = allWorldInfos[currentWorldInfoIndex].allLevelsInfos[currentLevelInfoIndex];
+			LevelInfos currentLevel = currentLevelInfoIndex < allWorldInfos[currentWorldInfoIndex].allLevelsInfos.Length ? allWorldInfos[currentWorldInfoIndex].allLevelsInfos[currentLevelInfoIndex] : null;
 			switch (currentChooseMode)
 			{
 				case ChooseMode.World:
@@ -702,7 +703,7 @@ public class MapSelector : AdditionalMenuUI
 
 	void EffectiveBackToMainMenu()
 	{
-		allWorldInfos[currentWorldInfoIndex].worldLockCam.Deactivate();
+		if (allWorldInfos[currentWorldInfoIndex].worldLockCam) allWorldInfos[currentWorldInfoIndex].worldLockCam.Deactivate();
 		GameModeMenu gameModeMenu = MainMenuReference.GetComponent<GameModeMenu>();
 		PlayerUI.GetPlayerUI().menuManager.ShowMenu(gameModeMenu.gameModeMenuObject);
 		gameModeMenu.BackFromMapSelection();
@@ -711,7 +712,7 @@ public class MapSelector : AdditionalMenuUI
 
 	void EffectiveBackToPauseMenu()
 	{
-		allWorldInfos[currentWorldInfoIndex].worldLockCam.Deactivate();
+		if (allWorldInfos[currentWorldInfoIndex].worldLockCam) allWorldInfos[currentWorldInfoIndex].worldLockCam.Deactivate();
 		PauseManager.ResumeGame(true);
 		PlayerUI.GetPlayerUI().EffectivePausePlayerUI(false, false);
 	}
