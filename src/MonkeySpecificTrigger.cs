@@ -103,6 +103,7 @@ public class MonkeySpecificTrigger : CharacterSpecificTrigger {
             // The listener for other Monkey triggers is removed here, so only one platform from
             // this controller stays active at a time.
             controllerTrigger.ActivateSpecGPEEvent -= ListenSpecGPEActivation; // Specific trigger.
+            controllerTrigger.AnimEvent -= ListenAnimCustomEvent;
         }
         // The platform is hidden after a delay, so the disable animation has time to play.
         SingletonMagic<GlobalGameplayManager>.singleton.RunAfter(() => {
