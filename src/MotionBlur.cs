@@ -207,7 +207,7 @@ public class MotionBlur : MonoBehaviour
 
 			// Convert to world space.
 
-			for (int i = 0; i < chain.boneNames.Length; i++)
+			for (int i = 0; i < 2; i++)
 			{
 
 				for (int ii = 0; ii < VERXTEX_PER_BONE; ii++)
