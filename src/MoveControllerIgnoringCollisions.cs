@@ -51,6 +51,16 @@ public class MoveControllerIgnoringCollisions : MonoBehaviour {
         }
     }
 
+    private void OnEnable() {
+        if (!isUpdating && controllers.Any()) {
+            StartCoroutine(UpdateControllers());
+        }
+    }
+
+    private void OnDisable() {
+        isUpdating = false;
+    }
+
     private Custom2DController GetController(Collider2D col) {
         return col.gameObject.transform.GetComponentInParent<Custom2DController>();
     }
