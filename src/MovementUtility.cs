@@ -704,9 +704,9 @@ public static class MovementUtility
         bool wallDetected = !VisibilityUtility.IsTargetVisible(raycastsOrigin, raycastsOrigin + (Vector2.right * wallDetectionDistance * direction), wallDetectionDistance, layerGround, ref hit);
         if (wallDetected && hit && hit.transform)
         {
-            // The angle between the reversed normal and up; an upright wall gives 90, so only hits
+            // The angle between the normal and up; an upright wall gives 90, so only hits
             // steeper than maxAngle count.
-            float angle = Vector2.Angle(-hit.normal, Vector2.up);
+            float angle = Vector2.Angle(hit.normal, Vector2.up);
             if (angle > maxAngle)
             {
                 wallDirection = direction;
