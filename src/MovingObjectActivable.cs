@@ -26,6 +26,8 @@ using UnityEngine;
 		/// </summary>
 		readonly Dictionary<Transform, Vector3> startingPositions = new Dictionary<Transform, Vector3>();
 
+		readonly Dictionary<Transform, Coroutine> runningMoves = new Dictionary<Transform, Coroutine>();
+
 		private static readonly Type[] compatibleTypes = {
 			typeof(GameObject),
 			typeof(Reference),
@@ -66,12 +68,15 @@ using UnityEngine;
 				return;
 			}
 
-			// Interrupts any running move, so a reversed trigger starts from wherever the object
+			// Interrupts this object's running move, so a reversed trigger starts from wherever the object
 			// currently is.
-			StopAllCoroutines();
+			Coroutine running;
+			if (runningMoves.TryGetValue(toMove, out running) && running != null) {
+				StopCoroutine(running);
+			}
 
 			if (activated) {
-				StartCoroutine(MoveTo(toMove, destination.position, activationMoveSpeed));
+				runningMoves[toMove] = StartCoroutine(MoveTo(toMove, destination.position, activationMoveSpeed));
 			} else if(DeactivateReturnToStart) {
 				Vector3 backPosition;
 				// Objects never initialised have no return point and stay put.
@@ -79,7 +84,7 @@ using UnityEngine;
 					return;
 				}
 
-				StartCoroutine(MoveTo(toMove, backPosition, deactivationMoveSpeed));
+				runningMoves[toMove] = StartCoroutine(MoveTo(toMove, backPosition, deactivationMoveSpeed));
 			}
 
 		}
