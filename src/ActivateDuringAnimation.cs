@@ -85,10 +85,7 @@ public class ActivateDuringAnimation : StateMachineBehaviour
             if (!OnTransitionActivateInDone[i] && animator.IsInTransition(layerIndex) && stateInfo.normalizedTime > 0.5f)
             {
                 OnTransitionActivateInDone[i] = true;
-                foreach (Activable activable in OnTransitionInToActivate)
-                {
-                    activable.Activate();
-                }
+                OnTransitionInToActivate[i].Activate();
             }
         }
         for (int i = 0; i < OnTransitionDesactivateInDone.Length; i++)
@@ -96,10 +93,7 @@ public class ActivateDuringAnimation : StateMachineBehaviour
             if (!OnTransitionDesactivateInDone[i] && animator.IsInTransition(layerIndex) && stateInfo.normalizedTime > 0.5f)
             {
                 OnTransitionDesactivateInDone[i] = true;
-                foreach (Activable activable in OnTransitionInToDesactivate)
-                {
-                    activable.Deactivate();
-                }
+                OnTransitionInToDesactivate[i].Deactivate();
             }
         }
 
