@@ -409,6 +409,10 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			if (enablePrefab && !hideNextObjects && InitLevelArtObject(i, AB) && artObjectsForThisPoint != null && artObjectsForThisPoint.Count > 0 && !handled)
 			{
 				int artIndex = GetRandomLevelArtIndex(artObjectsForThisPoint);
+				if (artIndex == -1)
+				{
+					continue;
+				}
 				GameObject instance = UnityEngine.Object.Instantiate(artObjectsForThisPoint[artIndex].gameObject);
 				InitSpawnedObject(AB, angle, instance, artObjectsForThisPoint[artIndex].gameObject.transform.localScale);
 				Transform startPoint = instance.FindComponentInChildWithTag<Transform>("StartPoint");
