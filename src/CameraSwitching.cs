@@ -629,6 +629,10 @@ public class CameraSwitching : MonoBehaviour
 
                 zBeforeCine = playerCameraScriptComponent.GetPosition(true).z;
                 playerCameraScriptComponent.SetCamTarget(playerCameraScriptComponent.GetPosition(true));
+                if (mainCameraFollowCine != null)
+                {
+                    StopCoroutine(mainCameraFollowCine);
+                }
                 mainCameraFollowCine = base.StartCoroutine(MainCameraFollowCineCam());
             }
         }
