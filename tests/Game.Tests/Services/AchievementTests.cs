@@ -58,5 +58,16 @@ namespace Services
             Assert.False(saved.IsSent(coins));
             Assert.False(sent);
         }
+
+        [Fact]
+        public void TwoEntriesOfOneNameBuildTheLookupWithTheFirst()
+        {
+            ServicesWorld.Reset();
+            AchievementData first = AddCoinAchievement(300);
+            AchievementData second = AddCoinAchievement(500);
+
+            Assert.Same(first, GlobalParam.AchievementList.GetAchievement(AchievementName.SC1Complete));
+            Assert.Equal("Coins", second.uniqueName);
+        }
     }
 }
