@@ -36,5 +36,29 @@ namespace Visuals
                 Assert.False(spawned.GetComponent<CharacterFX>().isActive);
             }
         }
+
+        [Fact]
+        public void EffectActivatedWhileInactiveKeepsItsScaleWhenDeactivated()
+        {
+            TestWorld.Reset();
+            using (var fx = new FxSetup())
+            {
+                GameObject prefab = fx.Prefab(0.5f);
+                Scene.AddCharacterFx(prefab).scales[CharacterFXManager.defaultCharacterType] = 2f;
+                fx.Prewarm();
+                var controller = Scene.CharacterWithFx(Vector3.zero, "Hit", fx.Name);
+
+                GameObject spawned = FxSpawner.SpawnFx("Hit", controller);
+                Assert.Equal(new Vector3(2f, 2f, 2f), spawned.transform.localScale);
+                EngineHost.StepSeconds(1f);
+                Assert.False(spawned.activeSelf);
+                Assert.Equal(Vector3.one, spawned.transform.localScale);
+
+                CharacterFX characterFx = spawned.GetComponent<CharacterFX>();
+                characterFx.Activate(controller);
+                characterFx.Deactivate();
+                Assert.Equal(Vector3.one, spawned.transform.localScale);
+            }
+        }
     }
 }
