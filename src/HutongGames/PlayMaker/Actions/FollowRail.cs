@@ -172,7 +172,7 @@ namespace HutongGames.PlayMaker.Actions
         public override void OnUpdate()
         {
             // Two points are needed to form a segment.
-            if (pathPoints.Length <= 1 || Finished)
+            if (pathPoints == null || pathPoints.Length <= 1 || Finished)
             {
                 return;
             }
