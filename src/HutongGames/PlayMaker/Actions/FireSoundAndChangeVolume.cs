@@ -72,7 +72,7 @@ namespace HutongGames.PlayMaker.Actions
                 Stop();
             }
 
-            this.psr = MasterAudio.PlaySound3DFollowTransform(this.soundGroup, this.target.GameObject.Value.transform, this.volumeDependingOnParameter.curve.Evaluate(parameterToCheck.Value), null, 0f);
+            this.psr = MasterAudio.PlaySound3DFollowTransform(this.soundGroup, Fsm.GetOwnerDefaultTarget(this.target).transform, this.volumeDependingOnParameter.curve.Evaluate(parameterToCheck.Value), null, 0f);
         }
 
         public void Stop()
@@ -86,11 +86,11 @@ namespace HutongGames.PlayMaker.Actions
             // on this transform over that many seconds.
             if (this.fadeOutTime == 0f)
             {
-                MasterAudio.StopSoundGroupOfTransform(this.target.GameObject.Value.transform, this.soundGroup);
+                MasterAudio.StopSoundGroupOfTransform(Fsm.GetOwnerDefaultTarget(this.target).transform, this.soundGroup);
             }
             else
             {
-                MasterAudio.FadeOutSoundGroupOfTransform(this.target.GameObject.Value.transform, this.soundGroup, this.fadeOutTime);
+                MasterAudio.FadeOutSoundGroupOfTransform(Fsm.GetOwnerDefaultTarget(this.target).transform, this.soundGroup, this.fadeOutTime);
             }
 
             // Clearing the result lets the next frame above the threshold start the sound again.
