@@ -60,9 +60,8 @@ public class UnlockableList : ScriptableObject
             foreach (UnlockableData collectible in dir.unlockables)
             {
                     // A repeated name gets "_copy" appended, and the serialized entry itself is
-                    // renamed. Only one rename is tried: a third "A" also becomes "A_copy", and
-                    // Add throws on that key.
-                    if (collectibleGroup.ContainsKey(collectible.UniqueName))
+                    // renamed. The suffix is added again until the name is unused.
+                    while (collectibleGroup.ContainsKey(collectible.UniqueName))
                     {
                         collectible.UniqueName = collectible.UniqueName + "_copy";
                     }
