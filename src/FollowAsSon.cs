@@ -72,9 +72,10 @@ public class FollowAsSon : MonoBehaviour, IRegisterControllers
     {
         foreach (Custom2DController current in controllers)
         {
-            // Mass and drag are multiplied in so every controller gets about the same velocity
-            // change, whatever its body.
-            current.AddForceToRigidBody(force * current.RigidB2D.mass * current.RigidB2D.drag);
+            // Mass and, when it is set, drag are multiplied in so every controller gets about the
+            // same velocity change, whatever its body.
+            float dragScale = current.RigidB2D.drag > 0f ? current.RigidB2D.drag : 1f;
+            current.AddForceToRigidBody(force * current.RigidB2D.mass * dragScale);
         }
     }
 
