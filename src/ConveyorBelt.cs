@@ -90,8 +90,10 @@ public class ConveyorBelt : MonoBehaviour, IRegisterControllers
     {
         foreach (var c in othersController)
         {
-            // The force is scaled by mass and drag, so bodies of different weight react alike.
-            c.AddForceToRigidBody(force * c.RigidB2D.mass * c.RigidB2D.drag);
+            // The force is scaled by mass and, when it is set, drag, so bodies of different weight
+            // react alike.
+            float dragScale = c.RigidB2D.drag > 0f ? c.RigidB2D.drag : 1f;
+            c.AddForceToRigidBody(force * c.RigidB2D.mass * dragScale);
         }
     }
 }
