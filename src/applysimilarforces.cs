@@ -186,14 +186,15 @@ public class ApplySimilarForces : MonoBehaviour , IRegisterControllers
     }
 
     /// <summary>
-    /// Force is scaled by each rider's mass and drag so all riders get the same resulting
-    /// acceleration.
+    /// Force is scaled by each rider's mass and, when it is set, drag so all riders get the same
+    /// resulting acceleration.
     /// </summary>
     public void AddForceToAll(Vector2 force)
     {
         foreach (Custom2DController ctrl in othersController)
         {
-            ctrl.AddForceToRigidBody(force * ctrl.RigidB2D.mass * ctrl.RigidB2D.drag);
+            float dragScale = ctrl.RigidB2D.drag > 0f ? ctrl.RigidB2D.drag : 1f;
+            ctrl.AddForceToRigidBody(force * ctrl.RigidB2D.mass * dragScale);
         }
     }
 }
