@@ -11,6 +11,24 @@ namespace Level
     // every player; rumble starts on the player's pad and stops after its time.
     public class QteAndRumbleTests
     {
+        // The level's FSM: Idle, then the QTE on START, then Won or Lost on its events.
+        private static PlayMakerFSM QteMachine(LaunchQTE qte)
+        {
+            PlayMakerFSM fsm = new GameObject("GateQte").AddComponent<PlayMakerFSM>();
+            qte.glyphGameObject = new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject };
+            qte.onPlayerSuccess = FsmEvent.GetFsmEvent("WIN");
+            qte.onPlayerFailure = FsmEvent.GetFsmEvent("LOSE");
+            fsm.Fsm.AddState("Idle");
+            fsm.Fsm.AddState("Qte", qte);
+            fsm.Fsm.AddState("Won");
+            fsm.Fsm.AddState("Lost");
+            fsm.Fsm.AddTransition("Idle", "START", "Qte");
+            fsm.Fsm.AddTransition("Qte", "WIN", "Won");
+            fsm.Fsm.AddTransition("Qte", "LOSE", "Lost");
+            EngineHost.Step();
+            return fsm;
+        }
+
         [Theory]
         [InlineData(RewiredActions.attack, "Won")]      // the needed button
         [InlineData(RewiredActions.grab, "Lost")]       // a wrong button fails the QTE
@@ -21,28 +39,16 @@ namespace Level
             PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
             EngineHost.StepSeconds(0.5f);
 
-            PlayMakerFSM fsm = new GameObject("GateQte").AddComponent<PlayMakerFSM>();
-            FsmArray players = new FsmArray("Players") { Values = new object[] { player.gameObject } };
             FsmGameObject who = new FsmGameObject("Who");
-            fsm.Fsm.AddState("Idle");
-            fsm.Fsm.AddState("Qte", new LaunchQTE
+            PlayMakerFSM fsm = QteMachine(new LaunchQTE
             {
-                players = players,
+                players = new FsmArray("Players") { Values = new object[] { player.gameObject } },
                 storePlayer = who,
                 inputs = new[] { new HutongGames.PlayMaker.Actions.InputNeeded { actionsNeeded = 1 << (int)InputType.attack, wrongActions = 1 << (int)InputType.grab } },
                 inputDuration = 1f,
                 timeBetweenInputs = 0f,
                 wrongInputFailsQTE = true,
-                glyphGameObject = new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject },
-                onPlayerSuccess = FsmEvent.GetFsmEvent("WIN"),
-                onPlayerFailure = FsmEvent.GetFsmEvent("LOSE"),
             });
-            fsm.Fsm.AddState("Won");
-            fsm.Fsm.AddState("Lost");
-            fsm.Fsm.AddTransition("Idle", "START", "Qte");
-            fsm.Fsm.AddTransition("Qte", "WIN", "Won");
-            fsm.Fsm.AddTransition("Qte", "LOSE", "Lost");
-            EngineHost.Step();
 
             fsm.SendEvent("START");
             EngineHost.StepSeconds(0.3f);
@@ -58,6 +64,42 @@ namespace Level
             }
             EngineHost.StepSeconds(1f);
             Assert.Equal(expected, fsm.ActiveStateName);
+        }
+
+        // Two inputs with a pause between them: the second input still gets its whole time after
+        // the pause.
+        [Fact]
+        public void QteSecondInputGetsItsWholeTimeAfterThePause()
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+            EngineHost.StepSeconds(0.5f);
+
+            PlayMakerFSM fsm = QteMachine(new LaunchQTE
+            {
+                players = new FsmArray("Players") { Values = new object[] { player.gameObject } },
+                storePlayer = new FsmGameObject("Who"),
+                inputs = new[]
+                {
+                    new HutongGames.PlayMaker.Actions.InputNeeded { actionsNeeded = 1 << (int)InputType.attack },
+                    new HutongGames.PlayMaker.Actions.InputNeeded { actionsNeeded = 1 << (int)InputType.attack },
+                },
+                inputDuration = 1f,
+                timeBetweenInputs = 1f,
+            });
+
+            fsm.SendEvent("START");
+            // The first press at 0.3 s, the second 0.3 s into the second input, after the 1 s pause.
+            foreach (float wait in new[] { 0.3f, 1.3f })
+            {
+                EngineHost.StepSeconds(wait);
+                Assert.Equal("Qte", fsm.ActiveStateName);
+                ReInput.HostPress(0, RewiredActions.attack);
+                EngineHost.Step();
+                ReInput.HostRelease(0, RewiredActions.attack);
+            }
+            EngineHost.Step(5);
+            Assert.Equal("Won", fsm.ActiveStateName);
         }
 
         [Theory]
