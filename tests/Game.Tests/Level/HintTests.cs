@@ -153,5 +153,18 @@ namespace Level
                 Assert.Equal(0f, hints.GetComponent<CanvasGroup>().alpha);
             });
         }
+
+        // Three hints of one name (an entry duplicated twice): each is kept under a name of its own.
+        [Fact]
+        public void ThreeHintsOfOneNameAreAllKept()
+        {
+            Hint first = new Hint { Name = "Jump" }, second = new Hint { Name = "Jump" }, third = new Hint { Name = "Jump" };
+            HintList list = ScriptableObject.CreateInstance<HintList>();
+            list.allHintData = new[] { new HintDataDirectory { Name = "Tutorial", hintGroup = new[] { first, second, third } } };
+            list.OnValidate();
+            Assert.Same(first, list.GetHint("Jump"));
+            Assert.Same(second, list.GetHint("Jump_copy"));
+            Assert.Same(third, list.GetHint("Jump_copy_copy"));
+        }
     }
 }
