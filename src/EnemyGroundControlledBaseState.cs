@@ -154,8 +154,8 @@ public class EnemyGroundControlledBaseState : State {
     public override void Exit()
     {
         // Moving to Stun, Grabbed or GodMode keeps the player inside; any other exit hands control
-        // back.
-        if (!nextStateIsStun && !nextStateIsGodMode)
+        // back, if a player controls the body.
+        if (!nextStateIsStun && !nextStateIsGodMode && enemyStatemachine.playerController)
             PlayerGetOut();
         else
         {
