@@ -50,8 +50,9 @@ public class SimpleGoToPlayerState : State {
             return;
         }
 
-        // The second attack check covers the normal case once no hit animation is playing.
-        if (checkForAttacks && VisibilityUtility.AttackPlayerCheck(controller, this.controller.FightE.GetEnemySizeCategory(), ref controller.FightE.attackWaitTime, "Attack", true, null, -1, true)) {
+        // The second attack check covers enemies not allowed to attack while hit, once no hit
+        // animation is playing.
+        if (checkForAttacks && !controller.FightE.canAttackWhileInHitAnim && VisibilityUtility.AttackPlayerCheck(controller, this.controller.FightE.GetEnemySizeCategory(), ref controller.FightE.attackWaitTime, "Attack", true, null, -1, true)) {
             return;
         }
 
