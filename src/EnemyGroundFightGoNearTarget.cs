@@ -65,9 +65,9 @@ public class EnemyGroundFightGoNearTarget : State
             return;
         }
 
-        // This condition is true except when an Attack-tagged state sits at exactly 0.8 normalized
-        // time.
-        if (!controller.IsAnimatorStateWithTagActive("Attack") || controller.GetAnimatorStateTime() > 0.8f || controller.GetAnimatorStateTime() < 0.8f)
+        // An Attack-tagged state up to 0.8 normalized time means the enemy is preparing to attack,
+        // so it does not defend.
+        if (!controller.IsAnimatorStateWithTagActive("Attack") || controller.GetAnimatorStateTime() > 0.8f)
         {
             if (sender is Vector3)
             {
