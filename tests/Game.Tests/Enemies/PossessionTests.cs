@@ -69,5 +69,24 @@ namespace Enemies
             EngineHost.Step(1);
             Assert.Equal(1, count.Value);
         }
+
+        // A controllable body that no player took yet goes to wait for control: leaving its base
+        // state has no player to hand back, and goes without an error.
+        [Fact]
+        public void UntakenControllableEnemyGoesToWaitForControlWithoutAnError()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController husk = EnemyBuilder.ControllableEnemy("husk", new Vector3(1.5f, 0f, 0f));
+            husk.gameObject.SetActive(true);
+            EngineHost.StepSeconds(1f);
+            Assert.True(husk.stateMachine.IsStateActive("NormalMovement"));
+            string error = null;
+            Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error) error = text; };
+
+            husk.stateMachine.TransitionTo("WaitForControl");
+            Assert.True(husk.stateMachine.IsStateActive("WaitForControl"));
+            Assert.Null(error);
+        }
     }
 }
