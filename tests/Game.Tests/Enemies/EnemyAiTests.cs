@@ -101,6 +101,32 @@ namespace Enemies
             Assert.False(spawner.enabled);
         }
 
+        // A wave's spawns are a set number of seconds apart, whatever the frame rate (here 60
+        // frames a second against 50 physics steps).
+        [Fact]
+        public void SpawnerTriggerSpacesItsSpawnsBySeconds()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController prefab = EnemyBuilder.GroundEnemyPrefab("Grunt");
+            GameObject origin = new GameObject("origin");
+            origin.transform.position = new Vector3(5f, 0f, 0f);
+            GameObject arena = new GameObject("arena");
+            arena.SetActive(false);
+            EnemySpawnerTrigger spawner = EnemyBuilder.Add<EnemySpawnerTrigger>(arena);
+            spawner.collidersToEnable = new Collider2D[0];
+            spawner.waves = new Wave[] { Wave(origin.transform, prefab.gameObject, 1) };
+            spawner.waves[0].enemiesToSpawn[0].timeBetweenEachSpawn = 1f;
+            arena.SetActive(true);
+            EngineHost.Step(2);
+
+            spawner.StartSpawning();
+            EngineHost.StepSeconds(0.9f);
+            Assert.Empty(Object.FindObjectsOfType<AI2DController>());
+            EngineHost.StepSeconds(0.2f);
+            Assert.Single(Object.FindObjectsOfType<AI2DController>());
+        }
+
         private static Wave Wave(Transform origin, GameObject enemy, int count)
         {
             EnemySpawn spawn = EnemyBuilder.Filled(new EnemySpawn());
