@@ -186,5 +186,33 @@ namespace Level
             Assert.Equal(win, won.activated);
             Assert.Equal(!win, lost.activated);
         }
+
+        // A team QTE on the move axis blocks moving while it runs and gives it back when it ends.
+        [Fact]
+        public void TeamQteOnTheMoveAxisGivesMovingBackWhenItEnds()
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(0f, 0.05f));
+            new GameObject("InputVisual").AddComponent<InputVisual>();
+            new GameObject("TeamQte").AddComponent<InputNeededFromEveryOne>();
+            GameObject launcherGo = new GameObject("Wiggle");
+            launcherGo.SetActive(false);
+            InputNeededFromEveryOneActivable launcher = launcherGo.AddComponent<InputNeededFromEveryOneActivable>();
+            Players.PlayerBuilder.FillSerialized(launcher, 0);
+            launcher.actionNeeded = RewiredActions.horizontal;
+            launcher.maxTimeToReact = 1f;
+            launcherGo.SetActive(true);
+            EngineHost.StepSeconds(0.3f);
+
+            launcher.Activate();
+            EngineHost.Step(3);
+            Assert.True(player.inputHandler.GetDisabledInputValue(InputType.horizontal, DisabledType.none));
+            EngineHost.StepSeconds(1.5f);                // nobody wiggles: the time is up
+            float x = player.transform.position.x;
+            ReInput.HostSetAxis(0, "Move Horizontal", 1f);
+            EngineHost.StepSeconds(0.5f);
+            ReInput.HostSetAxis(0, "Move Horizontal", 0f);
+            Assert.True(player.transform.position.x > x + 1f);
+        }
     }
 }
