@@ -54,5 +54,36 @@ namespace Level
             Assert.True(door.activeSelf);
             Assert.Null(holder.GetComponentInChildren<SpriteRenderer>().sprite);   // prompt cleared
         }
+
+        // A lever with no glyph holder still works for a player who left its zone and came back.
+        [Fact]
+        public void LeverWithoutGlyphHolderStillOpensTheDoorAfterThePlayerCameBack()
+        {
+            TestWorld.Reset();
+            PlayerControllerCustom player = LevelScene.LevelWithPlayer(new Vector2(6f, 0.05f));
+            new GameObject("InputVisual").AddComponent<InputVisual>();
+            GameObject door = LevelScene.DoorOpenedBy("Lever", lever =>
+            {
+                lever.transform.position = new Vector3(6f, 1f, 0f);
+                BoxCollider2D zone = lever.AddComponent<BoxCollider2D>();
+                zone.isTrigger = true;
+                zone.size = new Vector2(2f, 3f);
+                InputSwitchCondition condition = lever.AddComponent<InputSwitchCondition>();
+                condition.actionNeeded = RewiredActions.grab;
+                condition.collisionOptions = new CollisionOptions { layers = 1 << LayerMask.NameToLayer("Player") };
+                return condition;
+            });
+            EngineHost.StepSeconds(0.3f);
+            player.transform.position = new Vector3(0f, 0.05f, 0f);     // leaves the zone
+            EngineHost.StepSeconds(0.3f);
+            player.transform.position = new Vector3(6f, 0.05f, 0f);     // and comes back
+            EngineHost.StepSeconds(0.3f);
+
+            ReInput.HostPress(0, RewiredActions.grab);
+            EngineHost.Step(3);
+            ReInput.HostRelease(0, RewiredActions.grab);
+            EngineHost.Step(2);
+            Assert.True(door.activeSelf);
+        }
     }
 }
