@@ -64,5 +64,20 @@ namespace Level
             Assert.True(player.DisabledGravity, "flying on the cloud");
             Assert.Equal(maxSpeedY, player.maxSpeedY, 3);
         }
+
+        // While the rule is on, a fly-mode action whose target holds no object lets its FSM go on.
+        [Fact]
+        public void FlyModeActionWithNoTargetLetsItsFsmGoOn()
+        {
+            TestWorld.Reset();
+            LevelScene.Managers();
+            GlobalGameplayManager.singleton.specialRules.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, null);
+            PlayMakerFSM fsm = new GameObject("FlyAll").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Fly", new HutongGames.PlayMaker.Actions.SetFlyMode { target = new HutongGames.PlayMaker.FsmGameObject() });
+            fsm.Fsm.AddState("Done");
+            fsm.Fsm.AddTransition("Fly", "FINISHED", "Done");
+            EngineHost.Step(2);
+            Assert.Equal("Done", fsm.ActiveStateName);
+        }
     }
 }
