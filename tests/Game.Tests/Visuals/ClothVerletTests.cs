@@ -45,5 +45,32 @@ namespace Visuals
             Assert.Equal(new Vector3(-1f, 0f, 0f) + front, mesh.vertices[0]);
             Assert.Equal(new Vector3(1f, 0f, 0f) + front, mesh.vertices[3]);
         }
+
+        [Fact]
+        public void BannerAtADepthPastItsSpeedLimitStillHangs()
+        {
+            TestWorld.Reset();
+            var go = new GameObject("banner");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0f, 0f, 10f);
+            var cloth = go.AddComponent<ClothVerlet>();
+            cloth.resolutionX = 3;
+            cloth.resolutionY = 2;
+            cloth.segmentLength = 1f;
+            cloth.massGradiant = AnimationCurve.Constant(0f, 1f, 0.9f);
+            cloth.globalForce = new Vector3(0f, -10f, 0f);
+            cloth.speedLimit = 5f;
+            cloth.attachedA = new GameObject("A").transform;
+            cloth.attachedB = new GameObject("B").transform;
+            // The first frame gathers the cloth on A (10 from the origin); it then falls again.
+            cloth.attachedA.position = new Vector3(0f, 0f, 10f);
+            cloth.attachedB.position = new Vector3(1f, 0f, 10f);
+            go.SetActive(true);
+
+            EngineHost.StepSeconds(3f);
+            Mesh mesh = go.GetComponent<MeshFilter>().sharedMesh;
+            Assert.True(mesh.vertices[2].y < -1f);
+            Assert.True(mesh.vertices[5].y < -1f);
+        }
     }
 }
