@@ -41,5 +41,32 @@ namespace Level
             EngineHost.StepSeconds(0.5f);
             Assert.True(addedLater.activeSelf);
         }
+
+        [Fact]
+        public void MoverMovesEveryObjectOfAReferenceList()
+        {
+            TestWorld.Reset();
+            GameObject first = new GameObject("Platform1");
+            GameObject second = new GameObject("Platform2");
+            second.transform.position = new Vector3(0f, 2f, 0f);
+            SimpleReference list = new GameObject("PlatformList").AddComponent<SimpleReference>();
+            list.AddReference(first);
+            list.AddReference(second);
+
+            GameObject moverGo = new GameObject("Mover");
+            moverGo.SetActive(false);
+            MovingObjectActivable mover = moverGo.AddComponent<MovingObjectActivable>();
+            mover.references = new Object[] { list };
+            mover.destination = new GameObject("Destination").transform;
+            mover.destination.position = new Vector3(5f, 0f, 0f);
+            mover.instantMove = false;
+            mover.shouldMoveFromCurrentPos = true;
+            moverGo.SetActive(true);
+
+            mover.Activate();
+            EngineHost.StepSeconds(1f);
+            Assert.Equal(new Vector3(5f, 0f, 0f), first.transform.position);
+            Assert.Equal(new Vector3(5f, 0f, 0f), second.transform.position);
+        }
     }
 }
