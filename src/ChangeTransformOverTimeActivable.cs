@@ -1,5 +1,6 @@
 using Magic.Helpers;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -53,9 +54,9 @@ public class ChangeTransformOverTimeActivable : ReferenceActivable
 	[Header("General")]
 	public bool instant;
 
-	private Coroutine scaleCoroutine;
+	private readonly Dictionary<Transform, Coroutine> scaleCoroutines = new Dictionary<Transform, Coroutine>();
 
-	private Coroutine rotationCoroutine;
+	private readonly Dictionary<Transform, Coroutine> rotationCoroutines = new Dictionary<Transform, Coroutine>();
 
 	public override Type[] CompatibleTypes => compatibleTypes;
 
@@ -74,8 +75,9 @@ public class ChangeTransformOverTimeActivable : ReferenceActivable
 
 	private void ActivateTransform(bool activated, Transform toChange)
 	{
-		// Running tweens stop on every call, so deactivation freezes them wherever they are.
-		StopCoroutines();
+		// This object's running tweens stop on every call, so deactivation freezes them wherever
+		// they are.
+		StopCoroutines(toChange);
 		if (!(toChange == null) && activated)
 		{
 			if (changeRotation)
@@ -87,11 +89,11 @@ public class ChangeTransformOverTimeActivable : ReferenceActivable
 				}
 				else if (useCurrentRotationForStart)
 				{
-					rotationCoroutine = StartCoroutine(MagicAnimation.ChangeRotationTo(toChange, Quaternion.Euler(newRot.x, newRot.y, newRot.z), timeToChangeRot));
+					rotationCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeRotationTo(toChange, Quaternion.Euler(newRot.x, newRot.y, newRot.z), timeToChangeRot));
 				}
 				else
 				{
-					rotationCoroutine = StartCoroutine(MagicAnimation.ChangeRotationTo(toChange, Quaternion.Euler(newRot.x, newRot.y, newRot.z), timeToChangeRot, Quaternion.Euler(startRotation.x, startRotation.y, startRotation.z)));
+					rotationCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeRotationTo(toChange, Quaternion.Euler(newRot.x, newRot.y, newRot.z), timeToChangeRot, Quaternion.Euler(startRotation.x, startRotation.y, startRotation.z)));
 				}
 			}
 			if (changeScale)
@@ -106,35 +108,37 @@ public class ChangeTransformOverTimeActivable : ReferenceActivable
 				{
 					if (useAnimCurve)
 					{
-						scaleCoroutine = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, scaleChangeCurve));
+						scaleCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, scaleChangeCurve));
 					}
 					else
 					{
-						scaleCoroutine = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, null));
+						scaleCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, null));
 					}
 				}
 				else if (useAnimCurve)
 				{
-					scaleCoroutine = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, startScale, scaleChangeCurve));
+					scaleCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, startScale, scaleChangeCurve));
 				}
 				else
 				{
-					scaleCoroutine = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, startScale, null));
+					scaleCoroutines[toChange] = StartCoroutine(MagicAnimation.ChangeScaleTo(toChange, newScale, timeToChangeScale, startScale, null));
 				}
 			}
 		}
 	}
 
-	private void StopCoroutines()
+	private void StopCoroutines(Transform toChange)
 	{
-		// StopAllCoroutines already stops both tracked coroutines; the handles are stopped again
-		// afterwards.
-		StopAllCoroutines();
-		if (scaleCoroutine != null)
+		// Only the tweens of this object stop, so the other objects of a Reference keep theirs.
+		if (toChange == null)
+		{
+			return;
+		}
+		if (scaleCoroutines.TryGetValue(toChange, out Coroutine scaleCoroutine) && scaleCoroutine != null)
 		{
 			StopCoroutine(scaleCoroutine);
 		}
-		if (rotationCoroutine != null)
+		if (rotationCoroutines.TryGetValue(toChange, out Coroutine rotationCoroutine) && rotationCoroutine != null)
 		{
 			StopCoroutine(rotationCoroutine);
 		}
