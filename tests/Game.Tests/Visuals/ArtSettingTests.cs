@@ -53,6 +53,28 @@ namespace Visuals
         }
 
         [Fact]
+        public void CameraWithoutLensOrShadowTakesEachZoneItMovesInto()
+        {
+            TestWorld.Reset();
+            var rig = new ArtRig();
+            Object.DestroyImmediate(rig.Main.GetComponent<LensFilter>());
+            Object.DestroyImmediate(rig.Main.GetComponent<AnimateShadow>());
+            rig.Manager.GetComponent<ArtSetting>().enableExposure = true;
+            rig.Zone(new Vector3(20f, 0f, 0f), 3f);
+            rig.Zone(new Vector3(40f, 0f, 0f), 2f);
+            rig.Start();
+            EngineHost.Step(2);
+
+            for (int visit = 0; visit < 2; visit++)
+            {
+                rig.MoveCamera(new Vector3(20f, 0f, 0f));
+                Assert.Equal(3f, rig.Grading.Exposure, 3);
+                rig.MoveCamera(new Vector3(40f, 0f, 0f));
+                Assert.Equal(2f, rig.Grading.Exposure, 3);
+            }
+        }
+
+        [Fact]
         public void TimedLookFadesInHoldsAndFadesOutWhenSwitchedOff()
         {
             TestWorld.Reset();
