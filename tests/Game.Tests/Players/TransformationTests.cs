@@ -95,5 +95,35 @@ namespace Players
             Assert.True(pc.transformationManager.IsTransformed);
             Assert.True(pc.transformationManager.Controllers[1].transform.position.y > 1f, "the eagle rises");
         }
+
+        // A cinematic that hides the players while the hero is the tiger shows the tiger again
+        // when it ends.
+        [Fact]
+        public void TheTigerHiddenByACinematicIsShownAgainWhenItEnds()
+        {
+            TestWorld.Reset();
+            CustomSceneManager.MapType mapTypeBefore = CustomSceneManager.currentMapType;
+            try
+            {
+                PlayerControllerCustom pc = OnGround(PlayerBuilder.TransformingHeroPrefab());
+                pc.FightP.CurrentPowerUpRessource = pc.FightP.maxPowerUpRessource;
+                ReInput.HostPress(0, "PowerUp");
+                EngineHost.StepSeconds(1f);
+                ReInput.HostRelease(0, "PowerUp");
+                PlayerControllerCustom tiger = pc.transformationManager.Controllers[1];
+                Assert.True(pc.transformationManager.IsTransformed);
+
+                CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+                CinematicManager.StartFastCinematic();
+                Assert.True(tiger.Invisible);
+                CinematicManager.StopCurrentFastCine();
+                Assert.False(tiger.Invisible);
+            }
+            finally
+            {
+                CinematicManager.isInCinematic = false;
+                CustomSceneManager.currentMapType = mapTypeBefore;
+            }
+        }
     }
 }
