@@ -78,5 +78,27 @@ namespace Level
             Assert.True(door.activeSelf);
             Assert.Contains(DarkTonic.MasterAudio.MasterAudio.HostFiredEvents, e => e.customEventName == "Crate_Break");
         }
+
+        // A crate that breaks over time breaks over time again when its object is reused.
+        [Fact]
+        public void ACrateBreakingOverTimeBreaksAgainWhenReused()
+        {
+            TestWorld.Reset();
+            if (GlobalParam.FxList == null)
+            {
+                GlobalParam.LoadAll();
+            }
+            Destructible crate = Crate("Fuse", 2f, 2f);
+            crate.reallyDestroy = false;                          // kept, as the pool keeps it
+            crate.gameObject.AddComponent<DestroyOverTime>().delayBetweenHits = 0.5f;
+            EngineHost.StepSeconds(1.2f);
+            Assert.True(crate.wasDestroyed);
+
+            crate.gameObject.SetActive(false);                    // put away, then taken again
+            crate.gameObject.SetActive(true);
+            Assert.False(crate.wasDestroyed);
+            EngineHost.StepSeconds(1.2f);
+            Assert.True(crate.wasDestroyed);
+        }
     }
 }
