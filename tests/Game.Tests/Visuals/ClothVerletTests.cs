@@ -8,12 +8,13 @@ namespace Visuals
     // column follows them and the rest falls under its force, its links keeping their length.
     public class ClothVerletTests
     {
-        [Fact]
-        public void BannerHangsFromItsAttachPointsAndFollowsThem()
+        // A 3 by 2 banner of one-unit links under a downward force, still inactive, with its two
+        // attach points at the origin.
+        private static ClothVerlet Banner(Vector3 position)
         {
-            TestWorld.Reset();
             var go = new GameObject("banner");
             go.SetActive(false);
+            go.transform.position = position;
             var cloth = go.AddComponent<ClothVerlet>();
             cloth.resolutionX = 3;
             cloth.resolutionY = 2;
@@ -23,6 +24,15 @@ namespace Visuals
             cloth.speedLimit = 5f;
             cloth.attachedA = new GameObject("A").transform;
             cloth.attachedB = new GameObject("B").transform;
+            return cloth;
+        }
+
+        [Fact]
+        public void BannerHangsFromItsAttachPointsAndFollowsThem()
+        {
+            TestWorld.Reset();
+            ClothVerlet cloth = Banner(Vector3.zero);
+            GameObject go = cloth.gameObject;
             // One link apart, as the rows are.
             cloth.attachedB.position = new Vector3(1f, 0f, 0f);
             go.SetActive(true);
@@ -50,18 +60,8 @@ namespace Visuals
         public void BannerAtADepthPastItsSpeedLimitStillHangs()
         {
             TestWorld.Reset();
-            var go = new GameObject("banner");
-            go.SetActive(false);
-            go.transform.position = new Vector3(0f, 0f, 10f);
-            var cloth = go.AddComponent<ClothVerlet>();
-            cloth.resolutionX = 3;
-            cloth.resolutionY = 2;
-            cloth.segmentLength = 1f;
-            cloth.massGradiant = AnimationCurve.Constant(0f, 1f, 0.9f);
-            cloth.globalForce = new Vector3(0f, -10f, 0f);
-            cloth.speedLimit = 5f;
-            cloth.attachedA = new GameObject("A").transform;
-            cloth.attachedB = new GameObject("B").transform;
+            ClothVerlet cloth = Banner(new Vector3(0f, 0f, 10f));
+            GameObject go = cloth.gameObject;
             // The first frame gathers the cloth on A (10 from the origin); it then falls again.
             cloth.attachedA.position = new Vector3(0f, 0f, 10f);
             cloth.attachedB.position = new Vector3(1f, 0f, 10f);
