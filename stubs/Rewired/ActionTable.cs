@@ -6,13 +6,13 @@ namespace Rewired
     /// <summary>
     /// The one table of input actions: ids and names. Where the ids come from:
     /// - "Move Horizontal" = 0 and "Move Vertical" = 1: InputHandler.UpdateInputs reads GetAxis(0) / GetAxis(1)
-    ///   (its comment names them), and PlayerNetSpawner.2 reads GetAxis(0) > 0.9 as "right".
-    /// - "Change Player" = 15 and "Change Player Left" = 21: PlayerNetSpawner.2 uses GetButtonShortPressUp(15) / (21)
+    ///   (its comment names them), and PlayerNetSpawner reads GetAxis(0) > 0.9 as "right".
+    /// - "Change Player" = 15 and "Change Player Left" = 21: PlayerNetSpawner uses GetButtonShortPressUp(15) / (21)
     ///   where PlayerState_ChoosePlayer uses (int)InputType.changePlayer / changePlayerLeft; InputNeeded's default
     ///   mask 32768 (bit 15) is InputType 15 = changePlayer.
-    /// - "Jump" = 12: PlayerNetSpawner.2 joins a player on GetButtonDown(12) or (32), where PlayerState_ChoosePlayer
+    /// - "Jump" = 12: PlayerNetSpawner joins a player on GetButtonDown(12) or (32), where PlayerState_ChoosePlayer
     ///   uses (int)InputType.jump.
-    /// - "MenuValidate" = 32, "MenuCancel" = 33: PlayerNetSpawner.2 (confirm with 32, "/*Cancel*/" on 33).
+    /// - "MenuValidate" = 32, "MenuCancel" = 33: PlayerNetSpawner (confirm with 32, "/*Cancel*/" on 33).
     /// - "MenuLeft" = 34, "MenuRight" = 35: AdventureMapSelection's MENU_LEFT_ACTION_ID / MENU_RIGHT_ACTION_ID.
     /// - 20 ("L1") and 14 ("Circle"): EnemyGroundControlledBaseState's godModeButtonL1 / godModeButtonCircle;
     ///   29 held with 4 (Attack) or 22 toggles the film mode in PlayerState_GodMode.
