@@ -791,8 +791,8 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			{
 				Vector2 direction = Curve.points[i].PositionWorldScaled - Curve.points[i + 1].PositionWorldScaled;
 				LevelArtPointType typeBefore = GetLevelArtPointType(i, direction, AB);
-				Vector2 direction2 = Curve.points[i + 1].PositionWorldScaled - Curve.points[i + 2].PositionWorldScaled;
-				LevelArtPointType typeAfter = GetLevelArtPointType(i + 1, direction2, BC);
+				Vector2 nextDirection = Curve.points[i + 1].PositionWorldScaled - Curve.points[i + 2].PositionWorldScaled;
+				LevelArtPointType typeAfter = GetLevelArtPointType(i + 1, nextDirection, BC);
 				bool isExterior = Vector3.Cross(AB, BC).z < 0f;
 				bool goesUp = AC.y > 0f;
 				bool isRoof = typeBefore == LevelArtPointType.roof || typeAfter == LevelArtPointType.roof;
@@ -894,11 +894,11 @@ public class BGCurveToBoxCollider : MonoBehaviour
 							{
 								activatedAreaX = (1f - minimumNeededRoom) * 0.9f;
 							}
-							Transform[] cornerPoints2 = SpawnCorner(maxRatioOtherCoordinate, i, B, AB, angle, allLevelArt, BC, isExterior, isRoof, goesUp, cornerObjects[index], activatedAreaX, effectiveMinStretch, effectiveMaxStretch, out var instantiatedLevelArtCornerOut2);
+							Transform[] shrunkCornerPoints = SpawnCorner(maxRatioOtherCoordinate, i, B, AB, angle, allLevelArt, BC, isExterior, isRoof, goesUp, cornerObjects[index], activatedAreaX, effectiveMinStretch, effectiveMaxStretch, out var shrunkCornerInstance);
 							if (!goesUp)
 							{
-								overrideEndPointForGraphics = cornerPoints2[0].position;
-								overrideNextStartPointForGraphics = cornerPoints2[1].position;
+								overrideEndPointForGraphics = shrunkCornerPoints[0].position;
+								overrideNextStartPointForGraphics = shrunkCornerPoints[1].position;
 								if (isExterior)
 								{
 									overrideNextStartPointForColliders = B + BC.normalized * thickness;
@@ -911,8 +911,8 @@ public class BGCurveToBoxCollider : MonoBehaviour
 									B -= AB.normalized * thickness;
 									AB = B - A;
 								}
-								overrideEndPointForGraphics = cornerPoints2[1].position;
-								overrideNextStartPointForGraphics = cornerPoints2[0].position;
+								overrideEndPointForGraphics = shrunkCornerPoints[1].position;
+								overrideNextStartPointForGraphics = shrunkCornerPoints[0].position;
 							}
 						}
 					}
@@ -1081,9 +1081,9 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		MeshBuilder[] meshBuilders = levelArtObjectInstantiated.GetComponentsInChildren<MeshBuilder>();
 		foreach (MeshBuilder meshBuilder in meshBuilders)
 		{
-			Color colorToChange2 = meshBuilder.myColor;
-			ChangeColor(ref colorToChange2);
-			meshBuilder.myColor = colorToChange2;
+			Color meshBuilderColor = meshBuilder.myColor;
+			ChangeColor(ref meshBuilderColor);
+			meshBuilder.myColor = meshBuilderColor;
 			meshBuilder.CompleteBuildMesh();
 		}
 	}
@@ -1310,29 +1310,29 @@ public class BGCurveToBoxCollider : MonoBehaviour
 										room = 1f - (minimumNeededRoom + candidates[index].scaleDependingOfBox * minStretch);
 										scale = Mathf.Clamp(room / candidates[index].scaleDependingOfBox, minStretch, 1f);
 									}
-									GameObject instance2 = UnityEngine.Object.Instantiate(candidates[index].gameObject);
-									InitSpawnedObject(AB, angle, instance2, candidates[index].gameObject.transform.localScale);
-									ChangeToDesiredScale(instance2, scale);
+									GameObject shortCap = UnityEngine.Object.Instantiate(candidates[index].gameObject);
+									InitSpawnedObject(AB, angle, shortCap, candidates[index].gameObject.transform.localScale);
+									ChangeToDesiredScale(shortCap, scale);
 									if (flipX)
 									{
-										instance2.transform.localScale = new Vector3(0f - instance2.transform.localScale.x, instance2.transform.localScale.y, instance2.transform.localScale.z);
-										CornerTrigger cornerTrigger2 = instance2.GetComponentInChildren<CornerTrigger>();
-										if ((bool)cornerTrigger2)
+										shortCap.transform.localScale = new Vector3(0f - shortCap.transform.localScale.x, shortCap.transform.localScale.y, shortCap.transform.localScale.z);
+										CornerTrigger shortCapTrigger = shortCap.GetComponentInChildren<CornerTrigger>();
+										if ((bool)shortCapTrigger)
 										{
-											cornerTrigger2.directionSign *= -1f;
+											shortCapTrigger.directionSign *= -1f;
 										}
 									}
-									Transform startPoint2 = instance2.FindComponentInChildWithTag<Transform>("StartPoint");
-									Transform endPoint2 = instance2.FindComponentInChildWithTag<Transform>("EndPoint");
-									instance2.transform.position = (flipX ? ((Vector3)overrideA + (instance2.transform.position - endPoint2.position) + Vector3.forward * base.transform.position.z) : ((Vector3)overrideB + (instance2.transform.position - endPoint2.position) + Vector3.forward * base.transform.position.z));
-									ApplyGameObjectParameters(allLevelArtObject, curveIndex, instance2);
+									Transform shortCapStart = shortCap.FindComponentInChildWithTag<Transform>("StartPoint");
+									Transform shortCapEnd = shortCap.FindComponentInChildWithTag<Transform>("EndPoint");
+									shortCap.transform.position = (flipX ? ((Vector3)overrideA + (shortCap.transform.position - shortCapEnd.position) + Vector3.forward * base.transform.position.z) : ((Vector3)overrideB + (shortCap.transform.position - shortCapEnd.position) + Vector3.forward * base.transform.position.z));
+									ApplyGameObjectParameters(allLevelArtObject, curveIndex, shortCap);
 									if (flipX)
 									{
-										overrideStartPointForGraphics = startPoint2.position;
+										overrideStartPointForGraphics = shortCapStart.position;
 									}
 									else
 									{
-										overrideEndPointForGraphics = startPoint2.position;
+										overrideEndPointForGraphics = shortCapStart.position;
 									}
 								}
 							}
@@ -1368,8 +1368,8 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		}
 		else
 		{
-			Vector2 direction2 = Curve.points[curveIndex].PositionWorldScaled - Curve.points[curveIndex + 1].PositionWorldScaled;
-			currentLevelArtPointType = GetLevelArtPointType(curveIndex, direction2, AB);
+			Vector2 direction = Curve.points[curveIndex].PositionWorldScaled - Curve.points[curveIndex + 1].PositionWorldScaled;
+			currentLevelArtPointType = GetLevelArtPointType(curveIndex, direction, AB);
 		}
 		switch (currentLevelArtPointType)
 		{
@@ -1417,18 +1417,18 @@ public class BGCurveToBoxCollider : MonoBehaviour
 				}
 			}
 		}
-		foreach (LevelArtObject item2 in artObjectsForThisPoint)
+		foreach (LevelArtObject levelArtObject in artObjectsForThisPoint)
 		{
-			if ((bool)item2.gameObject && (bool)item2.startPoint && (bool)item2.endPoint)
+			if ((bool)levelArtObject.gameObject && (bool)levelArtObject.startPoint && (bool)levelArtObject.endPoint)
 			{
-				item2.excluded = false;
+				levelArtObject.excluded = false;
 			}
 		}
-		foreach (LevelArtObject item3 in artObjectsForThisPoint)
+		foreach (LevelArtObject levelArtObject in artObjectsForThisPoint)
 		{
-			if (item3.gameObject == null)
+			if (levelArtObject.gameObject == null)
 			{
-				emptyRatio += item3.ratioRandom;
+				emptyRatio += levelArtObject.ratioRandom;
 			}
 		}
 		if (emptyRatio > (float)currentRandomLevelArt.NextDouble())
@@ -1446,7 +1446,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		// so it runs from 0 to 90 degrees. Below the global max slope, segments going right are
 		// floor and those going left are roof.
 		slopeAngle = ((direction.x < 0f) ? Vector2.Angle(direction, Vector2.left) : Vector2.Angle(direction, Vector2.right));
-		if (slopeAngle < (float)GlobalParam.GlobalGameParam.maxSlopeAngle)
+		if (slopeAngle < GlobalParam.GlobalGameParam.maxSlopeAngle)
 		{
 			float segmentAngle = Vector2.Angle(Vector2.right, AB);
 			result = ((!(segmentAngle > 90f)) ? LevelArtPointType.horizontal : LevelArtPointType.roof);
@@ -1943,10 +1943,10 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		{
 			pointOrientations.Add(GetOrientation(pointV, m));
 		}
-		for (int index2 = 0; index2 < pointV.Count; index2++)
+		for (int pointIndex = 0; pointIndex < pointV.Count; pointIndex++)
 		{
-			Vector2 normOffset = new Vector2((0f - angleNormals[index2].x) * normalShift, (0f - angleNormals[index2].y) * normalShift) + angleNormals[index2] * param.size.x;
-			pointV[index2] += normOffset;
+			Vector2 normOffset = new Vector2((0f - angleNormals[pointIndex].x) * normalShift, (0f - angleNormals[pointIndex].y) * normalShift) + angleNormals[pointIndex] * param.size.x;
+			pointV[pointIndex] += normOffset;
 		}
 		Vector2 otherEnd = Vector2.zero;
 		Vector2 normalEnd = Vector2.zero;
@@ -1976,20 +1976,20 @@ public class BGCurveToBoxCollider : MonoBehaviour
 					}
 				}
 			}
-			for (int other2 = 1; other2 < pointV.Count; other2++)
+			for (int edgeEnd = 1; edgeEnd < pointV.Count; edgeEnd++)
 			{
 				// Skips the two edges that touch the current point, since they always meet its
 				// normal at the point itself.
-				if (current == other2 || current == other2 - 1)
+				if (current == edgeEnd || current == edgeEnd - 1)
 				{
 					continue;
 				}
-				if (MagicGeometry.IsSegmentIntersect(pointV[current], normalEnd, pointV[other2], pointV[other2 - 1], ref intersection))
+				if (MagicGeometry.IsSegmentIntersect(pointV[current], normalEnd, pointV[edgeEnd], pointV[edgeEnd - 1], ref intersection))
 				{
-					float intersectionDistance2 = Vector2.Distance(normalEnd, intersection);
-					if (depth > intersectionDistance2)
+					float edgeIntersectionDistance = Vector2.Distance(normalEnd, intersection);
+					if (depth > edgeIntersectionDistance)
 					{
-						depth = intersectionDistance2;
+						depth = edgeIntersectionDistance;
 						pointV[current] = intersection;
 					}
 				}
@@ -2017,18 +2017,15 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		// pointV. Outline 0 is nudged 0.0001 along the normal off outline 1.
 		for (int n2 = 0; n2 < innerPoints.Count; n2++)
 		{
-			Vector3 item = new Vector3(pointV[n2].x + angleNormals[n2].x * 0.0001f, pointV[n2].y + angleNormals[n2].y * 0.0001f, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ);
-			pointToFill[0].Add(item);
+			pointToFill[0].Add(new Vector3(pointV[n2].x + angleNormals[n2].x * 0.0001f, pointV[n2].y + angleNormals[n2].y * 0.0001f, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ));
 		}
 		for (int n3 = 0; n3 < innerPoints.Count; n3++)
 		{
-			Vector3 item2 = new Vector3(pointV[n3].x, pointV[n3].y, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ);
-			pointToFill[1].Add(item2);
+			pointToFill[1].Add(new Vector3(pointV[n3].x, pointV[n3].y, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ));
 		}
 		for (int n4 = 0; n4 < innerPoints.Count; n4++)
 		{
-			Vector3 item3 = new Vector3(innerPoints[n4].x, innerPoints[n4].y, Mathf.Clamp(param.profile.Evaluate(profileStepRatio), -1f, 1f) * param.size.y - param.ajustZ);
-			pointToFill[2].Add(item3);
+			pointToFill[2].Add(new Vector3(innerPoints[n4].x, innerPoints[n4].y, Mathf.Clamp(param.profile.Evaluate(profileStepRatio), -1f, 1f) * param.size.y - param.ajustZ));
 		}
 		List<Vector2> newPoints = new List<Vector2>();
 		List<Vector2> newNormals = new List<Vector2>();
@@ -2122,8 +2119,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		float uvStep = 1f / Mathf.Max(1f, param.profileStep);
 		for (int q = 0; q < pointV.Count; q++)
 		{
-			Vector3 item4 = new Vector3(pointV[q].x, pointV[q].y, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ);
-			vertices.Add(item4);
+			vertices.Add(new Vector3(pointV[q].x, pointV[q].y, Mathf.Clamp(param.profile.Evaluate(0f), -1f, 1f) * param.size.y - param.ajustZ));
 			// The texture is split into three horizontal bands: top third (0.666..1) for
 			// horizontal ground, middle third for walls, bottom third for roofs. Wall U is negated
 			// on the left side so the texture runs the same way on both wall faces.
