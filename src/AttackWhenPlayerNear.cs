@@ -80,16 +80,16 @@ public class AttackWhenPlayerNear : MonoBehaviour
 		}
 		if (this.controller && !this.controller.IsDead && (!this.onlyGrounded || this.controller.GetIsGrounded()) && this.controller.stateMachine)
 		{
-			// The flag being true means "do not trigger"; each later test can only set it, never
+			// blocked being true means "do not trigger"; each later test can only set it, never
 			// clear it, except the OnlyInState lists, which start true.
-			bool flag = false;
+			bool blocked = false;
 			if (this.stateTestType == AttackWhenPlayerNear.StateTestType.OnlyNotInState)
 			{
 				for (int i = 0; i < this.stateDoNotTrigger.Length; i++)
 				{
 					if (this.controller.stateMachine.ActiveTags[this.stateDoNotTrigger[i]])
 					{
-						flag = true;
+						blocked = true;
 						break;
 					}
 				}
@@ -97,13 +97,13 @@ public class AttackWhenPlayerNear : MonoBehaviour
 			else if (this.stateTestType == AttackWhenPlayerNear.StateTestType.OnlyInState)
 			{
 				// With OnlyInState an empty list blocks triggering entirely, since no tag can
-				// clear the flag.
-				flag = true;
+				// clear blocked.
+				blocked = true;
 				for (int j = 0; j < this.onlyTriggerInThisStates.Length; j++)
 				{
 					if (this.controller.stateMachine.ActiveTags[this.onlyTriggerInThisStates[j]])
 					{
-						flag = false;
+						blocked = false;
 						break;
 					}
 				}
@@ -111,19 +111,19 @@ public class AttackWhenPlayerNear : MonoBehaviour
 			Custom2DController custom2DController = null;
 			// The player condition checks run only when a player is in range, and only on the
 			// first player found.
-			if (!flag && this.RespectPosition(ref custom2DController))
+			if (!blocked && this.RespectPosition(ref custom2DController))
 			{
 				if (custom2DController)
 				{
 					if (this.onlyPlayerGrounded && !custom2DController.GetIsGrounded())
 					{
-						flag = true;
+						blocked = true;
 					}
 					else if (this.onlyPlayerNotGrounded && custom2DController.GetIsGrounded())
 					{
-						flag = true;
+						blocked = true;
 					}
-					if (!flag)
+					if (!blocked)
 					{
 						// Unlike the enemy's own state loops, these do not break early; the result
 						// is the same because each hit writes the same value.
@@ -133,24 +133,24 @@ public class AttackWhenPlayerNear : MonoBehaviour
 							{
 								if (custom2DController.stateMachine.ActiveTags[this.playerTargetStateDoNotTrigger[k]])
 								{
-									flag = true;
+									blocked = true;
 								}
 							}
 						}
 						else if (this.playerTargetStateTestType == AttackWhenPlayerNear.StateTestType.OnlyInState)
 						{
-							flag = true;
+							blocked = true;
 							for (int l = 0; l < this.playerTargetOnlyTriggerInThisStates.Length; l++)
 							{
 								if (custom2DController.stateMachine.ActiveTags[this.playerTargetOnlyTriggerInThisStates[l]])
 								{
-									flag = false;
+									blocked = false;
 								}
 							}
 						}
 					}
 				}
-				if (!flag)
+				if (!blocked)
 				{
 					this.Triggers(custom2DController);
 				}
