@@ -90,8 +90,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 	/// </summary>
 	private void PreProcessFSM()
 	{
-		MusicCycle[] array = allCycles;
-		foreach (MusicCycle musicCycle in array)
+		foreach (MusicCycle musicCycle in allCycles)
 		{
 			PlayMakerFSM[] toDo = musicCycle.toDo;
 			foreach (PlayMakerFSM playMakerFSM in toDo)
@@ -109,22 +108,21 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 				}
 			}
 		}
-		OnShotEvent[] array2 = allOneShotEvents;
-		foreach (OnShotEvent onShotEvent in array2)
+		foreach (OnShotEvent onShotEvent in allOneShotEvents)
 		{
 			PlayMakerFSM[] toDo = onShotEvent.toDo;
-			foreach (PlayMakerFSM playMakerFSM2 in toDo)
+			foreach (PlayMakerFSM playMakerFSM in toDo)
 			{
-				if ((bool)playMakerFSM2)
+				if ((bool)playMakerFSM)
 				{
 					try
 					{
-						playMakerFSM2.Preprocess();
+						playMakerFSM.Preprocess();
 					}
 					catch
 					{
 					}
-					playMakerFSM2.enabled = false;
+					playMakerFSM.enabled = false;
 				}
 			}
 		}
@@ -132,13 +130,11 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 
 	private void ResetAllTrigger()
 	{
-		OnShotEvent[] array = allOneShotEvents;
-		foreach (OnShotEvent onShotEvent in array)
+		foreach (OnShotEvent onShotEvent in allOneShotEvents)
 		{
 			onShotEvent.Triggered = false;
 		}
-		MusicCycle[] array2 = allCycles;
-		foreach (MusicCycle musicCycle in array2)
+		foreach (MusicCycle musicCycle in allCycles)
 		{
 			// -100 is far from any playback time, so the first matching cycle window always passes
 			// the repeat check.
@@ -175,16 +171,16 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 					}
 					// This is the playback position in seconds. For example, 88200 samples at
 					// 44100 Hz is 2 s.
-					float num = (float)audioSource.timeSamples / (float)audioSource.clip.frequency;
+					float playbackTime = (float)audioSource.timeSamples / (float)audioSource.clip.frequency;
 					// Time going backwards means the song looped or restarted, so every trigger is
 					// armed again.
-					if (num < lastCurrentTime)
+					if (playbackTime < lastCurrentTime)
 					{
 						ResetAllTrigger();
 					}
-					OneShotsHandling(num);
-					CycleHandling(num);
-					lastCurrentTime = num;
+					OneShotsHandling(playbackTime);
+					CycleHandling(playbackTime);
+					lastCurrentTime = playbackTime;
 				}
 				else
 				{
@@ -221,14 +217,14 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 			}
 			// This is the time elapsed since the most recent cycle start. For example, start 2,
 			// duration 4 and time 10.05 gives 0.05, which fires when the tolerance is 0.1.
-			float num = Mathf.Repeat(currentTime - allCycles[i].startAtSecond, allCycles[i].duration);
+			float timeSinceCycleStart = Mathf.Repeat(currentTime - allCycles[i].startAtSecond, allCycles[i].duration);
 			// The distance from the last trigger must be nearly a whole duration, so a window
 			// spanning several frames fires only once.
-			if (num <= maxTimeDiffForTriggeringEvents && Mathf.Abs(allCycles[i].LastTimeTriggered - currentTime) > allCycles[i].duration - maxTimeDiffForTriggeringEvents)
+			if (timeSinceCycleStart <= maxTimeDiffForTriggeringEvents && Mathf.Abs(allCycles[i].LastTimeTriggered - currentTime) > allCycles[i].duration - maxTimeDiffForTriggeringEvents)
 			{
 				// This stores the exact cycle start rather than the frame time, so drift does not
 				// build up.
-				allCycles[i].LastTimeTriggered = currentTime - num;
+				allCycles[i].LastTimeTriggered = currentTime - timeSinceCycleStart;
 				TriggerActions(allCycles[i].toDo);
 			}
 		}
