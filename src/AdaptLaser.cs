@@ -58,32 +58,32 @@ public class AdaptLaser : MonoBehaviour
 			}
 			// Distance is divided by the object's Y scale, so the beam length is in local units
 			// and matches once scaled.
-			float num = ((Vector2)startTransform[i].position - (Vector2)target.position).magnitude / base.transform.lossyScale.y;
+			float laserLength = ((Vector2)startTransform[i].position - (Vector2)target.position).magnitude / base.transform.lossyScale.y;
 			if (lineRend != null && (bool)lineRend[i])
 			{
 				// The last point sits at the beam's end along local Y; a 3-point line gets its
 				// middle point at half length.
-				lineRend[i].SetPosition(lineRend[i].positionCount - 1, new Vector3(0f, num, 0f));
+				lineRend[i].SetPosition(lineRend[i].positionCount - 1, new Vector3(0f, laserLength, 0f));
 				if (lineRend[i].positionCount == 3)
 				{
-					lineRend[i].SetPosition(1, new Vector3(0f, num * 0.5f, 0f));
+					lineRend[i].SetPosition(1, new Vector3(0f, laserLength * 0.5f, 0f));
 				}
 			}
 			// The offset extends only the collider, not the drawn line; the collider is centered
 			// at half its length so it starts at the origin.
-			num += laserSizeOffset;
+			laserLength += laserSizeOffset;
 			if ((bool)laserCollider)
 			{
-				laserCollider.size = new Vector2(laserCollider.size.x, num);
-				laserCollider.offset = new Vector2(laserCollider.offset.x, num * 0.5f);
+				laserCollider.size = new Vector2(laserCollider.size.x, laserLength);
+				laserCollider.offset = new Vector2(laserCollider.offset.x, laserLength * 0.5f);
 			}
-			Vector3 vector = target.position - startTransform[i].position;
-			float z = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
+			Vector3 toTarget = target.position - startTransform[i].position;
+			float angleToTarget = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
 			// Subtracting 90 degrees makes the local up axis point at the target, matching the
 			// beam drawn along Y. With several starts, the target ends up facing away from the
 			// last one.
-			startTransform[i].rotation = Quaternion.AngleAxis(z - 90f, Vector3.forward);
-			target.rotation = Quaternion.AngleAxis(z - 90f, Vector3.forward);
+			startTransform[i].rotation = Quaternion.AngleAxis(angleToTarget - 90f, Vector3.forward);
+			target.rotation = Quaternion.AngleAxis(angleToTarget - 90f, Vector3.forward);
 		}
 	}
 }
