@@ -14,11 +14,11 @@ public class AllOptionsMenu : MonoBehaviour
 
 	private void OnEnable()
 	{
-		GameObject gameObject = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
-		if ((bool)gameObject)
+		GameObject firstActiveObject = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
+		if ((bool)firstActiveObject)
 		{
 			EventSystem.current.SetSelectedGameObject(null);
-			EventSystem.current.SetSelectedGameObject(gameObject);
+			EventSystem.current.SetSelectedGameObject(firstActiveObject);
 		}
 		PlayerUI playerUI = PlayerUI.GetPlayerUI();
 		// Adds to the cancel override on enable and removes it on disable so only open menus
