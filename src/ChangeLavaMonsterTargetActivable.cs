@@ -85,11 +85,11 @@ public class ChangeLavaMonsterTargetActivable : ReferenceActivable
 			Transform transformFromObjectParameter = GetTransformFromObjectParameter(newTarget);
 			if ((bool)transformFromObjectParameter)
 			{
-				Transform transform = MagicGameObject.FindChildRecursive(transformFromObjectParameter, boneName);
-				if ((bool)transform)
+				Transform bone = MagicGameObject.FindChildRecursive(transformFromObjectParameter, boneName);
+				if ((bool)bone)
 				{
 					reference.SetPlayerAlly(false);
-					reference.target = transform;
+					reference.target = bone;
 				}
 			}
 			break;
@@ -128,10 +128,10 @@ public class ChangeLavaMonsterTargetActivable : ReferenceActivable
 		{
 			// First() throws on an empty Reference, and the cast throws if the first entry is not
 			// a GameObject.
-			GameObject gameObject = (GameObject)(param as Reference).References.First();
-			if ((bool)gameObject)
+			GameObject firstReferenced = (GameObject)(param as Reference).References.First();
+			if ((bool)firstReferenced)
 			{
-				return gameObject.transform;
+				return firstReferenced.transform;
 			}
 		}
 		return null;
