@@ -150,9 +150,9 @@ public class ChangeTransformOverTimeActivable : ReferenceActivable
 	/// </summary>
 	public override void Load()
 	{
-		bool flag = instant;
+		bool wasInstant = instant;
 		instant = true;
 		Activate();
-		instant = flag;
+		instant = wasInstant;
 	}
 }
