@@ -82,16 +82,16 @@ public class ChangeFightColliderparameterTargetActivable : ReferenceActivable
 		{
 			// Only the first FightCollider found is changed; other FightColliders in the hierarchy
 			// keep their values.
-			FightCollider componentInChildren = reference.GetComponentInChildren<FightCollider>();
-			if ((bool)componentInChildren)
+			FightCollider fightCollider = reference.GetComponentInChildren<FightCollider>();
+			if ((bool)fightCollider)
 			{
 				if (activated)
 				{
-					ApplyFightColliderParam(paramOnActivate, componentInChildren);
+					ApplyFightColliderParam(paramOnActivate, fightCollider);
 				}
 				else
 				{
-					ApplyFightColliderParam(paramOnDeactivate, componentInChildren);
+					ApplyFightColliderParam(paramOnDeactivate, fightCollider);
 				}
 			}
 		}
