@@ -34,9 +34,9 @@ public class AdditionalStates : MonoBehaviour
 				{
 					// Extra tags are combined with myTag, so the child is registered under all of
 					// them.
-					List<string> list = allNewStates[i].additionnalTags.ToList();
-					list.Add(allNewStates[i].myTag);
-					state.AddChild(allNewStates[i].GetState(), list);
+					List<string> tags = allNewStates[i].additionnalTags.ToList();
+					tags.Add(allNewStates[i].myTag);
+					state.AddChild(allNewStates[i].GetState(), tags);
 				}
 				else
 				{
