@@ -718,13 +718,13 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 			SceneRank sceneRank = SaveManager.GetSavedData().savedGameValues.rankPerScene.FirstOrDefault((SceneRank r) => r.scene == SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CurrentLevelDescriptor.levelName);
 			if (sceneRank == null)
 			{
-				SceneRank item = new SceneRank
+				SceneRank newSceneRank = new SceneRank
 				{
 					scene = SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CurrentLevelDescriptor.levelName,
 					WorldId = SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CurrentLevelDescriptor.worldId,
 					rank = (int)finalRank
 				};
-				SaveManager.GetSavedData().savedGameValues.rankPerScene.Add(item);
+				SaveManager.GetSavedData().savedGameValues.rankPerScene.Add(newSceneRank);
 			}
 			else if ((int)finalRank < sceneRank.rank)
 			{
@@ -778,13 +778,13 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 			SceneRank sceneRank = SaveManager.GetSavedData().savedGameValues.rankPerScene.FirstOrDefault((SceneRank r) => r.scene == GlobalParam.LevelDescriptorList.levels[i].name);
 			if (sceneRank == null)
 			{
-				SceneRank item = new SceneRank
+				SceneRank newSceneRank = new SceneRank
 				{
 					scene = GlobalParam.LevelDescriptorList.levels[i].name,
 					WorldId = SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CurrentLevelDescriptor.worldId,
 					rank = 0
 				};
-				SaveManager.GetSavedData().savedGameValues.rankPerScene.Add(item);
+				SaveManager.GetSavedData().savedGameValues.rankPerScene.Add(newSceneRank);
 			}
 			else if ((int)finalRank < sceneRank.rank)
 			{
