@@ -699,7 +699,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		finalRank = GetRank(globalValue);
 		// A team S also requires every collectible coin, so a perfect average on the other stats
 		// with missing coins is capped at A.
-		if ((double)coinValue != (double)1f && finalRank == Rank.S)
+		if (coinValue != 1f && finalRank == Rank.S)
 		{
 			finalRank = Rank.A;
 		}
