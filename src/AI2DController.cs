@@ -850,11 +850,11 @@ public class AI2DController : Custom2DController {
             // scales all four speeds together by 0.8 to 1.2.
             var min = Mathf.Max(0, 1f - randomSpeedMaxChangeRatio);
             var max = Mathf.Min(float.MaxValue, 1f + randomSpeedMaxChangeRatio);
-            var val = UnityEngine.Random.Range(min, max);
-            runSpeed *= val;
-            maxRunSpeedX *= val;
-            walkSpeed *= val;
-            maxWalkSpeedX *= val;
+            var speedFactor = UnityEngine.Random.Range(min, max);
+            runSpeed *= speedFactor;
+            maxRunSpeedX *= speedFactor;
+            walkSpeed *= speedFactor;
+            maxWalkSpeedX *= speedFactor;
         }
 
         if (spawnWithYZOffset)
