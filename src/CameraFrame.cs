@@ -641,10 +641,10 @@ public class CameraFrame : MonoBehaviour
 
         if (GlobalGameParam.singleton.allowCameraFrameZoom && go && !CinematicManager.isInCinematic)
         {
-            // The offset of +10 cancels against the same z, so a1 is 10 / |normalZValue| clamped
+            // The offset of +10 cancels against the same z, so zoomRatio is 10 / |normalZValue| clamped
             // to 0..1.
-            float a1 = Mathf.Clamp(Mathf.Abs((SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z + 10f - SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z) / Mathf.Abs(SingletonNoEdit<PlayerCamera>.singleton.normalZValue)), 0f, 1f);
-            SingletonNoEdit<PlayerCamera>.singleton.SetCameraFrameZoomLocalPosition(SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition + Vector3.forward * SingletonNoEdit<PlayerCamera>.singleton.GetZNextMove(SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z, SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z + 10f, 0.02f * SingletonNoEdit<PlayerCamera>.singleton.cameraFrameZoomSpeed, a1));
+            float zoomRatio = Mathf.Clamp(Mathf.Abs((SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z + 10f - SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z) / Mathf.Abs(SingletonNoEdit<PlayerCamera>.singleton.normalZValue)), 0f, 1f);
+            SingletonNoEdit<PlayerCamera>.singleton.SetCameraFrameZoomLocalPosition(SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition + Vector3.forward * SingletonNoEdit<PlayerCamera>.singleton.GetZNextMove(SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z, SingletonNoEdit<PlayerCamera>.singleton.cameraZoomHandler.localPosition.z + 10f, 0.02f * SingletonNoEdit<PlayerCamera>.singleton.cameraFrameZoomSpeed, zoomRatio));
         }
 
         // Whenever the merged bounds change, motion on the blocked axis fades in again from 10%
@@ -757,16 +757,16 @@ public class CameraFrame : MonoBehaviour
 
         Vector2 frameMin = Min;
         Vector2 frameMax = Max;
-        Vector2 v1 = new Vector2(frameMax.x, frameMin.y);
-        Vector2 v2 = new Vector2(frameMin.x, frameMax.y);
+        Vector2 bottomRight = new Vector2(frameMax.x, frameMin.y);
+        Vector2 topLeft = new Vector2(frameMin.x, frameMax.y);
 
         // Counts as hit when the center lies in the rectangle or any edge passes near the center.
         // A circle that reaches only a corner can be missed.
         return Contains(collider.offset + (Vector2)collider.transform.position) ||
-               IntersectCircle(collider, v2, frameMax) ||
-               IntersectCircle(collider, frameMax, v1) ||
-               IntersectCircle(collider, v1, frameMin) ||
-               IntersectCircle(collider, frameMin, v2);
+               IntersectCircle(collider, topLeft, frameMax) ||
+               IntersectCircle(collider, frameMax, bottomRight) ||
+               IntersectCircle(collider, bottomRight, frameMin) ||
+               IntersectCircle(collider, frameMin, topLeft);
     }
 
 
