@@ -146,15 +146,15 @@ namespace Cloth2D
 
 					if (j < xPoints - 1 && i < yPoints - 1)
 					{
-						int i1 = j + 1;
-						int i2 = (i + 1) * xPoints;
-						int i3 = i * xPoints;
-						triangles[triangleIdx++] = j + i3;
-						triangles[triangleIdx++] = j + i2;
-						triangles[triangleIdx++] = i1 + i3;
-						triangles[triangleIdx++] = j + i2;
-						triangles[triangleIdx++] = i1 + i2;
-						triangles[triangleIdx++] = i1 + i3;
+						int nextColumn = j + 1;
+						int nextRowStart = (i + 1) * xPoints;
+						int rowStart = i * xPoints;
+						triangles[triangleIdx++] = j + rowStart;
+						triangles[triangleIdx++] = j + nextRowStart;
+						triangles[triangleIdx++] = nextColumn + rowStart;
+						triangles[triangleIdx++] = j + nextRowStart;
+						triangles[triangleIdx++] = nextColumn + nextRowStart;
+						triangles[triangleIdx++] = nextColumn + rowStart;
 					}
 
 				}
