@@ -1127,9 +1127,9 @@ public class Controller2DFightComponent : FightComponent
                         bool giveOverride = attackerFightCompParam.overrideGiveHitFx != string.Empty && attackerFightCompParam.overrideGiveHitFx != "None";
                         bool receiveOverride = overrideReceiveHitFx != string.Empty && overrideReceiveHitFx != "None";
 
-                        string hitFx1 = giveOverride ? attackerFightCompParam.overrideGiveHitFx : receiveOverride ? overrideReceiveHitFx : "HitByPlayer";
+                        string hitFx = giveOverride ? attackerFightCompParam.overrideGiveHitFx : receiveOverride ? overrideReceiveHitFx : "HitByPlayer";
 
-                        SpawnDamageFx(hitFx1, attackerColliderTransform, attackValue, receiverCollider, CustomBehavior.transform);
+                        SpawnDamageFx(hitFx, attackerColliderTransform, attackValue, receiverCollider, CustomBehavior.transform);
 
                         hitInfoBuffer.attacker = attackerFightCompParam.Controller2D.gameObject;
                         hitInfoBuffer.victim = Controller2D.gameObject;
@@ -1148,9 +1148,9 @@ public class Controller2DFightComponent : FightComponent
                         bool giveOverride = attackerFightCompParam.overrideGiveHitFx != string.Empty && attackerFightCompParam.overrideGiveHitFx != "None";
                         bool receiveOverride = overrideReceiveHitFx != string.Empty && overrideReceiveHitFx != "None";
 
-                        string hitFx1 = giveOverride ? attackerFightCompParam.overrideGiveHitFx : receiveOverride ? overrideReceiveHitFx : GlobalParam.FxList.fxReferences.heroHitByEnemyFx;
+                        string hitFx = giveOverride ? attackerFightCompParam.overrideGiveHitFx : receiveOverride ? overrideReceiveHitFx : GlobalParam.FxList.fxReferences.heroHitByEnemyFx;
 
-                        SpawnDamageFx(hitFx1, attackerColliderTransform, attackValue, receiverCollider, CustomBehavior.transform);
+                        SpawnDamageFx(hitFx, attackerColliderTransform, attackValue, receiverCollider, CustomBehavior.transform);
                     }
 
                     StartCoroutine(VelveTec.TordeLinAnimation.IntermitentColors(Controller2D.pixelShaderPresetsComponent, Controller2D.pixelShaderPresetsComponent.SpecialPresetToName(PixelShaderPresets.SpecialPreset.Hit),
