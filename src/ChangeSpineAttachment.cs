@@ -18,14 +18,13 @@ public class ChangeSpineAttachment : MonoBehaviour {
     }
 
     public void ApplyChanges() {
-        SpineChangingAttachment[] spineChangingAttachment = this.spineChangingAttachment;
-        foreach (SpineChangingAttachment spineChangingAttachment2 in spineChangingAttachment) {
+        foreach (SpineChangingAttachment attachmentChange in this.spineChangingAttachment) {
             // Entries without their own renderer take this object's renderer; the assignment is
             // kept for later calls.
-            if (spineChangingAttachment2.skeletonRenderer == null) {
-                spineChangingAttachment2.skeletonRenderer = this.skelRend;
+            if (attachmentChange.skeletonRenderer == null) {
+                attachmentChange.skeletonRenderer = this.skelRend;
             }
-            spineChangingAttachment2.SetNewAttachment();
+            attachmentChange.SetNewAttachment();
         }
     }
 }
