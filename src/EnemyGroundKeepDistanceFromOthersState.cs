@@ -99,16 +99,16 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 	{
 		// If no visible player generates fight zones, there is nothing to wait for, so the state
 		// hands back to normal movement.
-		bool flag = true;
+		bool noPlayerToFight = true;
 		for (int i = 0; i < EnemiesManager.MyInstance.playersList.Count; i++)
 		{
 			if (!EnemiesManager.MyInstance.playersList[i].Invisible && EnemiesManager.MyInstance.playersList[i].GenerateFightZones)
 			{
-				flag = false;
+				noPlayerToFight = false;
 				break;
 			}
 		}
-		if (flag)
+		if (noPlayerToFight)
 		{
 			this.StateMachine.TransitionTo("NormalMovement", null, false);
 			return;
@@ -163,48 +163,48 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 			this.StateMachine.TransitionTo("FightGoNearPlayer", null, false);
 			return;
 		}
-		bool flag2 = false;
-		float num = 1f;
-		int num2 = -1;
-		float num3 = 0f;
-		float num4 = this.sizeCategory.offsetFromPlayerInWaitingZone;
+		bool needToMove = false;
+		float ratio = 1f;
+		int sign = -1;
+		float directionValue = 0f;
+		float waitingOffset = this.sizeCategory.offsetFromPlayerInWaitingZone;
 		this.controller.GetplayersList(ref this.playersList);
 		Custom2DController closestController = VelveTec.TordeLinGeometry.GetClosestController(this.playersList, position);
-		bool flag3 = this.playersList.Count > 0 && closestController;
-		Vector2 vector = Vector2.zero;
-		Vector2 vector2 = Vector2.zero;
-		float num5 = 0f;
+		bool hasClosestPlayer = this.playersList.Count > 0 && closestController;
+		Vector2 moveTarget = Vector2.zero;
+		Vector2 offsetOrigin = Vector2.zero;
+		float distanceToClosestPlayer = 0f;
 		this.isMovingFromCloseEnemies = false;
-		if (flag3)
+		if (hasClosestPlayer)
 		{
-			vector2 = closestController.transform.position;
-			num3 = vector2.x - position.x;
-			num5 = (vector2 - (Vector2)position).magnitude;
+			offsetOrigin = closestController.transform.position;
+			directionValue = offsetOrigin.x - position.x;
+			distanceToClosestPlayer = (offsetOrigin - (Vector2)position).magnitude;
 		}
 		// If the player is closer than the waiting offset, the enemy retreats to the nearest free
 		// slot beside a player.
-		if (flag3 && num5 < this.sizeCategory.offsetFromPlayerInWaitingZone)
+		if (hasClosestPlayer && distanceToClosestPlayer < this.sizeCategory.offsetFromPlayerInWaitingZone)
 		{
 			this.possibleTargets.Clear();
-			this.GetAllPosiblePositions(position, vector2, this.possibleTargets);
+			this.GetAllPosiblePositions(position, offsetOrigin, this.possibleTargets);
 			int minIndexDistanceFrom = MagicGeometry.GetMinIndexDistanceFrom(this.possibleTargets, position.x);
 			if (minIndexDistanceFrom != -1)
 			{
-				vector2 = position;
+				offsetOrigin = position;
 				// The chosen spot is overshot by 2 × offsetRecalibration, away from this enemy's
 				// own position, and the whole step is then scaled by 1.5. For example, with
 				// position 8, candidate 10 and recalibration 0.5, the value is 11 and the target
 				// is 8 + 1.5 × 3 = 12.5.
-				float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - vector2.x) * 2f * this.sizeCategory.offsetRecalibration;
-				num2 = (int)Mathf.Sign(value - position.x);
-				num3 = value - vector2.x;
-				num = 1.5f;
-				vector = new Vector3(vector2.x + num * num3, position.y, position.z);
-				flag2 = true;
+				float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - offsetOrigin.x) * 2f * this.sizeCategory.offsetRecalibration;
+				sign = (int)Mathf.Sign(value - position.x);
+				directionValue = value - offsetOrigin.x;
+				ratio = 1.5f;
+				moveTarget = new Vector3(offsetOrigin.x + ratio * directionValue, position.y, position.z);
+				needToMove = true;
 				// The remembered wall is cleared once the retreat heads toward that wall, or once
 				// the enemy is within one recalibration of its spot. Otherwise
 				// GetAllPosiblePositions would keep discarding that whole side.
-				if (this.hadWallAt != 0 && (num2 == this.hadWallAt || Mathf.Abs(this.possibleTargets[minIndexDistanceFrom] - position.x) < this.sizeCategory.offsetRecalibration))
+				if (this.hadWallAt != 0 && (sign == this.hadWallAt || Mathf.Abs(this.possibleTargets[minIndexDistanceFrom] - position.x) < this.sizeCategory.offsetRecalibration))
 				{
 					this.hadWallAt = 0;
 				}
@@ -212,47 +212,47 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 		}
 		else if (!this.randomChoose)
 		{
-			if (flag3 && this.ThereIsNobodyTowardNearestPlayer(closestController) && this.controller.IsGrounded)
+			if (hasClosestPlayer && this.ThereIsNobodyTowardNearestPlayer(closestController) && this.controller.IsGrounded)
 			{
-				this.GoTowardPlayer(position, ref flag2, ref num, ref num2, ref num3, ref vector, ref vector2);
+				this.GoTowardPlayer(position, ref needToMove, ref ratio, ref sign, ref directionValue, ref moveTarget, ref offsetOrigin);
 			}
 			else
 			{
 				Transform closestEnemy = VisibilityUtility.GetClosestEnemy(this.fight.GetAllEnemies(), this.controller.transform, true);
-				bool flag4 = false;
+				bool closestEnemyIsMovingAway = false;
 				if (closestEnemy)
 				{
-					Custom2DController component = closestEnemy.GetComponent<Custom2DController>();
-					if (component)
+					Custom2DController closestEnemyController = closestEnemy.GetComponent<Custom2DController>();
+					if (closestEnemyController)
 					{
 						// This asks the nearest enemy whether it is already stepping away. If it
 						// is, this enemy holds still, so only one of a crowded pair moves.
-						component.stateMachine.SendMessageToStateMachineRef(EnemyStateMachineMessage.KeepDistanceFromOthersState_IsMovingFromCloseEnemies, ref flag4);
+						closestEnemyController.stateMachine.SendMessageToStateMachineRef(EnemyStateMachineMessage.KeepDistanceFromOthersState_IsMovingFromCloseEnemies, ref closestEnemyIsMovingAway);
 					}
-					if (!flag4)
+					if (!closestEnemyIsMovingAway)
 					{
-						float num6 = 1.5f;
-						float num7 = closestEnemy.position.x - position.x;
-						if (Mathf.Abs(num7) < this.sizeCategory.offsetFromEachOtherInWaitingZone && !this.CheckBetweenTwoPlayers())
+						float stepAwayRatio = 1.5f;
+						float offsetToClosestEnemy = closestEnemy.position.x - position.x;
+						if (Mathf.Abs(offsetToClosestEnemy) < this.sizeCategory.offsetFromEachOtherInWaitingZone && !this.CheckBetweenTwoPlayers())
 						{
-							num4 = this.sizeCategory.offsetFromEachOtherInWaitingZone;
-							vector2 = position;
-							if (flag3)
+							waitingOffset = this.sizeCategory.offsetFromEachOtherInWaitingZone;
+							offsetOrigin = position;
+							if (hasClosestPlayer)
 							{
 								// When a player is known, the step goes away from that player's
 								// side rather than away from the other enemy.
-								num2 = -(int)Mathf.Sign(closestController.transform.position.x - position.x);
+								sign = -(int)Mathf.Sign(closestController.transform.position.x - position.x);
 							}
 							else
 							{
-								num2 = -(int)Mathf.Sign(num7);
+								sign = -(int)Mathf.Sign(offsetToClosestEnemy);
 							}
-							num = num6;
-							// For example, with num2 = -1, offsetFromEachOther = 2 and ratio 1.5,
+							ratio = stepAwayRatio;
+							// For example, with sign = -1, offsetFromEachOther = 2 and ratio 1.5,
 							// the target is position.x - 3.
-							vector = (float)num2 * num4 * Vector2.right * num + vector2;
+							moveTarget = (float)sign * waitingOffset * Vector2.right * ratio + offsetOrigin;
 							this.isMovingFromCloseEnemies = true;
-							flag2 = true;
+							needToMove = true;
 						}
 					}
 				}
@@ -260,14 +260,14 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 		}
 		// A target behind a wall cancels movement. In that case the idle branch resets the target
 		// instead.
-		if (this.controller.IsTargetSameSideOfWall(vector.x))
+		if (this.controller.IsTargetSameSideOfWall(moveTarget.x))
 		{
-			flag2 = false;
+			needToMove = false;
 		}
-		if (flag2)
+		if (needToMove)
 		{
 			this.controller.CanChooseToMove = true;
-			this.controller.SetTarget(vector);
+			this.controller.SetTarget(moveTarget);
 		}
 		else
 		{
@@ -278,19 +278,19 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 				this.controller.PerformJump(0, 0, default(Quaternion), false);
 			}
 			this.controller.ResetTarget();
-			vector = position;
+			moveTarget = position;
 		}
 		// The waiting pose is latched only while the float is 0. Enter and Exit reset it, so once
 		// idle (1) it holds for the rest of this state. The index is an int in the range 0–2.
 		if (this.controller.Animator.GetFloat("WaitingInCombatLine") == 0f)
 		{
-			this.controller.Animator.SetFloat("WaitingInCombatLine", flag2 ? 0f : 1f);
+			this.controller.Animator.SetFloat("WaitingInCombatLine", needToMove ? 0f : 1f);
 			this.controller.Animator.SetFloat("WaitingInCombatLineIndex", (float)Random.Range(0, 3));
 		}
-		Vector2 vector3 = vector - (Vector2)this.controller.GetPosition();
+		Vector2 toMoveTarget = moveTarget - (Vector2)this.controller.GetPosition();
 		// Beyond 1.75 × distanceWhenStartSlowing the enemy faces where it is walking. Closer than
 		// that, or when idle, it faces the nearest player, if there is one.
-		Vector2 target = (vector3.magnitude > this.sizeCategory.distanceWhenStartSlowing * 1.75f && vector != (Vector2)this.controller.transform.position) ? vector : (flag3 ? (Vector2)closestController.transform.position : vector);
+		Vector2 target = (toMoveTarget.magnitude > this.sizeCategory.distanceWhenStartSlowing * 1.75f && moveTarget != (Vector2)this.controller.transform.position) ? moveTarget : (hasClosestPlayer ? (Vector2)closestController.transform.position : moveTarget);
 		this.controller.SetFaceTarget(target);
 		base.FixedUpdateState();
 	}
@@ -305,41 +305,41 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 		bool result = false;
 		if (this.playersList.Count > 1)
 		{
-			using (List<Custom2DController>.Enumerator enumerator = this.playersList.GetEnumerator())
+			using (List<Custom2DController>.Enumerator firstEnumerator = this.playersList.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (firstEnumerator.MoveNext())
 				{
-					Custom2DController toChek1 = enumerator.Current;
-					bool flag = false;
-					using (List<Custom2DController>.Enumerator enumerator2 = this.playersList.GetEnumerator())
+					Custom2DController toChek1 = firstEnumerator.Current;
+					bool foundPair = false;
+					using (List<Custom2DController>.Enumerator secondEnumerator = this.playersList.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (secondEnumerator.MoveNext())
 						{
-							Custom2DController toChek2 = enumerator2.Current;
+							Custom2DController toChek2 = secondEnumerator.Current;
 							if (!(toChek1 == toChek2))
 							{
 								if ((this.controller.transform.position.x < toChek1.transform.position.x && this.controller.transform.position.x > toChek2.transform.position.x) || (this.controller.transform.position.x > toChek1.transform.position.x && this.controller.transform.position.x < toChek2.transform.position.x))
 								{
-									bool flag2 = true;
-									using (List<Custom2DController>.Enumerator enumerator3 = this.playersList.GetEnumerator())
+									bool nobodyBetween = true;
+									using (List<Custom2DController>.Enumerator thirdEnumerator = this.playersList.GetEnumerator())
 									{
-										while (enumerator3.MoveNext())
+										while (thirdEnumerator.MoveNext())
 										{
-											Custom2DController other = enumerator3.Current;
+											Custom2DController other = thirdEnumerator.Current;
 											if (!(other == toChek1) && !(toChek1 == toChek2) && ((other.transform.position.x < toChek1.transform.position.x && other.transform.position.x > toChek2.transform.position.x) || (other.transform.position.x > toChek1.transform.position.x && other.transform.position.x < toChek2.transform.position.x)))
 											{
-												flag2 = false;
+												nobodyBetween = false;
 												break;
 											}
 										}
 									}
-									if (flag2)
+									if (nobodyBetween)
 									{
-										float num = (toChek1.transform.position.x + toChek2.transform.position.x) * 0.5f;
-										if (Mathf.Abs(this.controller.transform.position.x - num) < 5f * this.sizeCategory.offsetRecalibration)
+										float midpointX = (toChek1.transform.position.x + toChek2.transform.position.x) * 0.5f;
+										if (Mathf.Abs(this.controller.transform.position.x - midpointX) < 5f * this.sizeCategory.offsetRecalibration)
 										{
 											result = true;
-											flag = true;
+											foundPair = true;
 											break;
 										}
 									}
@@ -347,7 +347,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 							}
 						}
 					}
-					if (flag)
+					if (foundPair)
 					{
 						break;
 					}
@@ -425,64 +425,64 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 	{
 		// This returns false unless the sprite already faces the player. Any other enemy ahead on
 		// that side within 5 × offsetFromEachOtherInWaitingZone also blocks the approach.
-		float num = (float)((int)Mathf.Sign(player.transform.position.x - this.controller.transform.position.x));
-		bool flag = false;
-		if ((int)this.controller.GetSpriteDirection() != (int)num)
+		float playerSide = (float)((int)Mathf.Sign(player.transform.position.x - this.controller.transform.position.x));
+		bool enemyAhead = false;
+		if ((int)this.controller.GetSpriteDirection() != (int)playerSide)
 		{
 			return false;
 		}
 		if (this.controller && this.fight.GetAllEnemies() != null)
 		{
 			Vector3 position = this.controller.transform.position;
-			foreach (GameObject gameObject in this.fight.GetAllEnemies())
+			foreach (GameObject enemy in this.fight.GetAllEnemies())
 			{
-				if (gameObject)
+				if (enemy)
 				{
-					float num2 = gameObject.transform.position.x - position.x;
-					if (Mathf.Sign(num2) == num && num2 != 0f && Mathf.Abs(num2) < 5f * this.sizeCategory.offsetFromEachOtherInWaitingZone)
+					float enemyOffsetX = enemy.transform.position.x - position.x;
+					if (Mathf.Sign(enemyOffsetX) == playerSide && enemyOffsetX != 0f && Mathf.Abs(enemyOffsetX) < 5f * this.sizeCategory.offsetFromEachOtherInWaitingZone)
 					{
-						flag = true;
+						enemyAhead = true;
 						break;
 					}
 				}
 			}
 		}
-		return !flag;
+		return !enemyAhead;
 	}
 
 	private bool ThereIsEnemiesToTheLeftAndRight()
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool enemyAtLeft = false;
+		bool enemyAtRight = false;
 		if (this.controller)
 		{
-			GameObject gameObject = this.controller.gameObject;
+			GameObject myGameObject = this.controller.gameObject;
 			Vector3 position = this.controller.transform.position;
-			foreach (GameObject gameObject2 in this.fight.GetAllEnemies())
+			foreach (GameObject enemy in this.fight.GetAllEnemies())
 			{
-				Vector3 position2 = gameObject2.transform.position;
-				if (gameObject2 && gameObject2 != gameObject)
+				Vector3 enemyPosition = enemy.transform.position;
+				if (enemy && enemy != myGameObject)
 				{
-					float num = position2.x - position.x;
-					if (Mathf.Abs(num) < 3f * this.sizeCategory.offsetFromEachOtherInWaitingZone)
+					float enemyOffsetX = enemyPosition.x - position.x;
+					if (Mathf.Abs(enemyOffsetX) < 3f * this.sizeCategory.offsetFromEachOtherInWaitingZone)
 					{
-						if (position2.x > position.x)
+						if (enemyPosition.x > position.x)
 						{
-							flag2 = true;
+							enemyAtRight = true;
 						}
-						else if (position2.x < position.x)
+						else if (enemyPosition.x < position.x)
 						{
-							flag = true;
+							enemyAtLeft = true;
 						}
 					}
-					if (flag && flag2)
+					if (enemyAtLeft && enemyAtRight)
 					{
 						break;
 					}
 				}
 			}
 		}
-		return flag && flag2;
+		return enemyAtLeft && enemyAtRight;
 	}
 
 	public override void Exit()
