@@ -121,7 +121,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 			this.waitTime -= Time.fixedDeltaTime;
 			return;
 		}
-		this.waitTime = Random.Range(0f, 0.1f);
+		this.waitTime = Random.Range(0f, maxWaitingTime);
 		// When attacks are allowed during hit animations, attacks are checked before the Hit-tag
 		// early return. Otherwise they are checked after it, at the block below.
 		if (this.controller.FightE.canAttackWhileInHitAnim && !this.controller.IsAnimatorStateWithNameActive("JumpHit") && this.canAttack && !this.controller.IsAnimatorStateWithTagActive("Uturn"))
@@ -195,7 +195,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 				// own position, and the whole step is then scaled by 1.5. For example, with
 				// position 8, candidate 10 and recalibration 0.5, the value is 11 and the target
 				// is 8 + 1.5 × 3 = 12.5.
-				float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - offsetOrigin.x) * 2f * this.sizeCategory.offsetRecalibration;
+				float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - offsetOrigin.x) * OFFSET_MULTIPLIER_GO_FARFROM_PLAYER * this.sizeCategory.offsetRecalibration;
 				sign = (int)Mathf.Sign(value - position.x);
 				directionValue = value - offsetOrigin.x;
 				ratio = 1.5f;
@@ -336,7 +336,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 									if (nobodyBetween)
 									{
 										float midpointX = (toChek1.transform.position.x + toChek2.transform.position.x) * 0.5f;
-										if (Mathf.Abs(this.controller.transform.position.x - midpointX) < 5f * this.sizeCategory.offsetRecalibration)
+										if (Mathf.Abs(this.controller.transform.position.x - midpointX) < OFFSET_MULTIPLIER_CENTEROFPLAYERS * this.sizeCategory.offsetRecalibration)
 										{
 											result = true;
 											foundPair = true;
@@ -366,7 +366,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 		{
 			// The slot is overshot by one recalibration, outward from offsetOrigin, which here is
 			// the closest player's position. The ratio is 1, so the target is exactly that value.
-			float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - offsetOrigin.x) * 1f * this.sizeCategory.offsetRecalibration;
+			float value = this.possibleTargets[minIndexDistanceFrom] + Mathf.Sign(this.possibleTargets[minIndexDistanceFrom] - offsetOrigin.x) * OFFSET_MULTIPLIER_GO_TOWARDS_PLAYER * this.sizeCategory.offsetRecalibration;
 			offsetOrigin = myPos;
 			sign = (int)Mathf.Sign(value - myPos.x);
 			directionValue = value - offsetOrigin.x;
@@ -405,7 +405,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 					// another player at 0 rejects slots inside (-10, 10).
 					if (possibleTarget[j] != this.playersList[k].GetRootBonePosition().x - this.sizeCategory.offsetFromPlayerInWaitingZone - 2f * this.sizeCategory.offsetRecalibration && possibleTarget[j] != this.playersList[k].GetRootBonePosition().x + this.sizeCategory.offsetFromPlayerInWaitingZone + 2f * this.sizeCategory.offsetRecalibration)
 					{
-						if (possibleTarget[j] <= this.playersList[k].GetRootBonePosition().x - 3f * this.sizeCategory.offsetFromPlayerInWaitingZone - 2f * this.sizeCategory.offsetRecalibration || possibleTarget[j] >= this.playersList[k].GetRootBonePosition().x + 3f * this.sizeCategory.offsetFromPlayerInWaitingZone + 2f * this.sizeCategory.offsetRecalibration)
+						if (possibleTarget[j] <= this.playersList[k].GetRootBonePosition().x - OFFSET_MULTIPLIER_NOGO_ZONE * this.sizeCategory.offsetFromPlayerInWaitingZone - 2f * this.sizeCategory.offsetRecalibration || possibleTarget[j] >= this.playersList[k].GetRootBonePosition().x + OFFSET_MULTIPLIER_NOGO_ZONE * this.sizeCategory.offsetFromPlayerInWaitingZone + 2f * this.sizeCategory.offsetRecalibration)
 						{
 							if (Mathf.Abs(possibleTarget[j] - myPos.x) <= this.controller.maxDistanceVisibility)
 							{
@@ -439,7 +439,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 				if (enemy)
 				{
 					float enemyOffsetX = enemy.transform.position.x - position.x;
-					if (Mathf.Sign(enemyOffsetX) == playerSide && enemyOffsetX != 0f && Mathf.Abs(enemyOffsetX) < 5f * this.sizeCategory.offsetFromEachOtherInWaitingZone)
+					if (Mathf.Sign(enemyOffsetX) == playerSide && enemyOffsetX != 0f && Mathf.Abs(enemyOffsetX) < NOBODY_TOWARDS_PLAYER_DIST_RATIO * this.sizeCategory.offsetFromEachOtherInWaitingZone)
 					{
 						enemyAhead = true;
 						break;
