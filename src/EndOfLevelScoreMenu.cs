@@ -200,19 +200,18 @@ public class EndOfLevelScoreMenu : MonoBehaviour
 	/// </summary>
 	public void SetEndOfLevelGraphicColors()
 	{
-		int num = 0;
-		PerPlayerData[] array = perPlayerData;
-		foreach (PerPlayerData playerData in array)
+		int playerIndex = 0;
+		foreach (PerPlayerData playerData in perPlayerData)
 		{
 			if (playerData != null && (bool)playerData.graphic)
 			{
-				playerData.graphic.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(num);
+				playerData.graphic.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(playerIndex);
 			}
 			if (playerData != null && (bool)playerData.title)
 			{
-				playerData.title.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(num);
+				playerData.title.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(playerIndex);
 			}
-			num++;
+			playerIndex++;
 		}
 	}
 }
