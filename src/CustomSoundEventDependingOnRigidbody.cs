@@ -42,7 +42,7 @@ public class CustomSoundEventDependingOnRigidbody : MonoBehaviour
 		}
 		float z = checkRotationOnThis.localRotation.eulerAngles.z;
 		float x = checkVelocity.velocity.x;
-		float num = Mathf.Sign(x);
+		float velocitySign = Mathf.Sign(x);
 		if (!playedOnThisSign)
 		{
 			// A sound fires only when the tilt is opposite to the horizontal motion. Above 180°
@@ -55,8 +55,7 @@ public class CustomSoundEventDependingOnRigidbody : MonoBehaviour
 			{
 				z = 360f - z;
 			}
-			SoundEventAngle[] array = allEvents;
-			foreach (SoundEventAngle soundEventAngle in array)
+			foreach (SoundEventAngle soundEventAngle in allEvents)
 			{
 				// The first event whose angle is below the tilt fires. Afterwards it is locked
 				// until the velocity sign flips.
@@ -71,12 +70,12 @@ public class CustomSoundEventDependingOnRigidbody : MonoBehaviour
 						}
 					}
 					playedOnThisSign = true;
-					lastPlayedSoundSign = num;
+					lastPlayedSoundSign = velocitySign;
 					break;
 				}
 			}
 		}
-		else if (num != lastPlayedSoundSign)
+		else if (velocitySign != lastPlayedSoundSign)
 		{
 			playedOnThisSign = false;
 		}
