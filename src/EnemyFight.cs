@@ -367,7 +367,7 @@ public class EnemyFight : Controller2DFightComponent
         {
             index = (index == -1 ? UnityEngine.Random.Range(0, specialAttackSet.attacks.Length) : index);
 
-            controller.Animator.SetFloat("AttackSet_Index", (float)2);
+            controller.Animator.SetFloat("AttackSet_Index", 2f);
             controller.Animator.SetFloat("AttackIndex", (float)index);
 
             CurrentAttack = specialAttackSet.attacks[index];
