@@ -436,9 +436,9 @@ public class CustomNetworkManager : SingletonNoEdit<CustomNetworkManager> {
 		if (additionalPlayer)
 			users.Add (PhotonNetwork.player.UserId);
 		if (PlatformManager.Current.IsStartOK () && PlatformManager.Current.IsInviteAvailable () && PlatformManager.Current.IsInParty ()) {
-			List<string> users2 = PlatformManager.Current.GetPlayerIdsInParty ();
-			if (users2 != null && users2.Count > 1) {
-				foreach (var user in users2) {
+			List<string> partyUserIds = PlatformManager.Current.GetPlayerIdsInParty ();
+			if (partyUserIds != null && partyUserIds.Count > 1) {
+				foreach (var user in partyUserIds) {
 					if (user != PhotonNetwork.player.UserId) {
 						users.Add (user);
 					}
