@@ -586,8 +586,7 @@ public class CustomAnimator : MonoBehaviour
             {
                 // A missing bone name or a short bones array throws and is logged here, returning
                 // a zeroed bone.
-                CustomBoneFloat result = currentFrameData.bones[AllAnimators.allAnimators[skelDataCode].boneNamesIndex[boneName]];
-                return result;
+                return currentFrameData.bones[AllAnimators.allAnimators[skelDataCode].boneNamesIndex[boneName]];
             }
             catch (Exception ex)
             {
