@@ -226,10 +226,10 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
                         }
                         break;
                     case LumeSpawnType.Checkpoint:
-                        GameObject gameObject = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.lumeCheckpoint, controller.transform.position, default(Quaternion), true);
-                        if (gameObject)
+                        GameObject checkpointLume = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.lumeCheckpoint, controller.transform.position, default(Quaternion), true);
+                        if (checkpointLume)
                         {
-                            CheckPointLumeOnEnable checkPointLumeOnEnable = gameObject.GetComponent<CheckPointLumeOnEnable>();
+                            CheckPointLumeOnEnable checkPointLumeOnEnable = checkpointLume.GetComponent<CheckPointLumeOnEnable>();
                             if (checkPointLumeOnEnable != null)
                             {
                                 checkPointLumeOnEnable.value = checkpointLumeValue;
