@@ -73,18 +73,18 @@ public class EnemyLaserAttack : Magic.StateMachine.State
 
 	public void MoveLaser()
 	{
-		foreach (Transform transform in this.adaptLaser.startTransform)
+		foreach (Transform startPoint in this.adaptLaser.startTransform)
 		{
 			// Beam is clamped to the first hit on raycastMask, otherwise drawn at full
 			// maxLaserDistance.
-			RaycastHit2D raycastHit2D = Physics2D.Raycast(transform.position, MagicGeometry.Vector2FromAngle(this.currentAngle), this.maxLaserDistance, this.raycastMask);
+			RaycastHit2D raycastHit2D = Physics2D.Raycast(startPoint.position, MagicGeometry.Vector2FromAngle(this.currentAngle), this.maxLaserDistance, this.raycastMask);
 			if (raycastHit2D)
 			{
 				this.adaptLaser.target.position = raycastHit2D.point;
 			}
 			else
 			{
-				this.adaptLaser.target.position = (Vector2)transform.position + MagicGeometry.Vector2FromAngle(this.currentAngle).normalized * this.maxLaserDistance;
+				this.adaptLaser.target.position = (Vector2)startPoint.position + MagicGeometry.Vector2FromAngle(this.currentAngle).normalized * this.maxLaserDistance;
 			}
 		}
 	}
