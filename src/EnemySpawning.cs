@@ -165,7 +165,7 @@ public class EnemySpawning : Magic.StateMachine.State
 		this.lastPos = this.controller.transform.position;
 		// Fallbacks stop a stuck spawn: over maxTimeSpawning, half a second without moving, or
 		// already at the target with no velocity snaps to the target.
-		if (this.routine == null && (this.timeSinceSpawning > this.maxTimeSpawning || this.timeSinceNoMovement > 0.5f || (this.controller.SpawningTarget == this.controller.transform.position && this.velocity == Vector3.zero)))
+		if (this.routine == null && (this.timeSinceSpawning > this.maxTimeSpawning || this.timeSinceNoMovement > MAX_TIME_WITHOUT_MOVING || (this.controller.SpawningTarget == this.controller.transform.position && this.velocity == Vector3.zero)))
 		{
 			if (this.controller.SpawningTarget != Vector3.zero)
 			{
