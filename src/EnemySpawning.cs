@@ -192,12 +192,12 @@ public class EnemySpawning : Magic.StateMachine.State
 			if (list.Count > 0)
 			{
 				TordeLinGeometry.SortControllersClosestOnlyX(ref list, this.controller.transform.position.x);
-				Custom2DController custom2DController = list.FirstOrDefault<Custom2DController>();
-				if (custom2DController)
+				Custom2DController nearestPlayer = list.FirstOrDefault<Custom2DController>();
+				if (nearestPlayer)
 				{
 					// Sign compares to the sprite direction, so flipping happens only when the
 					// nearest player by x is on the other side.
-					float sideToPlayer = Mathf.Sign(custom2DController.transform.position.x - this.controller.transform.position.x);
+					float sideToPlayer = Mathf.Sign(nearestPlayer.transform.position.x - this.controller.transform.position.x);
 					if (sideToPlayer != this.controller.GetSpriteDirection())
 					{
 						this.controller.FlipCharacter(false);
