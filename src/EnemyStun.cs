@@ -29,7 +29,7 @@ public class EnemyStun : Magic.StateMachine.State
 		this.hitAnimStarted = false;
 		if (this.shaderPresetToApply != string.Empty)
 		{
-			this.controller.AnimationEventHandler.ChangeSkeletonShaderPreset(this.shaderPresetToApply, 2f, 1f);
+			this.controller.AnimationEventHandler.ChangeSkeletonShaderPreset(this.shaderPresetToApply, PRIO_PRESET_CHANGE, 1f);
 			this.controller.Fight.AttackColliderOff();
 		}
 		this.controller.Fight.DelayCanApplyDamage = this.delayCanApplyDamage;
@@ -54,7 +54,7 @@ public class EnemyStun : Magic.StateMachine.State
 			{
 				// If no Hit animation shows within 0.25 seconds, leaving is still allowed so the
 				// stun cannot hang.
-				if (this.controller.IsAnimatorStateWithTagActive("Hit") || this.timeSinceInState > 0.25f)
+				if (this.controller.IsAnimatorStateWithTagActive("Hit") || this.timeSinceInState > MAX_TIME_NOT_HIT_ANIM)
 				{
 					this.hitAnimStarted = true;
 				}
