@@ -50,12 +50,12 @@ public class EnemyVisibility : MonoBehaviour
 	{
 		// The HealthManager is searched upward from the collider, so several colliders of one
 		// object map to one entry, and duplicates are refused.
-		HealthManager componentInParents = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
-		if (componentInParents && !this.IsInVisibleObjectAndEnemyFightList(componentInParents.gameObject) && componentInParents.gameObject != this.attachedEnemy)
+		HealthManager healthManager = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
+		if (healthManager && !this.IsInVisibleObjectAndEnemyFightList(healthManager.gameObject) && healthManager.gameObject != this.attachedEnemy)
 		{
 			VisibleObjectAndEnemyFight item = new VisibleObjectAndEnemyFight
 			{
-				enemy = componentInParents.gameObject
+				enemy = healthManager.gameObject
 			};
 			item.enemyFight = item.enemy.GetComponent<EnemyFight>();
 			this.VisibleObjects.Add(item);
@@ -64,9 +64,9 @@ public class EnemyVisibility : MonoBehaviour
 
 	private bool IsInVisibleObjectAndEnemyFightList(GameObject obj)
 	{
-		foreach (VisibleObjectAndEnemyFight visibleObjectAndEnemyFight in this.VisibleObjects)
+		foreach (VisibleObjectAndEnemyFight entry in this.VisibleObjects)
 		{
-			if (visibleObjectAndEnemyFight.enemy == obj)
+			if (entry.enemy == obj)
 			{
 				return true;
 			}
@@ -76,11 +76,11 @@ public class EnemyVisibility : MonoBehaviour
 
 	private VisibleObjectAndEnemyFight GetVisibleObjectAndEnemyFightList(GameObject obj)
 	{
-		foreach (VisibleObjectAndEnemyFight result in this.VisibleObjects)
+		foreach (VisibleObjectAndEnemyFight entry in this.VisibleObjects)
 		{
-			if (result.enemy == obj)
+			if (entry.enemy == obj)
 			{
-				return result;
+				return entry;
 			}
 		}
 		// When nothing matches this returns a default entry, and Remove of it then normally
@@ -90,10 +90,10 @@ public class EnemyVisibility : MonoBehaviour
 
 	private void VisibilityExit(Collider2D other)
 	{
-		HealthManager componentInParents = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
-		if (componentInParents)
+		HealthManager healthManager = MagicGameObject.GetComponentInParents<HealthManager>(other.transform);
+		if (healthManager)
 		{
-			this.VisibleObjects.Remove(this.GetVisibleObjectAndEnemyFightList(componentInParents.gameObject));
+			this.VisibleObjects.Remove(this.GetVisibleObjectAndEnemyFightList(healthManager.gameObject));
 		}
 	}
 
