@@ -273,7 +273,7 @@ public class EnemyGroundAttackState : global::Magic.StateMachine.State
 
 	public override void ReceiveMessage(Enum enumValue, object value)
 	{
-		EnemyStateMachineMessage enemyStateMachineMessage = (EnemyStateMachineMessage)(object)enumValue;
+		EnemyStateMachineMessage enemyStateMachineMessage = (EnemyStateMachineMessage)enumValue;
 		// Only the owner reacts to the spawn event, and only for attacks set to wait for it; an
 		// index of -1 spawns all of the attack's projectiles.
 		if (enemyStateMachineMessage == EnemyStateMachineMessage.SpawnProjectile && ((EnemyAttack)controller.FightE.CurrentAttack).waitEventForSpawnProjectile && (!PlayerNetSpawner.isOnline || controller.MyPhotonView.isMine))
