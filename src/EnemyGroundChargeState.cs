@@ -180,7 +180,7 @@ public class EnemyGroundChargeState : global::Magic.StateMachine.State
 
 	public override void ReceiveMessage(Enum enumValue, object value)
 	{
-		EnemyStateMachineMessage enemyStateMachineMessage = (EnemyStateMachineMessage)(object)enumValue;
+		EnemyStateMachineMessage enemyStateMachineMessage = (EnemyStateMachineMessage)enumValue;
 		if (enemyStateMachineMessage == EnemyStateMachineMessage.SpawnProjectile && ((EnemyAttack)controller.FightE.CurrentAttack).waitEventForSpawnProjectile && (!PlayerNetSpawner.isOnline || controller.MyPhotonView.isMine))
 		{
 			int projectileIndex = (int)value;
