@@ -257,7 +257,7 @@ public class Enemy_GroundAndAir_GroundGoToTarget : State
             Vector2 myT;
             // True when the slot lies on the zone's target side of the enemy; otherwise the goal
             // is pulled back by offsetRecalibration.
-            if (Mathf.Sign((tempFightZone.position.x + (int)tempFightZone.targetDirection * randomXValue) - controller.transform.position.x) == Mathf.Sign((float)tempFightZone.targetDirection))
+            if (Mathf.Sign((tempFightZone.position.x + tempFightZone.targetDirection * randomXValue) - controller.transform.position.x) == Mathf.Sign((float)tempFightZone.targetDirection))
             {
                 if (controller.characterCollider != null)
                 {
@@ -267,12 +267,12 @@ public class Enemy_GroundAndAir_GroundGoToTarget : State
                 }
                 else
                 {
-                    myT = tempFightZone.position + Vector2.right * ((int)tempFightZone.targetDirection * randomXValue) + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
+                    myT = tempFightZone.position + Vector2.right * (tempFightZone.targetDirection * randomXValue) + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
                 }
             }
             else
             {
-                myT = tempFightZone.position + Vector2.right * ((int)tempFightZone.targetDirection * randomXValue) + Vector2.right * (-(int)tempFightZone.targetDirection) * sizeCategory.offsetRecalibration + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
+                myT = tempFightZone.position + Vector2.right * (tempFightZone.targetDirection * randomXValue) + Vector2.right * (-tempFightZone.targetDirection) * sizeCategory.offsetRecalibration + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
             }
 
             if (controller.randomlyJumpRatioWhenRunning > 0f) //Random jump
@@ -305,7 +305,7 @@ public class Enemy_GroundAndAir_GroundGoToTarget : State
                 if (distanceFromGoalPos == 0f)
                 {
                     //Player on the same platform we go to near the player
-                    Vector2 alternativeTarget = tempFightZone.position + Vector2.right * ((int)tempFightZone.targetDirection * randomXValue) + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
+                    Vector2 alternativeTarget = tempFightZone.position + Vector2.right * (tempFightZone.targetDirection * randomXValue) + tempFightZone.associedPlayerController.xOffsetOtherEnemiesAttackDistance * Vector2.right * (float)tempFightZone.targetDirection;
                     float distanceFromAlternativeTarget = controller.GetDistanceToTarget(alternativeTarget);
                     if (distanceFromAlternativeTarget > sizeCategory.distanceWhenStartSlowing)
                     {
