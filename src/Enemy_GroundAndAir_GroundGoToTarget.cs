@@ -320,11 +320,11 @@ public class Enemy_GroundAndAir_GroundGoToTarget : State
                     List<Vector2> vector2List = myGraph.GetPointsWorldSpace2D();
                     // Snaps goal and enemy centre to their nearest graph points; if they differ,
                     // the enemy heads to the next point on the path first.
-                    Graph2DPoint graph2DPoint1 = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, myT)];
-                    Graph2DPoint graph2DPoint2 = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, (Vector2)controller.GetPosition() + controller.visualCenterOffset)];
-                    if (graph2DPoint1 != graph2DPoint2)
+                    Graph2DPoint goalPoint = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, myT)];
+                    Graph2DPoint enemyPoint = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, (Vector2)controller.GetPosition() + controller.visualCenterOffset)];
+                    if (goalPoint != enemyPoint)
                     {
-                        Graph2DPoint point = IAGraph.CurrentAIGraph.myGraph.GetNextPoint(graph2DPoint2, graph2DPoint1, controller.GetPosition());
+                        Graph2DPoint point = IAGraph.CurrentAIGraph.myGraph.GetNextPoint(enemyPoint, goalPoint, controller.GetPosition());
                         myT = myGraph.transform.TransformPoint(point.localPosition);
                     }
                 }
