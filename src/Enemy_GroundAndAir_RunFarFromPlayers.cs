@@ -75,11 +75,11 @@ public class Enemy_GroundAndAir_RunFarFromPlayers : State
                     {
                         Graph2D myGraph = IAGraph.CurrentAIGraph.myGraph;
                         List<Vector2> vector2List = myGraph.GetPointsWorldSpace2D();
-                        Graph2DPoint graph2DPoint1 = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, myTarget)];
-                        Graph2DPoint graph2DPoint2 = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, (Vector2)controller.GetPosition() + controller.visualCenterOffset)];
-                        if (graph2DPoint1 != graph2DPoint2)
+                        Graph2DPoint goalPoint = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, myTarget)];
+                        Graph2DPoint enemyPoint = myGraph.points[MagicPath.GetIndexOfClosest(vector2List, (Vector2)controller.GetPosition() + controller.visualCenterOffset)];
+                        if (goalPoint != enemyPoint)
                         {
-                            Graph2DPoint point = IAGraph.CurrentAIGraph.myGraph.GetNextPoint(graph2DPoint2, graph2DPoint1, controller.GetPosition());
+                            Graph2DPoint point = IAGraph.CurrentAIGraph.myGraph.GetNextPoint(enemyPoint, goalPoint, controller.GetPosition());
                             myTarget = myGraph.transform.TransformPoint(point.localPosition);
                         }
                     }
