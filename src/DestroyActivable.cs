@@ -17,9 +17,9 @@ public class DestroyActivable : ReferenceActivable
         base.OnEnable();
     }
 
-    void DoDestroy(bool activated, GameObject gameObject)
+    void DoDestroy(bool activated, GameObject toRelease)
     {
         // The activated flag is ignored: both activation and deactivation release the object.
-        PrefabPool.Release(gameObject);
+        PrefabPool.Release(toRelease);
     }
 }
