@@ -140,11 +140,11 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 						// controller leaves.
 						if (!healFxPerPlayer.Keys.ContainsCustomWithAlloc(custom2DController))
 						{
-							GameObject gameObject = FxSpawner.SpawnFx(healFX, (Vector2)custom2DController.transform.position + (Vector2)custom2DController.VisualCenterOffset);
-							if ((bool)gameObject)
+							GameObject spawnedHealFx = FxSpawner.SpawnFx(healFX, (Vector2)custom2DController.transform.position + (Vector2)custom2DController.VisualCenterOffset);
+							if ((bool)spawnedHealFx)
 							{
-								gameObject.transform.RecursiveLink(custom2DController, (Vector3)custom2DController.VisualCenterOffset + Vector3.forward * -1f);
-								healFxPerPlayer.Add(custom2DController, gameObject);
+								spawnedHealFx.transform.RecursiveLink(custom2DController, (Vector3)custom2DController.VisualCenterOffset + Vector3.forward * -1f);
+								healFxPerPlayer.Add(custom2DController, spawnedHealFx);
 							}
 						}
 						if (!custom2DController.Invisible)
@@ -160,11 +160,11 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 					{
 						// The push is scaled by the target's mass, so every body gets the same
 						// velocity change away from the zone owner.
-						Vector3 vector2 = (custom2DController.transform.position - myController.transform.position).normalized * forceToApplyToEnemies * custom2DController.RigidB2D.mass;
-						float num = ((powerupState != null) ? powerupState.damages : 0f);
-						FightCollider.FightColliderInfo info2 = new FightCollider.FightColliderInfo(false, false, false, myCol.transform, false);
-						FightCollider.AttackValues attack2 = new FightCollider.AttackValues(num, 0f, vector2, Mathf.Sign(vector2.x), custom2DController.damageReceiverCollider, myController.Fight, true);
-						custom2DController.Fight.ReceivedDamage(info2, attack2, num > 0f, true);
+						Vector3 pushForce = (custom2DController.transform.position - myController.transform.position).normalized * forceToApplyToEnemies * custom2DController.RigidB2D.mass;
+						float damage = ((powerupState != null) ? powerupState.damages : 0f);
+						FightCollider.FightColliderInfo info = new FightCollider.FightColliderInfo(false, false, false, myCol.transform, false);
+						FightCollider.AttackValues attack = new FightCollider.AttackValues(damage, 0f, pushForce, Mathf.Sign(pushForce.x), custom2DController.damageReceiverCollider, myController.Fight, true);
+						custom2DController.Fight.ReceivedDamage(info, attack, damage > 0f, true);
 					}
 					// Stun is skipped for targets that are already stunned, powering up,
 					// transforming or dead, which stops it from restarting every frame.
@@ -179,18 +179,18 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 						};
 						Stunner.StunParameters parameters = new Stunner.StunParameters(duration, duration, false, shaderPreset, false, capeChanges.changeCapeColor ? capeChanges : null, false);
 						custom2DController.stateMachine.TransitionTo("Stun", parameters);
-						GameObject gameObject2 = FxSpawner.SpawnFx(fxToSpawnFreeze, custom2DController);
+						GameObject freezeFx = FxSpawner.SpawnFx(fxToSpawnFreeze, custom2DController);
 						// The coroutine runs on the target, so it keeps polling after this zone is
 						// disabled.
-						custom2DController.StartCoroutine(WaitAndDesactivateFx(gameObject2, custom2DController));
+						custom2DController.StartCoroutine(WaitAndDesactivateFx(freezeFx, custom2DController));
 					}
 				}
 			}
 			else if (item.Fight.CanReceiveDamages && !item.IsDead)
 			{
-				Vector3 vector = (item.GetPosition() - myController.transform.position).normalized * forceToApplyToEnemies * item.RigidB2D.mass;
+				Vector3 pushForce = (item.GetPosition() - myController.transform.position).normalized * forceToApplyToEnemies * item.RigidB2D.mass;
 				FightCollider.FightColliderInfo info = new FightCollider.FightColliderInfo(false, false, false, myCol.transform, false);
-				FightCollider.AttackValues attack = new FightCollider.AttackValues(1f, 0f, vector, Mathf.Sign(vector.x), null, myController.Fight, true);
+				FightCollider.AttackValues attack = new FightCollider.AttackValues(1f, 0f, pushForce, Mathf.Sign(pushForce.x), null, myController.Fight, true);
 				item.Fight.ReceivedDamage(info, attack, false, true);
 				GameObject fx = FxSpawner.SpawnFx(fxToSpawnFreeze, item.GetPosition());
 				CustomBehavior target = item;
@@ -238,8 +238,8 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 		}
 		else if (contr is AI2DController)
 		{
-			AI2DController aI2DController = contr as AI2DController;
-			switch (aI2DController.FightE.enemySizeType)
+			AI2DController aiController = contr as AI2DController;
+			switch (aiController.FightE.enemySizeType)
 			{
 			default:
 				result = littleFreezeTime;
@@ -259,19 +259,19 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 	{
 		// Keys are copied into a separate list first, because removing from the dictionary while
 		// enumerating its keys would throw.
-		List<CustomBehavior> list = new List<CustomBehavior>();
+		List<CustomBehavior> keysToRemove = new List<CustomBehavior>();
 		Dictionary<CustomBehavior, GameObject>.KeyCollection keys = healFxPerPlayer.Keys;
 		foreach (CustomBehavior item in keys)
 		{
 			if (!controllerToHeal.Contains(item))
 			{
-				list.Add(item);
+				keysToRemove.Add(item);
 			}
 		}
-		foreach (CustomBehavior item2 in list)
+		foreach (CustomBehavior key in keysToRemove)
 		{
-			PrefabPool.Release(healFxPerPlayer[item2]);
-			healFxPerPlayer.Remove(item2);
+			PrefabPool.Release(healFxPerPlayer[key]);
+			healFxPerPlayer.Remove(key);
 		}
 	}
 
@@ -280,10 +280,10 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 		myCol.enabled = true;
 		// Triggers do not fire for colliders that already overlap when the zone is enabled, so the
 		// cast collects them by hand.
-		RaycastHit2D[] array = Physics2D.CircleCastAll((Vector2)base.transform.position + myCol.offset, myCol.radius, Vector2.up, 0.1f, touchWho);
-		foreach (RaycastHit2D raycastHit2D in array)
+		RaycastHit2D[] hits = Physics2D.CircleCastAll((Vector2)base.transform.position + myCol.offset, myCol.radius, Vector2.up, 0.1f, touchWho);
+		foreach (RaycastHit2D hit in hits)
 		{
-			OnTriggerEnter2D(raycastHit2D.collider);
+			OnTriggerEnter2D(hit.collider);
 		}
 		// The owner is always included, so it is healed even outside its own trigger.
 		controllerToHeal.AddUniqueList((CustomBehavior)myController);
@@ -337,25 +337,25 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 	{
 		// A behaviour in the parent chain is tracked. A projectile is exploded. A damage trigger
 		// with a HealthManager is set to zero life.
-		CustomBehavior componentInParent = col.GetComponentInParent<CustomBehavior>();
-		if ((bool)componentInParent)
+		CustomBehavior behavior = col.GetComponentInParent<CustomBehavior>();
+		if ((bool)behavior)
 		{
-			controllerToHeal.AddUniqueList(componentInParent);
+			controllerToHeal.AddUniqueList(behavior);
 			return;
 		}
-		Projectile component = col.GetComponent<Projectile>();
-		if ((bool)component)
+		Projectile projectile = col.GetComponent<Projectile>();
+		if ((bool)projectile)
 		{
-			component.ExploseAndDestroy(base.gameObject.layer);
+			projectile.ExploseAndDestroy(base.gameObject.layer);
 			return;
 		}
-		DamageTrigger component2 = col.GetComponent<DamageTrigger>();
-		if ((bool)component2)
+		DamageTrigger damageTrigger = col.GetComponent<DamageTrigger>();
+		if ((bool)damageTrigger)
 		{
-			HealthManager component3 = col.GetComponent<HealthManager>();
-			if ((bool)component3)
+			HealthManager healthManager = col.GetComponent<HealthManager>();
+			if ((bool)healthManager)
 			{
-				component3.SetLifeTo(0f);
+				healthManager.SetLifeTo(0f);
 			}
 		}
 	}
@@ -363,10 +363,10 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 	private void OnTriggerExit2D(Collider2D col)
 	{
 		// Any CustomBehaviour in the parent chain is removed on exit.
-		CustomBehavior componentInParent = col.GetComponentInParent<CustomBehavior>();
-		if ((bool)componentInParent)
+		CustomBehavior behavior = col.GetComponentInParent<CustomBehavior>();
+		if ((bool)behavior)
 		{
-			controllerToHeal.Remove(componentInParent);
+			controllerToHeal.Remove(behavior);
 		}
 	}
 }
