@@ -86,17 +86,17 @@ public class GraphicOptions : OptionMenu
 		bool isFullScreen = (fullScreenToggle ? fullScreenToggle.isOn : true);
 		if ((bool)brighnessSlider)
 		{
-			float num = brighnessSlider.value;
+			float exposure = brighnessSlider.value;
 		}
 		// Skipped when the chooser is hidden, so the current resolution stays.
 		if ((bool)myResChooser && myResChooser.gameObject.activeInHierarchy)
 		{
 			// Relies on the "WxH" format built in Init; int.Parse throws if a value lacks it.
-			string[] array = myResChooser.GetCurrentValue().Split('x');
-			int num2 = int.Parse(array[0]);
-			int num3 = int.Parse(array[1]);
-			MagicDebug.DebugLog("w:" + num2 + "  h:" + num3, null);
-			GameOption.SetNewResolution(num2, num3, isFullScreen);
+			string[] dimensions = myResChooser.GetCurrentValue().Split('x');
+			int width = int.Parse(dimensions[0]);
+			int height = int.Parse(dimensions[1]);
+			MagicDebug.DebugLog("w:" + width + "  h:" + height, null);
+			GameOption.SetNewResolution(width, height, isFullScreen);
 		}
 	}
 }
