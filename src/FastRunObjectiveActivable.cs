@@ -87,34 +87,34 @@ public class FastRunObjectiveActivable : ReferenceActivable
         }
         if (activated)
         {
-            int num = objects.IndexOf(controller.gameObject);
-            if (num == -1)
+            int index = objects.IndexOf(controller.gameObject);
+            if (index == -1)
             {
-                num = objects.IndexOf(controller);
+                index = objects.IndexOf(controller);
             }
             // Each controller gets its own offset from its index in the flattened references, so a
             // group spreads out. Example: index 2 with targetOffsetPerReference (1, 0) gives (2,
             // 0); a controller not in the list gets zero.
-            Vector2 vector = (num != -1) ? ((float)num * targetOffsetPerReference) : Vector2.zero;
+            Vector2 spreadOffset = (index != -1) ? ((float)index * targetOffsetPerReference) : Vector2.zero;
             FastRunTransitionParam fastRunTransitionParam = new FastRunTransitionParam();
             switch (objectiveType)
             {
                 case FastRunObjectiveTargetType.transform:
-                    fastRunTransitionParam.target = objective.position + (Vector3)vector + (Vector3)offset;
+                    fastRunTransitionParam.target = objective.position + (Vector3)spreadOffset + (Vector3)offset;
                     fastRunTransitionParam.followTarget = objective;
                     break;
                 case FastRunObjectiveTargetType.reference:
                     // Only the first GameObject among objectiveRef's references is used; if there
                     // is none, target and followTarget keep their defaults.
-                    GameObject gameObject = (from refe in objectiveRef.References.Where(delegate (UnityEngine.Object refe)
+                    GameObject targetObject = (from refe in objectiveRef.References.Where(delegate (UnityEngine.Object refe)
                     {
                         return refe is GameObject;
                     })
                                              select refe as GameObject).FirstOrDefault<GameObject>();
-                    if ((bool)gameObject)
+                    if ((bool)targetObject)
                     {
-                        fastRunTransitionParam.followTarget = gameObject.transform;
-                        fastRunTransitionParam.target = gameObject.transform.position + (Vector3)vector + (Vector3)offset;
+                        fastRunTransitionParam.followTarget = targetObject.transform;
+                        fastRunTransitionParam.target = targetObject.transform.position + (Vector3)spreadOffset + (Vector3)offset;
                     }
                     break;
             }
@@ -123,7 +123,7 @@ public class FastRunObjectiveActivable : ReferenceActivable
             fastRunTransitionParam.exitWhenReachingTarget = exitWhenReachingTarget;
             // followOffset matches the offset already added to target, so following keeps the same
             // spread as the first destination.
-            fastRunTransitionParam.followOffset = vector + offset;
+            fastRunTransitionParam.followOffset = spreadOffset + offset;
             fastRunTransitionParam.tolerance = 1f;
             controller.stateMachine.TransitionTo("FastRunTransition", fastRunTransitionParam, false);
             return;
