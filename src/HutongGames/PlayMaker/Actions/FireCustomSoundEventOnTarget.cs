@@ -46,18 +46,18 @@ namespace HutongGames.PlayMaker.Actions
                 // MasterAudio-wide send run.
                 if (sounds != null)
                 {
-                    GameObject gameObject = base.Fsm.GetOwnerDefaultTarget(target);
-                    if (gameObject != null)
+                    GameObject targetObject = base.Fsm.GetOwnerDefaultTarget(target);
+                    if (targetObject != null)
                     {
-                        ICustomEventReceiver[] componentsInChildren = gameObject.GetComponentsInChildren<ICustomEventReceiver>();
-                        for (int k = 0; k < componentsInChildren.Length; k++)
+                        ICustomEventReceiver[] receivers = targetObject.GetComponentsInChildren<ICustomEventReceiver>();
+                        for (int k = 0; k < receivers.Length; k++)
                         {
-                            ICustomEventReceiver customEventReceiver = componentsInChildren[k];
-                            if (customEventReceiver != null)
+                            ICustomEventReceiver receiver = receivers[k];
+                            if (receiver != null)
                             {
-                                foreach (string text in sounds)
+                                foreach (string sound in sounds)
                                 {
-                                    MasterAudio.FireCustomEvent(text, customEventReceiver, "Fired by FireCustomSoundEvent in ", Fsm.GameObject);
+                                    MasterAudio.FireCustomEvent(sound, receiver, "Fired by FireCustomSoundEvent in ", Fsm.GameObject);
                                 }
                             }
                         }
@@ -66,9 +66,9 @@ namespace HutongGames.PlayMaker.Actions
                     // is missing.
                     if (sendOnMasterAudio)
                     {
-                        foreach (string text2 in sounds)
+                        foreach (string sound in sounds)
                         {
-                            MasterAudio.FireCustomEventOnMasterAudio(text2);
+                            MasterAudio.FireCustomEventOnMasterAudio(sound);
                         }
                     }
                 }
