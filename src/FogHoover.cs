@@ -88,8 +88,8 @@ public class FogHoover : MonoBehaviour
             if (Time.timeScale > 0f)
             {
                 time += Time.deltaTime;
-                float value = Mathf.Lerp(initialFogAlpha, 0f, FogSettingGet.FogSettingParam.globalAlphaAnimateFromHooverCurve.Evaluate(time / durationIn));
-                SetGlobalFloat("FogAlphaGlobal", value);
+                float fogAlpha = Mathf.Lerp(initialFogAlpha, 0f, FogSettingGet.FogSettingParam.globalAlphaAnimateFromHooverCurve.Evaluate(time / durationIn));
+                SetGlobalFloat("FogAlphaGlobal", fogAlpha);
                 fogMask.x = base.transform.position.x;
                 fogMask.y = base.transform.position.y;
                 fogMask.z = Mathf.Lerp(initialFogMask.z, 1f, FogSettingGet.FogSettingParam.fogAnimateZFromHooverCurve.Evaluate(time / durationIn));
@@ -112,8 +112,8 @@ public class FogHoover : MonoBehaviour
         while (time < durationOut)
         {
             time += Time.deltaTime;
-            float value2 = Mathf.Lerp(initialFogAlpha, 1f, FogSettingGet.FogSettingParam.globalAlphaAnimateFromHooverCurve_BackToNormal.Evaluate(time / durationOut));
-            SetGlobalFloat("FogAlphaGlobal", value2);
+            float fogAlpha = Mathf.Lerp(initialFogAlpha, 1f, FogSettingGet.FogSettingParam.globalAlphaAnimateFromHooverCurve_BackToNormal.Evaluate(time / durationOut));
+            SetGlobalFloat("FogAlphaGlobal", fogAlpha);
             fogMask.x = base.transform.position.x;
             fogMask.y = base.transform.position.y;
             fogMask.z = Mathf.Lerp(initialZ, 0f, time / durationOut);
