@@ -41,21 +41,21 @@ public class FollowAsSon : MonoBehaviour, IRegisterControllers
             controllers = controllers.Where((Custom2DController other) => other != null).ToList();
             // Platform movement since last frame; each controller gets a share of it scaled by
             // forceRatio.
-            Vector2 vector = (Vector2)transform.position - lastPos;
+            Vector2 platformDelta = (Vector2)transform.position - lastPos;
             foreach (Custom2DController current in controllers)
             {
                 if (current.AnimationEventHandler && current.AnimationEventHandler.OverrideForces())
                 {
                     // When animation drives the controller's forces, the move is added as a
                     // position offset instead of velocity.
-                    current.AnimationEventHandler.AddOffsetToNextMagicBoxPos(vector * forceRatio);
+                    current.AnimationEventHandler.AddOffsetToNextMagicBoxPos(platformDelta * forceRatio);
                 }
                 else
                 {
                     float drag = current.RigidB2D.drag;
                     // Multiplying by drag offsets the damping Rigidbody2D drag applies; with zero
                     // drag the controller is not carried at all.
-                    current.RigidB2D.velocity += vector * forceRatio * drag;
+                    current.RigidB2D.velocity += platformDelta * forceRatio * drag;
                 }
             }
         }
