@@ -36,9 +36,9 @@ public class FollowTargetActivable : ReferenceActivable
 	}
 
 	private void ActivateGameObject(bool activate, UnityEngine.Object follower) {
-		GameObject gameObject = follower as GameObject;
-		if (gameObject != null) {
-			ActivateTransform(activate, gameObject.transform);
+		GameObject followerObject = follower as GameObject;
+		if (followerObject != null) {
+			ActivateTransform(activate, followerObject.transform);
 		}
 	}
 
