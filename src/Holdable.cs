@@ -274,19 +274,19 @@ public class Holdable : MonoBehaviour, IFxReferences
         {
             OnUseHoldable();
         }
-        Vector3 b = fxOnUseOffset;
+        Vector3 fxOffset = fxOnUseOffset;
         // The fx offset is mirrored on x to follow the holdable's facing.
-        b.x *= Mathf.Sign(base.transform.localScale.x);
-        GameObject gameObject = FxSpawner.SpawnFx(fxOnUse, base.transform.position + b, default(Quaternion), true);
-        if (gameObject)
+        fxOffset.x *= Mathf.Sign(base.transform.localScale.x);
+        GameObject useFx = FxSpawner.SpawnFx(fxOnUse, base.transform.position + fxOffset, default(Quaternion), true);
+        if (useFx)
         {
             if (fxFollowHoldable)
             {
-                gameObject.transform.parent = base.transform;
+                useFx.transform.parent = base.transform;
             }
-            if (flipFxOnUse && Mathf.Sign(gameObject.transform.localScale.x) != Mathf.Sign(base.transform.localScale.x))
+            if (flipFxOnUse && Mathf.Sign(useFx.transform.localScale.x) != Mathf.Sign(base.transform.localScale.x))
             {
-                gameObject.transform.localScale = new Vector3(gameObject.transform.localScale.x * -1f, gameObject.transform.localScale.y, gameObject.transform.localScale.z);
+                useFx.transform.localScale = new Vector3(useFx.transform.localScale.x * -1f, useFx.transform.localScale.y, useFx.transform.localScale.z);
             }
         }
         // Skeleton flip following is off during use and turned back on by EndUse.
