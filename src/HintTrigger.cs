@@ -18,12 +18,12 @@ public class HintTrigger : MonoBehaviour
 
 	public void OnTriggerEnter2D(Collider2D col)
 	{
-		Custom2DController componentInParent = col.transform.GetComponentInParent<Custom2DController>();
+		Custom2DController controller = col.transform.GetComponentInParent<Custom2DController>();
 		// The hint shows only for a player controller, and only one at a time until that
 		// controller leaves.
-		if (!activated && componentInParent && componentInParent.isPlayer)
+		if (!activated && controller && controller.isPlayer)
 		{
-			lastController = componentInParent;
+			lastController = controller;
 			activated = true;
 			PlayerUI.GetPlayerUI().ApplyHint(hintID, duration);
 		}
