@@ -74,23 +74,23 @@ namespace HutongGames.PlayMaker.Actions
             GameObject coinObj = PrefabPool.Instantiate(this.coinPrefab, owner.transform.position, owner.transform.rotation, false, false, false);
             if (coinObj)
             {
-                CoinCollectible component = coinObj.GetComponent<CoinCollectible>();
-                if (component)
+                CoinCollectible collectible = coinObj.GetComponent<CoinCollectible>();
+                if (collectible)
                 {
                     // The index comes from the counter for the matching size and must be set
                     // before InitCollectible reads it.
                     switch (this.coinType)
                     {
                         case CoinType.small:
-                            component.Index = global::SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CoinSpawned();
+                            collectible.Index = global::SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.CoinSpawned();
                             break;
 
                         case CoinType.big:
-                            component.Index = global::SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.LargeCoinSpawned();
+                            collectible.Index = global::SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.LargeCoinSpawned();
                             break;
                     }
 
-                    component.InitCollectible(null);
+                    collectible.InitCollectible(null);
                 }
 
                 Rigidbody2D itemBRB = coinObj.GetComponent<Rigidbody2D>();
