@@ -75,8 +75,8 @@ namespace HutongGames.PlayMaker.Actions
             }
             else
             {
-                global::UnityEngine.Transform transform = owner.transform;
-                spawnedFX = FxSpawner.SpawnFx(this.fxName, transform.position, this.followRotation ? transform.rotation : Quaternion.identity);
+                global::UnityEngine.Transform ownerTransform = owner.transform;
+                spawnedFX = FxSpawner.SpawnFx(this.fxName, ownerTransform.position, this.followRotation ? ownerTransform.rotation : Quaternion.identity);
             }
 
             // storeFX is checked here but not in TrySpawningOnBone, which writes to it directly.
