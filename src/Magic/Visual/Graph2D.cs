@@ -136,32 +136,32 @@ namespace Magic.Visual
 			{
 				return;
 			}
-			using (List<Graph2DPoint>.Enumerator enumerator = this.points.GetEnumerator())
+			using (List<Graph2DPoint>.Enumerator pointEnumerator = this.points.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (pointEnumerator.MoveNext())
 				{
-					Graph2DPoint graph2DPoint = enumerator.Current;
-					List<int> list = new List<int>();
-					using (List<int>.Enumerator enumerator2 = graph2DPoint.connections.GetEnumerator())
+					Graph2DPoint point = pointEnumerator.Current;
+					List<int> invalidConnections = new List<int>();
+					using (List<int>.Enumerator connectionEnumerator = point.connections.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (connectionEnumerator.MoveNext())
 						{
-							int item = enumerator2.Current;
+							int item = connectionEnumerator.Current;
 							// Connection indices outside the current point range are collected
 							// first and removed afterwards, because removing while enumerating
 							// would throw.
 							if (item < 0 || item >= this.points.Count)
 							{
-								list.Add(item);
+								invalidConnections.Add(item);
 							}
 						}
 					}
-					using (List<int>.Enumerator enumerator2 = list.GetEnumerator())
+					using (List<int>.Enumerator connectionEnumerator = invalidConnections.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (connectionEnumerator.MoveNext())
 						{
-							int id = enumerator2.Current;
-							graph2DPoint.connections.Remove(id);
+							int id = connectionEnumerator.Current;
+							point.connections.Remove(id);
 						}
 					}
 				}
@@ -177,12 +177,12 @@ namespace Magic.Visual
 				// playing.
 				this.Start();
 			}
-			Vector3[] array = new Vector3[this.points.Count];
+			Vector3[] worldPoints = new Vector3[this.points.Count];
 			for (int i = 0; i < this.points.Count; i++)
 			{
-				array[i] = base.transform.TransformPoint(this.points[i].localPosition);
+				worldPoints[i] = base.transform.TransformPoint(this.points[i].localPosition);
 			}
-			return array;
+			return worldPoints;
 		}
 
 		// Token: 0x06001F2E RID: 7982 RVA: 0x000DA71C File Offset: 0x000D891C
@@ -203,34 +203,34 @@ namespace Magic.Visual
 		{
 			// The last point wraps to index 0, treating points as a closed loop; e.g. with 4
 			// points, previous 3 inserts at 0.
-			int num = (previousPointID == this.points.Count - 1) ? 0 : (previousPointID + 1);
-			Vector3 a = Vector3.Lerp(this.points[previousPointID].localPosition, this.points[num].localPosition, lerpValue);
-			this.points.Insert(num, new Graph2DPoint
+			int insertIndex = (previousPointID == this.points.Count - 1) ? 0 : (previousPointID + 1);
+			Vector3 newPosition = Vector3.Lerp(this.points[previousPointID].localPosition, this.points[insertIndex].localPosition, lerpValue);
+			this.points.Insert(insertIndex, new Graph2DPoint
 			{
-				localPosition = a,
+				localPosition = newPosition,
 				connections = new List<int>()
 			});
 			// Indices at or above the insert slot shift up by one so existing links still name the
 			// same points.
-			this.IncrementConnection(num);
-			return num;
+			this.IncrementConnection(insertIndex);
+			return insertIndex;
 		}
 
 		// Token: 0x06001F30 RID: 7984 RVA: 0x000DA824 File Offset: 0x000D8A24
 		public int InsertPointFromPreviousId(int previousPointID, Vector3 inputPosition)
 		{
-			int num = (previousPointID == this.points.Count - 1) ? 0 : (previousPointID + 1);
+			int insertIndex = (previousPointID == this.points.Count - 1) ? 0 : (previousPointID + 1);
 			Vector3 localPosition = base.transform.InverseTransformPoint(inputPosition);
 			localPosition.z = 0f;
 			// Shifting happens before the insert here, while InsertPoint shifts after; both only
 			// touch existing connection lists, so the result is the same.
-			this.IncrementConnection(num);
-			this.points.Insert(num, new Graph2DPoint
+			this.IncrementConnection(insertIndex);
+			this.points.Insert(insertIndex, new Graph2DPoint
 			{
 				localPosition = localPosition,
 				connections = new List<int>()
 			});
-			return num;
+			return insertIndex;
 		}
 
 		// Token: 0x06001F31 RID: 7985 RVA: 0x000DA89C File Offset: 0x000D8A9C
@@ -284,11 +284,11 @@ namespace Magic.Visual
 			{
 				return;
 			}
-			using (List<int>.Enumerator enumerator = selectIds.GetEnumerator())
+			using (List<int>.Enumerator idEnumerator = selectIds.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (idEnumerator.MoveNext())
 				{
-					int id = enumerator.Current;
+					int id = idEnumerator.Current;
 					this.RemovePoint(id);
 				}
 			}
@@ -315,8 +315,8 @@ namespace Magic.Visual
 					{
 						List<int> connections = graph.connections;
 						int index = i;
-						int num = connections[index];
-						connections[index] = num - 1;
+						int connectedPoint = connections[index];
+						connections[index] = connectedPoint - 1;
 					}
 				}
 			}
@@ -333,8 +333,8 @@ namespace Magic.Visual
 					{
 						List<int> connections = graph.connections;
 						int index = i;
-						int num = connections[index];
-						connections[index] = num + 1;
+						int connectedPoint = connections[index];
+						connections[index] = connectedPoint + 1;
 					}
 				}
 			}
@@ -528,9 +528,9 @@ namespace Magic.Visual
 			Graph2DPoint[] bestPath = this.GetBestPath(currentPoint, targetPoint);
 			if (this.debugIA)
 			{
-				foreach (Graph2DPoint graph2DPoint in bestPath)
+				foreach (Graph2DPoint pathPoint in bestPath)
 				{
-					Debug.DrawRay(base.transform.TransformPoint(graph2DPoint.localPosition), Vector2.up * 15f, Color.blue, 1f);
+					Debug.DrawRay(base.transform.TransformPoint(pathPoint.localPosition), Vector2.up * 15f, Color.blue, 1f);
 				}
 			}
 			if (bestPath.Length > 0)
