@@ -91,7 +91,7 @@ public class InputVisual : SingletonMagic<InputVisual>
 			{
 				return SingletonMagic<InputVisual>.singleton.missingSprite;
 			}
-			int num = -1;
+			int elementIdentifierId = -1;
 			ControllerMapAndGlyphs desiredMapping = GetDesiredMapping(c);
 			if (desiredMapping != null)
 			{
@@ -101,8 +101,8 @@ public class InputVisual : SingletonMagic<InputVisual>
 				// skipped.
 				if (c == null)
 				{
-					num = GetFallBackElementIdentifierId(actionId);
-					if (num == -1)
+					elementIdentifierId = GetFallBackElementIdentifierId(actionId);
+					if (elementIdentifierId == -1)
 					{
 						if (isAxis)
 						{
@@ -126,15 +126,15 @@ public class InputVisual : SingletonMagic<InputVisual>
 				// no fallback, so the two never compete.
 				if (actionElementMap != null)
 				{
-					num = actionElementMap.elementIdentifierId;
+					elementIdentifierId = actionElementMap.elementIdentifierId;
 				}
-				if (num != -1)
+				if (elementIdentifierId != -1)
 				{
 					// Only the first glyph entry with this element id is used; duplicates after it
 					// are ignored.
 					for (int i = 0; i < desiredMapping.glyphs.Length; i++)
 					{
-						if (desiredMapping.glyphs[i].elementId == num)
+						if (desiredMapping.glyphs[i].elementId == elementIdentifierId)
 						{
 							Sprite sprite = desiredMapping.glyphs[i].GetGlyph(glyphType);
 							return (sprite != null) ? sprite : SingletonMagic<InputVisual>.singleton.missingSprite;
@@ -264,8 +264,8 @@ public class InputVisual : SingletonMagic<InputVisual>
 			}
 			else
 			{
-				ActionElementMap[] array = player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, elementIdentifierId, false);
-				foreach (ActionElementMap actionElementMap in array)
+				ActionElementMap[] keyboardMaps = player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, elementIdentifierId, false);
+				foreach (ActionElementMap actionElementMap in keyboardMaps)
 				{
 					if (actionElementMap.axisContribution == overrideControllerAxisContribution)
 					{
@@ -352,8 +352,8 @@ public class InputVisual : SingletonMagic<InputVisual>
 		}
 		if (lastActiveController.type == ControllerType.Keyboard)
 		{
-			ActionElementMap firstElementMapWithAction2 = player.controllers.maps.GetFirstElementMapWithAction(lastActiveController, actionID, true);
-			return firstElementMapWithAction2.keyboardKeyCode.ToString();
+			ActionElementMap keyboardElementMap = player.controllers.maps.GetFirstElementMapWithAction(lastActiveController, actionID, true);
+			return keyboardElementMap.keyboardKeyCode.ToString();
 		}
 		return string.Empty;
 	}
@@ -443,13 +443,13 @@ public class InputVisual : SingletonMagic<InputVisual>
 				img.sprite = glyphInfo.img;
 				// Scale that maps the sprite's pixel height to the target UI height, e.g. a 64 px
 				// sprite in a 32-unit slot gives 0.5.
-				float num = initialHeight / ((!(img.sprite != null)) ? 100f : img.sprite.rect.size.y);
-				float num2 = img.sprite.rect.size.y / img.sprite.rect.size.x;
+				float scale = initialHeight / ((!(img.sprite != null)) ? 100f : img.sprite.rect.size.y);
+				float aspectRatio = img.sprite.rect.size.y / img.sprite.rect.size.x;
 				// Width grows 20% per text character so a key name fits; e.g. "Space" (5 chars)
 				// doubles the width. With text the height stays one sprite-width tall instead of
 				// following the aspect ratio.
-				float num3 = img.sprite.rect.size.x * (1f + 0.2f * (float)glyphInfo.txt.Length);
-				img.rectTransform.sizeDelta = new Vector2(num3 * num, (!((float)glyphInfo.txt.Length > 0f)) ? (num3 * num2 * num) : (img.sprite.rect.size.x * num));
+				float paddedWidth = img.sprite.rect.size.x * (1f + 0.2f * (float)glyphInfo.txt.Length);
+				img.rectTransform.sizeDelta = new Vector2(paddedWidth * scale, (!((float)glyphInfo.txt.Length > 0f)) ? (paddedWidth * aspectRatio * scale) : (img.sprite.rect.size.x * scale));
 			}
 			else
 			{
@@ -550,11 +550,11 @@ public class InputVisual : SingletonMagic<InputVisual>
 				img.sprite = glyphInfo.img;
 				if (img.sprite != null)
 				{
-					float num = img.sprite.rect.size.y / img.sprite.rect.size.x;
+					float aspectRatio = img.sprite.rect.size.y / img.sprite.rect.size.x;
 					// Sized in world units: 1 unit wide plus 30% per text character; with text the
 					// height is fixed at 1 and the sprite is sliced so its border is not stretched.
-					float num2 = 1f * (1f + 0.3f * (float)glyphInfo.txt.Length);
-					img.size = new Vector2(num2, (!((float)glyphInfo.txt.Length > 0f)) ? (num2 * num) : 1f);
+					float width = 1f * (1f + 0.3f * (float)glyphInfo.txt.Length);
+					img.size = new Vector2(width, (!((float)glyphInfo.txt.Length > 0f)) ? (width * aspectRatio) : 1f);
 				}
 			}
 			if ((bool)text)
@@ -566,9 +566,9 @@ public class InputVisual : SingletonMagic<InputVisual>
 
 	public static void ChangeSpriteAndSize(GlyphInfo glyphInfo, GameObject buttonHolder)
 	{
-		SpriteRenderer componentInChildren = buttonHolder.GetComponentInChildren<SpriteRenderer>();
-		TextMesh componentInChildren2 = buttonHolder.GetComponentInChildren<TextMesh>();
-		ChangeSpriteAndSize(glyphInfo, componentInChildren, componentInChildren2);
+		SpriteRenderer spriteRenderer = buttonHolder.GetComponentInChildren<SpriteRenderer>();
+		TextMesh textMesh = buttonHolder.GetComponentInChildren<TextMesh>();
+		ChangeSpriteAndSize(glyphInfo, spriteRenderer, textMesh);
 	}
 
 	public static void ClearGlyph(GameObject buttonHolder)
@@ -577,15 +577,15 @@ public class InputVisual : SingletonMagic<InputVisual>
 		{
 			return;
 		}
-		SpriteRenderer componentInChildren = buttonHolder.GetComponentInChildren<SpriteRenderer>();
-		if (componentInChildren != null)
+		SpriteRenderer spriteRenderer = buttonHolder.GetComponentInChildren<SpriteRenderer>();
+		if (spriteRenderer != null)
 		{
-			componentInChildren.sprite = null;
+			spriteRenderer.sprite = null;
 		}
-		TextMesh componentInChildren2 = buttonHolder.GetComponentInChildren<TextMesh>();
-		if (componentInChildren2 != null)
+		TextMesh textMesh = buttonHolder.GetComponentInChildren<TextMesh>();
+		if (textMesh != null)
 		{
-			componentInChildren2.text = string.Empty;
+			textMesh.text = string.Empty;
 		}
 	}
 
@@ -611,13 +611,13 @@ public class InputVisual : SingletonMagic<InputVisual>
 		{
 			return false;
 		}
-		SpriteRenderer componentInChildren = buttonHolder.GetComponentInChildren<SpriteRenderer>();
-		if (componentInChildren != null && componentInChildren.sprite != null)
+		SpriteRenderer spriteRenderer = buttonHolder.GetComponentInChildren<SpriteRenderer>();
+		if (spriteRenderer != null && spriteRenderer.sprite != null)
 		{
 			return true;
 		}
-		TextMesh componentInChildren2 = buttonHolder.GetComponentInChildren<TextMesh>();
-		if (componentInChildren2 != null && !string.IsNullOrEmpty(componentInChildren2.text))
+		TextMesh textMesh = buttonHolder.GetComponentInChildren<TextMesh>();
+		if (textMesh != null && !string.IsNullOrEmpty(textMesh.text))
 		{
 			return true;
 		}
@@ -634,21 +634,21 @@ public class InputVisual : SingletonMagic<InputVisual>
 		{
 			return null;
 		}
-		Transform transform = buttonHolder.transform.Find(INPUT_GLYPH_NAME);
-		if (transform != null)
+		Transform existingGlyph = buttonHolder.transform.Find(INPUT_GLYPH_NAME);
+		if (existingGlyph != null)
 		{
-			SpriteRenderer componentInChildren = transform.GetComponentInChildren<SpriteRenderer>();
-			TextMesh componentInChildren2 = transform.GetComponentInChildren<TextMesh>();
-			if (componentInChildren != null && componentInChildren2 != null)
+			SpriteRenderer spriteRenderer = existingGlyph.GetComponentInChildren<SpriteRenderer>();
+			TextMesh textMesh = existingGlyph.GetComponentInChildren<TextMesh>();
+			if (spriteRenderer != null && textMesh != null)
 			{
-				return transform.gameObject;
+				return existingGlyph.gameObject;
 			}
-			MagicGameObject.Destroy(transform.gameObject, false);
+			MagicGameObject.Destroy(existingGlyph.gameObject, false);
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(PlayerUI.GetPlayerUI().UIButtonControl, buttonHolder.transform);
-		gameObject.name = INPUT_GLYPH_NAME;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
-		return gameObject;
+		GameObject inputGlyph = UnityEngine.Object.Instantiate(PlayerUI.GetPlayerUI().UIButtonControl, buttonHolder.transform);
+		inputGlyph.name = INPUT_GLYPH_NAME;
+		inputGlyph.transform.localPosition = Vector3.zero;
+		inputGlyph.transform.localScale = Vector3.one;
+		return inputGlyph;
 	}
 }
