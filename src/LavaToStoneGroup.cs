@@ -151,9 +151,9 @@ public class LavaToStoneGroup : UpdateOnVisible
 		_OnBecameInvisible += DesactiveComponent;
 		_OnBecameVisible += ActivateComponent;
 
-		foreach (LavaToStoneItem item2 in this.lavaToStoneItems)
+		foreach (LavaToStoneItem item in this.lavaToStoneItems)
 		{
-			item2.RegisterCallBackVisible(this);
+			item.RegisterCallBackVisible(this);
 		}
 
 		OnEnableVisible += ResetVariables;
@@ -208,13 +208,13 @@ public class LavaToStoneGroup : UpdateOnVisible
 			this.lavaToStoneItems[j].myLavaToStoneGroup = this;
 		}
 
-		// This centers the column on the group origin. With 4 blocks, columnSizeY = 40 and num =
+		// This centers the column on the group origin. With 4 blocks, columnSizeY = 40 and firstBlockY =
 		// -15, so the blocks sit at -15, -5, 5 and 15.
 		this.columnSizeY = LavaToStoneGroup.blockSize * this.lavaToStoneItems.Length;
-		float num = (this.columnSizeY * 0.5f - (float)LavaToStoneGroup.blockSize * 0.5f) * -1f;
+		float firstBlockY = (this.columnSizeY * 0.5f - (float)LavaToStoneGroup.blockSize * 0.5f) * -1f;
 		for (int k = 0; k < this.lavaToStoneItems.Length; k++)
 		{
-			this.lavaToStoneItems[k].transform.localPosition = new Vector3(0f, num + (float)((float)LavaToStoneGroup.blockSize * k), 0f);
+			this.lavaToStoneItems[k].transform.localPosition = new Vector3(0f, firstBlockY + (float)LavaToStoneGroup.blockSize * k, 0f);
 		}
 		this.groundCol.size = new Vector2((float)LavaToStoneGroup.blockSize, this.columnSizeY);
 		// The damage trigger is 3 units wider and taller than the ground. With 4 blocks that gives
@@ -314,16 +314,16 @@ public class LavaToStoneGroup : UpdateOnVisible
 		// tag only on blocks that get a trigger.
 		if (this.orientation == eOrientation.Down || this.orientation == eOrientation.Up)
 		{
-			foreach (LavaToStoneItem item2 in this.lavaToStoneItems) 
+			foreach (LavaToStoneItem item in this.lavaToStoneItems) 
 			{
-				item2.gameObject.tag = "NoGround";
+				item.gameObject.tag = "NoGround";
 			}
 		}
 		else
 		{
-			foreach (LavaToStoneItem item3 in this.lavaToStoneItems) 
+			foreach (LavaToStoneItem item in this.lavaToStoneItems) 
 			{
-				item3.gameObject.tag = "Untagged";
+				item.gameObject.tag = "Untagged";
 			}
 		}
     }
@@ -383,7 +383,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 			triggerPrefab = FriezeSettingGet.FriezeSettingParam.cornerTriggerBlockPrefab;
 		}
 
-		GameObject gameObject = null;
+		GameObject trigger = null;
 		switch (this.orientation)
 		{
 		case eOrientation.Up:
@@ -395,11 +395,11 @@ public class LavaToStoneGroup : UpdateOnVisible
 			}
 			this.lavaToStoneItems[blockID - 1].gameObject.tag = "Untagged";
 			
-			gameObject = PrefabPool.Instantiate(triggerPrefab, 
+			trigger = PrefabPool.Instantiate(triggerPrefab, 
 			this.columnGroup.position + base.transform.rotation * new Vector3(0f, -0.5f * this.columnSizeY + (float)LavaToStoneGroup.blockSize * (float)blockID, 0f),
 			base.transform.rotation);
-			gameObject.transform.SetParent(this.columnGroup, true);
-			this.cornerTriggers[blockID - 1] = gameObject;
+			trigger.transform.SetParent(this.columnGroup, true);
+			this.cornerTriggers[blockID - 1] = trigger;
 			break;
 		case eOrientation.Down:
 			if (this.cornerTriggers[blockID - 1] != null)
@@ -410,13 +410,13 @@ public class LavaToStoneGroup : UpdateOnVisible
 			// instead of blockID - 1.
 			this.lavaToStoneItems[blockID].gameObject.tag = "Untagged";
 			
-			gameObject = PrefabPool.Instantiate(triggerPrefab, 
+			trigger = PrefabPool.Instantiate(triggerPrefab, 
 			this.columnGroup.position + base.transform.rotation * new Vector3(0f, -0.5f * this.columnSizeY + (float)LavaToStoneGroup.blockSize * (float)blockID, 0f),
 			base.transform.rotation);
-			gameObject.transform.SetParent(this.columnGroup, true);
+			trigger.transform.SetParent(this.columnGroup, true);
 			// For Down the trigger is flipped to face the column's underside.
-			gameObject.transform.Rotate(0f, 0f, 180f);
-			this.cornerTriggers[blockID - 1] = gameObject;
+			trigger.transform.Rotate(0f, 0f, 180f);
+			this.cornerTriggers[blockID - 1] = trigger;
 			break;
 		}
 	}
@@ -432,24 +432,24 @@ public class LavaToStoneGroup : UpdateOnVisible
 			}
 			// Side triggers use identity rotation and mirror by scale: x = 1 for Left and -1 for
 			// Right.
-			GameObject gameObject = PrefabPool.Instantiate(FriezeSettingGet.FriezeSettingParam.cornerCliffTriggerPrefab, 
+			GameObject trigger = PrefabPool.Instantiate(FriezeSettingGet.FriezeSettingParam.cornerCliffTriggerPrefab, 
 			this.columnGroup.position + base.transform.rotation * new Vector3(0f, -0.5f * this.columnSizeY + (float)LavaToStoneGroup.blockSize * (float)blockID, 0f) + this.offsetCornerForHorizontal,
 			Quaternion.identity);
-			gameObject.transform.SetParent(this.columnGroup, true);
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			this.cornerTriggersLeft[blockID - 1] = gameObject;
+			trigger.transform.SetParent(this.columnGroup, true);
+			trigger.transform.localScale = new Vector3(1f, 1f, 1f);
+			this.cornerTriggersLeft[blockID - 1] = trigger;
 			break;
 		case eOrientation.Right:
 			if (this.cornerTriggersRight[blockID - 1] != null)
 			{
 				return;
 			}
-			gameObject = PrefabPool.Instantiate(FriezeSettingGet.FriezeSettingParam.cornerCliffTriggerPrefab, 
+			trigger = PrefabPool.Instantiate(FriezeSettingGet.FriezeSettingParam.cornerCliffTriggerPrefab, 
 			this.columnGroup.position + base.transform.rotation * new Vector3(0f, -0.5f * this.columnSizeY + (float)LavaToStoneGroup.blockSize * (float)blockID, 0f) + this.offsetCornerForHorizontal,
 			Quaternion.identity);
-			gameObject.transform.SetParent(this.columnGroup, true);
-			gameObject.transform.localScale = new Vector3(-1f, 1f, 1f);
-			this.cornerTriggersRight[blockID - 1] = gameObject;
+			trigger.transform.SetParent(this.columnGroup, true);
+			trigger.transform.localScale = new Vector3(-1f, 1f, 1f);
+			this.cornerTriggersRight[blockID - 1] = trigger;
 			break;
 		}
 	}
