@@ -219,7 +219,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 		this.groundCol.size = new Vector2((float)LavaToStoneGroup.blockSize, this.columnSizeY);
 		// The damage trigger is 3 units wider and taller than the ground. With 4 blocks that gives
 		// 13 x 43.
-		this.damageTriggerCol.size = new Vector2((float)LavaToStoneGroup.blockSize + 3f, this.columnSizeY + 3f);
+		this.damageTriggerCol.size = new Vector2((float)LavaToStoneGroup.blockSize + GROUNDDAMAGEMARGIN, this.columnSizeY + GROUNDDAMAGEMARGIN);
 		this.damageTriggerCol.gameObject.GetComponent<DamageTrigger>().damage = LavaToStoneGroup.damageTriggerValue;
 		// The colliders and itemsRoot are snapped to the origin so the block positions computed
 		// above line up with them.
