@@ -173,23 +173,23 @@ namespace Magic.Visual
 		{
 			get
 			{
-				bool? flag = _isFullSetting;
+				bool? cachedValue = _isFullSetting;
 				
-				if (!flag.HasValue)
+				if (!cachedValue.HasValue)
 				{
 					// Cached on first read, so later toggles of the enable flags are not reflected
 					// until _isFullSetting is cleared.
 					_isFullSetting = (bool?)(enableLensFilter && enableHotspot && enableExposure && enableLUT && enableSkybox && enableShadow && enableBlur && enableFluid2D);
 				}
 					
-				bool? obj = _isFullSetting;
+				bool? fullSetting = _isFullSetting;
 
-				if (!obj.HasValue)
+				if (!fullSetting.HasValue)
 				{
 					return default(bool);
 				}
 				
-				return obj.GetValueOrDefault();
+				return fullSetting.GetValueOrDefault();
 			}
 		}
 
@@ -267,10 +267,10 @@ namespace Magic.Visual
 		{
 			if ((bool)temp2DTex)
 			{
-				int num = temp2DTex.width * temp2DTex.height;
+				int lutSize = temp2DTex.width * temp2DTex.height;
 				// Only the height is used as the edge length; a valid strip is height N and width
 				// N*N, so the product on the line above is discarded.
-				num = temp2DTex.height;
+				lutSize = temp2DTex.height;
 				if (!ValidDimensions(temp2DTex))
 				{
 					MagicDebug.DebugLogWarning("The given 2D texture " + temp2DTex.name + " cannot be used as a 3D LUT.", null);
@@ -280,20 +280,20 @@ namespace Magic.Visual
 					return;
 				}
 				Color[] pixels = temp2DTex.GetPixels();
-				Color[] array = new Color[pixels.Length];
-				for (int i = 0; i < num; i++)
+				Color[] lutColors = new Color[pixels.Length];
+				for (int i = 0; i < lutSize; i++)
 				{
-					for (int j = 0; j < num; j++)
+					for (int j = 0; j < lutSize; j++)
 					{
-						for (int k = 0; k < num; k++)
+						for (int k = 0; k < lutSize; k++)
 						{
 							// Flips the row index, so source row N-1 becomes the first row of each
 							// slice.
-							int num2 = num - j - 1;
+							int flippedRow = lutSize - j - 1;
 							// The source lays slice k side by side, so x = k*N + i, and the target
 							// is packed as i + j*N + k*N*N. With N = 16, i=1, j=0, k=2 reads
 							// pixels[33 + 15*256].
-							array[i + j * num + k * num * num] = pixels[k * num + i + num2 * num * num];
+							lutColors[i + j * lutSize + k * lutSize * lutSize] = pixels[k * lutSize + i + flippedRow * lutSize * lutSize];
 						}
 					}
 				}
