@@ -330,7 +330,7 @@ namespace Magic.Visual
 			// 0.475.
 			backBlurOffset = Mathf.Lerp(minOffsetBackground, maxOffsetBackground, backgroundBlur);
 			// Both ends are 2, so the iteration count is 2 whatever backgroundBlur is.
-			backBlurIteration = Mathf.RoundToInt(Mathf.Lerp(2f, 2f, backgroundBlur));
+			backBlurIteration = Mathf.RoundToInt(Mathf.Lerp(minIterationBackground, maxIterationBackground, backgroundBlur));
 		}
 	}
 }
