@@ -15,17 +15,17 @@ namespace Magic.Helpers
 
 		public static Vector3 Rotate(Vector3 point, Vector3 angle, Vector3 pivot)
 		{
-			Vector3 vector = point - pivot;
-			vector = Quaternion.Euler(angle) * vector;
-			point = vector + pivot;
+			Vector3 fromPivot = point - pivot;
+			fromPivot = Quaternion.Euler(angle) * fromPivot;
+			point = fromPivot + pivot;
 			return point;
 		}
 		
 		public static Vector3 Rotate(Vector3 point, float angle, Vector3 pivot)
 		{
-			Vector3 vector = point - pivot;
-			vector = Quaternion.Euler(0, 0, angle) * vector;
-			point = vector + pivot;
+			Vector3 fromPivot = point - pivot;
+			fromPivot = Quaternion.Euler(0, 0, angle) * fromPivot;
+			point = fromPivot + pivot;
 			return point;
 		}
 
@@ -54,24 +54,24 @@ namespace Magic.Helpers
 		
 		public static Vector2 Rotate(Vector2 point, float angle, Vector2 pivot)
 		{
-			Vector2 vector = point - pivot;
-			vector = Quaternion.Euler(0, 0, angle) * vector;
-			point = vector + pivot;
+			Vector2 fromPivot = point - pivot;
+			fromPivot = Quaternion.Euler(0, 0, angle) * fromPivot;
+			point = fromPivot + pivot;
 			return point;
 		}
 		
 		public static Vector2 Scale(Vector2 point, Vector2 scale, Vector2 pivot)
 		{
-			Vector2 vector = point - pivot;
-			vector = new Vector2(vector.x * scale.x, vector.y * scale.y);
-			return vector + pivot;
+			Vector2 fromPivot = point - pivot;
+			fromPivot = new Vector2(fromPivot.x * scale.x, fromPivot.y * scale.y);
+			return fromPivot + pivot;
 		}
 		
 		public static Vector2 HomoteticScale(Vector2 point, float scale, Vector2 pivot)
 		{
-			Vector2 vector = point - pivot;
-			vector *= scale;
-			return vector + pivot;
+			Vector2 fromPivot = point - pivot;
+			fromPivot *= scale;
+			return fromPivot + pivot;
 		}
 		
 		public static float ClampAngle180(float angle, float maxAngle)
