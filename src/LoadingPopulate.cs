@@ -75,7 +75,7 @@ public class LoadingPopulate : MonoBehaviour
 				LoadingPopulate.GraphicData graphicData = this.allPopulate[i];
 				if (graphicData != null && graphicData.skeleton != null)
 				{
-					bool flag = false;
+					bool returnToIdle = false;
 					if (graphicData.playing)
 					{
 						// Unscaled time keeps the minimum play duration working while the game is
@@ -83,7 +83,7 @@ public class LoadingPopulate : MonoBehaviour
 						graphicData.timeSincePlaying += Time.unscaledDeltaTime;
 						if (graphicData.timeSincePlaying > graphicData.minTime)
 						{
-							flag = true;
+							returnToIdle = true;
 						}
 					}
 					// Once fading out, button presses are ignored and playing characters return to
@@ -99,7 +99,7 @@ public class LoadingPopulate : MonoBehaviour
 									// Holding any mapped button on any player cancels the return
 									// to idle, so the action anim runs for as long as it is held
 									// and at least minTime.
-									flag = false;
+									returnToIdle = false;
 									if (!graphicData.playing)
 									{
 										graphicData.timeSincePlaying = 0f;
@@ -114,7 +114,7 @@ public class LoadingPopulate : MonoBehaviour
 							}
 						}
 					}
-					if (flag)
+					if (returnToIdle)
 					{
 						graphicData.skeleton.PlayAnim(graphicData.idle, true);
 						if (graphicData.animator)
