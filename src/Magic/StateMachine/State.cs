@@ -187,15 +187,15 @@ namespace Magic.StateMachine
 				ReplaceState(newState, newTags);
 				return true;
 			}
-			bool flag = false;
+			bool anyReplaced = false;
 			for (int i = 0; i < Childstates.Count; i++)
 			{
 				if (Childstates[i].ReplaceStateWithTag(tag, newState, newTags))
 				{
-					flag = true;
+					anyReplaced = true;
 				}
 			}
-			if (flag)
+			if (anyReplaced)
 			{
 				return true;
 			}
