@@ -36,12 +36,12 @@ public class KeyBindingElement : MonoBehaviour
 			}
 			else
 			{
-				ActionElementMap[] array = changeImgCmp.InputPlayer.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, changeImgCmp.actionNeeded, false);
-				foreach (ActionElementMap actionElementMap2 in array)
+				ActionElementMap[] keyboardMaps = changeImgCmp.InputPlayer.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, changeImgCmp.actionNeeded, false);
+				foreach (ActionElementMap axisMap in keyboardMaps)
 				{
-					if (actionElementMap2.axisContribution == changeImgCmp.axisContribution)
+					if (axisMap.axisContribution == changeImgCmp.axisContribution)
 					{
-						actionElementMap = actionElementMap2;
+						actionElementMap = axisMap;
 						break;
 					}
 				}
@@ -61,12 +61,12 @@ public class KeyBindingElement : MonoBehaviour
 			}
 			else
 			{
-				ActionElementMap[] array = changeImgCmp.InputPlayer.controllers.maps.ElementMapsWithAction(ControllerType.Joystick, changeImgCmp.actionNeeded, false);
-				foreach (ActionElementMap actionElementMap3 in array)
+				ActionElementMap[] joystickMaps = changeImgCmp.InputPlayer.controllers.maps.ElementMapsWithAction(ControllerType.Joystick, changeImgCmp.actionNeeded, false);
+				foreach (ActionElementMap axisMap in joystickMaps)
 				{
-					if (actionElementMap3.axisContribution == changeImgCmp.axisContribution)
+					if (axisMap.axisContribution == changeImgCmp.axisContribution)
 					{
-						actionElementMap = actionElementMap3;
+						actionElementMap = axisMap;
 						break;
 					}
 				}
