@@ -172,9 +172,9 @@ public class InputSwitchCondition : SwitchCondition
           {
             this.StartCoroutine(this.StartGlobalCoolDown(this.globalCooldown));
             // Iterates over a copy because RemovePlayer removes from the set being enumerated.
-            foreach (var cont2 in new HashSet<Custom2DController>(this.controllers))
+            foreach (var controllerToRemove in new HashSet<Custom2DController>(this.controllers))
             {
-              this.RemovePlayer(cont2);
+              this.RemovePlayer(controllerToRemove);
             }
             break;
           }
