@@ -59,7 +59,7 @@ namespace Magic.Visual
             }
 
             // A flat mesh, with zero width or height, makes this infinite and the UVs NaN.
-            Vector2 invScale = new Vector2(1 / (float)(maxX - minX), 1 / (float)(maxY - minY));
+            Vector2 invScale = new Vector2(1 / (maxX - minX), 1 / (maxY - minY));
             Vector2 offset = new Vector2(minX, minY);
 
             Vector2[] uv = new Vector2[vertices.Length];
