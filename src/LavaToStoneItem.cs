@@ -219,7 +219,7 @@ public class LavaToStoneItem : MonoBehaviour
 				}
 				else if (!this.crushAttackOnly)
 				{
-					this.collisionDirection = new Vector2((float)custom2DController.GetSpriteDirection(), 0f);
+					this.collisionDirection = new Vector2(custom2DController.GetSpriteDirection(), 0f);
 				}
 				else if (custom2DController == null || !(custom2DController.Fight != null) || custom2DController.Fight.CurrentAnimAttackSetIndex != 6)
 				{
@@ -228,7 +228,7 @@ public class LavaToStoneItem : MonoBehaviour
 				}
 				else
 				{
-					this.collisionDirection = new Vector2((float)custom2DController.GetSpriteDirection(), 0f);
+					this.collisionDirection = new Vector2(custom2DController.GetSpriteDirection(), 0f);
 				}
 
 				this.statemachine.SendMessageToStateMachine(LavaToStoneItemMessage.hit, null);
