@@ -144,21 +144,21 @@ namespace Magic.Visual
 			// subdivision 3 gives 0.5, so the rows span width, 0 and -width.
 			float indexer = 1.0f / (subdivision - 1);
 			float indexer2 = 1.0f / (subdivision - 1f);
-			int i2 = 0, i3 = 0, i4 = 0;
+			int vertexIndex = 0, colorIndex = 0, normalIndex = 0;
 			int i2Ending = 2 * polyline2D.smoothingLevel;
 			int i3Ending = pointCount - 1 - polyline2D.smoothingLevel * 2;
 			for (int i = polyline2D.smoothingLevel; i < pointCount - polyline2D.smoothingLevel; i++)
 			{
 				Vector3 pos = smoothedPointLocalSpace[i];
 				Color col = meshBuilderGenericParameters.color * GetColor(i);
-				// i4 indexes angleNormals and is offset from i by smoothingLevel. GetSize(i) takes
+				// normalIndex indexes angleNormals and is offset from i by smoothingLevel. GetSize(i) takes
 				// the smoothed index.
-				Vector3 pointNorm = angleNormals[i4] * GetSize(i);
+				Vector3 pointNorm = angleNormals[normalIndex] * GetSize(i);
 
 				for (int j = 0; j < subdivision; j++)
 				{
-					vertices[i2++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j) : 0);
-					vertexColors[i3++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j)) : col;
+					vertices[vertexIndex++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j) : 0);
+					vertexColors[colorIndex++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j)) : col;
 				}
 
 				// The cap rows copy the current row so that the cap can get its own UVs. The
@@ -169,21 +169,21 @@ namespace Magic.Visual
 					{
 						for (int j1 = 0; j1 < subdivision; j1++)
 						{
-							vertices[i2++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j1) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j1) : 0);
-							vertexColors[i3++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j1)) : col;
+							vertices[vertexIndex++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j1) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j1) : 0);
+							vertexColors[colorIndex++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j1)) : col;
 						}
 					}
 					if (polyline2D.points.Count > 5 && i == i3Ending)//end
 					{
 						for (int j1 = 0; j1 < subdivision; j1++)
 						{
-							vertices[i2++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j1) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j1) : 0);
-							vertexColors[i3++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j1)) : col;
+							vertices[vertexIndex++] = pos + pointNorm * Mathf.Lerp(width, -width, indexer2 * j1) + new Vector3(0, 0, enableProfil ? profil.Evaluate(indexer2 * j1) : 0);
+							vertexColors[colorIndex++] = enableAlpha ? new Color(col.r, col.g, col.b, col.a * alpha.Evaluate(indexer2 * j1)) : col;
 						}
 					}
 				}
 
-				i4++;
+				normalIndex++;
 			}
 
 			int iEndCap = vertices.Length - subdivision;
@@ -240,11 +240,11 @@ namespace Magic.Visual
 						float u = k * 左右uv;
 						if (invertV)
 						{
-							int i5 = subdivision - 1;
+							int reversedJ = subdivision - 1;
 							for (int j = 0; j < subdivision; j++)
 							{
-								uVs[k + i5] = new Vector2(u, 片y * j);
-								i5--;
+								uVs[k + reversedJ] = new Vector2(u, 片y * j);
+								reversedJ--;
 							}
 						}
 						else
@@ -260,14 +260,14 @@ namespace Magic.Visual
 					{
 						for (int k = iEndEndingCapUv + subdivision; k < vertices.Length; k += subdivision)
 						{
-							int i5 = subdivision - 1;
+							int reversedJ = subdivision - 1;
 							// The end cap is offset by 0.5 in U so that it samples the right half
 							// of the cap area.
 							float u = (k - iEndEndingCapUv - subdivision) * 左右uv + 0.5f;
 							for (int j = 0; j < subdivision; j++)
 							{
-								uVs[k + i5] = new Vector2(u, 片y * j);
-								i5--;
+								uVs[k + reversedJ] = new Vector2(u, 片y * j);
+								reversedJ--;
 							}
 						}
 					}
@@ -296,12 +296,12 @@ namespace Magic.Visual
 						}
 						if (invertV)
 						{
-							int i5 = subdivision - 1;
+							int reversedJ = subdivision - 1;
 							for (int j = 0; j < subdivision; j++)
 							{
 								float u = distances[colID] + interp * interpDist;
-								uVs[i + i5] = new Vector2(u, 片y * j + 0.5f);
-								i5--;
+								uVs[i + reversedJ] = new Vector2(u, 片y * j + 0.5f);
+								reversedJ--;
 							}
 						}
 						else
@@ -333,11 +333,11 @@ namespace Magic.Visual
 						// invertV writes the row in reverse so that V runs from the other edge.
 						if (invertV)
 						{
-							int i5 = subdivision - 1;
+							int reversedJ = subdivision - 1;
 							for (int j = 0; j < subdivision; j++)
 							{
-								uVs[k + i5] = new Vector2(distances[colID] + interp * interpDist, indexer * j);
-								i5--;
+								uVs[k + reversedJ] = new Vector2(distances[colID] + interp * interpDist, indexer * j);
+								reversedJ--;
 							}
 						}
 						else
