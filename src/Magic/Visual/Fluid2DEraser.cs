@@ -58,14 +58,14 @@ namespace Magic.Visual
         {
             if (!enableModifier) return;
             Color[] c = meshParam.colors;
-            Color[] c2 = new Color[c.Length];
+            Color[] invertedColors = new Color[c.Length];
 
             for (int i = 0; i < c.Length; i++)
             {
-                c2[i] = c[i];
-                c2[i].a = -c2[i].a * intensity;
+                invertedColors[i] = c[i];
+                invertedColors[i].a = -invertedColors[i].a * intensity;
             }
-            meshParam.colors = c2;
+            meshParam.colors = invertedColors;
 
 
 
