@@ -85,20 +85,20 @@ namespace Magic.Visual
 
             bool isBlur = Mathf.Abs(blur) > 0f;
             RenderTexture blurMask = null;
-            RenderTexture rt2 = null;
+            RenderTexture directionalBlur = null;
             if (isBlur)
             {
                 blurMask = RenderTexture.GetTemporary(rtW, rtH, 0, source.format);
                 if (Mathf.Abs(blur) > 0f)
                 {
-                    rt2 = RenderTexture.GetTemporary(rtW, rtH, 0, source.format);
+                    directionalBlur = RenderTexture.GetTemporary(rtW, rtH, 0, source.format);
 
                     // The directional blur result becomes _VignetteTex for the vignette pass that
                     // composes the final image.
                     m_SeparableBlurMaterial.SetVector("offsets", new Vector4(blurDirection.x, blurDirection.y, 0f, 0f));
-                    Graphics.Blit(source, rt2, m_SeparableBlurMaterial);
+                    Graphics.Blit(source, directionalBlur, m_SeparableBlurMaterial);
                 }
-                m_VignetteMaterial.SetTexture("_VignetteTex", rt2);
+                m_VignetteMaterial.SetTexture("_VignetteTex", directionalBlur);
                 Graphics.Blit(source, blurMask, m_VignetteMaterial, 0);
             }
 
@@ -115,7 +115,7 @@ namespace Magic.Visual
             Graphics.Blit(isBlur ? blurMask : source, destination);
             // Both temporaries are released only after the last blit has read them.
             RenderTexture.ReleaseTemporary(blurMask);
-            RenderTexture.ReleaseTemporary(rt2);
+            RenderTexture.ReleaseTemporary(directionalBlur);
         }
 
 
