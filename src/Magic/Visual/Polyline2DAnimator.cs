@@ -103,18 +103,18 @@ namespace Magic.Visual
         private bool SynchronizeData()
         {
             if (!polyLine2D || polyLine2D.points == null) return false;
-            bool return0   = false;
+            bool pointsChanged   = false;
             while (polyLine2D.points.Count > points.Count)
             {
                 AddPoint();
-                return0 = true;
+                pointsChanged = true;
             }
             while (polyLine2D.points.Count < points.Count)
             {
                 RemovePoint();
-                return0 = true;
+                pointsChanged = true;
             }
-            return return0;
+            return pointsChanged;
         }
 
         private void SynchronizePositions()
