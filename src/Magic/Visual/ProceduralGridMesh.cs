@@ -152,19 +152,19 @@ namespace Magic.Visual
                 }
             }
 
-            int count2 = 0;
+            int triangleIndex = 0;
             for (int i = 0; i < resolutionX - 1; i++)
             {
                 for (int j = 0; j < resolutionY - 1; j++)
                 {
                     // Two triangles per cell, made of the corners (i,j), (i,j+1), (i+1,j) and
                     // (i,j+1), (i+1,j+1), (i+1,j).
-                    triangles[count2++] = i + j * resolutionX;
-                    triangles[count2++] = i + (j + 1) * resolutionX;
-                    triangles[count2++] = i + 1 + j * resolutionX;
-                    triangles[count2++] = i + (j + 1) * resolutionX;
-                    triangles[count2++] = i + 1 + (j + 1) * resolutionX;
-                    triangles[count2++] = i + 1 + j * resolutionX;
+                    triangles[triangleIndex++] = i + j * resolutionX;
+                    triangles[triangleIndex++] = i + (j + 1) * resolutionX;
+                    triangles[triangleIndex++] = i + 1 + j * resolutionX;
+                    triangles[triangleIndex++] = i + (j + 1) * resolutionX;
+                    triangles[triangleIndex++] = i + 1 + (j + 1) * resolutionX;
+                    triangles[triangleIndex++] = i + 1 + j * resolutionX;
                 }
             }
             Mesh mesh = new Mesh
