@@ -39,10 +39,10 @@ using UnityEngine;
 		}
 
 		private void ActivateGameObject(bool activated, UnityEngine.Object reference) {
-			GameObject gameObject = reference as GameObject;
-			if (gameObject == null) {
+			GameObject referenceObject = reference as GameObject;
+			if (referenceObject == null) {
 				return;
 			}
-			ActivateLoadSceneMenuActivable(activated, gameObject.GetComponent<LoadSceneMenu>());
+			ActivateLoadSceneMenuActivable(activated, referenceObject.GetComponent<LoadSceneMenu>());
 		}
 	}
