@@ -67,33 +67,33 @@ public class PlayerState_Slide_Tiger : State
 
 	public override void FixedUpdateState()
 	{
-		float num = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
-		float num2 = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.vertical : 0f);
+		float horizontalInput = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
+		float verticalInput = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.vertical : 0f);
 		// Ground mask combines the controller's ground layer with the OnlyPlayerGround layer, e.g.
 		// layers 8 and 9 give 0x300.
-		int num3 = (1 << playerStatemachine.controller.groundLayer) | (1 << LayerMask.NameToLayer("OnlyPlayerGround"));
+		int groundMask = (1 << playerStatemachine.controller.groundLayer) | (1 << LayerMask.NameToLayer("OnlyPlayerGround"));
 		if (!playerStatemachine.controller.EnableInputs)
 		{
-			num = 0f;
+			horizontalInput = 0f;
 		}
 		// A mostly vertical stick (|v| > 0.5 with |h| < 0.5) counts as no horizontal input.
-		if ((num2 < -0.5f || num2 > 0.5f) && Mathf.Abs(num) < 0.5f)
+		if ((verticalInput < -0.5f || verticalInput > 0.5f) && Mathf.Abs(horizontalInput) < 0.5f)
 		{
-			num = 0f;
+			horizontalInput = 0f;
 		}
 		if (playerStatemachine.controller.IsGrounded)
 		{
 			// Steering on the ground is halved; facing only changes from input while airborne.
-			num *= 0.5f;
+			horizontalInput *= 0.5f;
 		}
 		else
 		{
-			playerStatemachine.controller.MeshDirectionChoose(num);
+			playerStatemachine.controller.MeshDirectionChoose(horizontalInput);
 		}
 		// With no input the sprite's facing keeps the run going, so the character never stops.
-		direction = ((!(num != 0f)) ? playerStatemachine.controller.GetSpriteDirection() : Mathf.Sign(num));
+		direction = ((!(horizontalInput != 0f)) ? playerStatemachine.controller.GetSpriteDirection() : Mathf.Sign(horizontalInput));
 		UpdateSlideBehavior();
-		AlwaysRunMovement(num, num3);
+		AlwaysRunMovement(horizontalInput, groundMask);
 		// Leaving the slide waits for the ground so an airborne exit cannot cut the carried
 		// momentum.
 		if ((!playerStatemachine.controller.Slide || slideZones < 1) && playerStatemachine.controller.IsGrounded)
@@ -105,11 +105,10 @@ public class PlayerState_Slide_Tiger : State
 
 	private void AlwaysRunMovement(float horizontal, int layerGround)
 	{
-		bool run = true;
 		MovementUtility.MouvementParameters parameters = new MovementUtility.MouvementParameters
 		{
 			horizontal = direction,
-			run = run,
+			run = true,
 			controller = playerStatemachine.controller,
 			rigidB2D = playerStatemachine.controller.RigidB2D,
 			maxSlopeAngle = playerStatemachine.controller.maxSlopeAngle,
@@ -186,12 +185,12 @@ public class PlayerState_Slide_Tiger : State
 
 	public void UpdateSlideBehavior()
 	{
-		float num = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
-		// flag: facing is against the slide force while moving with it at 1.5 or more; flag2 is
+		float horizontalInput = ((!PauseManager.IsPaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
+		// facingAgainstForce: facing is against the slide force while moving with it at 1.5 or more; facingAgainstInput is
 		// the same test against stick input. Either one turns the sprite around.
-		bool flag = playerStatemachine.controller.GetSpriteDirection() != playerStatemachine.controller.SlideForceSign && Mathf.Sign(playerStatemachine.controller.RigidB2D.velocity.x) == playerStatemachine.controller.SlideForceSign && Mathf.Abs(playerStatemachine.controller.RigidB2D.velocity.x) >= 1.5f;
-		bool flag2 = num != 0f && playerStatemachine.controller.GetSpriteDirection() != Mathf.Sign(num) && Mathf.Sign(playerStatemachine.controller.RigidB2D.velocity.x) == Mathf.Sign(num) && Mathf.Abs(playerStatemachine.controller.RigidB2D.velocity.x) >= 1.5f;
-		if (playerStatemachine.controller.IsGrounded && playerStatemachine.controller.PerformUturn <= 0f && (flag || flag2))
+		bool facingAgainstForce = playerStatemachine.controller.GetSpriteDirection() != playerStatemachine.controller.SlideForceSign && Mathf.Sign(playerStatemachine.controller.RigidB2D.velocity.x) == playerStatemachine.controller.SlideForceSign && Mathf.Abs(playerStatemachine.controller.RigidB2D.velocity.x) >= 1.5f;
+		bool facingAgainstInput = horizontalInput != 0f && playerStatemachine.controller.GetSpriteDirection() != Mathf.Sign(horizontalInput) && Mathf.Sign(playerStatemachine.controller.RigidB2D.velocity.x) == Mathf.Sign(horizontalInput) && Mathf.Abs(playerStatemachine.controller.RigidB2D.velocity.x) >= 1.5f;
+		if (playerStatemachine.controller.IsGrounded && playerStatemachine.controller.PerformUturn <= 0f && (facingAgainstForce || facingAgainstInput))
 		{
 			playerStatemachine.controller.FlipCharacter(false);
 		}
@@ -202,32 +201,32 @@ public class PlayerState_Slide_Tiger : State
 			playerStatemachine.controller.AddForceToRigidBody(new Vector2(slideLastForce.x, slideLastForce.y * 0.5f));
 			slideLastForce = Vector2.Lerp(slideLastForce, Vector2.zero, Time.fixedDeltaTime * 0.5f);
 		}
-		float num2 = 0f;
-		Vector2 vector = Vector2.zero;
+		float groundAngle = 0f;
+		Vector2 groundRight = Vector2.zero;
 		if (playerStatemachine.controller.GroundCheckComp.ColCount() > 0)
 		{
-			num2 = playerStatemachine.controller.GroundCheckComp.GetBestCol().col.transform.eulerAngles.z;
+			groundAngle = playerStatemachine.controller.GroundCheckComp.GetBestCol().col.transform.eulerAngles.z;
 			// Clamps the ground angle to at least 1 degree in magnitude so a flat surface still
 			// gives a small force.
-			num2 = Mathf.Max(Mathf.Abs(num2), 1f) * Mathf.Sign(num2);
-			vector = playerStatemachine.controller.GroundCheckComp.GetBestCol().col.transform.right;
+			groundAngle = Mathf.Max(Mathf.Abs(groundAngle), 1f) * Mathf.Sign(groundAngle);
+			groundRight = playerStatemachine.controller.GroundCheckComp.GetBestCol().col.transform.right;
 			// Euler z is 0..360; values above 180 become negative, e.g. 350 becomes -10.
-			if (num2 > 180f)
+			if (groundAngle > 180f)
 			{
-				num2 -= 360f;
+				groundAngle -= 360f;
 			}
 		}
 		if (playerStatemachine.controller.IsGrounded)
 		{
-			Vector2 vector2 = vector;
-			float num3 = Mathf.Sign(num2);
+			Vector2 slideForce = groundRight;
+			float angleSign = Mathf.Sign(groundAngle);
 			// Force scales with slope steepness relative to maxSlopeAngle: 15 degrees of 45 gives
 			// one third of 1000 * force. A positive angle pushes along -right unless the zone
 			// forces right; alwaysLeftForce wins over both.
-			vector2 = ((!(num3 > 0f) || slideParam.alwaysRightForce) && !slideParam.alwaysLeftForce) ? (vector2 * 1000f * slideParam.forceRight * (Mathf.Abs(num2) / playerStatemachine.controller.maxSlopeAngle)) : (vector2 * -1000f * slideParam.forceLeft * (Mathf.Abs(num2) / playerStatemachine.controller.maxSlopeAngle));
-			ApplySlideForce(vector2);
+			slideForce = ((!(angleSign > 0f) || slideParam.alwaysRightForce) && !slideParam.alwaysLeftForce) ? (slideForce * 1000f * slideParam.forceRight * (Mathf.Abs(groundAngle) / playerStatemachine.controller.maxSlopeAngle)) : (slideForce * -1000f * slideParam.forceLeft * (Mathf.Abs(groundAngle) / playerStatemachine.controller.maxSlopeAngle));
+			ApplySlideForce(slideForce);
 		}
-		ApplySlideBoost(num2);
+		ApplySlideBoost(groundAngle);
 	}
 
 	private void ApplySlideBoost(float lastAngle)
@@ -236,47 +235,47 @@ public class PlayerState_Slide_Tiger : State
 		if (currentBoost.boostDuration > 0f)
 		{
 			currentBoost.boostDuration -= Time.fixedDeltaTime;
-			Vector2 vector = Vector2.zero;
+			Vector2 boostForce = Vector2.zero;
 			if (currentBoost.followGround)
 			{
 				if (playerStatemachine.controller.GetIsGrounded())
 				{
 					// Follows the ground by rotating right by the slope angle; it gives no push
 					// while airborne.
-					vector = Quaternion.Euler(0f, 0f, lastAngle) * Vector2.right;
-					vector *= 1000f * currentBoost.boostForceAndDirection;
+					boostForce = Quaternion.Euler(0f, 0f, lastAngle) * Vector2.right;
+					boostForce *= 1000f * currentBoost.boostForceAndDirection;
 				}
 			}
 			else
 			{
-				vector = currentBoost.absoluteForceIfNotFollowingGround;
+				boostForce = currentBoost.absoluteForceIfNotFollowingGround;
 			}
-			playerStatemachine.controller.AddForceToRigidBody(vector);
+			playerStatemachine.controller.AddForceToRigidBody(boostForce);
 		}
 	}
 
 	public void ApplySlideForce(Vector2 force)
 	{
-		// num is -1 when the new force reverses the horizontal sign of the carried force,
+		// reversalSign is -1 when the new force reverses the horizontal sign of the carried force,
 		// otherwise 1.
-		float num = ((Mathf.Sign(slideLastForce.x) != Mathf.Sign(force.x)) ? (-1) : 1);
+		float reversalSign = ((Mathf.Sign(slideLastForce.x) != Mathf.Sign(force.x)) ? (-1) : 1);
 		// Vertical force rises 25% when the direction holds and falls 25% on a reversal.
-		force.y += num * 0.25f * force.y;
+		force.y += reversalSign * 0.25f * force.y;
 		playerStatemachine.controller.SlideForceSign = Mathf.Sign(slideLastForce.x);
 		if (playerStatemachine.controller.IsGrounded && !playerStatemachine.controller.IsJumping)
 		{
 			// A reversal blends at 0.25 (first grounding) or 0.5, divided by speedConservation, so
 			// higher conservation turns more slowly; speedConservation must be non-zero.
-			float num2 = ((!(num == -1f)) ? 1f : ((!fisrtTimeSlideGrounded) ? 0.5f : 0.25f) * (1f / slideParam.speedConservation));
-			slideLastForce = ((num != -1f) ? (force.normalized * Mathf.Lerp(slideLastForce.magnitude, force.magnitude, Time.fixedDeltaTime * num2)) : Vector2.Lerp(slideLastForce, force, Time.fixedDeltaTime * num2));
-			if (num < 0f)
+			float blendRate = ((!(reversalSign == -1f)) ? 1f : ((!fisrtTimeSlideGrounded) ? 0.5f : 0.25f) * (1f / slideParam.speedConservation));
+			slideLastForce = ((reversalSign != -1f) ? (force.normalized * Mathf.Lerp(slideLastForce.magnitude, force.magnitude, Time.fixedDeltaTime * blendRate)) : Vector2.Lerp(slideLastForce, force, Time.fixedDeltaTime * blendRate));
+			if (reversalSign < 0f)
 			{
 				slideLastForce.y = force.y;
 			}
 			// On reversal the vertical push is -normalized.y times |x|, which keeps the player
 			// pressed along the slope.
-			playerStatemachine.controller.AddForceToRigidBody(new Vector2(slideLastForce.x, (num > 0f) ? (num * slideLastForce.y) : ((0f - force.normalized.y) * Mathf.Abs(slideLastForce.x))));
-			Debug.DrawRay(playerStatemachine.transform.position, new Vector2(slideLastForce.x, (num > 0f) ? (num * slideLastForce.y) : ((0f - force.normalized.y) * Mathf.Abs(slideLastForce.x))) * 5f, Color.red, 0.5f);
+			playerStatemachine.controller.AddForceToRigidBody(new Vector2(slideLastForce.x, (reversalSign > 0f) ? (reversalSign * slideLastForce.y) : ((0f - force.normalized.y) * Mathf.Abs(slideLastForce.x))));
+			Debug.DrawRay(playerStatemachine.transform.position, new Vector2(slideLastForce.x, (reversalSign > 0f) ? (reversalSign * slideLastForce.y) : ((0f - force.normalized.y) * Mathf.Abs(slideLastForce.x))) * 5f, Color.red, 0.5f);
 		}
 		else
 		{
