@@ -240,7 +240,7 @@ public class PlayerState_FlyMode : State
 			this.playerStatemachine.TransitionTo("NormalMovement", null, false);
 			return;
 		}
-		float value = (!PauseManager.IsPaused) ? this.playerStatemachine.controller.inputHandler.data.horizontal : 0f;
+		float horizontalInput = (!PauseManager.IsPaused) ? this.playerStatemachine.controller.inputHandler.data.horizontal : 0f;
 		if (this.mashingJumpSpeedUp)
 		{
 			if (!this.bonusDecreasing)
@@ -260,8 +260,8 @@ public class PlayerState_FlyMode : State
 				this.timeSinceDecreasing += Time.deltaTime;
 				// Linear decay over timeBonusSpeedGoBackToZero. For example, a 0.6 bonus with a 2
 				// s decay is 0.3 after 1 s; t above 1 is clamped, so it rests at 0.
-				float num = this.timeSinceDecreasing / this.timeBonusSpeedGoBackToZero;
-				this.currentBonusSpeed = Mathf.Lerp(this.bonusWhenStartDecreasing, 0f, num);
+				float decayProgress = this.timeSinceDecreasing / this.timeBonusSpeedGoBackToZero;
+				this.currentBonusSpeed = Mathf.Lerp(this.bonusWhenStartDecreasing, 0f, decayProgress);
 			}
 		}
 		if (this.playerStatemachine.controller.MaxFlyModeTime > 0f)
@@ -291,17 +291,17 @@ public class PlayerState_FlyMode : State
 			{
 			case PlayerState_FlyMode.FlyMode_Type.Plane:
 			case PlayerState_FlyMode.FlyMode_Type.MixNormalPlane:
-				this.playerStatemachine.controller.MeshDirectionChoose(value, false, false, 1f, true);
+				this.playerStatemachine.controller.MeshDirectionChoose(horizontalInput, false, false, 1f, true);
 				break;
 			case PlayerState_FlyMode.FlyMode_Type.JetPack:
 			{
-				float num2 = value;
+				float cappedStick = horizontalInput;
 				// The stick value is capped at maxAngleJetPack/90, so 45 degrees gives a cap of
 				// 0.5. Only the positive side is capped.
-				float num3 = this.maxAngleJetPack / 90f;
-				num2 = Mathf.Min(num2, num3);
-				Vector2 normalized = new Vector2(num2, this.playerStatemachine.controller.GetSpriteDirection() * Mathf.Cos(num2));
-				this.playerStatemachine.controller.SetRotation(Quaternion.Lerp(this.playerStatemachine.controller.GetRotation(), Quaternion.LookRotation(Vector3.forward, normalized), Time.fixedDeltaTime * this.rotateSpeedJetPack));
+				float stickCap = this.maxAngleJetPack / 90f;
+				cappedStick = Mathf.Min(cappedStick, stickCap);
+				Vector2 upDirection = new Vector2(cappedStick, this.playerStatemachine.controller.GetSpriteDirection() * Mathf.Cos(cappedStick));
+				this.playerStatemachine.controller.SetRotation(Quaternion.Lerp(this.playerStatemachine.controller.GetRotation(), Quaternion.LookRotation(Vector3.forward, upDirection), Time.fixedDeltaTime * this.rotateSpeedJetPack));
 				break;
 			}
 			}
@@ -362,8 +362,8 @@ public class PlayerState_FlyMode : State
 				base.StateMachine.TransitionTo("NormalMovement", null, false);
 				return;
 			}
-			bool value2 = this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.changePlayerShortPress, DisabledType.none) || this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.changePlayerLeftShortPress, DisabledType.none);
-			if (this.playerStatemachine.controller.HealthManager && PlayerNetSpawner.canSpawnPlayer && value2 && this.playerStatemachine.controller.IsAbilityAvailable(AbilityType.ChangePlayer) && !this.playerStatemachine.controller.isTransformation && SingletonMagic<GlobalGameplayManager>.singleton.CanChangePlayerInCurrentGameMode() && this.playerStatemachine.controller.IsOnSafePlace(false, true) && !this.playerStatemachine.controller.IsAnimatorStateWithTagActive("Hit"))
+			bool changePlayerPressed = this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.changePlayerShortPress, DisabledType.none) || this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.changePlayerLeftShortPress, DisabledType.none);
+			if (this.playerStatemachine.controller.HealthManager && PlayerNetSpawner.canSpawnPlayer && changePlayerPressed && this.playerStatemachine.controller.IsAbilityAvailable(AbilityType.ChangePlayer) && !this.playerStatemachine.controller.isTransformation && SingletonMagic<GlobalGameplayManager>.singleton.CanChangePlayerInCurrentGameMode() && this.playerStatemachine.controller.IsOnSafePlace(false, true) && !this.playerStatemachine.controller.IsAnimatorStateWithTagActive("Hit"))
 			{
 				if (this.playerStatemachine.controller.inputHandler.GetInputValue(InputType.changePlayerShortPress, DisabledType.none))
 				{
@@ -405,16 +405,16 @@ public class PlayerState_FlyMode : State
 				}
 				else
 				{
-					Vector3 from = this.playerStatemachine.controller.GetPosition() - this.objectFollowingPlayerInstance.transform.position;
-					float num2 = MagicGeometry.AngleFromVector2(from, true);
-					Quaternion b = Quaternion.Euler(new Vector3(0f, 0f, num2));
-					if (num2 != 0f)
+					Vector3 toPlayer = this.playerStatemachine.controller.GetPosition() - this.objectFollowingPlayerInstance.transform.position;
+					float angleToPlayer = MagicGeometry.AngleFromVector2(toPlayer, true);
+					Quaternion cloudRotation = Quaternion.Euler(new Vector3(0f, 0f, angleToPlayer));
+					if (angleToPlayer != 0f)
 					{
-						this.objectFollowingPlayerInstance.transform.rotation = Quaternion.Lerp(this.objectFollowingPlayerInstance.transform.rotation, b, this.followRotationObjectSpeed * Time.deltaTime);
+						this.objectFollowingPlayerInstance.transform.rotation = Quaternion.Lerp(this.objectFollowingPlayerInstance.transform.rotation, cloudRotation, this.followRotationObjectSpeed * Time.deltaTime);
 						// When the player is to the left, the angle is shifted by 180 so the
 						// player's tilt matches a mirrored sprite.
-						num2 = ((from.x >= 0f) ? b.eulerAngles.z : (b.eulerAngles.z - 180f));
-						this.playerStatemachine.controller.SetRotation(Quaternion.RotateTowards(this.playerStatemachine.controller.GetRotation(), Quaternion.Euler(0f, 0f, num2), this.followRotationObjectSpeed * Time.deltaTime));
+						angleToPlayer = ((toPlayer.x >= 0f) ? cloudRotation.eulerAngles.z : (cloudRotation.eulerAngles.z - 180f));
+						this.playerStatemachine.controller.SetRotation(Quaternion.RotateTowards(this.playerStatemachine.controller.GetRotation(), Quaternion.Euler(0f, 0f, angleToPlayer), this.followRotationObjectSpeed * Time.deltaTime));
 					}
 				}
 			}
@@ -472,11 +472,11 @@ public class PlayerState_FlyMode : State
 				// Target tilt comes from the vertical input, flipped by facing and clamped to
 				// maxAngle; with no vertical input it eases back to level at
 				// goBackToIdentityRotationSpeed.
-				float num = MagicGeometry.AngleFromVector2(new Vector2(1f - Mathf.Abs(vertical), this.playerStatemachine.controller.GetSpriteDirection() * vertical), true);
-				num = MagicGeometry.ClampAngle360(num, this.maxAngle);
-				Quaternion b = Quaternion.Euler(0f, 0f, num);
-				float num2 = (vertical != 0f) ? this.rotateSpeed : this.goBackToIdentityRotationSpeed;
-				this.playerStatemachine.controller.SetRotation(Quaternion.Lerp(this.playerStatemachine.transform.rotation, b, Time.fixedDeltaTime * num2));
+				float targetAngle = MagicGeometry.AngleFromVector2(new Vector2(1f - Mathf.Abs(vertical), this.playerStatemachine.controller.GetSpriteDirection() * vertical), true);
+				targetAngle = MagicGeometry.ClampAngle360(targetAngle, this.maxAngle);
+				Quaternion targetRotation = Quaternion.Euler(0f, 0f, targetAngle);
+				float rotationSpeed = (vertical != 0f) ? this.rotateSpeed : this.goBackToIdentityRotationSpeed;
+				this.playerStatemachine.controller.SetRotation(Quaternion.Lerp(this.playerStatemachine.transform.rotation, targetRotation, Time.fixedDeltaTime * rotationSpeed));
 				break;
 			}
 			}
@@ -506,9 +506,9 @@ public class PlayerState_FlyMode : State
 			}
 			if (this.playerStatemachine.controller.PlayerInput.GetButton(this.moveInput))
 			{
-				Vector2 vector = MagicGeometry.Vector2FromAngle(this.playerStatemachine.controller.GetRotation().eulerAngles.z).normalized;
-				vector *= this.playerStatemachine.controller.GetSpriteDirection();
-				this.playerStatemachine.controller.AddForceToRigidBody(vector * this.planeSpeed);
+				Vector2 thrustDirection = MagicGeometry.Vector2FromAngle(this.playerStatemachine.controller.GetRotation().eulerAngles.z).normalized;
+				thrustDirection *= this.playerStatemachine.controller.GetSpriteDirection();
+				this.playerStatemachine.controller.AddForceToRigidBody(thrustDirection * this.planeSpeed);
 				return;
 			}
 			break;
@@ -516,8 +516,8 @@ public class PlayerState_FlyMode : State
 			this.playerStatemachine.controller.EffectiveAirXInertia();
 			if (this.playerStatemachine.controller.PlayerInput.GetButton(this.moveJetPackInput))
 			{
-				Vector2 a = this.playerStatemachine.controller.transform.up;
-				this.playerStatemachine.controller.AddForceToRigidBody(a * this.jetpackSpeed);
+				Vector2 upward = this.playerStatemachine.controller.transform.up;
+				this.playerStatemachine.controller.AddForceToRigidBody(upward * this.jetpackSpeed);
 				return;
 			}
 			break;
@@ -528,18 +528,18 @@ public class PlayerState_FlyMode : State
 
 	private void NormalFlyMovement(float horizontal, float vertical)
 	{
-		float num = this.speedX * horizontal * this.playerStatemachine.controller.RunSpeed;
+		float forceX = this.speedX * horizontal * this.playerStatemachine.controller.RunSpeed;
 		// The bonus scales speed proportionally; a 0.5 bonus gives 1.5 times the force.
-		num += num * this.currentBonusSpeed;
-		float num2 = this.speedY * vertical * this.playerStatemachine.controller.RunSpeed;
-		num2 += num2 * this.currentBonusSpeed;
+		forceX += forceX * this.currentBonusSpeed;
+		float forceY = this.speedY * vertical * this.playerStatemachine.controller.RunSpeed;
+		forceY += forceY * this.currentBonusSpeed;
 		// Without the cloud there is no vertical push and half the horizontal push.
 		if (!this.objectAttached)
 		{
-			num2 = 0f;
-			num *= 0.5f;
+			forceY = 0f;
+			forceX *= 0.5f;
 		}
-		this.playerStatemachine.controller.AddForceToRigidBody(new Vector2(num, num2));
+		this.playerStatemachine.controller.AddForceToRigidBody(new Vector2(forceX, forceY));
 	}
 
 	public override void Exit()
@@ -593,7 +593,7 @@ public class PlayerState_FlyMode : State
 
 	public override void ReceiveMessage(Enum enumValue, object value = null)
 	{
-		PlayerStateMachineMessage playerStateMachineMessage = (PlayerStateMachineMessage)((object)enumValue);
+		PlayerStateMachineMessage playerStateMachineMessage = (PlayerStateMachineMessage)enumValue;
 		if (playerStateMachineMessage != PlayerStateMachineMessage.dashResetTimer)
 		{
 			// Hits from objects tagged hitGetOutOfFlyObjectTag end flight; other hits are consumed
@@ -602,8 +602,8 @@ public class PlayerState_FlyMode : State
 			{
 				if (value != null && value is GameObject)
 				{
-					GameObject gameObject = value as GameObject;
-					if (gameObject.CompareTag(this.hitGetOutOfFlyObjectTag))
+					GameObject hitObject = value as GameObject;
+					if (hitObject.CompareTag(this.hitGetOutOfFlyObjectTag))
 					{
 						base.StateMachine.TransitionTo("NormalMovement", null, false);
 					}
