@@ -40,9 +40,9 @@ public class PlayerState_FastRunTransition : State
 		int layer = 1 << this.playerStatemachine.controller.groundLayer | 1 << LayerMask.NameToLayer("OnlyPlayerGround");
 		// Direction is only the sign of the gap, so speed never depends on distance; for example,
 		// a target 5 units to the left gives -1 times speedRatio.
-		float num = Mathf.Sign(this.fastRunTransitionParam.target.x - this.playerStatemachine.controller.transform.position.x);
-		num *= this.fastRunTransitionParam.speedRatio;
-		this.playerStatemachine.controller.NormalMovement(num, layer, false);
+		float runInput = Mathf.Sign(this.fastRunTransitionParam.target.x - this.playerStatemachine.controller.transform.position.x);
+		runInput *= this.fastRunTransitionParam.speedRatio;
+		this.playerStatemachine.controller.NormalMovement(runInput, layer, false);
 		if (this.playerStatemachine.controller.transformationManager && (this.playerStatemachine.controller.transformationManager.IsTransformed || this.playerStatemachine.controller.transformationManager.IsInTransitionTransform_In))
 		{
 			this.playerStatemachine.controller.transformationManager.EffectiveStartTransitionOUT(this.fastRunTransitionParam, true);
@@ -84,19 +84,19 @@ public class PlayerState_FastRunTransition : State
 			int layer = 1 << this.playerStatemachine.controller.groundLayer | 1 << LayerMask.NameToLayer("OnlyPlayerGround");
 			if (this.fastRunTransitionParam.exitWhenReachingTarget)
 			{
-				float num = Mathf.Sign(this.fastRunTransitionParam.target.x - this.playerStatemachine.controller.GetTransformPosition().x);
-				num *= this.fastRunTransitionParam.speedRatio;
+				float runInput = Mathf.Sign(this.fastRunTransitionParam.target.x - this.playerStatemachine.controller.GetTransformPosition().x);
+				runInput *= this.fastRunTransitionParam.speedRatio;
 				this.playerStatemachine.controller.MeshDirectionChoose(this.initialDir, false, false, 1f, true);
-				this.playerStatemachine.controller.NormalMovement(num, layer, false);
+				this.playerStatemachine.controller.NormalMovement(runInput, layer, false);
 			}
 			else
 			{
 				// Follow mode chases followTarget plus followOffset and turns to face each step's
 				// direction, so it can turn around.
-				float num2 = Mathf.Sign(this.fastRunTransitionParam.followTarget.position.x + this.fastRunTransitionParam.followOffset.x - this.playerStatemachine.controller.transform.position.x);
-				num2 *= this.fastRunTransitionParam.speedRatio;
-				this.playerStatemachine.controller.MeshDirectionChoose(Mathf.Sign(num2), false, false, 1f, true);
-				this.playerStatemachine.controller.NormalMovement(num2, layer, false);
+				float runInput = Mathf.Sign(this.fastRunTransitionParam.followTarget.position.x + this.fastRunTransitionParam.followOffset.x - this.playerStatemachine.controller.transform.position.x);
+				runInput *= this.fastRunTransitionParam.speedRatio;
+				this.playerStatemachine.controller.MeshDirectionChoose(Mathf.Sign(runInput), false, false, 1f, true);
+				this.playerStatemachine.controller.NormalMovement(runInput, layer, false);
 			}
 			base.FixedUpdateState();
 		}
