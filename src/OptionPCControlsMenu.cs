@@ -131,9 +131,9 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 			else
 			{
 				noControllerButton.gameObject.SetActive(true);
-				Navigation navigation2 = joystickButton.navigation;
-				navigation2.selectOnUp = noControllerButton;
-				joystickButton.navigation = navigation2;
+				Navigation navigation = joystickButton.navigation;
+				navigation.selectOnUp = noControllerButton;
+				joystickButton.navigation = navigation;
 				ChangePlayerChooseNavigation(noControllerButton);
 			}
 			for (int i = 0; i < playersButton.Length; i++)
@@ -215,10 +215,10 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 			noControllerButton.GetComponent<Text>().color = selectColor;
 			keyboardButton.GetComponent<Text>().color = unselectColor;
 			joystickButton.GetComponent<Text>().color = unselectColor;
-			Player player3 = ReInput.players.Players.Where((Player pl) => pl.id == currentPlayer).FirstOrDefault();
-			player3.controllers.hasKeyboard = false;
-			player3.controllers.hasMouse = false;
-			player3.controllers.ClearAllControllers();
+			Player player = ReInput.players.Players.Where((Player pl) => pl.id == currentPlayer).FirstOrDefault();
+			player.controllers.hasKeyboard = false;
+			player.controllers.hasMouse = false;
+			player.controllers.ClearAllControllers();
 			joypadNameGameObject.SetActive(false);
 			keyBindingHolder.SetActive(false);
 			noControllerAssignedPanel.SetActive(true);
@@ -229,11 +229,11 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 		}
 		case 1:
 		{
-			Player player2 = ReInput.players.Players.Where((Player pl) => pl.id == currentPlayer).FirstOrDefault();
-			Controller assignableJoystick = GetAssignableJoystick(player2);
+			Player player = ReInput.players.Players.Where((Player pl) => pl.id == currentPlayer).FirstOrDefault();
+			Controller assignableJoystick = GetAssignableJoystick(player);
 			if ((object)assignableJoystick != null)
 			{
-				player2.controllers.AddController(assignableJoystick, true);
+				player.controllers.AddController(assignableJoystick, true);
 				controllerType = ControllerType.Joystick;
 				noControllerAssignement = false;
 				noControllerButton.GetComponent<Text>().color = unselectColor;
@@ -241,24 +241,24 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 				joystickButton.GetComponent<Text>().color = selectColor;
 				// A joystick player gives up keyboard and mouse when another player holds them, so
 				// the keyboard is not shared.
-				if (OtherPlayerHaveKeyboardAssigned(player2))
+				if (OtherPlayerHaveKeyboardAssigned(player))
 				{
-					player2.controllers.hasKeyboard = false;
-					player2.controllers.hasMouse = false;
+					player.controllers.hasKeyboard = false;
+					player.controllers.hasMouse = false;
 				}
-				FillAvalaibleJoystickList(player2);
-				if (player2.controllers.Joysticks.Count <= 0)
+				FillAvalaibleJoystickList(player);
+				if (player.controllers.Joysticks.Count <= 0)
 				{
 					joypadCombo.value = 0;
 					currentJoystick = null;
 				}
 				else
 				{
-					joypadNameText.text = player2.controllers.Joysticks[0].name;
-					currentJoystick = player2.controllers.Joysticks[0];
+					joypadNameText.text = player.controllers.Joysticks[0].name;
+					currentJoystick = player.controllers.Joysticks[0];
 					// IndexOf gives -1 if the joystick is missing from the list, which would leave
 					// the dropdown with no matching entry.
-					int value = avalaibleJoysticks.IndexOf(player2.controllers.Joysticks[0]);
+					int value = avalaibleJoysticks.IndexOf(player.controllers.Joysticks[0]);
 					joypadCombo.value = value;
 				}
 				joypadNameGameObject.SetActive(true);
@@ -306,9 +306,9 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 		// 0 gets keyboard and mouse back.
 		if (!OtherPlayerHaveKeyboardAssigned(null))
 		{
-			Player player4 = ReInput.players.Players.Where((Player pl) => pl.id == 0).FirstOrDefault();
-			player4.controllers.hasKeyboard = true;
-			player4.controllers.hasMouse = true;
+			Player firstPlayer = ReInput.players.Players.Where((Player pl) => pl.id == 0).FirstOrDefault();
+			firstPlayer.controllers.hasKeyboard = true;
+			firstPlayer.controllers.hasMouse = true;
 		}
 		ReinitKeyBindingImage();
 	}
@@ -363,7 +363,7 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 		avalaibleJoysticks.Clear();
 		joypadCombo.ClearOptions();
 		avalaibleJoysticks = new List<Joystick>();
-		List<string> list = new List<string>();
+		List<string> joystickNames = new List<string>();
 		for (int i = 0; i < ReInput.controllers.joystickCount; i++)
 		{
 			if (player.controllers.ContainsController(ReInput.controllers.Joysticks[i]) || !ReInput.controllers.IsControllerAssigned(ControllerType.Joystick, ReInput.controllers.Joysticks[i]))
@@ -373,9 +373,9 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 		}
 		foreach (Joystick avalaibleJoystick in avalaibleJoysticks)
 		{
-			list.Add(avalaibleJoystick.name);
+			joystickNames.Add(avalaibleJoystick.name);
 		}
-		joypadCombo.AddOptions(list);
+		joypadCombo.AddOptions(joystickNames);
 		joypadCombo.RefreshShownValue();
 	}
 
@@ -398,7 +398,7 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 		// Axis actions are bound one half at a time, positive or negative, to match the element's
 		// contribution; buttons use the full range.
 		AxisRange actionRange = ((!changeComp.isAxis) ? AxisRange.Full : ((changeComp.axisContribution == Pole.Positive) ? AxisRange.Positive : AxisRange.Negative));
-		bool flag = false;
+		bool listenToMouse = false;
 		if (actionToChange == null)
 		{
 			lastContext = new InputMapper.Context
@@ -412,7 +412,7 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 			// key or a mouse button can be bound.
 			if (controllerType == ControllerType.Keyboard)
 			{
-				flag = true;
+				listenToMouse = true;
 				mouseLastContext = new InputMapper.Context
 				{
 					actionId = changeComp.actionNeeded,
@@ -437,7 +437,7 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 			};
 			if (controllerType == ControllerType.Keyboard)
 			{
-				flag = true;
+				listenToMouse = true;
 				mouseLastContext = new InputMapper.Context
 				{
 					actionId = changeComp.actionNeeded,
@@ -452,7 +452,7 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 			}
 		}
 		inputMapper.Start(lastContext);
-		if (flag)
+		if (listenToMouse)
 		{
 			mouseInputMapper.Start(mouseLastContext);
 		}
@@ -671,17 +671,17 @@ public class OptionPCControlsMenu : OptionGlobalSubMenu
 	public override void ReinitModification()
 	{
 		ReInput.userDataStore.Load();
-		bool flag = true;
+		bool refreshImages = true;
 		// Images are refreshed only when no binding element is still using the current controller
 		// type.
 		foreach (KeyBindingElement keyBinding in keyBindingList)
 		{
 			if (keyBinding.changeImgCmp.controllerType == controllerType)
 			{
-				flag = false;
+				refreshImages = false;
 			}
 		}
-		if (flag)
+		if (refreshImages)
 		{
 			RefreshKeyBindingImage();
 		}
