@@ -142,10 +142,10 @@ public class PlayerState_GrabIdle : State
 					return;
 				}
 			}
-			bool flag = playerStatemachine.controller.IsGrounded && !PauseManager.IsTimePaused && playerStatemachine.controller.inputHandler.GetInputValue(InputType.jump);
+			bool jumped = playerStatemachine.controller.IsGrounded && !PauseManager.IsTimePaused && playerStatemachine.controller.inputHandler.GetInputValue(InputType.jump);
 			// The jump counts only if PerformJump accepts it; otherwise the grab goes on.
-			flag = flag && playerStatemachine.controller.PerformJump(Quaternion.identity, true);
-			if (flag)
+			jumped = jumped && playerStatemachine.controller.PerformJump(Quaternion.identity, true);
+			if (jumped)
 			{
 				EndOfGrab(grabLoose: false);
 				base.StateMachine.TransitionTo("NormalMovement");
@@ -222,9 +222,9 @@ public class PlayerState_GrabIdle : State
 				{
 					// Turns around only when the sent stick value points against the facing
 					// direction; zero leaves the facing as it is.
-					bool flag = playerStatemachine.controller.GetSpriteDirection() > 0f && horizontal < 0f;
-					flag = flag || (playerStatemachine.controller.GetSpriteDirection() < 0f && horizontal > 0f);
-					if (flag)
+					bool turnAround = playerStatemachine.controller.GetSpriteDirection() > 0f && horizontal < 0f;
+					turnAround = turnAround || (playerStatemachine.controller.GetSpriteDirection() < 0f && horizontal > 0f);
+					if (turnAround)
 					{
 						playerStatemachine.controller.FlipCharacter(false);
 					}
@@ -330,10 +330,10 @@ public class PlayerState_GrabIdle : State
 			finished = true;
 			if ((bool)grabState.target)
 			{
-				Animator componentInChildren = grabState.target.GetComponentInChildren<Animator>();
-				if ((bool)componentInChildren)
+				Animator targetAnimator = grabState.target.GetComponentInChildren<Animator>();
+				if ((bool)targetAnimator)
 				{
-					componentInChildren.SetTrigger("Grabbed_Loose");
+					targetAnimator.SetTrigger("Grabbed_Loose");
 				}
 			}
 			if (grabLoose)
@@ -350,7 +350,7 @@ public class PlayerState_GrabIdle : State
 
 	public override void ReceiveMessage(Enum enumValue, object value)
 	{
-		switch ((PlayerStateMachineMessage)(object)enumValue)
+		switch ((PlayerStateMachineMessage)enumValue)
 		{
 		case PlayerStateMachineMessage.InteruptGrabIdle:
 			if (!playerStatemachine.controller.IsAnimatorStateWithTagActive("Grab"))
@@ -381,7 +381,7 @@ public class PlayerState_GrabIdle : State
 		}
 		if ((bool)targetC)
 		{
-			Vector2 normalized = MagicGeometry.Vector2FromAngle(angle).normalized;
+			Vector2 throwDirection = MagicGeometry.Vector2FromAngle(angle).normalized;
 			if (playerStatemachine.controller.WallFront)
 			{
 				// Against a wall the target is moved onto the player first, so it is not thrown
@@ -390,19 +390,19 @@ public class PlayerState_GrabIdle : State
 			}
 			// Offline the throw's x is flipped to match the facing; online the facing was already
 			// set from the sent stick value.
-			if (!PlayerNetSpawner.isOnline && Mathf.Sign(normalized.x) != playerStatemachine.controller.GetSpriteDirection())
+			if (!PlayerNetSpawner.isOnline && Mathf.Sign(throwDirection.x) != playerStatemachine.controller.GetSpriteDirection())
 			{
-				normalized.x *= -1f;
+				throwDirection.x *= -1f;
 			}
-			targetC.stateMachine.TransitionTo("Thrown", normalized);
+			targetC.stateMachine.TransitionTo("Thrown", throwDirection);
 			targetC = null;
 		}
 		else
 		{
-			Grabbable component = target.GetComponent<Grabbable>();
-			if ((bool)component)
+			Grabbable grabbable = target.GetComponent<Grabbable>();
+			if ((bool)grabbable)
 			{
-				component.Throw(MagicGeometry.Vector2FromAngle(angle).normalized);
+				grabbable.Throw(MagicGeometry.Vector2FromAngle(angle).normalized);
 			}
 		}
 		grabState.isThrowing = true;
