@@ -42,14 +42,14 @@ public class PlayerState_Tiger_Run : State
 		playerStatemachine.controller.UpdateJump(1f);
 		if (playerStatemachine.controller.EnableInputs)
 		{
-			float num = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.dash : 0f);
-			if (needToResetStickForNewDash && Mathf.Abs(num) < 0.65f)
+			float dashInput = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.dash : 0f);
+			if (needToResetStickForNewDash && Mathf.Abs(dashInput) < 0.65f)
 			{
 				needToResetStickForNewDash = false;
 			}
 			// Dash needs a deflection above 0.8, a finished or unstarted cooldown, and either
 			// ground or an air dash. maxAirDashPerJump <= 0 means unlimited air dashes.
-			if (!needToResetStickForNewDash && (dashTimer.IsElapsed() || !dashTimer.IsTimerStarted()) && Mathf.Abs(num) > 0.8f && (playerStatemachine.controller.IsGrounded || (playerStatemachine.controller.canAirDash && (playerStatemachine.controller.AvailableAirDash > 0 || playerStatemachine.controller.maxAirDashPerJump <= 0))))
+			if (!needToResetStickForNewDash && (dashTimer.IsElapsed() || !dashTimer.IsTimerStarted()) && Mathf.Abs(dashInput) > 0.8f && (playerStatemachine.controller.IsGrounded || (playerStatemachine.controller.canAirDash && (playerStatemachine.controller.AvailableAirDash > 0 || playerStatemachine.controller.maxAirDashPerJump <= 0))))
 			{
 				playerStatemachine.TransitionTo("Dash");
 			}
@@ -70,29 +70,28 @@ public class PlayerState_Tiger_Run : State
 
 	public override void FixedUpdateState()
 	{
-		float num = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
+		float horizontalInput = ((!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f);
 		int layerGround = (1 << playerStatemachine.controller.groundLayer) | (1 << LayerMask.NameToLayer("OnlyPlayerGround"));
 		if (!playerStatemachine.controller.EnableInputs)
 		{
-			num = 0f;
+			horizontalInput = 0f;
 		}
 		else
 		{
-			playerStatemachine.controller.MeshDirectionChoose(num);
+			playerStatemachine.controller.MeshDirectionChoose(horizontalInput);
 		}
 		// With no input the character keeps facing its sprite direction and keeps running.
-		direction = ((num != 0f) ? Mathf.Sign(num) : playerStatemachine.controller.GetSpriteDirection());
+		direction = ((horizontalInput != 0f) ? Mathf.Sign(horizontalInput) : playerStatemachine.controller.GetSpriteDirection());
 		AlwaysRunMovement(direction, layerGround);
 		base.FixedUpdateState();
 	}
 
 	private void AlwaysRunMovement(float horizontal, int layerGround)
 	{
-		bool run = true;
 		MovementUtility.MouvementParameters parameters = new MovementUtility.MouvementParameters
 		{
 			horizontal = direction,
-			run = run,
+			run = true,
 			controller = playerStatemachine.controller,
 			rigidB2D = playerStatemachine.controller.RigidB2D,
 			maxSlopeAngle = playerStatemachine.controller.maxSlopeAngle,
