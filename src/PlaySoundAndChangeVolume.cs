@@ -83,14 +83,14 @@ public class PlaySoundAndChangeVolume : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float speed = 0f;
 		switch (speedToCheck)
 		{
 		case SpeedType.Velocity:
-			num = toCheckSpeed.velocity.magnitude;
+			speed = toCheckSpeed.velocity.magnitude;
 			break;
 		case SpeedType.AngularVelocity:
-			num = Mathf.Abs(toCheckSpeed.angularVelocity);
+			speed = Mathf.Abs(toCheckSpeed.angularVelocity);
 			break;
 		}
 		// When inertia is positive, speed is smoothed toward the target by deltaTime × inertia per
@@ -99,10 +99,10 @@ public class PlaySoundAndChangeVolume : MonoBehaviour
 		{
 			if (currentVol == -1f)
 			{
-				currentVol = num;
+				currentVol = speed;
 			}
-			num = (currentVol = Mathf.SmoothStep(currentVol, num, Time.deltaTime * inertia));
+			speed = (currentVol = Mathf.SmoothStep(currentVol, speed, Time.deltaTime * inertia));
 		}
-		return num;
+		return speed;
 	}
 }
