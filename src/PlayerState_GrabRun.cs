@@ -106,10 +106,10 @@ public class PlayerState_GrabRun : State
 	{
 		if (playerStatemachine.controller.CanFlipCharacter && lastSpriteFlip <= 0f && playerStatemachine.controller.PerformUturn <= 0f)
 		{
-			float num = (!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f;
+			float horizontalInput = (!PauseManager.IsTimePaused) ? playerStatemachine.controller.inputHandler.data.horizontal : 0f;
 			// Stick values of 0.3 or less keep the current facing.
-			grabRunDirection = ((!(Mathf.Abs(num) > 0.3f)) ? playerStatemachine.controller.GetSpriteDirection() : ((int)Mathf.Sign(num)));
-			if (num != 0f && grabRunDirection != playerStatemachine.controller.GetSpriteDirection())
+			grabRunDirection = ((!(Mathf.Abs(horizontalInput) > 0.3f)) ? playerStatemachine.controller.GetSpriteDirection() : ((int)Mathf.Sign(horizontalInput)));
+			if (horizontalInput != 0f && grabRunDirection != playerStatemachine.controller.GetSpriteDirection())
 			{
 				playerStatemachine.controller.FlipCharacter(false);
 				// After a flip, turning again is blocked for 0.25 seconds so the held target can
@@ -126,7 +126,7 @@ public class PlayerState_GrabRun : State
 
 	protected float UpdateGrabRun()
 	{
-		float num = 0f;
+		float velocityX = 0f;
 		if (grabRunTimer.GetElapsedTime() >= grabRunDuration)
 		{
 			if (!startedThrowing && (bool)target)
@@ -136,9 +136,9 @@ public class PlayerState_GrabRun : State
 		}
 		else
 		{
-			num = (float)playerStatemachine.controller.GetSpriteDirection() * playerStatemachine.controller.maxRunSpeedX * grabRunForceXDuringTime.Evaluate(grabRunTimer.GetElapsedTime() / grabRunDuration);
+			velocityX = playerStatemachine.controller.GetSpriteDirection() * playerStatemachine.controller.maxRunSpeedX * grabRunForceXDuringTime.Evaluate(grabRunTimer.GetElapsedTime() / grabRunDuration);
 		}
-		return num;
+		return velocityX;
 	}
 
 	private void ThrowEnemy()
