@@ -54,20 +54,20 @@ public class PlayerState_LD_Specific : State
 		// obstacle animation.
 		startLookingForExitState = 10;
 		previousVel = controller.RigidB2D.velocity;
-		List<Collider2D> list = (from collider2D in obstacle.GetComponentsInChildren<Collider2D>()
+		List<Collider2D> solidColliders = (from collider2D in obstacle.GetComponentsInChildren<Collider2D>()
 			where !collider2D.isTrigger
 			select collider2D).ToList();
-		if (list.Count > 0)
+		if (solidColliders.Count > 0)
 		{
 			// Only the first solid collider is ignored during the vault.
-			obstacleCol = list[0];
+			obstacleCol = solidColliders[0];
 		}
 		if ((bool)obstacleCol)
 		{
-			Collider2D[] componentsInChildren = controller.physicCol.GetComponents<Collider2D>();
-			foreach (Collider2D collider2D2 in componentsInChildren)
+			Collider2D[] physicColliders = controller.physicCol.GetComponents<Collider2D>();
+			foreach (Collider2D physicCollider in physicColliders)
 			{
-				Physics2D.IgnoreCollision(collider2D2, obstacleCol);
+				Physics2D.IgnoreCollision(physicCollider, obstacleCol);
 			}
 		}
 		base.Enter();
@@ -125,7 +125,7 @@ public class PlayerState_LD_Specific : State
 
 	public override void ReceiveMessage(Enum enumValue, object value = null)
 	{
-		switch ((PlayerStateMachineMessage)(object)enumValue)
+		switch ((PlayerStateMachineMessage)enumValue)
 		{
 		case PlayerStateMachineMessage.GetPreviousVel:
 		{
