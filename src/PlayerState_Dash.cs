@@ -70,7 +70,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 
 	public override void Init()
 	{
-		playerStatemachine = (PlayerStateMachine_Generic)(object)StateMachine;
+		playerStatemachine = (PlayerStateMachine_Generic)StateMachine;
 		if (!ratioAlreadyInit)
 		{
 			// Counts of physics steps per dash, cached once. Example: a 0.5 s dash with a 0.02 s
@@ -237,8 +237,8 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 			{
 				playerStatemachine.controller.CurrentXAnimMovementRatio = currentCurve.Evaluate(playerStatemachine.controller.GetAnimatorStateTime());
 				playerStatemachine.controller.CurrentYAnimMovementRatio = currentCurve.Evaluate(playerStatemachine.controller.GetAnimatorStateTime());
-				bool flag = playerStatemachine.controller.IsAnimatorStateWithNameActive("Dash");
-				if (!flag || (flag && playerStatemachine.controller.GetAnimatorStateTime() > 0.95f))
+				bool dashClipActive = playerStatemachine.controller.IsAnimatorStateWithNameActive("Dash");
+				if (!dashClipActive || (dashClipActive && playerStatemachine.controller.GetAnimatorStateTime() > 0.95f))
 				{
 					EndOfDash();
 				}
