@@ -30,25 +30,22 @@ public class OptionSettingsMenu : OptionGlobalSubMenu
 		// instead, since the default first item may be hidden.
 		if (MagicLinq.ContainsCustom(platforms, Application.platform))
 		{
-			GameObject[] array = objectToDisableOnPlatform;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject platformObject in objectToDisableOnPlatform)
 			{
-				gameObject.SetActive(false);
+				platformObject.SetActive(false);
 			}
 			firstSelectedItem = alternativeFirstSelectedItem;
 			return;
 		}
-		GameObject[] array2 = objectToDisableOnPlatform;
-		foreach (GameObject gameObject2 in array2)
+		foreach (GameObject platformObject in objectToDisableOnPlatform)
 		{
-			gameObject2.SetActive(true);
+			platformObject.SetActive(true);
 		}
 	}
 
 	public override void ApplyModification()
 	{
-		OptionMenu[] array = optionsMenu;
-		foreach (OptionMenu optionMenu in array)
+		foreach (OptionMenu optionMenu in optionsMenu)
 		{
 			// Options hidden for this platform are neither applied nor saved.
 			if (optionMenu.gameObject.activeInHierarchy)
@@ -61,8 +58,7 @@ public class OptionSettingsMenu : OptionGlobalSubMenu
 
 	public override void ReinitModification()
 	{
-		OptionMenu[] array = optionsMenu;
-		foreach (OptionMenu optionMenu in array)
+		foreach (OptionMenu optionMenu in optionsMenu)
 		{
 			if (optionMenu.gameObject.activeSelf)
 			{
