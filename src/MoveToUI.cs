@@ -138,10 +138,10 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 		float time = timeSinceMove / normalTime;
 		// Follows the world-space proxy of the UI element, re-read every frame so a moving target
 		// is tracked.
-		Vector2 vector = uiToFollow.position - base.transform.position;
-		currentDirection = Vector2.Lerp(currentDirection, vector.normalized, Time.deltaTime * rotationSpeed * rotationSpeedDependingOnTime.Evaluate(time));
+		Vector2 toTarget = uiToFollow.position - base.transform.position;
+		currentDirection = Vector2.Lerp(currentDirection, toTarget.normalized, Time.deltaTime * rotationSpeed * rotationSpeedDependingOnTime.Evaluate(time));
 		currentSpeed = speedDependingOnTime.Evaluate(time) * speed;
-		base.transform.position = Vector2.MoveTowards(base.transform.position, (Vector2)base.transform.position + currentDirection * currentSpeed * Time.deltaTime, vector.magnitude);
+		base.transform.position = Vector2.MoveTowards(base.transform.position, (Vector2)base.transform.position + currentDirection * currentSpeed * Time.deltaTime, toTarget.magnitude);
 		timeSinceMove += Time.deltaTime;
 	}
 
@@ -178,18 +178,18 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 		fadeOut = true;
 		// The burst is placed at the UI-space transform, unlike the flight, which uses the
 		// world-space one.
-		GameObject gameObject = FxSpawner.SpawnFx(fxOnImpact, GetDesiredTransformUI().position, default(Quaternion));
-		if ((bool)gameObject && changeColor)
+		GameObject impactFx = FxSpawner.SpawnFx(fxOnImpact, GetDesiredTransformUI().position, default(Quaternion));
+		if ((bool)impactFx && changeColor)
 		{
 			// Only the child tagged ColorChange is tinted, so the rest of the burst keeps its own
 			// colours.
-			Transform transform = Magic.Helpers.MagicGameObject.FindChildWithTagRecursive(gameObject.transform, "ColorChange");
-			if ((bool)transform)
+			Transform colorChangeChild = Magic.Helpers.MagicGameObject.FindChildWithTagRecursive(impactFx.transform, "ColorChange");
+			if ((bool)colorChangeChild)
 			{
-				Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, transform.gameObject, true);
+				Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, colorChangeChild.gameObject, true);
 			}
 		}
-		if ((bool)gameObject)
+		if ((bool)impactFx)
 		{
 			// The spawned burst is handed to PlayerUI after tinting.
 			PlayerUI.GetPlayerUI().AddMoveToUIFX(gameObject);
