@@ -95,14 +95,14 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 		// Normalised flight time for the curves: 1.25 seconds with normalTime 2.5 evaluates both
 		// curves at 0.5.
 		float time = timeSinceMove / normalTime;
-		Vector2 vector = target - base.transform.position;
+		Vector2 toTarget = target - base.transform.position;
 		// Turns gradually toward the target instead of snapping, so the path curves; the curve
 		// scales how fast it may turn over time.
-		currentDirection = Vector2.Lerp(currentDirection, vector.normalized, Time.deltaTime * rotationSpeed * rotationSpeedDependingOnTime.Evaluate(time));
+		currentDirection = Vector2.Lerp(currentDirection, toTarget.normalized, Time.deltaTime * rotationSpeed * rotationSpeedDependingOnTime.Evaluate(time));
 		currentSpeed = speedDependingOnTime.Evaluate(time) * speed;
 		// The step is capped at the remaining distance, so a fast frame cannot carry it past the
 		// target.
-		base.transform.position = Vector2.MoveTowards(base.transform.position, (Vector2)base.transform.position + currentDirection * currentSpeed * Time.deltaTime, vector.magnitude);
+		base.transform.position = Vector2.MoveTowards(base.transform.position, (Vector2)base.transform.position + currentDirection * currentSpeed * Time.deltaTime, toTarget.magnitude);
 		timeSinceMove += Time.deltaTime;
 	}
 
@@ -118,10 +118,10 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 	private void StartFadeOut()
 	{
 		fadeOut = true;
-		GameObject gameObject = FxSpawner.SpawnFx(fxOnImpact, target, default(Quaternion));
-		if ((bool)gameObject)
+		GameObject impactFx = FxSpawner.SpawnFx(fxOnImpact, target, default(Quaternion));
+		if ((bool)impactFx)
 		{
-			Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, gameObject, true);
+			Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, impactFx, true);
 		}
 		for (int i = 0; i < toEnableDisable.Length; i++)
 		{
