@@ -33,7 +33,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 
 	public override void Init()
 	{
-		playerStatemachine = (PlayerStateMachine_Generic)(object)StateMachine;
+		playerStatemachine = (PlayerStateMachine_Generic)StateMachine;
 		base.Init();
 	}
 
@@ -63,26 +63,26 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 				PlayerNetSpawner.availablePlayers[controllerPlayer.UniquePlayerPrefabID].spawningInfo.lastPowerUpRatio = 0f;
 				PlayerNetSpawner.ResetHardwareRespawn(PlayerNetSpawner.hardwareController[controllerPlayer.playerIdInputs]);
 			}
-			EventManager.SendMessage((object)controllerPlayer, CustomMessage.PlayerUnspawned);
+			EventManager.SendMessage(controllerPlayer, CustomMessage.PlayerUnspawned);
 			controllerPlayer.StartCoroutine(DestroyArrow());
-			EventManager.SendMessage((object)controllerPlayer, CustomMessage.PlayerDead);
+			EventManager.SendMessage(controllerPlayer, CustomMessage.PlayerDead);
 			StatisticsManager.LifeLost(controllerPlayer);
 			StatisticsManager.StopCharacterTimer(controllerPlayer);
 			if (!SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() || PlayerNetSpawner.hardwareController[controllerPlayer.playerIdInputs].playerSubTypeIndex != PlayerSubType.Child)
 			{
-				GameObject gameObject = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.uiDeathPlayerFx, controllerPlayer.GetTransformPosition());
-				if ((bool)gameObject)
+				GameObject deathUiFx = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.uiDeathPlayerFx, controllerPlayer.GetTransformPosition());
+				if ((bool)deathUiFx)
 				{
-					MoveToUI component = gameObject.GetComponent<MoveToUI>();
-					component.playerId = controllerPlayer.GetIdPlayerUI_ID();
-					component.ChangeColor(playerUI.GetColorOfPlayer(controllerPlayer.playerIdInputs));
+					MoveToUI moveToUI = deathUiFx.GetComponent<MoveToUI>();
+					moveToUI.playerId = controllerPlayer.GetIdPlayerUI_ID();
+					moveToUI.ChangeColor(playerUI.GetColorOfPlayer(controllerPlayer.playerIdInputs));
 				}
 			}
 		}
 		else
 		{
 			deathFxSpawned = true;
-			FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.playerDeathFx, ((Component)playerStatemachine).transform.position, ((Component)playerStatemachine).transform.rotation);
+			FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.playerDeathFx, playerStatemachine.transform.position, playerStatemachine.transform.rotation);
 		}
 		deathAnimFinished = false;
 		// Marks FX as already spawned for transformations only, so FixedUpdateState does not spawn
@@ -115,7 +115,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 		{
 			controllerPlayer.AnimationEventHandler.attachedFxAnimators.ForEach(delegate(Animator animator)
 			{
-				PrefabPool.Release(((Component)animator).gameObject);
+				PrefabPool.Release(animator.gameObject);
 			});
 		}
 		timeSinceDead = 0f;
@@ -123,14 +123,14 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 		{
 			controllerPlayer.colliders.SetActive(false);
 			Collider2D physCol = controllerPlayer.GetPhysCol();
-			((Behaviour)physCol).enabled = false;
+			physCol.enabled = false;
 		}
 		if ((bool)controllerPlayer.underworldSoul)
 		{
-			FxSpawner.SpawnFx(controllerPlayer.underworldSoul.fxOnDeath, ((Component)controllerPlayer.underworldSoul).transform.position);
+			FxSpawner.SpawnFx(controllerPlayer.underworldSoul.fxOnDeath, controllerPlayer.underworldSoul.transform.position);
 			MagicUtility.RunAfter(controllerPlayer, delegate
 			{
-				PrefabPool.Release(((Component)controllerPlayer.underworldSoul).gameObject);
+				PrefabPool.Release(controllerPlayer.underworldSoul.gameObject);
 			}, 0.1f);
 		}
 		controllerPlayer.Animator.SetBool(AnimToHashCode.dead, true);
@@ -202,7 +202,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 				if (!deathFxSpawned)
 				{
 					deathFxSpawned = true;
-					FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.playerDeathFx, ((Component)playerStatemachine).transform.position, ((Component)playerStatemachine).transform.rotation);
+					FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.playerDeathFx, playerStatemachine.transform.position, playerStatemachine.transform.rotation);
 				}
 				if (animatorStateTime >= ANIM_RATIO_HIDE)
 				{
