@@ -355,8 +355,7 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 
 	private void EnableSelectHighlight(bool enabled)
 	{
-		OptionSubMenu[] array = subMenuList;
-		foreach (OptionSubMenu optionSubMenu in array)
+		foreach (OptionSubMenu optionSubMenu in subMenuList)
 		{
 			if ((bool)optionSubMenu.selectHighlightCmpt)
 			{
