@@ -28,15 +28,14 @@ public class OptionControlsMenu : OptionGlobalSubMenu
 
 	public void Start()
 	{
-		InputInfoForPlatform[] array = inputInfoByPlatforms;
 		// Every entry matching the platform is instantiated, so duplicate entries give duplicate
 		// prefabs.
-		foreach (InputInfoForPlatform inputInfoForPlatform in array)
+		foreach (InputInfoForPlatform inputInfoForPlatform in inputInfoByPlatforms)
 		{
 			if (Application.platform == inputInfoForPlatform.platform)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(inputInfoForPlatform.inputInfoPrefab, inputInfoContainer.transform);
-				gameObject.transform.localPosition = new Vector3(0f, inputInfoForPlatform.yOffset, 0f);
+				GameObject inputInfo = UnityEngine.Object.Instantiate(inputInfoForPlatform.inputInfoPrefab, inputInfoContainer.transform);
+				inputInfo.transform.localPosition = new Vector3(0f, inputInfoForPlatform.yOffset, 0f);
 			}
 		}
 	}
