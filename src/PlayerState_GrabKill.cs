@@ -56,7 +56,7 @@ public class PlayerState_GrabKill : State
 
 	public override void ReceiveMessage(Enum enumValue, object value)
 	{
-		if ((PlayerStateMachineMessage)(object)enumValue == PlayerStateMachineMessage.grabOFF)
+		if ((PlayerStateMachineMessage)enumValue == PlayerStateMachineMessage.grabOFF)
 		{
 			if ((bool)target)
 			{
