@@ -12,7 +12,7 @@ public class PlayerState_DisableTemporarily : global::Magic.StateMachine.State
 
 	public override void Init()
 	{
-		playerSM = (PlayerStateMachine_Generic)(object)StateMachine;
+		playerSM = (PlayerStateMachine_Generic)StateMachine;
 		base.Init();
 	}
 
