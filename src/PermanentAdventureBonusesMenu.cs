@@ -72,12 +72,12 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 	{
 		// Picks the first active candidate, since some entries may be hidden. Nothing is selected
 		// if none is active.
-		GameObject gameObject = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
-		if ((bool)gameObject)
+		GameObject firstActive = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
+		if ((bool)firstActive)
 		{
 			// Clearing first forces selection events even if this object was already selected.
 			EventSystem.current.SetSelectedGameObject(null);
-			EventSystem.current.SetSelectedGameObject(gameObject);
+			EventSystem.current.SetSelectedGameObject(firstActive);
 		}
 		PlayerUI pUI = PlayerUI.GetPlayerUI();
 		pUI.OverrideOnCancelInMenu = (Action)Delegate.Combine(pUI.OverrideOnCancelInMenu, new Action(CancelButtonPressed));
@@ -203,10 +203,10 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 
 	public void SetBonusLocked(GameObject bonus, Color desiredColor, bool locked = true)
 	{
-		Image component = bonus.GetComponent<Image>();
-		if ((bool)component)
+		Image bonusImage = bonus.GetComponent<Image>();
+		if ((bool)bonusImage)
 		{
-			component.color = ((!locked) ? desiredColor : lockedBonusColor);
+			bonusImage.color = ((!locked) ? desiredColor : lockedBonusColor);
 		}
 	}
 }
