@@ -182,12 +182,12 @@ public class PlayerFight : Controller2DFightComponent
 		bool horizontalMoving = Mathf.Abs(horizontal) >= .9f;
 		bool verticalMoving = vertical >= .9f;
 
-		Vector2 normalized = new Vector2(horizontal, vertical).normalized;
+		Vector2 stickDirection = new Vector2(horizontal, vertical).normalized;
 
 		// Crush needs the stick pushed down at least half way and pointing mostly down: for
 		// example (0.3, -0.9) normalizes to y about -0.95 and qualifies, while (0.9, -0.5) gives
 		// about -0.49 and does not.
-		bool crushCondition = vertical <= -.5f && normalized.y <= -.85f;
+		bool crushCondition = vertical <= -.5f && stickDirection.y <= -.85f;
 
 		if (controller.stateMachine.IsStateActive("FlyMode"))
 		{
