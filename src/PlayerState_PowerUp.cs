@@ -817,10 +817,10 @@ public partial class PlayerState_PowerUp : State
             // and the real rate is a little below one per spawnOneEvery.
             if (spawningStartedSince > spawnOneEvery)
             {
-                var a = PrefabPool.Instantiate(toSpawn, playerStatemachine.transform.position, Quaternion.identity, false);
-                FightCollider fightCollider = a.GetComponentInChildren<FightCollider>();
+                var spawnedAvatar = PrefabPool.Instantiate(toSpawn, playerStatemachine.transform.position, Quaternion.identity, false);
+                FightCollider fightCollider = spawnedAvatar.GetComponentInChildren<FightCollider>();
                 // Parented to the player so the spawns follow the character.
-                a.transform.parent = playerStatemachine.transform;
+                spawnedAvatar.transform.parent = playerStatemachine.transform;
                 if (fightCollider)
                 {
                     fightCollider.attachedGameObject = playerStatemachine.gameObject;
