@@ -587,11 +587,11 @@ public static class MovementUtility
         Vector2 currentDir = Vector2.zero;
 
         bool allY = AllYPos(directionTab);
-        bool allY2 = AllYNeg(directionTab);
+        bool allYNegative = AllYNeg(directionTab);
 
         // Checked before allY: when all entries are flat (y = 0) both are true, and the lowest is
         // used.
-        if (allY2)
+        if (allYNegative)
         {
             //resulting direction vector : min y value
             for (int i = 0; i < stairsAngleTab.Length; i++)
@@ -730,8 +730,8 @@ public static class MovementUtility
 
         // The offset fades linearly with speed, reaching zero at a speed of 100. Example: speed 50
         // on a 10 degree slope gives 0.5*(0.1+0.5) = 0.3, capped at maxOffset.
-        float tmp1 = Mathf.Clamp(1 - Mathf.Clamp(Mathf.Min(Mathf.Abs(speedX) / 100, 1), 0, 1), 0, 1);
-        graphicsOffset = Mathf.Clamp(tmp1 * (0.1f + (Mathf.Abs(lastSlopeAngle) / 20)), 0, maxOffset);
+        float speedFade = Mathf.Clamp(1 - Mathf.Clamp(Mathf.Min(Mathf.Abs(speedX) / 100, 1), 0, 1), 0, 1);
+        graphicsOffset = Mathf.Clamp(speedFade * (0.1f + (Mathf.Abs(lastSlopeAngle) / 20)), 0, maxOffset);
 
         // Eased over frames at rate 5 using the fixed step, so it is meant to run in FixedUpdate.
         graphics.localPosition = Vector2.Lerp(
