@@ -1529,8 +1529,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 			case MovementType.Simple:
 			default:
 				{
-                    float v = SimpleMovement(current, targetY, springStrength.y, ratioMax, speedDependingOnDistY);
-					return v;
+					return SimpleMovement(current, targetY, springStrength.y, ratioMax, speedDependingOnDistY);
 				}
 
 
