@@ -122,25 +122,25 @@ public class PvP_EndOfPvp : MonoBehaviour
 		// loosers.
 		for (int i = 0; i < endMenu.winners.Count; i++)
 		{
-			GameObject gameObject = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.winners[i].index], winnerTarget[i]);
-			gameObject.transform.localScale = Vector3.one * winnerScale;
-			Animator component = gameObject.GetComponent<Animator>();
-			if ((bool)component)
+			GameObject winnerPreview = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.winners[i].index], winnerTarget[i]);
+			winnerPreview.transform.localScale = Vector3.one * winnerScale;
+			Animator winnerAnimator = winnerPreview.GetComponent<Animator>();
+			if ((bool)winnerAnimator)
 			{
-				component.Play(victoryAnim);
+				winnerAnimator.Play(victoryAnim);
 			}
-			gameObject.layer = LayerMask.NameToLayer("Default");
+			winnerPreview.layer = LayerMask.NameToLayer("Default");
 		}
 		for (int j = 0; j < endMenu.loosers.Count; j++)
 		{
-			GameObject gameObject2 = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.loosers[j].index], looserTarget[j]);
-			gameObject2.transform.localScale = Vector3.one;
-			Animator component2 = gameObject2.GetComponent<Animator>();
-			if ((bool)component2)
+			GameObject looserPreview = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.loosers[j].index], looserTarget[j]);
+			looserPreview.transform.localScale = Vector3.one;
+			Animator looserAnimator = looserPreview.GetComponent<Animator>();
+			if ((bool)looserAnimator)
 			{
-				component2.Play(defeatAnim);
+				looserAnimator.Play(defeatAnim);
 			}
-			gameObject2.layer = LayerMask.NameToLayer("Default");
+			looserPreview.layer = LayerMask.NameToLayer("Default");
 		}
 		FillTitleText();
 		FillStatsArray();
@@ -178,33 +178,33 @@ public class PvP_EndOfPvp : MonoBehaviour
 		// count.
 		replayIcons = new Image[PlayerNetSpawner.ActiveHardwareCount];
 		resultIcons = new Image[PlayerNetSpawner.ActiveHardwareCount];
-		int num = 0;
+		int rowIndex = 0;
 		foreach (HardwareControllerAndInfo winner in endMenu.winners)
 		{
 			// Each row is wrapped so one failing player does not stop the other rows from being
 			// built.
 			try
 			{
-				FillStatEntry(winner, true, num);
+				FillStatEntry(winner, true, rowIndex);
 			}
 			catch (System.Exception ex)
 			{
 				MagicDebug.DebugLogError(ex.Message);
 			}
-			// num counts rows but FillStatEntry places icons by controller index.
-			num++;
+			// rowIndex counts rows but FillStatEntry places icons by controller index.
+			rowIndex++;
 		}
 		foreach (HardwareControllerAndInfo looser in endMenu.loosers)
 		{
 			try
 			{
-				FillStatEntry(looser, false, num);
+				FillStatEntry(looser, false, rowIndex);
 			}
 			catch (System.Exception ex)
 			{
 				MagicDebug.DebugLogError(ex.Message);
 			}
-			num++;
+			rowIndex++;
 		}
 		if (PlayerNetSpawner.isOnline)
 		{
@@ -242,51 +242,51 @@ public class PvP_EndOfPvp : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = Instantiate(playerStatsPrefab, playerStatsHolder);
-		if (gameObject == null)
+		GameObject statsRow = Instantiate(playerStatsPrefab, playerStatsHolder);
+		if (statsRow == null)
 		{
 			return;
 		}
-		PvP_PlayerStatUI component = gameObject.GetComponent<PvP_PlayerStatUI>();
-		if (component == null)
+		PvP_PlayerStatUI statUI = statsRow.GetComponent<PvP_PlayerStatUI>();
+		if (statUI == null)
 		{
 			return;
 		}
-		component.onlineScore.SetActive(false);
+		statUI.onlineScore.SetActive(false);
 		if (PlayerNetSpawner.isOnline)
 		{
-			statCompTable[controller.onlineUserID] = component;
+			statCompTable[controller.onlineUserID] = statUI;
 		}
-		component.playerNameText.text = endMenu.GetControllerName(controller);
+		statUI.playerNameText.text = endMenu.GetControllerName(controller);
 		Color colorOfTeam = SingletonMagic<GlobalGameplayManager>.singleton.pvpBehavior.GetColorOfTeam(controller.pvpData.team);
-		component.playerNameOutline.effectColor = colorOfTeam;
-		component.background.color = colorOfTeam;
+		statUI.playerNameOutline.effectColor = colorOfTeam;
+		statUI.background.color = colorOfTeam;
 		if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.PvP)
 		{
 			modeStatIcon.sprite = pvpIcon;
 			// In PvP the column shows deaths, lives per player minus lives left; for example 5
 			// minus 2 gives 3.
-			component.deathText.text = (PvPBehavior.singleton.GetInstance().LivesPerPlayer - controller.pvpData.lives).ToString();
+			statUI.deathText.text = (PvPBehavior.singleton.GetInstance().LivesPerPlayer - controller.pvpData.lives).ToString();
 		}
 		else if (SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.ScoringGame)
 		{
 			modeStatIcon.sprite = harvestIcon;
-			component.deathText.text = ScoringModeBehavior.singleton.GetInstance().GetPlayerScore(controller).ToString();
+			statUI.deathText.text = ScoringModeBehavior.singleton.GetInstance().GetPlayerScore(controller).ToString();
 		}
-		component.killsText.text = controller.pvpData.kills.ToString();
+		statUI.killsText.text = controller.pvpData.kills.ToString();
 
 		if (isWinner)
 		{
-			component.background.sprite = component.winnerSprite;
-			component.backgroundImageColor.color = component.backgroundWinColor;
+			statUI.background.sprite = statUI.winnerSprite;
+			statUI.backgroundImageColor.color = statUI.backgroundWinColor;
 		}
 		else
 		{
-			component.background.sprite = component.looserSprite;
-			component.backgroundImageColor.color = component.backgroundLooseColor;
+			statUI.background.sprite = statUI.looserSprite;
+			statUI.backgroundImageColor.color = statUI.backgroundLooseColor;
 		}
-		replayIcons[controller.index] = component.readyIcon;
-		resultIcons[controller.index] = component.RankImage;
+		replayIcons[controller.index] = statUI.readyIcon;
+		resultIcons[controller.index] = statUI.RankImage;
 		if (PlayerNetSpawner.isOnline)
 		{
 			// Ranking points are computed only for the local player; other rows show a placeholder
@@ -295,35 +295,35 @@ public class PvP_EndOfPvp : MonoBehaviour
 			{
 				// The multiplier moves from startTimeMultiplier to endTimeMultiplier with the
 				// match time ratio.
-				float num = Mathf.Lerp(GlobalNetworkParam.instance.startTimeMultiplier, GlobalNetworkParam.instance.endTimeMultiplier, PvPBehavior.singleton.GetInstance().GetTimeRatio());
-				int num2 = 0;
-				int num3 = 0;
+				float scoreMultiplier = Mathf.Lerp(GlobalNetworkParam.instance.startTimeMultiplier, GlobalNetworkParam.instance.endTimeMultiplier, PvPBehavior.singleton.GetInstance().GetTimeRatio());
+				int earnedPoints = 0;
+				int bestScore = 0;
 				foreach (PhotonPlayer player in PhotonNetwork.playerList)
 				{
-					if ((int)player.CustomProperties[GlobalNetworkParam.instance.score] > num3)
+					if ((int)player.CustomProperties[GlobalNetworkParam.instance.score] > bestScore)
 					{
-						num3 = (int)player.CustomProperties[GlobalNetworkParam.instance.score];
+						bestScore = (int)player.CustomProperties[GlobalNetworkParam.instance.score];
 					}
 				}
-				if (SaveManager.GetSavedData().savedGameValues.onlineScore < num3)
+				if (SaveManager.GetSavedData().savedGameValues.onlineScore < bestScore)
 				{
 					// Facing a higher best score gives a bonus: best 999 against own 99 gives
 					// log10(1000/100) = 1, so the multiplier doubles.
-					num *= 1 + Mathf.Log10((1f + num3) / (1 + SaveManager.GetSavedData().savedGameValues.onlineScore));
+					scoreMultiplier *= 1 + Mathf.Log10((1f + bestScore) / (1 + SaveManager.GetSavedData().savedGameValues.onlineScore));
 				}
 				if (isWinner)
 				{
-					num2 += GlobalNetworkParam.instance.winPoints;
+					earnedPoints += GlobalNetworkParam.instance.winPoints;
 				}
 				else
 				{
-					num2 += GlobalNetworkParam.instance.loosePoints;
+					earnedPoints += GlobalNetworkParam.instance.loosePoints;
 				}
-				num2 += controller.pvpData.kills * GlobalNetworkParam.instance.killPoints;
+				earnedPoints += controller.pvpData.kills * GlobalNetworkParam.instance.killPoints;
 				// For example, win points 10 plus 2 kills at 5 points, times 1.5, gives 30 points
 				// after truncation.
-				num2 = (int)(num2 * num);
-				SaveManager.GetSavedData().savedGameValues.onlineScore += num2;
+				earnedPoints = (int)(earnedPoints * scoreMultiplier);
+				SaveManager.GetSavedData().savedGameValues.onlineScore += earnedPoints;
 				// The stored score stays between 0 and maxScore, so a loss never drops it below 0.
 				SaveManager.GetSavedData().savedGameValues.onlineScore = Mathf.Clamp(SaveManager.GetSavedData().savedGameValues.onlineScore, 0, GlobalNetworkParam.instance.maxScore);
 				PhotonPlayer localPlayer = PhotonNetwork.player;
@@ -331,18 +331,18 @@ public class PvP_EndOfPvp : MonoBehaviour
 				
 				hash.Add(GlobalNetworkParam.instance.score, SaveManager.GetSavedData().savedGameValues.onlineScore);
 				localPlayer.SetCustomProperties(hash);
-				component.onlineScore.SetActive(true);
-				component.UpdateOnlineRank(SaveManager.GetSavedData().savedGameValues.onlineScore.ToString(), isWinner);
+				statUI.onlineScore.SetActive(true);
+				statUI.UpdateOnlineRank(SaveManager.GetSavedData().savedGameValues.onlineScore.ToString(), isWinner);
 			}
 			else
 			{
-				component.onlineScore.SetActive(true);
-				component.UpdateOnlineRank("updating...", isWinner);
+				statUI.onlineScore.SetActive(true);
+				statUI.UpdateOnlineRank("updating...", isWinner);
 			}
 		}
 		else
 		{
-			component.onlineScore.SetActive(false);
+			statUI.onlineScore.SetActive(false);
 		}
 	}
 
@@ -393,22 +393,22 @@ public class PvP_EndOfPvp : MonoBehaviour
 	private void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
 	{
 		PhotonPlayer target = playerAndUpdatedProps[0] as PhotonPlayer;
-		Hashtable hashtable = playerAndUpdatedProps[1] as Hashtable;
-		if (hashtable.ContainsKey(GlobalNetworkParam.instance.playAgain))
+		Hashtable changedProps = playerAndUpdatedProps[1] as Hashtable;
+		if (changedProps.ContainsKey(GlobalNetworkParam.instance.playAgain))
 		{
 			// Maps the Photon user to its controller slot, so the replay icon lights up on the
 			// right row.
 			int controllerID = SingletonNoEdit<CustomNetworkManager>.singleton.netPlayers.Where((CustomNetworkManager.NetPlayer netPlayer) => netPlayer.userName == target.UserId).FirstOrDefault().controllerID;
 			if (controllerID >= 0 && replayIcons.Length > controllerID && resultIcons.Length > controllerID)
 			{
-				replayIcons[controllerID].gameObject.SetActive((bool)hashtable[GlobalNetworkParam.instance.playAgain]);
-				resultIcons[controllerID].enabled = !(bool)hashtable[GlobalNetworkParam.instance.playAgain];
+				replayIcons[controllerID].gameObject.SetActive((bool)changedProps[GlobalNetworkParam.instance.playAgain]);
+				resultIcons[controllerID].enabled = !(bool)changedProps[GlobalNetworkParam.instance.playAgain];
 				// A player with an additional local player owns the next slot as well, so both
 				// rows are updated.
 				if (target.CustomProperties.ContainsKey(GlobalNetworkParam.instance.additionalPlayers) && (bool)target.CustomProperties[GlobalNetworkParam.instance.additionalPlayers] && replayIcons.Length > controllerID + 1 && resultIcons.Length > controllerID + 1)
 				{
-					replayIcons[controllerID + 1].gameObject.SetActive((bool)hashtable[GlobalNetworkParam.instance.playAgain]);
-					resultIcons[controllerID + 1].enabled = !(bool)hashtable[GlobalNetworkParam.instance.playAgain];
+					replayIcons[controllerID + 1].gameObject.SetActive((bool)changedProps[GlobalNetworkParam.instance.playAgain]);
+					resultIcons[controllerID + 1].enabled = !(bool)changedProps[GlobalNetworkParam.instance.playAgain];
 				}
 			}
 		}
