@@ -365,12 +365,12 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
 
         if (MagicUtility.IsCmdArgumentSet("+connect_lobby"))
         {
-            string a = MagicUtility.GetCmdArgument("+connect_lobby");
-            MagicDebug.DebugLogError("string arg :" + a);
+            string lobbyArgument = MagicUtility.GetCmdArgument("+connect_lobby");
+            MagicDebug.DebugLogError("string arg :" + lobbyArgument);
 
             // Convert.ToUInt64 throws FormatException if the lobby argument is not a decimal
             // number, and OverflowException if it is out of range.
-            ulong lobbyId = System.Convert.ToUInt64(a);
+            ulong lobbyId = System.Convert.ToUInt64(lobbyArgument);
             MagicDebug.DebugLogError(" convert: " + lobbyId);
 
             PlatformManager.Current.SetLobbyToJoinId(lobbyId);
@@ -581,12 +581,12 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
         var myLoadedAssetBundle = bundleLoadRequest.assetBundle;
         var asset = myLoadedAssetBundle.LoadAllAssetsAsync();
         yield return asset;
-        foreach (var a in asset.allAssets)
+        foreach (var loadedAsset in asset.allAssets)
         {
-            if (a is GameObject)
+            if (loadedAsset is GameObject)
             {
-                MagicDebug.DebugLog("instantiate : " + a.name);
-                Instantiate(a);
+                MagicDebug.DebugLog("instantiate : " + loadedAsset.name);
+                Instantiate(loadedAsset);
             }
         }
     }
@@ -603,15 +603,15 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
             yield return asset;
             if (asset.allAssets != null)
             {
-                foreach (var a in asset.allAssets)
+                foreach (var loadedAsset in asset.allAssets)
                 {
-                    if (a == null)
+                    if (loadedAsset == null)
                     {
                         continue;
                     }
-                    if (a is GameObject)
+                    if (loadedAsset is GameObject)
                     {
-                        Instantiate(a);
+                        Instantiate(loadedAsset);
                     }
                 }
             }
@@ -980,15 +980,15 @@ public class ScenesLoader : SingletonNoEdit<ScenesLoader>
             if (item.Value != null)
             {
                 disabledAnimators += Environment.NewLine + item.Value.name;
-                var a = item.Value;
-                if (a.transform != null && a.transform.parent != null)
+                var animator = item.Value;
+                if (animator.transform != null && animator.transform.parent != null)
                 {
-                    disabledAnimators += "-" + a.transform.parent.name;
+                    disabledAnimators += "-" + animator.transform.parent.name;
                 }
 
-                if (a.transform != null && a.transform.parent != null && a.transform.parent.parent != null)
+                if (animator.transform != null && animator.transform.parent != null && animator.transform.parent.parent != null)
                 {
-                    disabledAnimators += "-" + a.transform.parent.parent.name;
+                    disabledAnimators += "-" + animator.transform.parent.parent.name;
                 }
             }
         }
