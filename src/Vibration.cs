@@ -103,17 +103,17 @@ public class Vibration : SingletonMagic<Vibration>
 			return;
 		}
 		NormalEffectiveVibration(value, target);
-		bool flag = false;
+		bool timerFound = false;
 		for (int i = 0; i < timeRemainingPerPlayer.Count; i++)
 		{
 			if (timeRemainingPerPlayer[i].player == target)
 			{
-				flag = true;
+				timerFound = true;
 				timeRemainingPerPlayer[i].time = duration;
 				break;
 			}
 		}
-		if (!flag)
+		if (!timerFound)
 		{
 			timeRemainingPerPlayer.Add(new PlayerAndTime
 			{
@@ -245,16 +245,16 @@ public class Vibration : SingletonMagic<Vibration>
 		for (int i = 0; i < ReInput.players.Players.Count; i++)
 		{
 			Player player = ReInput.players.Players[i];
-			bool flag = false;
+			bool hasRunningTimer = false;
 			for (int j = 0; j < timeRemainingPerPlayer.Count; j++)
 			{
 				if (timeRemainingPerPlayer[j].player == player && timeRemainingPerPlayer[j].time < 10f && timeRemainingPerPlayer[j].time > 0f)
 				{
-					flag = true;
+					hasRunningTimer = true;
 					break;
 				}
 			}
-			if (flag)
+			if (hasRunningTimer)
 			{
 				continue;
 			}
@@ -292,17 +292,17 @@ public class Vibration : SingletonMagic<Vibration>
 				continue;
 			}
 			extension.SetVibration(XboxOneGamepadMotorType.LeftTriggerMotor, value);
-			bool flag = false;
+			bool timerFound = false;
 			for (int i = 0; i < timeRemainingPerPlayerLeftTrigger.Count; i++)
 			{
 				if (timeRemainingPerPlayerLeftTrigger[i].player == target)
 				{
-					flag = true;
+					timerFound = true;
 					timeRemainingPerPlayerLeftTrigger[i].time = duration;
 					break;
 				}
 			}
-			if (!flag)
+			if (!timerFound)
 			{
 				timeRemainingPerPlayerLeftTrigger.Add(new PlayerAndTime
 				{
