@@ -229,7 +229,7 @@ public class Vibration : SingletonMagic<Vibration>
 	private void InfiniteVibrationCheck()
 	{
 		lastTimeCheckInfinite += Time.unscaledDeltaTime;
-		if (lastTimeCheckInfinite > 5f)
+		if (lastTimeCheckInfinite > INFINITE_CHECK_EVERY)
 		{
 			lastTimeCheckInfinite = 0f;
 			StopAllVibration();
