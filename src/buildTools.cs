@@ -166,10 +166,10 @@ public class buildTools : SingletonNoEdit<buildTools>
         // Setting the length to zero reuses the builder's buffer instead of allocating a new one
         // each frame.
         this.sb.Length = 0;
-        float num = -1f;
+        float framesPerSecond = -1f;
         // Before any frame has been averaged, -1 fps is shown instead of dividing by zero.
         if (this.deltaTime > 0f) {
-            num = 1f / this.deltaTime;
+            framesPerSecond = 1f / this.deltaTime;
         }
 
         // A frame longer than 40 ms, which is below 25 fps, turns the FPS text red for
@@ -187,14 +187,14 @@ public class buildTools : SingletonNoEdit<buildTools>
             } else {
                 this.mainInfo2.color = Color.white;
             }
-            this.sb.Append((deltaTime * 1000f).ToString("F1")).Append(" ms - ").Append(num.ToString("F")).AppendLine(" fps");
+            this.sb.Append((deltaTime * 1000f).ToString("F1")).Append(" ms - ").Append(framesPerSecond.ToString("F")).AppendLine(" fps");
         } else {
             
             this.sb.Append(SceneManager.GetActiveScene().name);
             if (!string.IsNullOrEmpty(GlobalParam.GlobalGameParam.curVersion)) {
                 this.sb.Append(" - ").Append(GlobalParam.GlobalGameParam.curVersion).Append(" - ").Append(Application.platform).Append(" - ").AppendLine(Time.time.ToString("F2"));
             }
-            this.sb.Append((deltaTime * 1000f).ToString("F1")).Append(" ms - ").Append(num.ToString("F")).AppendLine(" fps");
+            this.sb.Append((deltaTime * 1000f).ToString("F1")).Append(" ms - ").Append(framesPerSecond.ToString("F")).AppendLine(" fps");
             // Byte counts are scaled by 1e-6 and shown as "Mo". For example, 52,428,800 bytes
             // prints as 0052.429.
             this.sb.Append("Mono used ").Append((Profiler.GetMonoUsedSizeLong() * 0.000001f).ToString("0000.000")).AppendLine(" Mo");
@@ -258,9 +258,9 @@ public class buildTools : SingletonNoEdit<buildTools>
     /// Only events whose axis is zero are recorded. A name is added at most once per frame, and the
     /// list keeps just the newest entry.
     /// </summary>
-    private void OnInputUpdate(InputActionEventData obj) {
-        if (this.rewiredPlayer != null && obj.GetAxis() == 0f) {
-            string mappingName = InputVisual.GetMappingName(this.rewiredPlayer, obj.actionId);
+    private void OnInputUpdate(InputActionEventData actionEvent) {
+        if (this.rewiredPlayer != null && actionEvent.GetAxis() == 0f) {
+            string mappingName = InputVisual.GetMappingName(this.rewiredPlayer, actionEvent.actionId);
             if (!this.inputThisFrame.Contains(mappingName)) {
                 this.inputText.Insert(0, mappingName);
                 this.inputThisFrame.Add(mappingName);
