@@ -139,9 +139,9 @@ public class TimeManager : SingletonMagic<TimeManager>
 		initialRatio = CurrentTimeScale;
 		while (time < fadeOutTime)
 		{
-			float ratio2 = time / fadeOutTime;
-			float speedToApply2 = Mathf.Lerp(initialRatio, 1f, ratio2);
-			SetTimeScale(speedToApply2);
+			float fadeOutRatio = time / fadeOutTime;
+			float fadeOutSpeed = Mathf.Lerp(initialRatio, 1f, fadeOutRatio);
+			SetTimeScale(fadeOutSpeed);
 			time += Time.unscaledDeltaTime;
 			yield return new WaitForSecondsRealtime(0f);
 		}
@@ -294,19 +294,19 @@ public class TimeManager : SingletonMagic<TimeManager>
 		// state or a level-design ratio is active.
 		if (!PauseManager.IsPaused && !CinematicManager.isInCinematic && Time.timeScale != 1f)
 		{
-			bool flag = true;
+			bool shouldResetTimeScale = true;
 			foreach (Custom2DController spawnedPlayer in PlayerNetSpawner.SpawnedPlayers)
 			{
 				if (spawnedPlayer.stateMachine.IsStateActive("Attack"))
 				{
-					flag = false;
+					shouldResetTimeScale = false;
 				}
 			}
 			if (levelDesignTimeRatio != 1f)
 			{
-				flag = false;
+				shouldResetTimeScale = false;
 			}
-			if (flag)
+			if (shouldResetTimeScale)
 			{
 				ResetTimeScale();
 			}
