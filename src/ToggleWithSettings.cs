@@ -73,10 +73,10 @@ public class ToggleWithSettings : MonoBehaviour
 		case ToggleCheck.Online:
 			if (wantedState == GlobalParam.GlobalSettingsInfo.onlineEnabled)
 			{
-				Button component2 = target.GetComponent<Button>();
-				if (component2 != null)
+				Button onlineButton = target.GetComponent<Button>();
+				if (onlineButton != null)
 				{
-					component2.interactable = stateIfSettingsMatch;
+					onlineButton.interactable = stateIfSettingsMatch;
 				}
 				else
 				{
@@ -92,10 +92,10 @@ public class ToggleWithSettings : MonoBehaviour
 			// Debug ignores wantedState and matches in development builds or in the editor.
 			if (Debug.isDebugBuild || Application.isEditor)
 			{
-				Button component = target.GetComponent<Button>();
-				if (component != null)
+				Button debugButton = target.GetComponent<Button>();
+				if (debugButton != null)
 				{
-					component.interactable = stateIfSettingsMatch;
+					debugButton.interactable = stateIfSettingsMatch;
 				}
 				else
 				{
