@@ -309,9 +309,9 @@ public class UpdateOnVisibleComponents : UpdateOnVisible
 
         // Rectify rigidbody
         var                                         filterBody = new List<Rigidbody2D>();
-        var                                         rigidbody2D = new List<Rigidbody2D>(gameObject.GetComponentsInChildren<Rigidbody2D>());
+        var                                         childBodies = new List<Rigidbody2D>(gameObject.GetComponentsInChildren<Rigidbody2D>());
 
-        foreach (var rigid in rigidbody2D)
+        foreach (var rigid in childBodies)
         {
             if (IsComponentHidden(rigid) == false)
                 filterBody.Add(rigid);
@@ -337,9 +337,9 @@ public class UpdateOnVisibleComponents : UpdateOnVisible
         if (cullingRadius > 0)
         {
             var                                     filterRenderer = new List<Renderer>();
-            var										renderer = new List<Renderer>(gameObject.GetComponentsInChildren<Renderer>());
+            var										childRenderers = new List<Renderer>(gameObject.GetComponentsInChildren<Renderer>());
 
-            foreach (var rend in renderer)
+            foreach (var rend in childRenderers)
             {
                 if (IsComponentHidden(rend) == false)
                     filterRenderer.Add(rend);
