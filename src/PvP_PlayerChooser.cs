@@ -3120,13 +3120,13 @@ public class PvP_PlayerChooser : MonoBehaviour
         CheckAddAIInfo();
     }
 
-    private void OnControllerDisconnected(ControllerStatusChangedEventArgs obj)
+    private void OnControllerDisconnected(ControllerStatusChangedEventArgs args)
     {
         // A controller disconnecting kicks only a human player in a local session before the match
         // starts. The controller id is used as the slot index.
-        if (PlayerNetSpawner.hardwareController[obj.controllerId].activated && !PlayerNetSpawner.hardwareController[obj.controllerId].isAI && !PlayerNetSpawner.isOnline && !gameStarted)
+        if (PlayerNetSpawner.hardwareController[args.controllerId].activated && !PlayerNetSpawner.hardwareController[args.controllerId].isAI && !PlayerNetSpawner.isOnline && !gameStarted)
         {
-            CompleteKickPlayer(obj.controllerId);
+            CompleteKickPlayer(args.controllerId);
         }
     }
 
