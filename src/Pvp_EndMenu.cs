@@ -391,23 +391,23 @@ public class Pvp_EndMenu : AdditionalMenuUI
 		// both winning.
 		if (winners.Count > 1 && winnerTeam.Count > 1)
 		{
-			string result2 = string.Empty;
-			LocalizationManager.TryGetTermTranslation(drawTerm, out result2);
+			string drawTranslation = string.Empty;
+			LocalizationManager.TryGetTermTranslation(drawTerm, out drawTranslation);
 
-			return result2;
+			return drawTranslation;
 		}
-		string result = string.Empty;
-		LocalizationManager.TryGetTermTranslation(winnerTerm, out result);
+		string winnerTranslation = string.Empty;
+		LocalizationManager.TryGetTermTranslation(winnerTerm, out winnerTranslation);
 		if (winners.Count > 1 && winnerTeam.Count == 1)
 		{
-			string result3 = string.Empty;
-			LocalizationManager.TryGetTermTranslation(teamTerm, out result3);
+			string teamTranslation = string.Empty;
+			LocalizationManager.TryGetTermTranslation(teamTerm, out teamTranslation);
 
 			// Team numbers are shown from 1, so team index 0 reads as "Team 1" after the winner
 			// term.
-			return result + " " + result3 + " " + (winnerTeam[0] + 1);
+			return winnerTranslation + " " + teamTranslation + " " + (winnerTeam[0] + 1);
 		}
-		return result + " " + GetControllerName(winners[0]);
+		return winnerTranslation + " " + GetControllerName(winners[0]);
 	}
 
 	public Color GetWinnerColor()
@@ -431,9 +431,9 @@ public class Pvp_EndMenu : AdditionalMenuUI
 		{
 			return "CPU " + (controller.index + 1);
 		}
-		string result = string.Empty;
-		LocalizationManager.TryGetTermTranslation(playerTerm, out result);
-		return result + " " + (controller.index + 1);
+		string playerTranslation = string.Empty;
+		LocalizationManager.TryGetTermTranslation(playerTerm, out playerTranslation);
+		return playerTranslation + " " + (controller.index + 1);
 	}
 
 	public void DisplayBeginFight()
