@@ -174,7 +174,7 @@ public class SpitPoison : State
                             // 1 s apart gives three bursts over about 3 s.
                             for (int i = 0; i < sameTimesEnemies; i++)
                             {
-                                Vector3 target2 = new Vector3(Random.Range(leftSpawningTarget.position.x, rightSpawningTarget.position.x), leftSpawningTarget.position.y, 0);
+                                Vector3 landingTarget = new Vector3(Random.Range(leftSpawningTarget.position.x, rightSpawningTarget.position.x), leftSpawningTarget.position.y, 0);
 
                                 // Spawns at the Spine "SpawnFX" bone converted from skeleton to
                                 // world space, nudged 0.1 forward in z.
@@ -182,7 +182,7 @@ public class SpitPoison : State
                                 // Impulse is proportional to the distance to a random point on the
                                 // line between the two targets, scaled by 0.5 to 2, so landing
                                 // spots spread.
-                                enemy.GetComponent<Rigidbody2D>().AddForce((target2 - enemy.transform.position) * Random.Range(0.5f, 2), ForceMode2D.Impulse);
+                                enemy.GetComponent<Rigidbody2D>().AddForce((landingTarget - enemy.transform.position) * Random.Range(0.5f, 2), ForceMode2D.Impulse);
                                 spawnedEnemies++;
                             }
                         }
