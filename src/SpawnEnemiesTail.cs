@@ -90,9 +90,9 @@ public class SpawnEnemiesTail : State
 
         StateMachine.transform.position = upPosition;
 
-        Vector3 dif2 = positionToSpawn.position - StateMachine.transform.position;
+        Vector3 directionToSpawn = positionToSpawn.position - StateMachine.transform.position;
 
-        float angle = Mathf.Atan2(dif2.y, dif2.x) * Mathf.Rad2Deg;
+        float angle = Mathf.Atan2(directionToSpawn.y, directionToSpawn.x) * Mathf.Rad2Deg;
 
         Quaternion rotation = Quaternion.AngleAxis(angle, Vector3.forward);
         StateMachine.transform.rotation = rotation;
