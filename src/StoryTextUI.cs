@@ -358,8 +358,7 @@ public class StoryTextUI : MonoBehaviour
 			yield break;
 		}
 
-		var asyncOp = bundle.LoadAsset<Sprite>(dialogList[currentTextIndex].portraitSprite.name);
-		Sprite sprite = asyncOp;
+		Sprite sprite = bundle.LoadAsset<Sprite>(dialogList[currentTextIndex].portraitSprite.name);
 
 		if(portraitImage != null)
 		{
