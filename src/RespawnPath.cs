@@ -149,11 +149,11 @@ public class RespawnPath : PlayerPath, ISerializationCallbackReceiver {
 			if (polyline2D. points [i].data is ColliderPointData) {
 				ColliderPointData polyData = (polyline2D. points [i].data as ColliderPointData);
 				if (polyData.col == null) {
-					GameObject obj = Instantiate (GlobalGameParam.singleton.respawnPathTriggerPrefab, transform);
-					obj.name = "RespawnPathTrigger_" + i;
-					BoxCollider2D col = obj.GetComponent<BoxCollider2D> ();
+					GameObject triggerObject = Instantiate (GlobalGameParam.singleton.respawnPathTriggerPrefab, transform);
+					triggerObject.name = "RespawnPathTrigger_" + i;
+					BoxCollider2D col = triggerObject.GetComponent<BoxCollider2D> ();
 					polyData.col = col;
-					ChangeRespawnPoint change = obj.GetComponent<ChangeRespawnPoint> ();
+					ChangeRespawnPoint change = triggerObject.GetComponent<ChangeRespawnPoint> ();
 					if (change) {
 						change.index = i;
 						change.respawnPath = this;
