@@ -48,9 +48,9 @@ public class Bouncer : MonoBehaviour
         // 0.8 becomes (0.38, 0.8); direction is no longer unit length.
         if (direction.y > maxYNormalizedValue)
         {
-            var temp = direction.y - maxYNormalizedValue;
-            direction.y -= temp;
-            direction.x += Mathf.Sign(direction.x) * temp;
+            var excess = direction.y - maxYNormalizedValue;
+            direction.y -= excess;
+            direction.x += Mathf.Sign(direction.x) * excess;
         }
 
         // A controller already bouncing from this bouncer is ignored until its bounce ends.
@@ -78,9 +78,9 @@ public class Bouncer : MonoBehaviour
 
         if (direction.y > maxYNormalizedValue)
         {
-            var temp = direction.y - maxYNormalizedValue;
-            direction.y -= temp;
-            direction.x += Mathf.Sign(direction.x) * temp;
+            var excess = direction.y - maxYNormalizedValue;
+            direction.y -= excess;
+            direction.x += Mathf.Sign(direction.x) * excess;
         }
 
         if (controller.CanBounce() && !controllerInBounce.Contains(controller))
