@@ -70,8 +70,8 @@ public abstract class ReferenceActivable : Activable, IUseReference
         foreach (UnityEngine.Object reference in refList)
         {
             if (!reference) continue;
-            Action<bool, UnityEngine.Object> value = MagicUtility.GetValueInTypeDict(activationCallbacks, reference.GetType());
-            if (value != null) value(activated, reference);
+            Action<bool, UnityEngine.Object> callback = MagicUtility.GetValueInTypeDict(activationCallbacks, reference.GetType());
+            if (callback != null) callback(activated, reference);
         }
     }
 
@@ -81,8 +81,8 @@ public abstract class ReferenceActivable : Activable, IUseReference
         {
             if (reference)
             {
-                Action<bool, UnityEngine.Object> value = MagicUtility.GetValueInTypeDict(activationCallbacks, reference.GetType());
-                if (value != null) value(activated, reference);
+                Action<bool, UnityEngine.Object> callback = MagicUtility.GetValueInTypeDict(activationCallbacks, reference.GetType());
+                if (callback != null) callback(activated, reference);
             }
             // The wait follows every item, null ones included, so positions in the list keep their
             // timing.
@@ -102,7 +102,7 @@ public abstract class ReferenceActivable : Activable, IUseReference
     private void Initialize(UnityEngine.Object reference)
     {
         if (!reference) return;
-        Action<UnityEngine.Object> value = MagicUtility.GetValueInTypeDict(initCallbacks, reference.GetType());
-        if (value != null) value(reference);
+        Action<UnityEngine.Object> callback = MagicUtility.GetValueInTypeDict(initCallbacks, reference.GetType());
+        if (callback != null) callback(reference);
     }
 }
