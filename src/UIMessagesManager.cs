@@ -54,12 +54,12 @@ public class UIMessagesManager : SingletonNoEdit<UIMessagesManager>
 	/// </summary>
 	public static int StartShowingMessage(string message, float duration, bool translateBefore = true, InfoIconType iconType = InfoIconType.None)
 	{
-		int ret = StartShowingMessage(message,translateBefore,iconType);
+		int shownIndex = StartShowingMessage(message,translateBefore,iconType);
 
 		singleton.waitBeforeHiding =
-			singleton.StartCoroutine(WaitAndHide(duration, ret));
+			singleton.StartCoroutine(WaitAndHide(duration, shownIndex));
 
-		return ret;
+		return shownIndex;
 	}
 
 	/// <summary>
