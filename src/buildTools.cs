@@ -209,7 +209,7 @@ public class buildTools : SingletonNoEdit<buildTools>
                 // can be up to a second stale.
                 if (this.nextLogRespawn <= 0f) {
                     this.lastIndexRespawnPath = RespawnPath.CurrentRespawnPath.ClosestIndexBehind(SingletonNoEdit<PlayerCamera>.singleton.GetCameraCompPosition());
-                    this.nextLogRespawn = 1f;
+                    this.nextLogRespawn = LOGRESPAWN_EVERY;
                 } else {
                     this.nextLogRespawn -= Time.deltaTime;
                 }
