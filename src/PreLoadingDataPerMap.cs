@@ -131,10 +131,10 @@ public class PreLoadingDataPerMap : ScriptableObject
 				// assets.
 				if(!soundBanks.Contains(name))
 				{
-					var curr = ScenesLoader.CurrentlyLoadedSoundBundles[name];
-					if(curr)
+					var soundBundle = ScenesLoader.CurrentlyLoadedSoundBundles[name];
+					if(soundBundle)
 					{
-						curr.Unload(true);
+						soundBundle.Unload(true);
 						ScenesLoader.CurrentlyLoadedSoundBundles.Remove(name);
 					}
 					
