@@ -1005,15 +1005,15 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			// follows the normal stretch limits.
 			if ((isExterior && !flipXPrefab) || (!isExterior && flipXPrefab))
 			{
-				effectiveScaleY = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxStrechLoc);
-				effectiveScaleX = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxRatioOtherCoordinate);
+				effectiveScaleX = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxStrechLoc);
+				effectiveScaleY = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxRatioOtherCoordinate);
 			}
 			else
 			{
-				effectiveScaleY = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxRatioOtherCoordinate);
-				effectiveScaleX = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxStrechLoc);
+				effectiveScaleX = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxRatioOtherCoordinate);
+				effectiveScaleY = Mathf.Clamp(changeScale / bestOne.scaleDependingOfBox, minStrechLoc, maxStrechLoc);
 			}
-			ChangeToDesiredScaleNoYStretch(instance, effectiveScaleY, effectiveScaleX);
+			ChangeToDesiredScaleNoYStretch(instance, effectiveScaleX, effectiveScaleY);
 		}
 		if (flipXPrefab)
 		{
@@ -1121,10 +1121,6 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		FlipVerticalObjectIfNeeded(levelArtObjectInstantiated);
 	}
 
-	/// <summary>
-	/// The parameter names are swapped relative to their use: the first value scales X and the
-	/// second scales Y. SpawnCorner passes its Y value first.
-	/// </summary>
 	private void ChangeToDesiredScaleNoYStretch(GameObject levelArtObjectInstantiated, float effectiveScaleX, float effectiveScaleY)
 	{
 		levelArtObjectInstantiated.transform.localScale = new Vector3(levelArtObjectInstantiated.transform.localScale.x * effectiveScaleX, levelArtObjectInstantiated.transform.localScale.y * effectiveScaleY, levelArtObjectInstantiated.transform.localScale.z);
