@@ -334,7 +334,7 @@ public class buildTools : SingletonNoEdit<buildTools>
     public bool lastDeltaTimeLong;
 
     /// <summary>
-    /// This constant matches the literal 1f used to reset nextLogRespawn.
+    /// Seconds between two lookups of the closest respawn path index; nextLogRespawn is reset to it.
     /// </summary>
     private const float LOGRESPAWN_EVERY = 1f;
 
