@@ -223,11 +223,10 @@ public class InputVisual : SingletonMagic<InputVisual>
 	private const string INPUT_GLYPH_NAME = "InputText";
 
 	/// <summary>
-	/// Despite its name, elementIdentifierId is passed as the action id to every map lookup below.
 	/// ForceButton turns an axis prompt into a plain button prompt. Gamepad results carry a sprite
 	/// only; keyboard results carry the generic key sprite plus the key name as text.
 	/// </summary>
-	public static void GetGlyph(GlyphInfo toChange, Player player, int elementIdentifierId, bool isAxis, GlyphEntry.GlyphType glyphType = GlyphEntry.GlyphType.Normal, bool overridelastActiveController = false, ControllerType overrideControllerType = ControllerType.Joystick, Pole overrideControllerAxisContribution = Pole.Positive)
+	public static void GetGlyph(GlyphInfo toChange, Player player, int actionId, bool isAxis, GlyphEntry.GlyphType glyphType = GlyphEntry.GlyphType.Normal, bool overridelastActiveController = false, ControllerType overrideControllerType = ControllerType.Joystick, Pole overrideControllerAxisContribution = Pole.Positive)
 	{
 		if (glyphType == GlyphEntry.GlyphType.ForceButton)
 		{
@@ -245,7 +244,7 @@ public class InputVisual : SingletonMagic<InputVisual>
 			{
 				lastActiveController = player.controllers.Joysticks[0];
 			}
-			toChange.img = GlobalGameParam.singleton.currentInputVisualControllers.GetGlyph(lastActiveController, player, elementIdentifierId, isAxis, glyphType);
+			toChange.img = GlobalGameParam.singleton.currentInputVisualControllers.GetGlyph(lastActiveController, player, actionId, isAxis, glyphType);
 			toChange.txt = string.Empty;
 		}
 		else if ((!overridelastActiveController && (lastActiveController.type == ControllerType.Keyboard || lastActiveController.type == ControllerType.Mouse)) || (overridelastActiveController && (overrideControllerType == ControllerType.Keyboard || overrideControllerType == ControllerType.Mouse)))
@@ -256,15 +255,15 @@ public class InputVisual : SingletonMagic<InputVisual>
 			// on the requested pole.
 			if (!overridelastActiveController && lastActiveController.type != ControllerType.Mouse)
 			{
-				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(lastActiveController, elementIdentifierId, true);
+				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(lastActiveController, actionId, true);
 			}
 			else if (!isAxis)
 			{
-				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(ControllerType.Keyboard, elementIdentifierId, false);
+				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(ControllerType.Keyboard, actionId, false);
 			}
 			else
 			{
-				ActionElementMap[] keyboardMaps = player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, elementIdentifierId, false);
+				ActionElementMap[] keyboardMaps = player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, actionId, false);
 				foreach (ActionElementMap actionElementMap in keyboardMaps)
 				{
 					if (actionElementMap.axisContribution == overrideControllerAxisContribution)
@@ -278,7 +277,7 @@ public class InputVisual : SingletonMagic<InputVisual>
 			// take priority.
 			if (firstElementMapWithAction == null)
 			{
-				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(ControllerType.Mouse, elementIdentifierId, false);
+				firstElementMapWithAction = player.controllers.maps.GetFirstElementMapWithAction(ControllerType.Mouse, actionId, false);
 			}
 			if (firstElementMapWithAction == null)
 			{
