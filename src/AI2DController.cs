@@ -901,7 +901,7 @@ public class AI2DController : Custom2DController {
         if (preset.AI2DControllerModifier.propertyNames.Length != 0)
         {
             var type = preset.AI2DControllerModifier.type;
-            var comp = GetComponentInChildren(type) as Component;
+            var comp = GetComponentInChildren(type);
 
             // PROPERTIES
 
@@ -954,7 +954,7 @@ public class AI2DController : Custom2DController {
         if (preset.HealthModifier.propertyNames.Length != 0)
         {
             var type = preset.HealthModifier.type;
-            var comp = GetComponentInChildren(type) as Component;
+            var comp = GetComponentInChildren(type);
 
             // PROPERTIES
 
@@ -984,7 +984,7 @@ public class AI2DController : Custom2DController {
         if (preset.EnemyFightModifier.propertyNames.Length != 0)
         {
             var type = preset.EnemyFightModifier.type;
-            var comp = GetComponentInChildren(type) as Component;
+            var comp = GetComponentInChildren(type);
 
             // PROPERTIES
 
@@ -1184,7 +1184,7 @@ public class AI2DController : Custom2DController {
         }
 
         var type = modifiers.component.ObjectType;
-        var comp = GetComponentInChildren(type) as Component;
+        var comp = GetComponentInChildren(type);
 
         for (int i = 0; i < modifiers.propertyNames.Length; i++)
         {
