@@ -95,7 +95,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 			PlayMakerFSM[] toDo = musicCycle.toDo;
 			foreach (PlayMakerFSM playMakerFSM in toDo)
 			{
-				if ((bool)playMakerFSM)
+				if (playMakerFSM)
 				{
 					try
 					{
@@ -113,7 +113,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 			PlayMakerFSM[] toDo = onShotEvent.toDo;
 			foreach (PlayMakerFSM playMakerFSM in toDo)
 			{
-				if ((bool)playMakerFSM)
+				if (playMakerFSM)
 				{
 					try
 					{
@@ -156,7 +156,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 				AudioSource audioSource = null;
 				for (int i = 0; i < audioSources.Length; i++)
 				{
-					if ((bool)audioSources[i] && playlistC.ActiveAudioSource == audioSources[i] && (bool)audioSources[i].clip)
+					if (audioSources[i] && playlistC.ActiveAudioSource == audioSources[i] && audioSources[i].clip)
 					{
 						audioSource = audioSources[i];
 						break;
@@ -257,7 +257,7 @@ public class ActionsDependingOnAudioSourceTime : MonoBehaviour
 		}
 		for (int i = 0; i < actions.Length; i++)
 		{
-			if (!(actions[i] == null) && (bool)actions[i])
+			if (!(actions[i] == null) && actions[i])
 			{
 				// Stop then Start restarts the FSM from its start state even if it is already
 				// running.
