@@ -29,7 +29,7 @@ public class AdaptLaser : MonoBehaviour
 		}
 		// Drives itself every frame only when no ThrowLaser sits above it, so the laser is not
 		// updated from two places.
-		if (updateByItself && ((Object)MagicGameObject.GetComponentInParents<ThrowLaser>(base.transform) == (Object)null))
+		if (updateByItself && (MagicGameObject.GetComponentInParents<ThrowLaser>(base.transform) == null))
 		{
 			StartCoroutine(CallUpdateLaser());
 		}
@@ -59,7 +59,7 @@ public class AdaptLaser : MonoBehaviour
 			// Distance is divided by the object's Y scale, so the beam length is in local units
 			// and matches once scaled.
 			float laserLength = ((Vector2)startTransform[i].position - (Vector2)target.position).magnitude / base.transform.lossyScale.y;
-			if (lineRend != null && (bool)lineRend[i])
+			if (lineRend != null && lineRend[i])
 			{
 				// The last point sits at the beam's end along local Y; a 3-point line gets its
 				// middle point at half length.
@@ -72,7 +72,7 @@ public class AdaptLaser : MonoBehaviour
 			// The offset extends only the collider, not the drawn line; the collider is centered
 			// at half its length so it starts at the origin.
 			laserLength += laserSizeOffset;
-			if ((bool)laserCollider)
+			if (laserCollider)
 			{
 				laserCollider.size = new Vector2(laserCollider.size.x, laserLength);
 				laserCollider.offset = new Vector2(laserCollider.offset.x, laserLength * 0.5f);
