@@ -214,7 +214,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 			break;
 		case PhaseStatus.Phase2:
 			MasterAudio.FireCustomEventOnMasterAudio(GlobalGameParam.singleton.menu_validateMediumSoundEvent);
-			if ((bool)menuGameObject)
+			if (menuGameObject)
 			{
 				menuFadeOutCoroutine = StartCoroutine(FadeOutMenu());
 			}
@@ -335,7 +335,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		if (descriptorLinker != null)
 		{
 			MagicDebug.DebugLog("level descriptor found, check for override");
-			if ((bool)descriptorLinker.descriptor && descriptorLinker.descriptor.overrideNextLevel)
+			if (descriptorLinker.descriptor && descriptorLinker.descriptor.overrideNextLevel)
 			{
 				MagicDebug.DebugLog("Override found, Wanted level :" + descriptorLinker.descriptor.forcedNextLevel);
 				fadeOnExit = false;
@@ -755,7 +755,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 
 	private void CheckAchievement()
 	{
-		if ((bool)SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior)
+		if (SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior)
 		{
 			SingletonMagic<GlobalGameplayManager>.singleton.adventureBehavior.ResetCheckpointActivateValue();
 		}
@@ -866,10 +866,10 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		GameObject instance = null;
 		GameObject playerTypePrefab = PlayerNetSpawner.GetPlayerTypePrefab(characterIndex, 0, ForceModeGetPlayerPrefab.Prefab);
 		string skinName = "-1";
-		if ((bool)playerTypePrefab)
+		if (playerTypePrefab)
 		{
 			Custom2DController controller = playerTypePrefab.GetComponent<Custom2DController>();
-			if ((bool)controller)
+			if (controller)
 			{
 				graphicPrefab = controller.onlyGraphicPrefab;
 				skinName = controller.allSkinData[0].Name;
@@ -877,11 +877,11 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 		}
 		// The "-1" default marks that no skin was read from the prefab; then an empty object is
 		// returned instead of a character.
-		if ((bool)graphicPrefab && skinName != "-1")
+		if (graphicPrefab && skinName != "-1")
 		{
 			instance = UnityEngine.Object.Instantiate(graphicPrefab, characterVisuPosition[positionIndex]);
 			Spine.Unity.SkeletonAnimator skeletonAnimator = instance.GetComponent<Spine.Unity.SkeletonAnimator>();
-			if ((bool)skeletonAnimator)
+			if (skeletonAnimator)
 			{
 				// Setting an unknown skin name is ignored so the character still appears with its
 				// default skin.
@@ -894,7 +894,7 @@ public class AdventureEndOfLevel : AdditionalMenuUI
 				}
 			}
 			MeshRenderer meshRenderer = instance.GetComponent<MeshRenderer>();
-			if ((bool)meshRenderer)
+			if (meshRenderer)
 			{
 				// The renderer is hidden for 0.1 s so the first frame before the skin and
 				// animation apply is not seen.
