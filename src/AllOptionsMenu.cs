@@ -15,7 +15,7 @@ public class AllOptionsMenu : MonoBehaviour
 	private void OnEnable()
 	{
 		GameObject firstActiveObject = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
-		if ((bool)firstActiveObject)
+		if (firstActiveObject)
 		{
 			EventSystem.current.SetSelectedGameObject(null);
 			EventSystem.current.SetSelectedGameObject(firstActiveObject);
