@@ -13,7 +13,7 @@ public class AnimationEventsHandlerLight : MonoBehaviour {
 
     public void Awake() {
         if (this.controller == null) {
-            this.controller = (CustomBehavior)Magic.Helpers.MagicGameObject.GetComponentInParents<CustomBehavior>(base.transform);
+            this.controller = Magic.Helpers.MagicGameObject.GetComponentInParents<CustomBehavior>(base.transform);
         }
     }
 
