@@ -93,7 +93,7 @@ public class AutoResetSpecialRule : SpecialRules.SpecialRule
                         // after TIME_REPOP unless a cinematic has started.
                         isDoingReset = true;
                         PlayerNetSpawner.canSpawnPlayer = false;
-                        PlayerNetSpawner.MoveCameraToGoodPlace(PlayerNetSpawner.GetRespawnPosition(((PlayerCamera)PlayerCamera.singleton).GetCameraCompPosition()), true, TIME_REPOP, true);
+                        PlayerNetSpawner.MoveCameraToGoodPlace(PlayerNetSpawner.GetRespawnPosition(PlayerCamera.singleton.GetCameraCompPosition()), true, TIME_REPOP, true);
                         MagicUtility.RunAfter(SingletonMagic<GlobalGameplayManager>.singleton, delegate() {
 
                             if (PlayerNetSpawner.OnPlayerRespawnToRespawnPath != null)
