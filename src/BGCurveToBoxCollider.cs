@@ -813,7 +813,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 						levelArtObject.endPoint = levelArtObject.gameObject.FindComponentInChildWithTag<Transform>("EndPoint");
 						levelArtObject.ratioRandom = item.ratio;
 						levelArtObject.excluded = false;
-						if ((bool)levelArtObject.startPoint && (bool)levelArtObject.endPoint)
+						if (levelArtObject.startPoint && levelArtObject.endPoint)
 						{
 							if (isExterior)
 							{
@@ -1021,7 +1021,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			// match.
 			instance.transform.localScale = new Vector3(0f - instance.transform.localScale.x, instance.transform.localScale.y, instance.transform.localScale.z);
 			CornerTrigger cornerTrigger = instance.GetComponentInChildren<CornerTrigger>();
-			if ((bool)cornerTrigger)
+			if (cornerTrigger)
 			{
 				cornerTrigger.directionSign *= -1f;
 			}
@@ -1034,9 +1034,9 @@ public class BGCurveToBoxCollider : MonoBehaviour
 
 	private static void ApplyGameObjectParameters(GameObject gameobject, int i, GameObject levelArtObjectInstantiated)
 	{
-		if ((bool)gameobject)
+		if (gameobject)
 		{
-			if ((bool)levelArtObjectInstantiated)
+			if (levelArtObjectInstantiated)
 			{
 				levelArtObjectInstantiated.transform.SetParent(gameobject.transform, worldPositionStays: true);
 				levelArtObjectInstantiated.name = i + "-" + (i + 1);
@@ -1146,7 +1146,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			{
 				Transform startPoint = levelArtObjectInstantiated.FindComponentInChildWithTag<Transform>("StartPoint");
 				Transform endPoint = levelArtObjectInstantiated.FindComponentInChildWithTag<Transform>("EndPoint");
-				if ((bool)startPoint && (bool)endPoint)
+				if (startPoint && endPoint)
 				{
 					Vector2 startToEnd = endPoint.position - startPoint.position;
 					float compensationAngle = Vector2.Angle(startToEnd, Vector2.right);
@@ -1231,7 +1231,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 							levelArtObject.endPoint = levelArtObject.gameObject.FindComponentInChildWithTag<Transform>("EndPoint");
 							levelArtObject.ratioRandom = item.ratio;
 							levelArtObject.excluded = false;
-							if ((bool)levelArtObject.startPoint && (bool)levelArtObject.endPoint)
+							if (levelArtObject.startPoint && levelArtObject.endPoint)
 							{
 								levelArtObject.distanceStartToEnd = ((Vector2)(Vector3.Scale(levelArtObject.startPoint.position, base.transform.localScale) - Vector3.Scale(levelArtObject.endPoint.position, base.transform.localScale))).magnitude;
 								if (levelArtObject.distanceStartToEnd != 0f)
@@ -1260,7 +1260,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 								{
 									instance.transform.localScale = new Vector3(0f - instance.transform.localScale.x, instance.transform.localScale.y, instance.transform.localScale.z);
 									CornerTrigger cornerTrigger = instance.GetComponentInChildren<CornerTrigger>();
-									if ((bool)cornerTrigger)
+									if (cornerTrigger)
 									{
 										cornerTrigger.directionSign *= -1f;
 									}
@@ -1313,7 +1313,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 									{
 										shortCap.transform.localScale = new Vector3(0f - shortCap.transform.localScale.x, shortCap.transform.localScale.y, shortCap.transform.localScale.z);
 										CornerTrigger shortCapTrigger = shortCap.GetComponentInChildren<CornerTrigger>();
-										if ((bool)shortCapTrigger)
+										if (shortCapTrigger)
 										{
 											shortCapTrigger.directionSign *= -1f;
 										}
@@ -1407,7 +1407,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 			}
 			foreach (LevelArtObject item in artObjectsForThisPoint)
 			{
-				if ((bool)item.gameObject && (bool)item.startPoint && (bool)item.endPoint)
+				if (item.gameObject && item.startPoint && item.endPoint)
 				{
 					item.scaleDependingOfBox = item.distanceStartToEnd / AB.magnitude;
 				}
@@ -1415,7 +1415,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		}
 		foreach (LevelArtObject levelArtObject in artObjectsForThisPoint)
 		{
-			if ((bool)levelArtObject.gameObject && (bool)levelArtObject.startPoint && (bool)levelArtObject.endPoint)
+			if (levelArtObject.gameObject && levelArtObject.startPoint && levelArtObject.endPoint)
 			{
 				levelArtObject.excluded = false;
 			}
@@ -1487,7 +1487,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 				levelArtObject.endPoint = levelArtObject.gameObject.FindComponentInChildWithTag<Transform>("EndPoint");
 				levelArtObject.ratioRandom = item.ratio;
 				levelArtObject.excluded = false;
-				if ((bool)levelArtObject.startPoint && (bool)levelArtObject.endPoint)
+				if (levelArtObject.startPoint && levelArtObject.endPoint)
 				{
 					levelArtObject.distanceStartToEnd = ((Vector2)(Vector3.Scale(levelArtObject.startPoint.position, base.transform.localScale) - Vector3.Scale(levelArtObject.endPoint.position, base.transform.localScale))).magnitude;
 					if (levelArtObject.distanceStartToEnd != 0f)
@@ -1523,7 +1523,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		float normalisation = 1f / (1f - artObjectsForThisPoint.Where((LevelArtObject artO) => artO.gameObject == null || artO.excluded).Sum((LevelArtObject artO) => artO.ratioRandom));
 		for (int i = 0; i < artObjectsForThisPoint.Count; i++)
 		{
-			if ((bool)artObjectsForThisPoint[i].gameObject && !artObjectsForThisPoint[i].excluded)
+			if (artObjectsForThisPoint[i].gameObject && !artObjectsForThisPoint[i].excluded)
 			{
 				cumulativeRatio += artObjectsForThisPoint[i].ratioRandom * normalisation;
 				if (randomValue < cumulativeRatio)
@@ -1533,7 +1533,7 @@ public class BGCurveToBoxCollider : MonoBehaviour
 				}
 			}
 		}
-		LevelArtObject[] zeroRatioObjects = artObjectsForThisPoint.Where((LevelArtObject artO) => artO.ratioRandom <= 0f && !artO.excluded && (bool)artO.gameObject).ToArray();
+		LevelArtObject[] zeroRatioObjects = artObjectsForThisPoint.Where((LevelArtObject artO) => artO.ratioRandom <= 0f && !artO.excluded && artO.gameObject).ToArray();
 		if (result == -1 && zeroRatioObjects.Count() > 0)
 		{
 			result = artObjectsForThisPoint.IndexOf(zeroRatioObjects[UnityEngine.Random.Range(0, zeroRatioObjects.Count())]);
