@@ -39,7 +39,7 @@ public class CentipedeWaitingForDeath : State
 
     public override void Init()
     {
-        controller = (AI2DController)StateMachine.controllerAI;
+        controller = StateMachine.controllerAI;
         tailStatemachine = (EnemyGroundStateMachine_Boss_Centipede_Tail)StateMachine;
 
         base.Init();
