@@ -83,7 +83,7 @@ public class ChangeFightColliderparameterTargetActivable : ReferenceActivable
 			// Only the first FightCollider found is changed; other FightColliders in the hierarchy
 			// keep their values.
 			FightCollider fightCollider = reference.GetComponentInChildren<FightCollider>();
-			if ((bool)fightCollider)
+			if (fightCollider)
 			{
 				if (activated)
 				{
