@@ -83,10 +83,10 @@ public class ChangeLavaMonsterTargetActivable : ReferenceActivable
 			// ally state stay in that case.
 			reference.targetPlayer = false;
 			Transform transformFromObjectParameter = GetTransformFromObjectParameter(newTarget);
-			if ((bool)transformFromObjectParameter)
+			if (transformFromObjectParameter)
 			{
 				Transform bone = MagicGameObject.FindChildRecursive(transformFromObjectParameter, boneName);
-				if ((bool)bone)
+				if (bone)
 				{
 					reference.SetPlayerAlly(false);
 					reference.target = bone;
@@ -129,7 +129,7 @@ public class ChangeLavaMonsterTargetActivable : ReferenceActivable
 			// First() throws on an empty Reference, and the cast throws if the first entry is not
 			// a GameObject.
 			GameObject firstReferenced = (GameObject)(param as Reference).References.First();
-			if ((bool)firstReferenced)
+			if (firstReferenced)
 			{
 				return firstReferenced.transform;
 			}
