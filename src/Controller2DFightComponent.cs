@@ -1435,7 +1435,7 @@ public class Controller2DFightComponent : FightComponent
             // and y is the contact height. z -0.1 draws the fx in front of sprites at 0.
             Vector3 pos = new Vector3((receivedDamageTransform.transform.position + ((Vector3)hit.point - receivedDamageTransform.transform.position) / 2).x, hit.point.y, -0.1f);
 
-            Quaternion rotation = Quaternion.Euler(0, 0, Magic.Helpers.MagicGeometry.AngleFromVector2(((Vector2)hit.point - (Vector2)receivedDamageTransform.transform.position).normalized, true));
+            Quaternion rotation = Quaternion.Euler(0, 0, Magic.Helpers.MagicGeometry.AngleFromVector2((hit.point - (Vector2)receivedDamageTransform.transform.position).normalized, true));
             newFx = FxSpawner.SpawnFx(fxName, pos, GlobalGameParam.singleton.hitFxRotate ? rotation : Quaternion.identity);
         }
         else
