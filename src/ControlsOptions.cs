@@ -11,7 +11,7 @@ public class ControlsOptions : OptionMenu
 	public override void OnEnable()
 	{
 		base.OnEnable();
-		if ((bool)vibrationToggle)
+		if (vibrationToggle)
 		{
 			vibrationToggle.isOn = SaveManager.GetSavedData().optionsGameValues.vibration;
 		}
