@@ -642,7 +642,7 @@ public partial class Custom2DController: CustomBehavior, PrefabPool.IPooled, IPu
             // Landing work runs only on the transition from airborne to grounded.
             if (!WasGrounded)
             {
-                FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.onLanding, this as CustomBehavior, true);
+                FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.onLanding, this, true);
 
                 AI2DController ai = this is AI2DController ? this as AI2DController : null;
                 if (GetIsPlayerOrControlled() || (ai != null && ai.separatedPhysicAndCharacterCol))
