@@ -289,7 +289,7 @@ public partial class Custom2DController : CustomBehavior, PrefabPool.IPooled, IP
                     bone.offset = -positionDifference;
                 }
 
-                Transform.position = (Vector3)data.pos;
+                Transform.position = data.pos;
 
                 RigidB2D.velocity = data.velocity;
 
