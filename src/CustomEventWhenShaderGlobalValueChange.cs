@@ -37,7 +37,7 @@ public class CustomEventWhenShaderGlobalValueChange : MonoBehaviour
 	{
 		// No event is fired while eventToLaunch is empty or the target is missing, and lastVal is
 		// then left unchanged.
-		if (!(eventToLaunch == string.Empty) && (bool)soundEvtTarget)
+		if (!(eventToLaunch == string.Empty) && soundEvtTarget)
 		{
 			switch (type)
 			{
