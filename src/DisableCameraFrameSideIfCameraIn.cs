@@ -29,7 +29,7 @@ public class DisableCameraFrameSideIfCameraIn : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if ((!(bool)targetCameraFrame))
+        if ((!targetCameraFrame))
         {
             return;
         }
