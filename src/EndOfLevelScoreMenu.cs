@@ -49,7 +49,7 @@ public class EndOfLevelScoreMenu : MonoBehaviour
 
 	public void ActiveEndOfLevelScoreSoloOnly(bool enable = true)
 	{
-		if ((bool)soloOnly)
+		if (soloOnly)
 		{
 			soloOnly.SetActive(enable);
 		}
@@ -57,7 +57,7 @@ public class EndOfLevelScoreMenu : MonoBehaviour
 
 	public void ActiveEndOfLevelScoreMultiOnly(bool enable = true)
 	{
-		if ((bool)multiplayerOnly)
+		if (multiplayerOnly)
 		{
 			multiplayerOnly.SetActive(enable);
 		}
@@ -69,7 +69,7 @@ public class EndOfLevelScoreMenu : MonoBehaviour
 	/// </summary>
 	public void SetEndOfLevelTotalScore(float value)
 	{
-		if ((bool)totalScore && !float.IsNaN(value) && value >= 0f)
+		if (totalScore && !float.IsNaN(value) && value >= 0f)
 		{
 			totalScore.text = value.ToString();
 		}
@@ -203,11 +203,11 @@ public class EndOfLevelScoreMenu : MonoBehaviour
 		int playerIndex = 0;
 		foreach (PerPlayerData playerData in perPlayerData)
 		{
-			if (playerData != null && (bool)playerData.graphic)
+			if (playerData != null && playerData.graphic)
 			{
 				playerData.graphic.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(playerIndex);
 			}
-			if (playerData != null && (bool)playerData.title)
+			if (playerData != null && playerData.title)
 			{
 				playerData.title.color = PlayerUI.GetPlayerUI().GetColorOfPlayer(playerIndex);
 			}
