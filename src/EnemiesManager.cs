@@ -513,9 +513,9 @@ public class EnemiesManager : SingletonMagic<EnemiesManager> {
         if (changeControllerParam != null)
         {
             ChangeController changeController = (ChangeController)changeControllerParam;
-            if (playersList.Contains((Custom2DController)changeController.from))
+            if (playersList.Contains(changeController.from))
             {
-                playersList[playersList.IndexOf((Custom2DController)changeController.from)] = (Custom2DController)changeController.to;
+                playersList[playersList.IndexOf(changeController.from)] = changeController.to;
             }
         }
     }
@@ -698,7 +698,7 @@ public class EnemiesManager : SingletonMagic<EnemiesManager> {
                     // The ray starts 2 units above the zone so that ground slightly above it is
                     // still found. Its length maxDistanceIsHole + 2 means a zone with no ground
                     // within maxDistanceIsHole below it is treated as over a hole.
-                    RaycastHit2D hit = Physics2D.Raycast((Vector2)fightZone[i].position + Vector2.up * 2f, Vector2.down, maxDistanceIsHole + 2f, 1 << LayerMask.NameToLayer("Ground"));
+                    RaycastHit2D hit = Physics2D.Raycast(fightZone[i].position + Vector2.up * 2f, Vector2.down, maxDistanceIsHole + 2f, 1 << LayerMask.NameToLayer("Ground"));
                     if (!hit)
                     {
                         fightZone[i].enabled = false;
