@@ -28,7 +28,7 @@ public class EnemyBigBugFightBehavior : State
     
     public override void Init()
     {
-        controller = this.StateMachine.controllerAI as AI2DController;
+        controller = this.StateMachine.controllerAI;
         base.Init();
     }
     
@@ -63,7 +63,7 @@ public class EnemyBigBugFightBehavior : State
         
         // Direct attack check comes first and consumes the tick when it starts an attack; skipped
         // on the secondary ground.
-        if (!controller.UseSecondaryGround && VisibilityUtility.AttackPlayerCheckNeedDirection(controller as AI2DController, sizeCategory, ref attackWaitTime, ref handToHandDirection))
+        if (!controller.UseSecondaryGround && VisibilityUtility.AttackPlayerCheckNeedDirection(controller, sizeCategory, ref attackWaitTime, ref handToHandDirection))
         {
             return;
         }
