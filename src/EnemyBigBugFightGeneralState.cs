@@ -15,7 +15,7 @@ public class EnemyBigBugFightGeneralState : State
 	
 	public override void Init()
 	{
-		controller = this.StateMachine.controllerAI as AI2DController;
+		controller = this.StateMachine.controllerAI;
 		
 		// U-turns are disabled for this enemy once at init, not per fight.
 		controller.CanPerformUturn = false;
