@@ -66,7 +66,7 @@ public class EnemyBigBugSpecialAttackState : State
     void InitValues()
     {
         initDone = true;
-        controller = StateMachine.controllerAI as AI2DController;
+        controller = StateMachine.controllerAI;
         wait = new WaitForSeconds(timeBetweenSpawn);
         GetAllBones();
     }
