@@ -49,7 +49,7 @@ public class EnemyGroundAttackState : global::Magic.StateMachine.State
 		}
 		// A controlled enemy turns to face the input direction before attacking, but only past the
 		// side-change threshold and while no U-turn is in progress.
-		if (controller.GetIsControlled() && (!controller.FightE || !controller.FightE.noFlipAttackType) && (bool)controller.inputHandler && controller.inputHandler.data.horizontal != 0f && controller.GetSpriteDirection() != Mathf.Sign(controller.inputHandler.data.horizontal) && Mathf.Abs(controller.inputHandler.data.horizontal) > controller.minHorizontalChangeSide && controller.PerformUturn <= 0f)
+		if (controller.GetIsControlled() && (!controller.FightE || !controller.FightE.noFlipAttackType) && controller.inputHandler && controller.inputHandler.data.horizontal != 0f && controller.GetSpriteDirection() != Mathf.Sign(controller.inputHandler.data.horizontal) && Mathf.Abs(controller.inputHandler.data.horizontal) > controller.minHorizontalChangeSide && controller.PerformUturn <= 0f)
 		{
 			controller.FlipCharacter(true);
 		}
@@ -230,7 +230,7 @@ public class EnemyGroundAttackState : global::Magic.StateMachine.State
 			// While animation drives the movement, the ground distance is refreshed by a 10-unit
 			// raycast downward on the ground layer.
 			RaycastHit2D raycastHit2D = Physics2D.Raycast(controller.RigidB2D.position, -Vector2.up, 10f, 1 << controller.groundLayer);
-			if ((bool)raycastHit2D)
+			if (raycastHit2D)
 			{
 				controller.LastDistanceToGround = raycastHit2D.distance;
 				controller.LastAvrgDistanceToGround = raycastHit2D.distance;
