@@ -50,7 +50,7 @@ public class EnemyGroundBaseState : global::Magic.StateMachine.State
 		if (controller.alignToGround)
 		{
 			// Alignment uses a factor of 3 instead of 1 while animation drives the movement.
-			Custom2DController.AlignToGround(controller, (bool)controller.AnimationEventHandler && controller.AnimationEventHandler.OverrideForcesWithMovement() ? 3f : 1f);
+			Custom2DController.AlignToGround(controller, controller.AnimationEventHandler && controller.AnimationEventHandler.OverrideForcesWithMovement() ? 3f : 1f);
 		}
 		controller.StickOnMovingPlatform();
     }
