@@ -191,7 +191,7 @@ public class EnemyGroundControlledWaitControl: State
                         playersList[i].gameObject.activeInHierarchy)
                     {
                         (playersList[i] as PlayerControllerCustom).LastNearlyDeadEnemy.AddUniqueList(StateMachine
-                            .controllerAI as AI2DController);
+                            .controllerAI);
                     }
                 }
             }
