@@ -80,7 +80,7 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
 		controller.RigidB2D.velocity = Vector2.zero;
 		controller.DisableShadow();
 		// The body is pushed away from the killer; with no killer it goes to +x.
-		if ((bool)killer)
+		if (killer)
 		{
 			xDirection = (int)Mathf.Sign(controller.transform.position.x - killer.transform.position.x);
         }
@@ -104,7 +104,7 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
 		// them back.
 		controller.colliders.SetActive(false);
 		controller.RigidB2D.constraints = RigidbodyConstraints2D.None;
-		if ((bool)controller.pixelShaderPresetsComponent)
+		if (controller.pixelShaderPresetsComponent)
 		{
 			controller.pixelShaderPresetsComponent.ApplyChange(PixelShaderPresets.SpecialPreset.Invisible, 5f, 0f);
 		}
@@ -120,7 +120,7 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
 
 	public override void LateUpdateState()
 	{
-		if (startedDeathAnim && (bool)controller.pixelShaderPresetsComponent)
+		if (startedDeathAnim && controller.pixelShaderPresetsComponent)
 		{
 			float animatorStateLength = controller.GetAnimatorStateLength();
 			// The fade runs from 0 to 1 over the death animation's length; a length of 0 gives
@@ -196,7 +196,7 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
 
 	private void RealDeath()
 	{
-		if ((bool)controller.colliders)
+		if (controller.colliders)
 		{
 			controller.colliders.SetActive(true);
 		}
@@ -281,7 +281,7 @@ public class EnemyGroundDead : global::Magic.StateMachine.State
 
 	public override void Exit()
 	{
-		if ((bool)controller.pixelShaderPresetsComponent)
+		if (controller.pixelShaderPresetsComponent)
 		{
 			controller.pixelShaderPresetsComponent.RemoveChanges(PixelShaderPresets.SpecialPreset.Invisible);
 		}
