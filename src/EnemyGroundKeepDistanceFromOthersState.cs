@@ -425,7 +425,7 @@ public class EnemyGroundKeepDistanceFromOthersState : State
 	{
 		// This returns false unless the sprite already faces the player. Any other enemy ahead on
 		// that side within 5 × offsetFromEachOtherInWaitingZone also blocks the approach.
-		float playerSide = (float)((int)Mathf.Sign(player.transform.position.x - this.controller.transform.position.x));
+		float playerSide = (int)Mathf.Sign(player.transform.position.x - this.controller.transform.position.x);
 		bool enemyAhead = false;
 		if ((int)this.controller.GetSpriteDirection() != (int)playerSide)
 		{
