@@ -111,7 +111,7 @@ public class FastRunObjectiveActivable : ReferenceActivable
                         return refe is GameObject;
                     })
                                              select refe as GameObject).FirstOrDefault<GameObject>();
-                    if ((bool)targetObject)
+                    if (targetObject)
                     {
                         fastRunTransitionParam.followTarget = targetObject.transform;
                         fastRunTransitionParam.target = targetObject.transform.position + (Vector3)spreadOffset + (Vector3)offset;
