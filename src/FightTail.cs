@@ -62,7 +62,7 @@ public class FightTail : State
 
     public override void Init()
     {
-        controller = (AI2DController)StateMachine.controllerAI;
+        controller = StateMachine.controllerAI;
         tailStatemachine = (EnemyGroundStateMachine_Boss_Centipede_Tail)StateMachine;
 
         base.Init();
