@@ -242,7 +242,7 @@ public class FxList : ScriptableObject
             foreach (FxGameObject fxGameObject in fxTab.fxTab.Reverse())
             {
                 // Reference comparison, so the entry never matches itself.
-                if ((object)fxGameObjectParam != (object)fxGameObject && fxGameObjectParam.Name == fxGameObject.Name)
+                if (fxGameObjectParam != fxGameObject && fxGameObjectParam.Name == fxGameObject.Name)
                 {
                     fxGameObjectParam.Name += "_Copy";
 
