@@ -145,12 +145,12 @@ public static class FxSpawner {
 			if(FxEmitter != null && FxManager != null 
 				&& FxManager.IsGroundFX(name, FxEmitter.characterType))
 			{
-				Obj = (GameObject)controller.OnGroundFXEvent(name, pooling);
+				Obj = controller.OnGroundFXEvent(name, pooling);
 			}
 			else if(FxEmitter != null && FxManager != null 
 				&& FxManager.IsCharacterFX(name, FxEmitter.characterType))
 			{
-				Obj = (GameObject)controller.OnFXEvent(name, pooling);
+				Obj = controller.OnFXEvent(name, pooling);
 			}
 			else
 			{
