@@ -44,7 +44,7 @@ public class GrabPlayerTailAttackState : State
 
     public override void Init()
     {
-        controller = (AI2DController)StateMachine.controllerAI;
+        controller = StateMachine.controllerAI;
         tailStatemachine = (EnemyGroundStateMachine_Boss_Centipede_Tail)StateMachine;
 
         base.Init();
