@@ -34,11 +34,11 @@ public class GraphicOptions : OptionMenu
 
 	private void Win10Init()
 	{
-		if ((bool)fullScreenToggle)
+		if (fullScreenToggle)
 		{
 			fullScreenToggle.isOn = Screen.fullScreen;
 		}
-		if ((bool)myResChooser)
+		if (myResChooser)
 		{
 			// Duplicates are removed twice: once as Resolution values and again as "WxH" strings,
 			// since entries differing only in refresh rate give the same label.
@@ -48,7 +48,7 @@ public class GraphicOptions : OptionMenu
 			// selection.
 			myResChooser.SetClosestValueIndex(string.Concat(Screen.width, "x", Screen.height));
 		}
-		if ((bool)brighnessSlider)
+		if (brighnessSlider)
 		{
 			brighnessSlider.value = Mathf.Clamp(SaveManager.GetSavedData().optionsGameValues.exposureLevel, brighnessSlider.minValue, brighnessSlider.maxValue);
 		}
@@ -59,17 +59,17 @@ public class GraphicOptions : OptionMenu
 
 	private void Init()
 	{
-		if ((bool)fullScreenToggle)
+		if (fullScreenToggle)
 		{
 			fullScreenToggle.isOn = Screen.fullScreen;
 		}
-		if ((bool)myResChooser)
+		if (myResChooser)
 		{
 			allResolutions = GameOption.GetAllPosibleResolutions().Distinct().ToArray();
 			myResChooser.allPossibleValues = allResolutions.Select((Resolution res) => res.width + "x" + res.height).Distinct().ToArray();
 			myResChooser.SetClosestValueIndex(string.Concat(Screen.width, "x", Screen.height));
 		}
-		if ((bool)brighnessSlider)
+		if (brighnessSlider)
 		{
 			brighnessSlider.value = Mathf.Clamp(SaveManager.GetSavedData().optionsGameValues.exposureLevel, brighnessSlider.minValue, brighnessSlider.maxValue);
 		}
@@ -84,12 +84,12 @@ public class GraphicOptions : OptionMenu
 	{
 		// With no toggle assigned, the resolution is applied as full screen.
 		bool isFullScreen = (fullScreenToggle ? fullScreenToggle.isOn : true);
-		if ((bool)brighnessSlider)
+		if (brighnessSlider)
 		{
 			float exposure = brighnessSlider.value;
 		}
 		// Skipped when the chooser is hidden, so the current resolution stays.
-		if ((bool)myResChooser && myResChooser.gameObject.activeInHierarchy)
+		if (myResChooser && myResChooser.gameObject.activeInHierarchy)
 		{
 			// Relies on the "WxH" format built in Init; int.Parse throws if a value lacks it.
 			string[] dimensions = myResChooser.GetCurrentValue().Split('x');
