@@ -96,7 +96,7 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 		myController = GetComponentInParent<Custom2DController>();
 		healFxPerPlayer = new Dictionary<CustomBehavior, GameObject>();
 		myAnimator = GetComponent<Animator>();
-		if ((bool)myController && (bool)myController.stateMachine)
+		if (myController && myController.stateMachine)
 		{
 			powerupState = (PlayerState_PowerUp)myController.stateMachine.GetState("PowerUp");
 		}
@@ -140,8 +140,8 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 						// controller leaves.
 						if (!healFxPerPlayer.Keys.ContainsCustomWithAlloc(custom2DController))
 						{
-							GameObject spawnedHealFx = FxSpawner.SpawnFx(healFX, (Vector2)custom2DController.transform.position + (Vector2)custom2DController.VisualCenterOffset);
-							if ((bool)spawnedHealFx)
+							GameObject spawnedHealFx = FxSpawner.SpawnFx(healFX, (Vector2)custom2DController.transform.position + custom2DController.VisualCenterOffset);
+							if (spawnedHealFx)
 							{
 								spawnedHealFx.transform.RecursiveLink(custom2DController, (Vector3)custom2DController.VisualCenterOffset + Vector3.forward * -1f);
 								healFxPerPlayer.Add(custom2DController, spawnedHealFx);
@@ -287,7 +287,7 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 		}
 		// The owner is always included, so it is healed even outside its own trigger.
 		controllerToHeal.AddUniqueList((CustomBehavior)myController);
-		if ((bool)myAnimator)
+		if (myAnimator)
 		{
 			myAnimator.Play("HealZoneOn");
 		}
@@ -338,22 +338,22 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 		// A behaviour in the parent chain is tracked. A projectile is exploded. A damage trigger
 		// with a HealthManager is set to zero life.
 		CustomBehavior behavior = col.GetComponentInParent<CustomBehavior>();
-		if ((bool)behavior)
+		if (behavior)
 		{
 			controllerToHeal.AddUniqueList(behavior);
 			return;
 		}
 		Projectile projectile = col.GetComponent<Projectile>();
-		if ((bool)projectile)
+		if (projectile)
 		{
 			projectile.ExploseAndDestroy(base.gameObject.layer);
 			return;
 		}
 		DamageTrigger damageTrigger = col.GetComponent<DamageTrigger>();
-		if ((bool)damageTrigger)
+		if (damageTrigger)
 		{
 			HealthManager healthManager = col.GetComponent<HealthManager>();
-			if ((bool)healthManager)
+			if (healthManager)
 			{
 				healthManager.SetLifeTo(0f);
 			}
@@ -364,7 +364,7 @@ public class HealZonePowerUp : MonoBehaviour, IFxReferences
 	{
 		// Any CustomBehaviour in the parent chain is removed on exit.
 		CustomBehavior behavior = col.GetComponentInParent<CustomBehavior>();
-		if ((bool)behavior)
+		if (behavior)
 		{
 			controllerToHeal.Remove(behavior);
 		}
