@@ -125,7 +125,7 @@ public class HealthManager : HealthManagerGeneric
 
     public override float GetDamageMultiplier()
     {
-        if ((bool)this.controller)
+        if (this.controller)
         {
             return this.controller.GetReceiveDamageMultiplier();
         }
@@ -173,7 +173,7 @@ public class HealthManager : HealthManagerGeneric
             // Clamped to [minLife, maxLife], so a negative damageValue can heal but never above
             // maxLife.
             this.CurrentLife = Mathf.Clamp(this.CurrentLife - damageValue, this.minLife, this.maxLife);
-            if ((bool)this.controller && this.CurrentLife <= 0f)
+            if (this.controller && this.CurrentLife <= 0f)
             {
                 this.controller.Death(attacker);
                 return false;
@@ -269,7 +269,7 @@ public class HealthManager : HealthManagerGeneric
 
         // Dead, inactive or hidden players lose the flash at once and skip the low-life state
         // update.
-        if ((bool) this.controller && (this.controller.GetIsPlayerOrControlled() &&
+        if (this.controller && (this.controller.GetIsPlayerOrControlled() &&
             (this.controller.IsDead || !this.controller.gameObject.activeInHierarchy || this.controller.Hidden)))
         {
             if (this.lowLifeRun != null)
@@ -293,7 +293,7 @@ public class HealthManager : HealthManagerGeneric
             lowLife = true;
         }
 
-        if((bool)controller && controller.GetIsPlayerOrControlled())
+        if(controller && controller.GetIsPlayerOrControlled())
         {
             VisualLowLifeFeedback(lifeRatioChanged || hideStatus);
         }
