@@ -428,9 +428,9 @@ public class InputVisual : SingletonMagic<InputVisual>
 		{
 			return;
 		}
-		if ((bool)img)
+		if (img)
 		{
-			if ((bool)glyphInfo.img)
+			if (glyphInfo.img)
 			{
 				img.enabled = true;
 				// A zero initialHeight means "use the image's current height", so repeated calls
@@ -448,7 +448,7 @@ public class InputVisual : SingletonMagic<InputVisual>
 				// doubles the width. With text the height stays one sprite-width tall instead of
 				// following the aspect ratio.
 				float paddedWidth = img.sprite.rect.size.x * (1f + 0.2f * (float)glyphInfo.txt.Length);
-				img.rectTransform.sizeDelta = new Vector2(paddedWidth * scale, (!((float)glyphInfo.txt.Length > 0f)) ? (paddedWidth * aspectRatio * scale) : (img.sprite.rect.size.x * scale));
+				img.rectTransform.sizeDelta = new Vector2(paddedWidth * scale, (!(glyphInfo.txt.Length > 0f)) ? (paddedWidth * aspectRatio * scale) : (img.sprite.rect.size.x * scale));
 			}
 			else
 			{
@@ -456,11 +456,11 @@ public class InputVisual : SingletonMagic<InputVisual>
 				MagicDebug.DebugLogError("Missing glyph sprite");
 			}
 		}
-		if ((bool)text)
+		if (text)
 		{
 			text.text = glyphInfo.txt;
 			text.transform.localScale = Vector3.one;
-			if ((bool)img)
+			if (img)
 			{
 				text.rectTransform.pivot = img.rectTransform.pivot;
 				text.rectTransform.sizeDelta = img.rectTransform.sizeDelta;
@@ -520,11 +520,11 @@ public class InputVisual : SingletonMagic<InputVisual>
 
 	public static void ChangeImageSpriteAndSizeToHiden(Image img, Text text)
 	{
-		if ((bool)img)
+		if (img)
 		{
 			img.enabled = false;
 		}
-		if ((bool)text)
+		if (text)
 		{
 			text.text = string.Empty;
 			text.transform.localScale = Vector3.one;
@@ -535,7 +535,7 @@ public class InputVisual : SingletonMagic<InputVisual>
 	{
 		if (glyphInfo != null)
 		{
-			if ((bool)img)
+			if (img)
 			{
 				if (glyphInfo.txt != string.Empty)
 				{
@@ -553,10 +553,10 @@ public class InputVisual : SingletonMagic<InputVisual>
 					// Sized in world units: 1 unit wide plus 30% per text character; with text the
 					// height is fixed at 1 and the sprite is sliced so its border is not stretched.
 					float width = 1f * (1f + 0.3f * (float)glyphInfo.txt.Length);
-					img.size = new Vector2(width, (!((float)glyphInfo.txt.Length > 0f)) ? (width * aspectRatio) : 1f);
+					img.size = new Vector2(width, (!(glyphInfo.txt.Length > 0f)) ? (width * aspectRatio) : 1f);
 				}
 			}
-			if ((bool)text)
+			if (text)
 			{
 				text.text = glyphInfo.txt;
 			}
