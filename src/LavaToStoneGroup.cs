@@ -248,7 +248,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 
 	private void DesactiveComponent()
 	{
-	    if ((bool)statemachine)
+	    if (statemachine)
 	    {
 			statemachine.enabled = false;
 		}
@@ -267,7 +267,7 @@ public class LavaToStoneGroup : UpdateOnVisible
 
     private void ActivateComponent()
 	{
-	    if ((bool)statemachine)
+	    if (statemachine)
 	    {
 			statemachine.enabled = true;
 		}
