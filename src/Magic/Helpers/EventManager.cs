@@ -140,7 +140,7 @@ namespace Magic.Helpers
 
                 if (broadcasters[message] != null)
                 {
-                    broadcasters[message]((object)(null));
+                    broadcasters[message](null);
                 }
 
             }
