@@ -166,7 +166,7 @@ namespace Magic.Helpers
             int _smallestDiff = int.MaxValue;
             for (int i = 0; i < list.Count; i++)
             {
-                int _diff = Mathf.Abs((int)(valueToCompare - list[i]));
+                int _diff = Mathf.Abs(valueToCompare - list[i]);
                 if (_diff < _smallestDiff)
                 {
                     _index = i;
