@@ -404,7 +404,7 @@ namespace Magic.Helpers
 
         static int toInt(ushort shortParam)
         {
-            return (int)(shortParam);
+            return shortParam;
         }
         #endregion
 
