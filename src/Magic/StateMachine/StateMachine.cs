@@ -127,16 +127,16 @@ namespace Magic.StateMachine
             { 
                 if (!cheapStateMachine)
                 {
-                    if (!(bool)controllerAI)
+                    if (!controllerAI)
                     {
                          controllerAI = GetComponent<AI2DController>();
                     }
-                    if (!(bool)controllerPlayer)
+                    if (!controllerPlayer)
                     {
                         controllerPlayer = GetComponent<PlayerControllerCustom>();
                     }
                     
-                    if (!(bool)controllerLight)
+                    if (!controllerLight)
                     {
                         controllerLight = GetComponent<CustomLightController>();
                     }
@@ -159,7 +159,7 @@ namespace Magic.StateMachine
                         customBehavior = controllerLight;
                     }
                     
-                    if (!(bool)rootStateMachineController)
+                    if (!rootStateMachineController)
                     {
                         rootStateMachineController = GetComponent<Custom2DController>();
                     }
