@@ -179,14 +179,14 @@ namespace Magic.Visual
 				{
 					// Cached on first read, so later toggles of the enable flags are not reflected
 					// until _isFullSetting is cleared.
-					_isFullSetting = (bool?)(enableLensFilter && enableHotspot && enableExposure && enableLUT && enableSkybox && enableShadow && enableBlur && enableFluid2D);
+					_isFullSetting = enableLensFilter && enableHotspot && enableExposure && enableLUT && enableSkybox && enableShadow && enableBlur && enableFluid2D;
 				}
 					
 				bool? fullSetting = _isFullSetting;
 
 				if (!fullSetting.HasValue)
 				{
-					return default(bool);
+					return false;
 				}
 				
 				return fullSetting.GetValueOrDefault();
@@ -241,7 +241,7 @@ namespace Magic.Visual
 		private void Start()
 		{
 			UpdateBlurParams();
-			if ((bool)lutTexture)
+			if (lutTexture)
 			{
 				Update3DLut();
 			}
@@ -265,7 +265,7 @@ namespace Magic.Visual
 
 		public void Convert(Texture2D temp2DTex)
 		{
-			if ((bool)temp2DTex)
+			if (temp2DTex)
 			{
 				int lutSize = temp2DTex.width * temp2DTex.height;
 				// Only the height is used as the edge length; a valid strip is height N and width
