@@ -19,7 +19,7 @@ public class MiscellaneousOptions : OptionMenu
 	public override void OnEnable()
 	{
 		base.OnEnable();
-		if ((bool)myLangChooser)
+		if (myLangChooser)
 		{
 			myLangChooser.useTerm = true;
 			// Languages are prefixed and trailing whitespace trimmed so each matches a term key.
