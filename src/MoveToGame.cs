@@ -119,13 +119,13 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 	{
 		fadeOut = true;
 		GameObject impactFx = FxSpawner.SpawnFx(fxOnImpact, target, default(Quaternion));
-		if ((bool)impactFx)
+		if (impactFx)
 		{
 			Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, impactFx, true);
 		}
 		for (int i = 0; i < toEnableDisable.Length; i++)
 		{
-			if ((bool)toEnableDisable[i])
+			if (toEnableDisable[i])
 			{
 				ParticleSystem.EmissionModule emission = toEnableDisable[i].emission;
 				emission.enabled = false;
@@ -147,7 +147,7 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 			init = true;
 			for (int i = 0; i < toEnableDisable.Length; i++)
 			{
-				if ((bool)toEnableDisable[i])
+				if (toEnableDisable[i])
 				{
 					ParticleSystem.EmissionModule emission = toEnableDisable[i].emission;
 					emission.enabled = true;
@@ -155,7 +155,7 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 			}
 			// Skipped when ChangeColor ran first, so a colour set before the target keeps priority
 			// over the neutral one.
-			if (!changedColor && (bool)toChangeColor)
+			if (!changedColor && toChangeColor)
 			{
 				desiredColor = neutralColor;
 				Magic.Visual.IColorHelper.ApplyColorToGameObject(neutralColor, toChangeColor, true);
@@ -167,7 +167,7 @@ public class MoveToGame : MonoBehaviour, PrefabPool.IPooled
 	{
 		changedColor = true;
 		desiredColor = color;
-		if ((bool)toChangeColor)
+		if (toChangeColor)
 		{
 			Magic.Visual.IColorHelper.ApplyColorToGameObject(color, toChangeColor, true);
 		}
