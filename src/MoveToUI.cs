@@ -150,7 +150,7 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 		fadeOut = true;
 		for (int i = 0; i < toEnableDisable.Length; i++)
 		{
-			if ((bool)toEnableDisable[i])
+			if (toEnableDisable[i])
 			{
 				ParticleSystem.EmissionModule emission = toEnableDisable[i].emission;
 				emission.enabled = false;
@@ -179,24 +179,24 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 		// The burst is placed at the UI-space transform, unlike the flight, which uses the
 		// world-space one.
 		GameObject impactFx = FxSpawner.SpawnFx(fxOnImpact, GetDesiredTransformUI().position, default(Quaternion));
-		if ((bool)impactFx && changeColor)
+		if (impactFx && changeColor)
 		{
 			// Only the child tagged ColorChange is tinted, so the rest of the burst keeps its own
 			// colours.
 			Transform colorChangeChild = Magic.Helpers.MagicGameObject.FindChildWithTagRecursive(impactFx.transform, "ColorChange");
-			if ((bool)colorChangeChild)
+			if (colorChangeChild)
 			{
 				Magic.Visual.IColorHelper.ApplyColorToGameObject(desiredColor, colorChangeChild.gameObject, true);
 			}
 		}
-		if ((bool)impactFx)
+		if (impactFx)
 		{
 			// The spawned burst is handed to PlayerUI after tinting.
 			PlayerUI.GetPlayerUI().AddMoveToUIFX(gameObject);
 		}
 		for (int i = 0; i < toEnableDisable.Length; i++)
 		{
-			if ((bool)toEnableDisable[i])
+			if (toEnableDisable[i])
 			{
 				ParticleSystem.EmissionModule emission = toEnableDisable[i].emission;
 				emission.enabled = false;
@@ -244,13 +244,13 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 			uiToFollow = GetDesiredTransformWorld();
 			for (int i = 0; i < toEnableDisable.Length; i++)
 			{
-				if ((bool)toEnableDisable[i])
+				if (toEnableDisable[i])
 				{
 					ParticleSystem.EmissionModule emission = toEnableDisable[i].emission;
 					emission.enabled = true;
 				}
 			}
-			if (!changedColor && (bool)toChangeColor && changeColor)
+			if (!changedColor && toChangeColor && changeColor)
 			{
 				desiredColor = neutralColor;
 				Magic.Visual.IColorHelper.ApplyColorToGameObject(neutralColor, toChangeColor, true);
@@ -270,7 +270,7 @@ public class MoveToUI : MonoBehaviour, PrefabPool.IPooled, IFxReferences
 		{
 			changedColor = true;
 			desiredColor = color;
-			if ((bool)toChangeColor)
+			if (toChangeColor)
 			{
 				Magic.Visual.IColorHelper.ApplyColorToGameObject(color, toChangeColor, true);
 			}
