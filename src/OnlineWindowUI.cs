@@ -103,7 +103,7 @@ public class OnlineWindowUI : SingletonNoEdit<OnlineWindowUI>
 
 	private static void ShowWindow(string term, string paramName = "", string paramValue = "")
 	{
-		if ((bool)SingletonNoEdit<OnlineWindowUI>.singleton.text)
+		if (SingletonNoEdit<OnlineWindowUI>.singleton.text)
 		{
 			SingletonNoEdit<OnlineWindowUI>.singleton.localizeText.Term = term;
 			SingletonNoEdit<OnlineWindowUI>.singleton.localizeText.OnLocalize();
@@ -111,9 +111,9 @@ public class OnlineWindowUI : SingletonNoEdit<OnlineWindowUI>
 			// instead of jumping.
 			SingletonNoEdit<OnlineWindowUI>.singleton.showText = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha(SingletonNoEdit<OnlineWindowUI>.singleton.text, SingletonNoEdit<OnlineWindowUI>.singleton.text.color.a, 1f, 0.5f, null, true));
 		}
-		if ((bool)SingletonNoEdit<OnlineWindowUI>.singleton.background)
+		if (SingletonNoEdit<OnlineWindowUI>.singleton.background)
 		{
-			SingletonNoEdit<OnlineWindowUI>.singleton.showBackground = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha((IEnumerable<Image>)new List<Image> { SingletonNoEdit<OnlineWindowUI>.singleton.background }, SingletonNoEdit<OnlineWindowUI>.singleton.background.color.a, 1f, 0.5f, null, null, true));
+			SingletonNoEdit<OnlineWindowUI>.singleton.showBackground = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha(new List<Image> { SingletonNoEdit<OnlineWindowUI>.singleton.background }, SingletonNoEdit<OnlineWindowUI>.singleton.background.color.a, 1f, 0.5f, null, null, true));
 		}
 		// The parameter is only set when both name and value are given; otherwise any earlier
 		// value stays.
@@ -147,15 +147,15 @@ public class OnlineWindowUI : SingletonNoEdit<OnlineWindowUI>
 		SingletonNoEdit<OnlineWindowUI>.singleton.yesButton.SetActive(false);
 		SingletonNoEdit<OnlineWindowUI>.singleton.noButton.SetActive(false);
 		SingletonNoEdit<OnlineWindowUI>.singleton.okButton.SetActive(false);
-		if ((bool)SingletonNoEdit<OnlineWindowUI>.singleton.text)
+		if (SingletonNoEdit<OnlineWindowUI>.singleton.text)
 		{
 			SingletonNoEdit<OnlineWindowUI>.singleton.showText = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha(SingletonNoEdit<OnlineWindowUI>.singleton.text, SingletonNoEdit<OnlineWindowUI>.singleton.text.color.a, 0f, 0.5f, null, true));
 		}
-		if ((bool)SingletonNoEdit<OnlineWindowUI>.singleton.background)
+		if (SingletonNoEdit<OnlineWindowUI>.singleton.background)
 		{
 			// Passing onlineWindow makes the fade deactivate the window when it ends, so
 			// IsWindowActive stays true during the fade.
-			SingletonNoEdit<OnlineWindowUI>.singleton.showBackground = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha((IEnumerable<Image>)new List<Image> { SingletonNoEdit<OnlineWindowUI>.singleton.background }, SingletonNoEdit<OnlineWindowUI>.singleton.background.color.a, 0f, 0.5f, SingletonNoEdit<OnlineWindowUI>.singleton.onlineWindow, null, true));
+			SingletonNoEdit<OnlineWindowUI>.singleton.showBackground = SingletonNoEdit<OnlineWindowUI>.singleton.StartCoroutine(Magic.Helpers.MagicAnimation.FadeAlpha(new List<Image> { SingletonNoEdit<OnlineWindowUI>.singleton.background }, SingletonNoEdit<OnlineWindowUI>.singleton.background.color.a, 0f, 0.5f, SingletonNoEdit<OnlineWindowUI>.singleton.onlineWindow, null, true));
 		}
 	}
 
