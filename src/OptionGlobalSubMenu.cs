@@ -38,7 +38,7 @@ public abstract class OptionGlobalSubMenu : MonoBehaviour
 
 	public virtual void SelectFirstItem()
 	{
-		if ((bool)firstSelectedItem && firstSelectedItem.IsInteractable())
+		if (firstSelectedItem && firstSelectedItem.IsInteractable())
 		{
 			EventSystem.current.SetSelectedGameObject(firstSelectedItem.gameObject);
 			firstSelectedItem.OnSelect(null);
