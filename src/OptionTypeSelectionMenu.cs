@@ -110,7 +110,7 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 		// Entries with no resolved SubMenu keep null subMenuCanvasGroup and subMenuComponent.
 		foreach (OptionSubMenu optionSubMenu in subMenuList)
 		{
-			if ((bool)optionSubMenu.SubMenu)
+			if (optionSubMenu.SubMenu)
 			{
 				optionSubMenu.subMenuCanvasGroup = optionSubMenu.SubMenu.GetComponent<CanvasGroup>();
 				optionSubMenu.subMenuComponent = optionSubMenu.SubMenu.GetComponent<OptionGlobalSubMenu>();
@@ -169,15 +169,15 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 		if (inSubMenu)
 		{
 			// A category can refuse to be left, for example while it is capturing input.
-			if ((bool)currentSelectedSubMenu.subMenuComponent && !currentSelectedSubMenu.subMenuComponent.CanCancel)
+			if (currentSelectedSubMenu.subMenuComponent && !currentSelectedSubMenu.subMenuComponent.CanCancel)
 			{
 				return;
 			}
 			// With no component, or no changes needing confirmation, the changes are applied at
 			// once and focus returns to the category list.
-			if (currentSelectedSubMenu.subMenuComponent == null || (bool)currentSelectedSubMenu.subMenuComponent && !currentSelectedSubMenu.subMenuComponent.NeedConfirmationToApply())
+			if (currentSelectedSubMenu.subMenuComponent == null || currentSelectedSubMenu.subMenuComponent && !currentSelectedSubMenu.subMenuComponent.NeedConfirmationToApply())
 			{
-				if ((bool)currentSelectedSubMenu.subMenuComponent)
+				if (currentSelectedSubMenu.subMenuComponent)
 				{
 					currentSelectedSubMenu.subMenuComponent.ApplyModification();
 				}
@@ -189,7 +189,7 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 				EventSystem.current.SetSelectedGameObject(null);
 				EventSystem.current.SetSelectedGameObject(currentSelectedSubMenu.associatedButton.gameObject);
 				currentSelectedSubMenu.associatedButton.OnSelect(null);
-				if ((bool)canvasGroup)
+				if (canvasGroup)
 				{
 					canvasGroup.interactable = true;
 				}
@@ -199,12 +199,12 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 				}
 				inSubMenu = false;
 			}
-			else if ((bool)currentSelectedSubMenu.subMenuComponent && currentSelectedSubMenu.subMenuComponent.NeedConfirmationToApply())
+			else if (currentSelectedSubMenu.subMenuComponent && currentSelectedSubMenu.subMenuComponent.NeedConfirmationToApply())
 			{
 				currentSelectedSubMenu.subMenuCanvasGroup.alpha = subMenuAlphaValue;
 				currentSelectedSubMenu.subMenuCanvasGroup.interactable = false;
 				confirmWndComp = InGameConfirmWindow.InstantiateConfirmWindow(confirmationWindowPrefab, confirmWidowParent);
-				if ((bool)confirmWndComp)
+				if (confirmWndComp)
 				{
 					InGameConfirmWindow inGameConfirmWindow = confirmWndComp;
 					inGameConfirmWindow.ConfirmAction = (Action)Delegate.Combine(inGameConfirmWindow.ConfirmAction, new Action(ConfirmChangeSettings));
@@ -272,7 +272,7 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 		EnableSelectHighlight(true);
 		EventSystem.current.SetSelectedGameObject(currentSelectedSubMenu.associatedButton.gameObject);
 		currentSelectedSubMenu.associatedButton.OnSelect(null);
-		if ((bool)canvasGroup)
+		if (canvasGroup)
 		{
 			canvasGroup.interactable = true;
 		}
@@ -327,11 +327,11 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 		}
 		optionSubMenu.subMenuCanvasGroup.alpha = 1f;
 		optionSubMenu.subMenuCanvasGroup.interactable = true;
-		if ((bool)canvasGroup)
+		if (canvasGroup)
 		{
 			canvasGroup.interactable = false;
 		}
-		if ((bool)optionSubMenu.subMenuComponent)
+		if (optionSubMenu.subMenuComponent)
 		{
 			optionSubMenu.subMenuComponent.SelectFirstItem();
 			optionSubMenu.subMenuComponent.inSubMenu = true;
@@ -357,7 +357,7 @@ public class OptionTypeSelectionMenu : MonoBehaviour
 	{
 		foreach (OptionSubMenu optionSubMenu in subMenuList)
 		{
-			if ((bool)optionSubMenu.selectHighlightCmpt)
+			if (optionSubMenu.selectHighlightCmpt)
 			{
 				optionSubMenu.selectHighlightCmpt.enabled = enabled;
 			}
