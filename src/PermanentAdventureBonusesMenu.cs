@@ -73,7 +73,7 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 		// Picks the first active candidate, since some entries may be hidden. Nothing is selected
 		// if none is active.
 		GameObject firstActive = firstSelectedObjets.Where((GameObject go) => go.activeSelf).FirstOrDefault();
-		if ((bool)firstActive)
+		if (firstActive)
 		{
 			// Clearing first forces selection events even if this object was already selected.
 			EventSystem.current.SetSelectedGameObject(null);
@@ -97,15 +97,15 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 
 	public void OnSelectLifeBonuses()
 	{
-		if ((bool)selector && (bool)lifeBonus.selectorPos)
+		if (selector && lifeBonus.selectorPos)
 		{
 			selector.transform.position = lifeBonus.selectorPos.position;
 		}
-		if ((bool)title)
+		if (title)
 		{
 			title.SetTerm(lifeBonusTitleTerm);
 		}
-		if ((bool)desc)
+		if (desc)
 		{
 			desc.SetTerm(lifeBonusDescTerm);
 		}
@@ -113,15 +113,15 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 
 	public void OnSelectPowerBonuses()
 	{
-		if ((bool)selector && (bool)powerBonus.selectorPos)
+		if (selector && powerBonus.selectorPos)
 		{
 			selector.transform.position = powerBonus.selectorPos.position;
 		}
-		if ((bool)title)
+		if (title)
 		{
 			title.SetTerm(powerBonusTitleTerm);
 		}
-		if ((bool)desc)
+		if (desc)
 		{
 			desc.SetTerm(powerBonusDescTerm);
 		}
@@ -129,15 +129,15 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 
 	public void OnSelectAttackBonuses()
 	{
-		if ((bool)selector && (bool)attackBonus.selectorPos)
+		if (selector && attackBonus.selectorPos)
 		{
 			selector.transform.position = attackBonus.selectorPos.position;
 		}
-		if ((bool)title)
+		if (title)
 		{
 			title.SetTerm(attackBonusTitleTerm);
 		}
-		if ((bool)desc)
+		if (desc)
 		{
 			desc.SetTerm(attackBonusDescTerm);
 		}
@@ -204,7 +204,7 @@ public class PermanentAdventureBonusesMenu : MonoBehaviour
 	public void SetBonusLocked(GameObject bonus, Color desiredColor, bool locked = true)
 	{
 		Image bonusImage = bonus.GetComponent<Image>();
-		if ((bool)bonusImage)
+		if (bonusImage)
 		{
 			bonusImage.color = ((!locked) ? desiredColor : lockedBonusColor);
 		}
