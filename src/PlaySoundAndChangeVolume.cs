@@ -40,7 +40,7 @@ public class PlaySoundAndChangeVolume : MonoBehaviour
 
 	public void Play(bool relaunch = true)
 	{
-		if ((bool)toCheckSpeed && (relaunch || psr == null))
+		if (toCheckSpeed && (relaunch || psr == null))
 		{
 			if (psr != null)
 			{
