@@ -986,7 +986,7 @@ public class PlayerCamera : SingletonNoEdit<PlayerCamera>
 				// the difference is kept in addCheck, so the frames' limits apply on top of the
 				// normal follow.
 				Vector2 cameraFrameCheckValue = (Vector2)CameraFrame.CheckViewportInFrame(updatedMovement);
-				cameraFrameCheckValue = (Vector2)CameraSegmentBlocker.CheckViewportInSegment(cameraFrameCheckValue);
+				cameraFrameCheckValue = CameraSegmentBlocker.CheckViewportInSegment(cameraFrameCheckValue);
 				addCheck = cameraFrameCheckValue - updatedMovement;
 			}
 
