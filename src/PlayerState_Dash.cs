@@ -129,7 +129,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		// One dash charge is spent on every entry, ground or air. The count is refilled only while
 		// grounded, in UpdateState.
 		playerStatemachine.controller.AvailableAirDash--;
-		playerStatemachine.controller.Animator.SetFloat("DashType", (float)(int)dashType);
+		playerStatemachine.controller.Animator.SetFloat("DashType", (int)dashType);
 		PerformDash();
 		playerStatemachine.controller.Animator.SetBool("Dashing", true);
 		if (playerStatemachine.controller.Slide || dashType == DashType.Air)
@@ -155,7 +155,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 
 	public void PerformDash()
 	{
-		if ((bool)playerStatemachine.controller.damageReceiverCollider)
+		if (playerStatemachine.controller.damageReceiverCollider)
 		{
 			playerStatemachine.controller.DesactivateDamageReceiver(true);
 		}
@@ -176,7 +176,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		// is inverted first.
 		if (horizontal == 0f && vertical == 0f)
 		{
-			if ((float)(SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * playerStatemachine.controller.GetSpriteDirection() > 0f)
+			if ((SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * playerStatemachine.controller.GetSpriteDirection() > 0f)
 			{
 				horizontal = 1f;
 			}
@@ -199,7 +199,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		// character from replicated state.
 		if (!PlayerNetSpawner.isOnline || playerStatemachine.controller.MyPhotonView.isMine)
 		{
-			if (Math.Sign(dashDirection.x) != (float)(SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * playerStatemachine.controller.GetSpriteDirection())
+			if (Math.Sign(dashDirection.x) != (SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * playerStatemachine.controller.GetSpriteDirection())
 			{
 				playerStatemachine.controller.FlipCharacter(true);
 			}
@@ -210,7 +210,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		{
 			// The air dash tilts the body along its direction. The same angle is reapplied on
 			// every fixed step.
-			float angle = MagicGeometry.AngleFromVector2(new Vector2((float)(SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * Mathf.Abs(dashDirection.x), playerStatemachine.controller.GetSpriteDirection() * dashDirection.y), true);
+			float angle = MagicGeometry.AngleFromVector2(new Vector2((SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * Mathf.Abs(dashDirection.x), playerStatemachine.controller.GetSpriteDirection() * dashDirection.y), true);
 			Quaternion rot = Quaternion.Euler(0f, 0f, angle);
 			playerStatemachine.controller.SetRotation(rot);
 		}
@@ -285,7 +285,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 				}
 			}
 		}
-		if ((bool)playerStatemachine.controller.underworldSoul)
+		if (playerStatemachine.controller.underworldSoul)
 		{
 			playerStatemachine.controller.SoulUpdateDuringDash(10f);
 		}
@@ -342,7 +342,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 		}
 		if (dashType == DashType.Air)
 		{
-			float angle = MagicGeometry.AngleFromVector2(new Vector2((float)(SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * Mathf.Abs(dashDirection.x), playerStatemachine.controller.GetSpriteDirection() * dashDirection.y), true);
+			float angle = MagicGeometry.AngleFromVector2(new Vector2((SingletonNoEdit<SpecialRules>.singleton.IsRuleActive(SpecialRules.RuleType.ReverseGravitySpecialRule) ? (-1) : 1) * Mathf.Abs(dashDirection.x), playerStatemachine.controller.GetSpriteDirection() * dashDirection.y), true);
 			Quaternion rot = Quaternion.Euler(0f, 0f, angle);
 			playerStatemachine.controller.SetRotation(rot);
 		}
@@ -365,7 +365,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 	/// </summary>
 	protected void EndOfDash()
 	{
-		if ((bool)playerStatemachine.controller.damageReceiverCollider)
+		if (playerStatemachine.controller.damageReceiverCollider)
 		{
 			playerStatemachine.controller.ActivateDamageReceiver();
 		}
@@ -384,7 +384,7 @@ public class PlayerState_Dash : global::Magic.StateMachine.State
 
 	public override void Exit()
 	{
-		if ((bool)playerStatemachine.controller.damageReceiverCollider)
+		if (playerStatemachine.controller.damageReceiverCollider)
 		{
 			playerStatemachine.controller.ActivateDamageReceiver();
 		}
