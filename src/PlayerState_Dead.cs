@@ -71,7 +71,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 			if (!SingletonMagic<GlobalGameplayManager>.singleton.CurrentGameModeImplyPvp() || PlayerNetSpawner.hardwareController[controllerPlayer.playerIdInputs].playerSubTypeIndex != PlayerSubType.Child)
 			{
 				GameObject deathUiFx = FxSpawner.SpawnFx(GlobalParam.FxList.fxReferences.uiDeathPlayerFx, controllerPlayer.GetTransformPosition());
-				if ((bool)deathUiFx)
+				if (deathUiFx)
 				{
 					MoveToUI moveToUI = deathUiFx.GetComponent<MoveToUI>();
 					moveToUI.playerId = controllerPlayer.GetIdPlayerUI_ID();
@@ -92,11 +92,11 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 		controllerPlayer.FightP.CurrentPowerUpRessource = 0f;
 		controllerPlayer.IsDead = true;
 		controllerPlayer.EnableInputs = false;
-		if ((bool)controllerPlayer.damageReceiverCollider)
+		if (controllerPlayer.damageReceiverCollider)
 		{
 			controllerPlayer.DesactivateDamageReceiver(true);
 		}
-		if ((bool)controllerPlayer.pixelShaderPresetsComponent)
+		if (controllerPlayer.pixelShaderPresetsComponent)
 		{
 			controllerPlayer.pixelShaderPresetsComponent.ApplyChange(PixelShaderPresets.SpecialPreset.Invisible, 5f, 0f);
 		}
@@ -125,7 +125,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 			Collider2D physCol = controllerPlayer.GetPhysCol();
 			physCol.enabled = false;
 		}
-		if ((bool)controllerPlayer.underworldSoul)
+		if (controllerPlayer.underworldSoul)
 		{
 			FxSpawner.SpawnFx(controllerPlayer.underworldSoul.fxOnDeath, controllerPlayer.underworldSoul.transform.position);
 			MagicUtility.RunAfter(controllerPlayer, delegate
@@ -158,12 +158,12 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 	{
 		yield return new WaitForSeconds(2f);
 		GameObject toDelete = playerStatemachine.controller.ArrowIcon;
-		if ((bool)toDelete)
+		if (toDelete)
 		{
 			toDelete.SetActive(false);
 		}
 		toDelete = playerStatemachine.controller.LifeBar;
-		if ((bool)toDelete)
+		if (toDelete)
 		{
 			toDelete.SetActive(false);
 		}
@@ -175,7 +175,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 		{
 			startedDeathAnim = true;
 		}
-		if (startedDeathAnim && (bool)playerStatemachine.controller.pixelShaderPresetsComponent)
+		if (startedDeathAnim && playerStatemachine.controller.pixelShaderPresetsComponent)
 		{
 			float animatorStateLength = playerStatemachine.controller.GetAnimatorStateLength();
 			// Fade runs from 0 to 1 over the clip length plus deathDurationOffset. The NaN check
@@ -259,7 +259,7 @@ public class PlayerState_Dead : global::Magic.StateMachine.State
 	public override void Exit()
 	{
 		playerStatemachine.controller.Animator.SetBool(AnimToHashCode.dead, false);
-		if ((bool)playerStatemachine.controller.pixelShaderPresetsComponent)
+		if (playerStatemachine.controller.pixelShaderPresetsComponent)
 		{
 			playerStatemachine.controller.pixelShaderPresetsComponent.RemoveChanges(PixelShaderPresets.SpecialPreset.Invisible);
 		}
