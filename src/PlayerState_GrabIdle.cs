@@ -60,7 +60,7 @@ public class PlayerState_GrabIdle : State
 		targetC = grabState.targetController;
 		startedThrowing = false;
 		initTimeDone = false;
-		if ((bool)spawnedAimingUI)
+		if (spawnedAimingUI)
 		{
 			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
@@ -93,7 +93,7 @@ public class PlayerState_GrabIdle : State
 		{
 			return;
 		}
-		if (aimingBehavior && !startedThrowing && (bool)grabState.target)
+		if (aimingBehavior && !startedThrowing && grabState.target)
 		{
 			// Offline, or only the owning client online, reads input and sets the angle; remote
 			// copies get it from OnlineSyncAimingUI.
@@ -106,7 +106,7 @@ public class PlayerState_GrabIdle : State
 				// other angle faces +1.
 				playerStatemachine.controller.MeshDirectionChoose(((angle > 90f && angle < 270f) || angle < -90f) ? (-1f) : 1f, false, false, 0.5f, true);
 			}
-			if ((bool)spawnedAimingUI)
+			if (spawnedAimingUI)
 			{
 				spawnedAimingUI.transform.position = grabState.target.position + new Vector3(aimingUIOffset.x * playerStatemachine.controller.GetSpriteDirection(), aimingUIOffset.y, -1f);
 				spawnedAimingUI.transform.rotation = Quaternion.Euler(0f, 0f, angle - 90f);
@@ -151,7 +151,7 @@ public class PlayerState_GrabIdle : State
 				base.StateMachine.TransitionTo("NormalMovement");
 				return;
 			}
-			if (aimingBehavior && spawnedAimingUI == null && (bool)grabState.target && (bool)GlobalGameParam.singleton.aimingUIArrowPrefab)
+			if (aimingBehavior && spawnedAimingUI == null && grabState.target && GlobalGameParam.singleton.aimingUIArrowPrefab)
 			{
 				spawnedAimingUI = PrefabPool.Instantiate(GlobalGameParam.singleton.aimingUIArrowPrefab);
 				spawnedAimingUI.transform.rotation = Quaternion.Euler(0f, 0f, angle - 90f);
@@ -209,7 +209,7 @@ public class PlayerState_GrabIdle : State
 	private void ThrowEnemy(float horizontal = 0f)
 	{
 		PlayerState_Grab playerState_Grab = (PlayerState_Grab)base.ParentState;
-		if ((bool)playerState_Grab.target)
+		if (playerState_Grab.target)
 		{
 			_ = playerStatemachine.controller.GetSpriteDirection();
 			if (!playerStatemachine.controller.IsAnimatorStateWithTagActive("Uturn"))
@@ -238,7 +238,7 @@ public class PlayerState_GrabIdle : State
 			playerStatemachine.controller.Animator.SetBool("Grab_Project", value: true);
 			playerStatemachine.controller.AnimatorPlay("Grab_Project");
 			startedThrowing = true;
-			if ((bool)spawnedAimingUI)
+			if (spawnedAimingUI)
 			{
 				PrefabPool.Release(spawnedAimingUI, false);
 				spawnedAimingUI = null;
@@ -266,14 +266,14 @@ public class PlayerState_GrabIdle : State
 		{
 			return;
 		}
-		if (!initTimeDone && (bool)grabState.target)
+		if (!initTimeDone && grabState.target)
 		{
 			initTimeDone = true;
-			if ((bool)grabState.targetController)
+			if (grabState.targetController)
 			{
 				// The hold time is timeBeforeLeaveGrab times the target's grabMaxTimeMultiplier
 				// when it has one, else times 1.
-				countdownSinceStarted = GlobalGameParam.singleton.timeBeforeLeaveGrab * (((bool)targetC && (bool)targetC.Fight2D) ? targetC.Fight2D.grabMaxTimeMultiplier : 1f);
+				countdownSinceStarted = GlobalGameParam.singleton.timeBeforeLeaveGrab * ((targetC && targetC.Fight2D) ? targetC.Fight2D.grabMaxTimeMultiplier : 1f);
 			}
 			else
 			{
@@ -287,7 +287,7 @@ public class PlayerState_GrabIdle : State
 			if (countdownSinceStarted <= 0f && !cannotLeaveBeforeThrow)
 			{
 				// When time runs out an enemy is thrown, anything else is let go.
-				if ((bool)grabState.targetController && grabState.targetController.GetIsEnemy())
+				if (grabState.targetController && grabState.targetController.GetIsEnemy())
 				{
 					ThrowEnemy();
 				}
@@ -312,7 +312,7 @@ public class PlayerState_GrabIdle : State
 		target = null;
 		lastTime = Time.time;
 		lastDir = playerStatemachine.controller.GetSpriteDirection();
-		if ((bool)spawnedAimingUI)
+		if (spawnedAimingUI)
 		{
 			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
@@ -328,10 +328,10 @@ public class PlayerState_GrabIdle : State
 		if (!finished)
 		{
 			finished = true;
-			if ((bool)grabState.target)
+			if (grabState.target)
 			{
 				Animator targetAnimator = grabState.target.GetComponentInChildren<Animator>();
-				if ((bool)targetAnimator)
+				if (targetAnimator)
 				{
 					targetAnimator.SetTrigger("Grabbed_Loose");
 				}
@@ -341,7 +341,7 @@ public class PlayerState_GrabIdle : State
 				playerStatemachine.controller.Animator.SetTrigger("Grab_Loose");
 			}
 		}
-		if ((bool)spawnedAimingUI)
+		if (spawnedAimingUI)
 		{
 			PrefabPool.Release(spawnedAimingUI, false);
 			spawnedAimingUI = null;
@@ -379,7 +379,7 @@ public class PlayerState_GrabIdle : State
 		{
 			return;
 		}
-		if ((bool)targetC)
+		if (targetC)
 		{
 			Vector2 throwDirection = MagicGeometry.Vector2FromAngle(angle).normalized;
 			if (playerStatemachine.controller.WallFront)
@@ -400,7 +400,7 @@ public class PlayerState_GrabIdle : State
 		else
 		{
 			Grabbable grabbable = target.GetComponent<Grabbable>();
-			if ((bool)grabbable)
+			if (grabbable)
 			{
 				grabbable.Throw(MagicGeometry.Vector2FromAngle(angle).normalized);
 			}
