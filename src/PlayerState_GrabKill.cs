@@ -20,7 +20,7 @@ public class PlayerState_GrabKill : State
 
 	public override void Enter()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			// The target must have a Custom2DController with an animator under its graphics.
 			target.GetComponentInChildren<Custom2DController>().graphics.GetComponentInChildren<Animator>().SetBool("Grabbed_Kill", value: true);
@@ -42,7 +42,7 @@ public class PlayerState_GrabKill : State
 	public override void Exit()
 	{
 		// target is cleared after the kill, so grabOFF followed by Exit kills only once.
-		if ((bool)target)
+		if (target)
 		{
 			target.transform.parent = null;
 			// The target is unparented from the player before Death so it does not go on following
@@ -58,7 +58,7 @@ public class PlayerState_GrabKill : State
 	{
 		if ((PlayerStateMachineMessage)enumValue == PlayerStateMachineMessage.grabOFF)
 		{
-			if ((bool)target)
+			if (target)
 			{
 				target.transform.parent = null;
 				target.GetComponent<AI2DController>().Death(playerStatemachine.gameObject);
