@@ -48,7 +48,7 @@ public class PlayerState_GrabRun : State
 
 	public void PerformGrabRun()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			target.GetComponentInChildren<Custom2DController>().Animator.SetBool("Grabbed_Run", value: true);
 			if (grabState != null)
@@ -129,7 +129,7 @@ public class PlayerState_GrabRun : State
 		float velocityX = 0f;
 		if (grabRunTimer.GetElapsedTime() >= grabRunDuration)
 		{
-			if (!startedThrowing && (bool)target)
+			if (!startedThrowing && target)
 			{
 				ThrowEnemy();
 			}
