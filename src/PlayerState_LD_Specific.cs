@@ -62,7 +62,7 @@ public class PlayerState_LD_Specific : State
 			// Only the first solid collider is ignored during the vault.
 			obstacleCol = solidColliders[0];
 		}
-		if ((bool)obstacleCol)
+		if (obstacleCol)
 		{
 			Collider2D[] physicColliders = controller.physicCol.GetComponents<Collider2D>();
 			foreach (Collider2D physicCollider in physicColliders)
@@ -112,7 +112,7 @@ public class PlayerState_LD_Specific : State
 		camera.LerpFollowYToFull();
 		controller.CurrentXAnimMovementRatio = 1f;
 		controller.CurrentYAnimMovementRatio = 1f;
-		if ((bool)obstacleCol)
+		if (obstacleCol)
 		{
 			Collider2D[] physicColComp = controller.PhysicColComp;
 			foreach (Collider2D c in physicColComp)
@@ -138,7 +138,7 @@ public class PlayerState_LD_Specific : State
 		}
 		case PlayerStateMachineMessage.SetPreviousVel:
 			// A null value stores 0.
-			previousDesiredSpeedX = (float)(value ?? ((object)0f));
+			previousDesiredSpeedX = (float)(value ?? 0f);
 			break;
 		}
 		base.ReceiveMessage(enumValue, null);
