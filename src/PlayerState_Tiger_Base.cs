@@ -38,7 +38,7 @@ public class PlayerState_Tiger_Base : State
 		MovementUtility.StickToGroundTiger(layerGround, playerStatemachine, physCollidersCircle, boxCol);
 		// Moves into Transform when the transformation manager is leaving a transform, but never
 		// during FastRunTransition or Slide, so those finish first.
-		if (!playerStatemachine.IsStateActive("Transform") && (bool)playerStatemachine.controller.transformationManager && playerStatemachine.controller.transformationManager.IsInTransitionTransform_Out && !playerStatemachine.IsStateActive("FastRunTransition") && !playerStatemachine.IsStateActive("Slide"))
+		if (!playerStatemachine.IsStateActive("Transform") && playerStatemachine.controller.transformationManager && playerStatemachine.controller.transformationManager.IsInTransitionTransform_Out && !playerStatemachine.IsStateActive("FastRunTransition") && !playerStatemachine.IsStateActive("Slide"))
 		{
 			playerStatemachine.TransitionTo("Transform");
 		}
