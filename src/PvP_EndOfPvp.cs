@@ -125,7 +125,7 @@ public class PvP_EndOfPvp : MonoBehaviour
 			GameObject winnerPreview = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.winners[i].index], winnerTarget[i]);
 			winnerPreview.transform.localScale = Vector3.one * winnerScale;
 			Animator winnerAnimator = winnerPreview.GetComponent<Animator>();
-			if ((bool)winnerAnimator)
+			if (winnerAnimator)
 			{
 				winnerAnimator.Play(victoryAnim);
 			}
@@ -136,7 +136,7 @@ public class PvP_EndOfPvp : MonoBehaviour
 			GameObject looserPreview = PvP_PlayerPrevisualisation.SpawnPrevisualisationObject(this, PlayerNetSpawner.hardwareController[endMenu.loosers[j].index], looserTarget[j]);
 			looserPreview.transform.localScale = Vector3.one;
 			Animator looserAnimator = looserPreview.GetComponent<Animator>();
-			if ((bool)looserAnimator)
+			if (looserAnimator)
 			{
 				looserAnimator.Play(defeatAnim);
 			}
