@@ -118,7 +118,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 		phase2Object.SetActive(false);
 		// The transition effect is optional, unlike phase1Object and phase2Object, which are used
 		// without a check.
-		if ((bool)phaseTransitionEffect)
+		if (phaseTransitionEffect)
 		{
 			phaseTransitionEffect.SetActive(false);
 		}
@@ -147,7 +147,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 		phase2Object.SetActive(true);
 		SingletonNoEdit<PlayerCamera>.singleton.SetPosition(phase2CamTarget.transform.position);
 		SingletonNoEdit<PlayerCamera>.singleton.BlockCameraPositionTo(phase2CamTarget.transform.position);
-		if ((bool)pvp_EndOfGame)
+		if (pvp_EndOfGame)
 		{
 			PlayerUI.GetPlayerUI().menuManager.ShowMenu(pvp_EndOfGame);
 			// Online, the results menu is stored on the player UI so network code can reach it.
@@ -156,7 +156,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 				PlayerUI.GetPlayerUI().pvpData.pvp_EndOfGameOnline = pvp_EndOfGame;
 			}
 			endOfPVPCpnt = pvp_EndOfGame.GetComponent<PvP_EndOfPvp>();
-			if ((bool)endOfPVPCpnt)
+			if (endOfPVPCpnt)
 			{
 				endOfPVPCpnt.EndMenu = this;
 			}
@@ -211,7 +211,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 
 	private IEnumerator EffectiveBackToPreviousMenu()
 	{
-			if ((bool)menuGameObject)
+			if (menuGameObject)
 			{
 				menuFadeOutCoroutine = StartCoroutine(FadeOutMenu());
 			}
@@ -237,7 +237,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 
 	private IEnumerator EffectiveChangeMap()
 	{
-			if ((bool)menuGameObject)
+			if (menuGameObject)
 			{
 				menuFadeOutCoroutine = StartCoroutine(FadeOutMenu());
 			}
@@ -308,7 +308,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 
 	private void EffectivePlayAgain()
 	{
-		if ((bool)menuGameObject)
+		if (menuGameObject)
 		{
 			menuFadeOutCoroutine = StartCoroutine(FadeOutMenu());
 		}
@@ -356,7 +356,7 @@ public class Pvp_EndMenu : AdditionalMenuUI
 
 	private void EffectiveCloseMenu()
 	{
-		if ((bool)menuGameObject)
+		if (menuGameObject)
 		{
 			menuFadeOutCoroutine = StartCoroutine(FadeOutMenu());
 		}
