@@ -223,7 +223,7 @@ public class RailCamera : Activable
             //Stores the target after calculation, depending on result (index) from the step before
             Vector2 target = projPoints[indexClosest] + ((PlayerNetSpawner.SpawnedPlayers.Count <= 0) ? Vector2.zero : offset);
             //Go ahead and set the result to camTarget
-            PlayerCamera.singleton.SetCamTarget((Vector2)target);
+            PlayerCamera.singleton.SetCamTarget(target);
             //Remember the last angle for next frame
             lastAngle = allAngles[indexClosest];
 
