@@ -31,7 +31,7 @@ public class RollingStunState : State
 
     public override void Init()
     {
-        controller = StateMachine.controllerAI as AI2DController;
+        controller = StateMachine.controllerAI;
 
         base.Init();
     }
