@@ -68,7 +68,7 @@ public class ShootThenTeleportState : State, IFxReferences
     public override List<string> FxReferences => new List<string> { fxOnProjectileGetBack, fxOnTeleport };
     public override void Init()
     {
-        controller = StateMachine.controllerAI as AI2DController;
+        controller = StateMachine.controllerAI;
 
         base.Init();
     }
