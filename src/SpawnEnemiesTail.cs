@@ -50,7 +50,7 @@ public class SpawnEnemiesTail : State
 
     public override void Init()
     {
-        controller = (AI2DController)StateMachine.controllerAI;
+        controller = StateMachine.controllerAI;
         tailStatemachine = (EnemyGroundStateMachine_Boss_Centipede_Tail)StateMachine;
 
         if (controller.Skeleton)
