@@ -235,7 +235,7 @@ public class TimeManager : SingletonMagic<TimeManager>
 		if (!SingletonMagic<TimeManager>.singleton || !SingletonMagic<TimeManager>.singleton.inSlowMo)
 		{
 			Time.timeScale = 1f;
-			if ((bool)SingletonMagic<TimeManager>.singleton)
+			if (SingletonMagic<TimeManager>.singleton)
 			{
 				SingletonMagic<TimeManager>.singleton.levelDesignTimeRatio = 1f;
 			}
