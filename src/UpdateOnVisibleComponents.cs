@@ -76,7 +76,7 @@ public class UpdateOnVisibleComponents : UpdateOnVisible
             {
                 if (x != null && fsmType.Equals(x.GetType()))
                 {
-                    ((PlayMakerFSM)((Object)x)).Fsm.RestartOnEnable = false;
+                    ((PlayMakerFSM)x).Fsm.RestartOnEnable = false;
                 }
             }
         }
