@@ -188,7 +188,7 @@ public static class VisibilityUtility
 	/// </summary>
 	private static bool FightZoneOnSamePath(AI2DController controller, FightZone fightzone)
 	{
-		if (IAGraph.atLeastOneAiGraphInCurrentMap && (bool)IAGraph.CurrentAIGraph)
+		if (IAGraph.atLeastOneAiGraphInCurrentMap && IAGraph.CurrentAIGraph)
 		{
 			Graph2D myGraph = IAGraph.CurrentAIGraph.myGraph;
 			List<Vector2> pointsWorldSpace2D = myGraph.GetPointsWorldSpace2D();
