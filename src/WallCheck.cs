@@ -152,7 +152,7 @@ public class WallCheck : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             // Hash compare matches the cast hit to the collider under test.
-            if (hitArray[i] && ((object)hitArray[i].collider).GetHashCode() == ((object)coll).GetHashCode())
+            if (hitArray[i] && hitArray[i].collider.GetHashCode() == coll.GetHashCode())
             {
                 ind = i;
                 break;
