@@ -203,7 +203,7 @@ public class buildTools : SingletonNoEdit<buildTools>
            
             // The respawn index is only logged in Adventure mode on a game map with a current
             // respawn path. This guards the dereferences that follow.
-            if (this.logRespawnPathIndex && (int)SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == (int)GlobalGameplayManager.GameMode.Adventure && SingletonNoEdit<ScenesLoader>.singleton && CustomSceneManager.currentMapType == CustomSceneManager.MapType.GameMap && RespawnPath.CurrentRespawnPathOnlyGet) {
+            if (this.logRespawnPathIndex && SingletonMagic<GlobalGameplayManager>.singleton.GetCurrentGameMode() == GlobalGameplayManager.GameMode.Adventure && SingletonNoEdit<ScenesLoader>.singleton && CustomSceneManager.currentMapType == CustomSceneManager.MapType.GameMap && RespawnPath.CurrentRespawnPathOnlyGet) {
                 this.sb.Append("RP iD : ").Append(this.lastIndexRespawnPath).Append(" - ").AppendLine(RespawnPath.CurrentRespawnPath.respawnMode.ToString());
                 // The closest-index lookup runs about once per second. The value shown in between
                 // can be up to a second stale.
