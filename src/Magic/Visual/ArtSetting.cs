@@ -173,23 +173,19 @@ namespace Magic.Visual
 		{
 			get
 			{
-				bool? cachedValue = _isFullSetting;
-				
-				if (!cachedValue.HasValue)
+				if (!_isFullSetting.HasValue)
 				{
 					// Cached on first read, so later toggles of the enable flags are not reflected
 					// until _isFullSetting is cleared.
 					_isFullSetting = enableLensFilter && enableHotspot && enableExposure && enableLUT && enableSkybox && enableShadow && enableBlur && enableFluid2D;
 				}
 					
-				bool? fullSetting = _isFullSetting;
-
-				if (!fullSetting.HasValue)
+				if (!_isFullSetting.HasValue)
 				{
 					return false;
 				}
 				
-				return fullSetting.GetValueOrDefault();
+				return _isFullSetting.GetValueOrDefault();
 			}
 		}
 
