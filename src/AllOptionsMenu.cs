@@ -43,9 +43,9 @@ public class AllOptionsMenu : MonoBehaviour
 	{
 		if ((PlayerUI.GetPlayerUI().controlMapper == null || !PlayerUI.GetPlayerUI().controlMapper.isOpen) && !lastFrameControllerMapperOpen)
 		{
-			// In-game, cancel returns to the previous menu and resumes play; elsewhere it opens
-			// the pause menu.
-			if (CustomSceneManager.currentMapType == CustomSceneManager.MapType.GameMap)
+			// Outside a game map, cancel returns to the previous menu and resumes; in game it goes
+			// back to the pause menu, which keeps the game paused.
+			if (CustomSceneManager.currentMapType != CustomSceneManager.MapType.GameMap)
 			{
 				PlayerUI.GetPlayerUI().menuManager.ShowLastMenu();
 				PauseManager.ResumeGame(true);

@@ -31,6 +31,26 @@ namespace Menus
         }
 
         [Fact]
+        public void CancelInTheOptionsOpenedFromPauseGoesBackToThePauseMenuStillPaused()
+        {
+            MenuWorld.Reset();
+            new GameObject("TimeManager").AddComponent<TimeManager>();
+            MenuWorld.AddEventSystem();
+            PlayerUI ui = MenuWorld.AddPlayerUI();
+            GameObject options = MenuWorld.AddMenu(ui.transform, "Options", "Video");
+            options.AddComponent<AllOptionsMenu>().firstSelectedObjets = new GameObject[0];
+            CustomSceneManager.currentMapType = CustomSceneManager.MapType.GameMap;
+            EngineHost.Step();
+            MenuWorld.Press("Start");
+            ui.menuManager.ShowMenu(options);
+            EngineHost.Step();
+
+            MenuWorld.Press("MenuCancel");
+            Assert.True(ui.pauseMenu.activeSelf);
+            Assert.True(PauseManager.IsTimePaused);
+        }
+
+        [Fact]
         public void StartButtonDoesNotPauseOutsideAGameMap()
         {
             MenuWorld.Reset();
