@@ -1927,8 +1927,8 @@ public class BGCurveToBoxCollider : MonoBehaviour
 		}
 		// Distances are rescaled so the total length is a whole number of UV repeats. For example,
 		// a total of 3.4 is scaled by 3/3.4, so the texture tiles seamlessly. A total below 1
-		// gives a scale of 0 and all distances collapse to 0. A total of 0 divides 0 by 0.
-		float distanceScale = (float)Mathf.FloorToInt(totalDistance) / totalDistance;
+		// is stretched to one whole repeat. A total of 0 divides 1 by 0 and every distance is NaN.
+		float distanceScale = (float)Mathf.Max(1, Mathf.FloorToInt(totalDistance)) / totalDistance;
 		for (int l = 0; l < pointDistances.Count; l++)
 		{
 			pointDistances[l] *= distanceScale;

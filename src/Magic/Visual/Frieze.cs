@@ -1538,9 +1538,9 @@ namespace Magic.Visual
                     lDistances.Add(previousLength);
                     // Distances are rescaled so the loop's total U length becomes a whole number,
                     // which lets a tiling texture meet itself at the seam; e.g. a total of 7.4
-                    // gives lrp = 7/7.4 ≈ 0.946. A total below 1 floors to 0 and collapses every U
-                    // to 0.
-                    float lrp = (Mathf.FloorToInt(previousLength) / previousLength);
+                    // gives lrp = 7/7.4 ≈ 0.946. A total below 1 is stretched to one whole
+                    // repeat.
+                    float lrp = (Mathf.Max(1, Mathf.FloorToInt(previousLength)) / previousLength);
                     for (int i = 0; i < lDistances.Count; i++)
                     {
                         lDistances[i] = lDistances[i]*lrp;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Magic.Visual;
 using UnityEngine;
 using Xunit;
@@ -116,6 +117,53 @@ namespace Visuals
             Assert.True(mesh.bounds.min.x < 0f && mesh.bounds.max.x > 10f, "band: " + mesh.bounds);
             Assert.Equal(outline, go.GetComponent<PolygonCollider2D>().points);
             Assert.NotNull(go.GetComponent<GroundFXInfo>());
+        }
+
+        [Fact]
+        public void FriezeOnASmallOutlineStillRunsItsTextureAlongTheBorder()
+        {
+            TestWorld.Reset();
+            var go = new GameObject("ground");
+            go.SetActive(false);
+            var frieze = go.AddComponent<Frieze>();
+            var line = go.GetComponent<PolyLine2D>();
+            line.points = new List<Polyline2DPoint>();
+            foreach (Vector2 p in new[] { new Vector2(0f, 0f), new Vector2(10f, 0f), new Vector2(10f, 10f), new Vector2(0f, 10f) })
+            {
+                line.points.Add(new Polyline2DPoint { localPosition = p });
+            }
+            frieze.enableFrieze = true;
+            frieze.friezeMaterial = new Material(Shader.Find("Sprites/Default"));
+            frieze.enableCliffTrigger = false;
+            go.SetActive(true);
+            EngineHost.Step();
+
+            // 40 units of outline at the default stretch span less than one repeat, which is
+            // stretched to exactly one rather than collapsed to nothing.
+            Mesh mesh = go.transform.Find("continuousGround").GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal(1f, mesh.uv.Max(uv => Mathf.Abs(uv.x)), 3);
+        }
+
+        [Fact]
+        public void CurveFriezeOfOrdinaryLengthStillRunsItsTextureAlongTheStrip()
+        {
+            var param = new BGCurveToBoxCollider.ContinousMesh_Param
+            {
+                vertexColor = Color.white, size = new Vector2(4f, 4f), profile = new AnimationCurve(),
+                profileStep = 3, groundCenter = 0.5f, backFriezeStrech = 1f, vRatio = 0.02f
+            };
+            var fill = new[] { new List<Vector3>(), new List<Vector3>(), new List<Vector3>() };
+            var cd = new BGCurveToBoxCollider.ContinousFriezeData
+            {
+                pointV2 = new List<Vector2>(), pointDistances = new List<float>(), pointColors = new List<Color>(),
+                pointOrientations = new List<BGCurveToBoxCollider.eFriezeOrientation>(),
+                sizeAdjustements = new List<float>(), angleNormals = new List<Vector2>(), isBroken = new List<bool>()
+            };
+            Mesh mesh = BGCurveToBoxCollider.BuildContinousMesh(new[] { new Vector2(0f, 0f), new Vector2(10f, 0f), new Vector2(20f, 0f) }, param, ref fill, ref cd);
+
+            // The default stretch spans far less than one repeat over 20 units, which is stretched
+            // to exactly one rather than collapsed to nothing.
+            Assert.Equal(1f, mesh.uv.Max(uv => uv.x), 3);
         }
     }
 }
