@@ -141,6 +141,7 @@ namespace Spine.Unity
 				if (string.IsNullOrEmpty(boneName))
 					return;
 
+				bone = skeletonTransform.GetComponent<SkeletonRenderer>().Skeleton.FindBone(boneName);
 				if (bone == null)
 				{
 					Magic.Helpers.MagicDebug.DebugLogWarning($"Bone not found: {boneName}", this);

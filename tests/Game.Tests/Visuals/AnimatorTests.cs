@@ -1,11 +1,13 @@
 using Magic.Visual;
+using Spine.Unity;
 using UnityEngine;
 using Xunit;
 
 namespace Visuals
 {
     // Job 34: AnimateColor cycles the colour of its object's IColor (here the mesh builder the
-    // animator requires) through its gradient, scaled by its amplitude.
+    // animator requires) through its gradient, scaled by its amplitude. A BoneFollower keeps its
+    // object on a bone of its animator's skeleton.
     public class AnimatorTests
     {
         [Fact]
@@ -38,6 +40,26 @@ namespace Visuals
             // amplitude (or wraps round to the start).
             float step = after.r - before.r;
             Assert.True(Mathf.Abs(step - 0.05f) < 0.01f || step < -0.4f, "step " + step);
+        }
+
+        [Fact]
+        public void BoneFollowerFollowsItsBoneOnTheOldAnimationSystem()
+        {
+            TestWorld.Reset();
+            GlobalParam.LoadAll();
+            var body = new GameObject("body");
+            body.SetActive(false);
+            body.transform.position = new Vector3(5f, 2f, 0f);
+            body.AddComponent<SkeletonAnimator>().skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            var fx = new GameObject("fx");
+            var follower = fx.AddComponent<BoneFollower>();
+            follower.CustomAnimator = body.AddComponent<CustomAnimator>();
+            follower.boneName = "root";
+
+            EngineHost.Step();
+
+            // The root bone sits at the skeleton's origin.
+            Assert.Equal(new Vector3(5f, 2f, 0f), fx.transform.position);
         }
     }
 }
