@@ -1266,7 +1266,7 @@ namespace Magic.Visual
                     List<Color> lColor = cd.pointColors;
                     List<float> lSizes = cd.sizeAdjustements;
                     List<Vector2> lAngleNormals = cd.angleNormals;
-                    List<bool> isBroken = cd.isBroken;
+                    List<bool> isBroken = new List<bool>();
 
                     List<Vector3> lVertex = null;
                     List<Color> cVertex = null;
@@ -1494,6 +1494,9 @@ namespace Magic.Visual
                         
                         var prevPIndex = i == 0 ? lv2.Count -1 : i - 1;
                         var nextPIndex = i == lv2.Count - 1 ? 0 : i + 1;
+                        // cd keeps one flag per outline point, like its other lists, set where the
+                        // orientation changes; the mesh's own isBroken also holds the split points.
+                        cd.isBroken.Add(lOrientations[i] != lOrientations[prevPIndex]);
                         // Where the orientation changes between two points, two extra spine points
                         // are inserted: one flagged as broken with transparent colour, carrying
                         // the previous orientation, and one restarting the new orientation, so

@@ -165,5 +165,47 @@ namespace Visuals
             // to exactly one rather than collapsed to nothing.
             Assert.Equal(1f, mesh.uv.Max(uv => uv.x), 3);
         }
+
+        [Fact]
+        public void FriezePropsKeepClearOfTheCornersOfTheirRun()
+        {
+            TestWorld.Reset();
+            var go = new GameObject("ground");
+            go.SetActive(false);
+            var frieze = go.AddComponent<Frieze>();
+            var line = go.GetComponent<PolyLine2D>();
+            line.points = new List<Polyline2DPoint>();
+            // A flat top of six 10-unit steps, then down, back along the bottom and up.
+            for (int x = 0; x <= 60; x += 10)
+            {
+                line.points.Add(new Polyline2DPoint { localPosition = new Vector2(x, 10f) });
+            }
+            line.points.Add(new Polyline2DPoint { localPosition = new Vector2(60f, 0f) });
+            line.points.Add(new Polyline2DPoint { localPosition = new Vector2(0f, 0f) });
+            GameObject grass = EngineHost.CreatePrefab("grass");
+            var prop = grass.AddComponent<PopulatedObject>();
+            prop.position = new Vector3(0.25f, 0f, 0f);
+            prop.scale = Vector3.one;
+            prop.scaleRandomizer = new MinMaxRange();
+            prop.spreadDensity = new MinMaxRange();
+            prop.meshbuilders = new MeshBuilderV3[0];
+            prop.spriteRenderers = new SpriteRenderer[0];
+            frieze.horizontalPopulate = new GameObject("grass set").AddComponent<FriezeSubPrefab>();
+            frieze.horizontalPopulate.populatedObjects = new[] { prop };
+            frieze.enableSubPrefabs = true;
+            frieze.strechFrieze = 150f;
+            frieze.isDrawCallKiller = false;
+            frieze.enableCliffTrigger = false;
+            go.SetActive(true);
+            EngineHost.Step();
+
+            // Props skip the segments next to each corner: on the top only 20..40 gets them.
+            Transform props = go.transform.Find("populatedObjects");
+            Assert.True(props.childCount > 0);
+            foreach (Transform placed in props)
+            {
+                Assert.InRange(placed.position.x, 20f, 40f);
+            }
+        }
     }
 }
