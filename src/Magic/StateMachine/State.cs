@@ -142,8 +142,8 @@ namespace Magic.StateMachine
 
 		public void AddChild(State state, List<string> tags)
 		{
-			// A null list searches the children, but each child still gets null, so only this
-			// node's tags are ever compared.
+			// The first state in the subtree carrying any of these tags is swapped for the new one
+			// in place and nothing is appended.
 			if (!ReplaceStateWithTag(tags, state))
 			{
 				state.tags = tags;
@@ -166,14 +166,11 @@ namespace Magic.StateMachine
 					}
 				}
 			}
-			else
+			for (int j = 0; j < Childstates.Count; j++)
 			{
-				for (int j = 0; j < Childstates.Count; j++)
+				if (Childstates[j].ReplaceStateWithTag(newTags, newState))
 				{
-					if (Childstates[j].ReplaceStateWithTag(newTags, newState))
-					{
-						return true;
-					}
+					return true;
 				}
 			}
 			return false;

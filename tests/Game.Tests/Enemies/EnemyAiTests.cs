@@ -127,6 +127,27 @@ namespace Enemies
             Assert.Single(Object.FindObjectsOfType<AI2DController>());
         }
 
+        // A state the prefab adds through AdditionalStates under a name the machine already uses
+        // takes the place of the machine's own state there.
+        [Fact]
+        public void AdditionalStateReplacesTheStateRegisteredUnderItsTags()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController enemy = EnemyBuilder.GroundEnemy("enemy", Vector3.zero, 10f);
+            SimpleGoToPlayerStateHolder holder = EnemyBuilder.Add<SimpleGoToPlayerStateHolder>(enemy.gameObject);
+            holder.parentTag = "FightGeneral";
+            holder.myTag = "FightGoNearPlayer";
+            holder.additionnalTags = new string[] { "AfterAttack" };
+            EnemyBuilder.Add<AdditionalStates>(enemy.gameObject).allNewStates = new StateHolder[] { holder };
+            enemy.gameObject.SetActive(true);
+            EngineHost.Step(2);
+
+            EnemyGroundStateMachine machine = enemy.GetComponent<EnemyGroundStateMachine>();
+            Assert.Same(holder.state, machine.GetState("AfterAttack"));
+            Assert.DoesNotContain(machine.goNearPlayer, machine.GetState("FightGeneral").Childstates);
+        }
+
         private static Wave Wave(Transform origin, GameObject enemy, int count)
         {
             EnemySpawn spawn = EnemyBuilder.Filled(new EnemySpawn());
