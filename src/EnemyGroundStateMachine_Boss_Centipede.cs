@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Magic.StateMachine;
 using UnityEngine;
 
@@ -7,6 +8,7 @@ public class EnemyGroundStateMachine_Boss_Centipede : EnemyGenericStateMachine
     public EnemyGroundSpawnEnemies spawnEnemies;
 
     EnemyGroundFightGeneralState fightGeneral = new EnemyGroundFightGeneralState();
+    EnemyGroundFightGoNearTarget goNearPlayer = new EnemyGroundFightGoNearTarget();
     EnemyGroundAttackState attack = new EnemyGroundAttackState();
 
     public override void StartStateMachine()
@@ -29,6 +31,7 @@ public class EnemyGroundStateMachine_Boss_Centipede : EnemyGenericStateMachine
         baseState.AddChild(spawnEnemies, "Spawn");
         baseState.AddChild(waitForTrigger, "WaitForTrigger");
 
+        fightGeneral.AddChild(goNearPlayer, new List<string>() { "AfterAttack", "FightGoNearPlayer" });
         fightGeneral.AddChild(attack, "Attack");
         fightGeneral.AddChild(defend, "Defend");
 

@@ -91,6 +91,19 @@ namespace Enemies
             Assert.True(tail.Animator.GetCurrentAnimatorStateInfo(0).IsName("StepChange"));
         }
 
+        // The centipede's body starts its fight closing in on the players.
+        [Fact]
+        public void CentipedeBodyStartsGoingNearThePlayers()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController body = EnemyBuilder.GroundEnemy<EnemyGroundStateMachine_Boss_Centipede>("centipede", Vector3.zero, 100f);
+            body.gameObject.SetActive(true);
+            EngineHost.Step(3);
+            Assert.True(body.stateMachine.IsStateActive("FightGoNearPlayer"));
+            Assert.True(body.stateMachine.IsStateActive("FightGeneral"));
+        }
+
         private static Transform Bone(AI2DController owner, string name, Vector2 local)
         {
             Transform bone = new GameObject(name).transform;
