@@ -68,8 +68,7 @@ public class EnemyFlyingAttackState : State
                     controller.FightE.ChooseAttack(-1, 5, true);
                     controller.ResetTarget();
                     controller.Animator.SetTrigger("PerformAttack");
-                    // The drag is saved so Exit can restore it; Exit skips the restore when the
-                    // saved value is zero.
+                    // The drag is saved so Exit can restore it after any attack of set 5.
                     lastDrag = controller.RigidB2D.drag;
 
                     controller.RigidB2D.drag = 10;
@@ -258,7 +257,7 @@ public class EnemyFlyingAttackState : State
         }
 
 
-        if (lastDrag != 0)
+        if (attackParams.attackSetIndex == 5)
         {
             controller.RigidB2D.drag = lastDrag;
         }

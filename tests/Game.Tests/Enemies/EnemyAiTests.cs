@@ -148,6 +148,28 @@ namespace Enemies
             Assert.DoesNotContain(machine.goNearPlayer, machine.GetState("FightGeneral").Childstates);
         }
 
+        // A flying enemy's dash attack slows it with a strong drag while it lasts; once the attack
+        // is over the body has its own drag back, a drag of zero too.
+        [Fact]
+        public void FlyingEnemyGetsItsDragBackAfterItsDashAttack()
+        {
+            TestWorld.Reset();
+            EnemyBuilder.FightScene(1);
+            AI2DController bug = EnemyBuilder.GroundEnemy<EnemyFlyingStateMachine>("bug", Vector3.zero, 10f);
+            EnemyBuilder.MeleeAttack(bug, 1f);
+            bug.GetComponent<EnemyFight>().attackSets[0].type = EnemyAttackSetType.SpecialAttack;
+            bug.gameObject.SetActive(true);
+            EngineHost.Step(2);
+            EnemiesManager.MyInstance.playersList.Add(EnemyBuilder.GroundEnemy("target", new Vector3(6f, 0f, 0f)));
+            bug.RigidB2D.drag = 0f;
+
+            bug.stateMachine.TransitionTo("Attack", new AttackStateParam { attackIndex = -1, attackSetIndex = 5, randomChoose = true });
+            Assert.True(bug.stateMachine.IsStateActive("Attack"));
+            Assert.Equal(10f, bug.RigidB2D.drag);
+            bug.stateMachine.TransitionTo("AfterAttack");
+            Assert.Equal(0f, bug.RigidB2D.drag);
+        }
+
         private static Wave Wave(Transform origin, GameObject enemy, int count)
         {
             EnemySpawn spawn = EnemyBuilder.Filled(new EnemySpawn());
