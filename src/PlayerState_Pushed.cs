@@ -108,6 +108,16 @@ public class PlayerState_Pushed : Magic.StateMachine.State
         // before UpdateState exits.
         this.playerStatemachine.controller.MeshDirectionChoose(initialDir, false, false);
         this.playerStatemachine.controller.NormalMovement(horizontal, layer);
+        // Gives up after MAX_DURATION when the target is never reached, e.g. against a wall.
+        if (startedSince > MAX_DURATION)
+        {
+            StateMachine.TransitionTo("NormalMovement");
+            return;
+        }
+        else
+        {
+            startedSince += Time.fixedDeltaTime;
+        }
         // Call base
         base.FixedUpdateState();
     }
@@ -131,16 +141,6 @@ public class PlayerState_Pushed : Magic.StateMachine.State
             this.playerStatemachine.controller.EnableInputs = true;
         }
 
-        // startedSince is only advanced here, on Exit, so it does not grow while the state runs.
-        if (startedSince > MAX_DURATION)
-        {
-            StateMachine.TransitionTo("NormalMovement");
-            return;
-        }
-        else
-        {
-            startedSince += Time.fixedDeltaTime;
-        }
         base.Exit();
     }
 

@@ -198,5 +198,27 @@ namespace Players
             Assert.Equal(gravity, pc.CustomGravity);
             Assert.Equal(align, pc.alignToGroundSpeed);
         }
+
+        // A push toward a target behind a wall gives up after its two seconds and hands back the
+        // inputs.
+        [Fact]
+        public void APushBlockedByAWallEndsAfterItsTimeout()
+        {
+            PlayerControllerCustom pc = SpawnOnGround();
+            PlayerBuilder.Wall(2.5f);
+            PlayerState_Pushed pushed = new PlayerState_Pushed();
+            pc.stateMachine.GetState("NormalBehavior").AddChild(pushed, "Pushed");
+            pushed.Init();
+            EngineHost.Step(2);
+            pc.stateMachine.TransitionTo("Pushed", new FastRunTransitionParam { target = new Vector2(10f, 0f), speedRatio = 1f });
+            EngineHost.Step(1);
+            Assert.True(pc.stateMachine.IsStateActive("Pushed"));
+            Assert.False(pc.EnableInputs);
+
+            EngineHost.StepSeconds(3f);
+            Assert.True(pc.transform.position.x < 2.5f, "blocked at " + pc.transform.position.x);
+            Assert.True(pc.stateMachine.IsStateActive("NormalMovement"));
+            Assert.True(pc.EnableInputs);
+        }
     }
 }
