@@ -15,10 +15,9 @@ public class FollowWall : MonoBehaviour
         {
             enabled = true;
             controller = value;
-            // Read before the null check, so assigning null throws.
-            startingX = controller.transform.position.x;
             if (controller != null)
             {
+                startingX = controller.transform.position.x;
                 WallCheck[] wcs = controller.GetComponentsInChildren<WallCheck>();
                 foreach (var item in wcs)
                 {

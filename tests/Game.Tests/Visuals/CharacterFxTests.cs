@@ -60,5 +60,16 @@ namespace Visuals
                 Assert.Equal(Vector3.one, spawned.transform.localScale);
             }
         }
+
+        // A wall follower let go of (its character set to none) turns itself off.
+        [Fact]
+        public void WallFollowerLetGoOfItsCharacterTurnsItselfOff()
+        {
+            TestWorld.Reset();
+            FollowWall follow = new GameObject("fx").AddComponent<FollowWall>();
+            follow.toFollow = null;
+            EngineHost.StepSeconds(0.1f);
+            Assert.False(follow.enabled);
+        }
     }
 }
