@@ -44,15 +44,15 @@ public class SlowMotionHittableObject : MonoBehaviour
     public void OnEnable()
     {
         rigid.transform.localPosition = Vector3.zero;
-        StopSlowMo();
-        // Clearing after StopSlowMo is safe because StopSlowMo with no player never touches the
-        // list.
-        allPlayers.Clear();
         if (rigid)
         {
             // Cached before any slow motion raises drag, so StopSlowMo can restore it.
             normalDrag = rigid.drag;
         }
+        StopSlowMo();
+        // Clearing after StopSlowMo is safe because StopSlowMo with no player never touches the
+        // list.
+        allPlayers.Clear();
         arrow.gameObject.SetActive(false);
         startedSlowMo = false;
         canGoSlowMo = true;

@@ -51,5 +51,22 @@ namespace Players
             Assert.True(pc.stateMachine.IsStateActive("Attack"));
             Assert.Equal(8, pc.FightP.CurrentAnimAttackSetIndex);
         }
+
+        // An object to hit in slow motion keeps its body's own drag when it is first enabled.
+        [Fact]
+        public void SlowMotionHittableObjectKeepsItsDragWhenEnabled()
+        {
+            TestWorld.Reset();
+            GameObject go = new GameObject("SlowMoObject");
+            go.SetActive(false);
+            Rigidbody2D rigid = new GameObject("Body").AddComponent<Rigidbody2D>();
+            rigid.transform.parent = go.transform;
+            rigid.drag = 3f;
+            SlowMotionHittableObject hittable = go.AddComponent<SlowMotionHittableObject>();
+            hittable.rigid = rigid;
+            hittable.arrow = new GameObject("Arrow").transform;
+            go.SetActive(true);
+            Assert.Equal(3f, rigid.drag);
+        }
     }
 }
