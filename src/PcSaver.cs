@@ -117,10 +117,6 @@ public class PcSaver : MonoBehaviour, ISaver
         {
             if (File.Exists(pathTempComplete))
             {
-                if (File.Exists(savePath))
-                {
-                    File.Delete(savePath);
-                }
                 DataContractSerializer dcs = new DataContractSerializer(typeof(AllSavedData));
 
                 // The temp data is parsed and installed before the old save is rewritten.
@@ -131,6 +127,10 @@ public class PcSaver : MonoBehaviour, ISaver
                     fileTemp.Dispose();
                 }
 
+                if (File.Exists(savePath))
+                {
+                    File.Delete(savePath);
+                }
                 using (FileStream filePath = File.Create(savePath))
                 {
                     dcs.WriteObject(filePath, SaveManager.GetSavedData());

@@ -304,13 +304,16 @@ public class SaveManager : SingletonNoEdit<SaveManager>
             if (this.saver.SaveFileExists(pathTempComplete))
             {
                 // Order matters: the temp copy is loaded into memory before being written back to
-                // the save path, and the temp files are removed only after that write.
-                this.saver.DeleteSaveFile(savePath);
-                this.saver.LoadFromFile(pathTemp);
-                this.saver.SaveToFile(savePath, GetSavedData());
+                // the save path, and the temp files are removed only after that write. A temp copy
+                // that cannot be read leaves the save file as it is and reports Failed.
+                foundFile.status = this.saver.LoadFromFile(pathTemp);
+                if (foundFile.status == AccessStatus.Done)
+                {
+                    this.saver.DeleteSaveFile(savePath);
+                    this.saver.SaveToFile(savePath, GetSavedData());
+                }
                 this.saver.DeleteSaveFile(pathTempComplete);
                 this.saver.DeleteSaveFile(pathTemp);
-                foundFile.status = AccessStatus.Done;
             }
             else
             {

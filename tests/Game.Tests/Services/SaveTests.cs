@@ -96,6 +96,25 @@ namespace Services
         }
 
         [Fact]
+        public void AFlaggedTempCopyThatCannotBeReadLeavesTheSaveInPlace()
+        {
+            ServicesWorld.Reset();
+            string dir = Application.persistentDataPath + Path.DirectorySeparatorChar;
+            WriteSave(dir + "Normal_save_game_0.gd", 5);
+            File.WriteAllText(dir + "Normal_TEMP_0.gd", "<AllSavedData>not a save");
+            File.Create(dir + "Normal_CompleteSavesTemp_0").Dispose();
+
+            PcSaver saver = new GameObject("Saver").AddComponent<PcSaver>();
+            Assert.ThrowsAny<System.Exception>(() => saver.SaveFromTemp(new SavePaths("Normal"), new AccessToken()).MoveNext());
+            Assert.True(File.Exists(dir + "Normal_save_game_0.gd"));
+
+            ServicesWorld.StartSaveManager();
+
+            Assert.Equal(5, SaveManager.GetSavedData().savedGameValues.coinsCount);
+            Assert.False(File.Exists(dir + "Normal_TEMP_0.gd"));
+        }
+
+        [Fact]
         public void ACorruptSaveIsReplacedByAFreshOne()
         {
             ServicesWorld.Reset();
