@@ -84,10 +84,8 @@ public class CustomLightController : CustomBehavior, PrefabPool.IPooled
 
     public void OnInstantiate()
     {
+        // ResetAll sends EnemySpawned, once per pooled spawn.
         ResetAll();
-
-        // ResetAll already sends EnemySpawned, so a pooled spawn sends it twice.
-        EventManager.SendMessage(this.gameObject, CustomMessage.EnemySpawned);
     }
 
     public void OnRelease()

@@ -49,6 +49,29 @@ namespace Visuals
         }
 
         [Fact]
+        public void PooledLightSendsEnemySpawnedOncePerSpawn()
+        {
+            TestWorld.Reset();
+            GameObject model = Model();
+            GameObject graphics = new GameObject("graphics");
+            graphics.transform.SetParent(model.transform, false);
+            model.AddComponent<CustomLightController>().graphics = graphics;
+            int sent = 0;
+            Action<object> listener = sender => sent++;
+            Magic.Helpers.EventManager.AddListener(CustomMessage.EnemySpawned, listener);
+            try
+            {
+                PrefabPool.Release(PrefabPool.Instantiate(model, Vector3.zero, Quaternion.identity));
+                PrefabPool.Instantiate(model, Vector3.zero, Quaternion.identity);
+                Assert.Equal(2, sent);
+            }
+            finally
+            {
+                Magic.Helpers.EventManager.RemoveListener(CustomMessage.EnemySpawned, listener);
+            }
+        }
+
+        [Fact]
         public void ObjectThatWasNeverPooledIsDestroyedOnRelease()
         {
             TestWorld.Reset();
