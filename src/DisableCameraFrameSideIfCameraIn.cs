@@ -5,9 +5,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Sets chosen sides of a CameraFrame while the camera view is within triggerSize of
-/// triggerPosition, and clears them once it moves farther away. Changes are applied only while the
-/// last computed frame contains targetCameraFrame.
+/// Clears the blocking of chosen sides of a CameraFrame while the camera view is within
+/// triggerSize of triggerPosition, and sets it again once the view moves farther away. Changes are
+/// applied only while the last computed frame contains targetCameraFrame.
 /// </summary>
 public class DisableCameraFrameSideIfCameraIn : MonoBehaviour
 {
@@ -40,8 +40,8 @@ public class DisableCameraFrameSideIfCameraIn : MonoBehaviour
         if (lastFrame != null && lastFrame.Contains(targetCameraFrame))
         {
 
-            // Distance is measured to the camera's viewport rectangle, so the sides block as soon
-            // as the view edge comes within triggerSize, even if the camera centre is far off.
+            // Distance is measured to the camera's viewport rectangle, so the sides stop blocking
+            // as soon as the view edge comes within triggerSize, even if the camera centre is far off.
             if(MagicGeometry.DistancePointToRectangle(triggerPosition.transform.position, PlayerCamera.singleton.ViewportBottomLeft, PlayerCamera.singleton.ViewportSize) < triggerSize)
             {
                 EnableAll(false);
