@@ -1,3 +1,5 @@
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
 using Magic.Visual;
 using UnityEngine;
 using Xunit;
@@ -105,6 +107,26 @@ namespace Visuals
             Assert.Equal(2f, rig.Grading.Exposure, 1);
             EngineHost.StepSeconds(0.6f);
             Assert.Equal(1f, rig.Grading.Exposure, 3);
+            Assert.Empty(rig.Manager.directArtsettings);
+        }
+
+        [Fact]
+        public void FsmActionSwitchesATimedLookOnThenOff()
+        {
+            TestWorld.Reset();
+            var rig = new ArtRig();
+            rig.Start();
+            var go = new GameObject("flash");
+            go.SetActive(false);
+            var look = ArtRig.Gradients(go.AddComponent<ArtSetting>());
+            look.duration = 1f;
+            var fsm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("On", new ActivateArtSetting { gameObject = new FsmOwnerDefault(), artsetting = look });
+            fsm.Fsm.AddState("Off", new ActivateArtSetting { gameObject = new FsmOwnerDefault(), artsetting = look, activate = false });
+            fsm.Fsm.AddTransition("On", "FINISHED", "Off");
+            EngineHost.Step(2);
+
+            Assert.Equal("Off", fsm.ActiveStateName);
             Assert.Empty(rig.Manager.directArtsettings);
         }
     }

@@ -58,11 +58,13 @@ namespace HutongGames.PlayMaker.Actions
                         changesDuration.Value, DisableSphere));
                 }
             }
+            else if (activate)
+            {
+                SingletonMagic<Magic.Visual.ArtSettingManager>.singleton.AddDirectArtSetting(artsetting, false);
+            }
             else
             {
-                // With useSphere off, the activate flag is not read and the setting is always
-                // added.
-                SingletonMagic<Magic.Visual.ArtSettingManager>.singleton.AddDirectArtSetting(artsetting, false);
+                SingletonMagic<Magic.Visual.ArtSettingManager>.singleton.RemoveEffectOfArtSetting(artsetting);
             }
             Finish();
         }
