@@ -476,7 +476,7 @@ namespace Magic.Helpers
             // finally, let's decrement Array's size by one
             Array.Resize(ref arr, arr.Length - 1);
         }
-        public static void RemoveAt<T>(this T[] arr, int index)
+        public static T[] RemoveAt<T>(this T[] arr, int index)
         {
             for (int a = index; a < arr.Length - 1; a++)
             {
@@ -485,6 +485,7 @@ namespace Magic.Helpers
             }
             // finally, let's decrement Array's size by one
             Array.Resize(ref arr, arr.Length - 1);
+            return arr;
         }
 
         /// <summary>
