@@ -261,8 +261,7 @@ namespace Magic.Visual
 		// Token: 0x06001F33 RID: 7987 RVA: 0x000DA930 File Offset: 0x000D8B30
 		public void RemovePoint(int id)
 		{
-			// When at the minimum the point is kept, yet DecrementConnection below still runs and
-			// shifts indices.
+			// When at the minimum the point is kept and no index shifts.
 			if (this.points.Count > this.minimalPoints)
 			{
 				// Links to the removed point are dropped both ways before its index disappears.
@@ -271,8 +270,8 @@ namespace Magic.Visual
 					this.RemoveConnection(graph, id);
 				}
 				this.points.RemoveAt(id);
+				this.DecrementConnection(id);
 			}
-			this.DecrementConnection(id);
 		}
 
 		// Token: 0x06001F34 RID: 7988 RVA: 0x000DA9AC File Offset: 0x000D8BAC

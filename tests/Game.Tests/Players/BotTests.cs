@@ -52,5 +52,33 @@ namespace Players
             }
             Assert.True(ai.GetIsGrounded());
         }
+
+        // Editing the graph: a point it can't spare stays, and so do the links to it.
+        [Fact]
+        public void GraphKeepsItsLinksWhenAPointAtTheMinimumIsKept()
+        {
+            TestWorld.Reset();
+            Graph2D graph = Line(2);
+            graph.RemovePoint(1);
+
+            Assert.Equal(2, graph.points.Count);
+            Assert.Equal(new[] { 1 }, graph.points[0].connections);
+        }
+
+        // A line of points 5 apart along the ground, each linked to its neighbours.
+        private static Graph2D Line(int count)
+        {
+            GameObject graphGo = new GameObject("IAGraph");
+            graphGo.SetActive(false);
+            Graph2D graph = graphGo.AddComponent<Graph2D>();
+            graph.points = new List<Graph2DPoint>();
+            for (int i = 0; i < count; i++)
+            {
+                graph.points.Add(new Graph2DPoint { localPosition = new Vector2(i * 5f, 0f), connections = new List<int>() });
+                if (i > 0) graph.AddConnection(i - 1, i);
+            }
+            graphGo.SetActive(true);
+            return graph;
+        }
     }
 }
