@@ -277,13 +277,13 @@ namespace Magic.Visual
 		// Token: 0x06001F34 RID: 7988 RVA: 0x000DA9AC File Offset: 0x000D8BAC
 		public void RemovePoints(List<int> selectIds)
 		{
-			// The whole batch is rejected if it would fall below the minimum; ids are removed in
-			// list order, so each removal shifts later indices.
+			// The whole batch is rejected if it would fall below the minimum; ids are removed from
+			// the highest down, so no removal shifts an id still to come.
 			if (this.points.Count - selectIds.Count < this.minimalPoints)
 			{
 				return;
 			}
-			using (List<int>.Enumerator idEnumerator = selectIds.GetEnumerator())
+			using (List<int>.Enumerator idEnumerator = selectIds.OrderByDescending((int i) => i).ToList().GetEnumerator())
 			{
 				while (idEnumerator.MoveNext())
 				{

@@ -65,6 +65,16 @@ namespace Players
             Assert.Equal(new[] { 1 }, graph.points[0].connections);
         }
 
+        [Fact]
+        public void GraphRemovesTheSelectedPointsGivenLowestFirst()
+        {
+            TestWorld.Reset();
+            Graph2D graph = Line(4);
+            graph.RemovePoints(new List<int> { 1, 2 });
+
+            Assert.Equal(new[] { 0f, 15f }, graph.points.ConvertAll(p => p.localPosition.x));
+        }
+
         // A line of points 5 apart along the ground, each linked to its neighbours.
         private static Graph2D Line(int count)
         {
