@@ -499,7 +499,7 @@ namespace Magic.Visual
 				}
 				foreach (int neighbour in current.connections)
 				{
-					if (this.points.IndexOf(current) > this.distancesGlobal.GetLength(0) || neighbour >= this.distancesGlobal.GetLength(1))
+					if (this.points.IndexOf(current) >= this.distancesGlobal.GetLength(0) || neighbour >= this.distancesGlobal.GetLength(1))
 					{
 						continue;
 					}

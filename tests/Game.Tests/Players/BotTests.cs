@@ -75,6 +75,18 @@ namespace Players
             Assert.Equal(new[] { 0f, 15f }, graph.points.ConvertAll(p => p.localPosition.x));
         }
 
+        // A point added while playing has no cached distances: a bot there goes straight to its target.
+        [Fact]
+        public void PointAddedWhilePlayingSendsTheBotStraightToItsTarget()
+        {
+            TestWorld.Reset();
+            Graph2D graph = Line(3);
+            graph.AddPoint(new Vector3(15f, 0f, 0f));
+            graph.AddConnection(2, 3);
+
+            Assert.Same(graph.points[0], graph.GetNextPoint(graph.points[3], graph.points[0], new Vector2(15f, 0f)));
+        }
+
         // A line of points 5 apart along the ground, each linked to its neighbours.
         private static Graph2D Line(int count)
         {
