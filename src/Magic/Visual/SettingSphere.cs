@@ -31,10 +31,9 @@ namespace Magic.Visual
 		{
 
 			position2D = transform.position;
-			// Computed before blend is clamped, so a blend of 0 gives an infinite inverse.
-			blendInv = 1.0f / blend;
 			main = Mathf.Max(0.1f, main);
 			blend = Mathf.Max(0.1f, blend);
+			blendInv = 1.0f / blend;
 			cullingRadius = main + blend;
 
 		}

@@ -50,5 +50,19 @@ namespace Level
             EngineHost.StepSeconds(0.3f);
             Assert.InRange(rb.velocity.x, outside - 0.5f, outside + 0.01f);   // no more push
         }
+
+        [Fact]
+        public void WindZoneWithoutABlendRingPushesFullyInsideItsRadius()
+        {
+            TestWorld.Reset();
+            LevelScene.Managers();
+            Magic.Visual.WindZone2D wind = new GameObject("Wind").AddComponent<Magic.Visual.WindZone2D>();
+            wind.isOmni = false;
+            wind.main = 5f;
+            wind.blend = 0f;
+            EngineHost.Step(2);
+
+            Assert.Equal(new Vector2(0f, 20f), wind.GetForce(new Vector2(1f, 0f)));
+        }
     }
 }
