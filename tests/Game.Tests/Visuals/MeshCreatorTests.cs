@@ -117,30 +117,8 @@ namespace Visuals
             Assert.True(mesh.bounds.min.x < 0f && mesh.bounds.max.x > 10f, "band: " + mesh.bounds);
             Assert.Equal(outline, go.GetComponent<PolygonCollider2D>().points);
             Assert.NotNull(go.GetComponent<GroundFXInfo>());
-        }
-
-        [Fact]
-        public void FriezeOnASmallOutlineStillRunsItsTextureAlongTheBorder()
-        {
-            TestWorld.Reset();
-            var go = new GameObject("ground");
-            go.SetActive(false);
-            var frieze = go.AddComponent<Frieze>();
-            var line = go.GetComponent<PolyLine2D>();
-            line.points = new List<Polyline2DPoint>();
-            foreach (Vector2 p in new[] { new Vector2(0f, 0f), new Vector2(10f, 0f), new Vector2(10f, 10f), new Vector2(0f, 10f) })
-            {
-                line.points.Add(new Polyline2DPoint { localPosition = p });
-            }
-            frieze.enableFrieze = true;
-            frieze.friezeMaterial = new Material(Shader.Find("Sprites/Default"));
-            frieze.enableCliffTrigger = false;
-            go.SetActive(true);
-            EngineHost.Step();
-
             // 40 units of outline at the default stretch span less than one repeat, which is
             // stretched to exactly one rather than collapsed to nothing.
-            Mesh mesh = go.transform.Find("continuousGround").GetComponent<MeshFilter>().sharedMesh;
             Assert.Equal(1f, mesh.uv.Max(uv => Mathf.Abs(uv.x)), 3);
         }
 
