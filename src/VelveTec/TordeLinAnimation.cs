@@ -368,8 +368,7 @@ namespace VelveTec
             //starting with color 1
             bool isColor1 = !firstIsColor2;
 
-            // Starting in the color-2 phase leaves the preset off until the first color-1 phase
-            // ends.
+            // Starting in the color-2 phase leaves the preset off until that phase ends.
             if (isColor1)
                 shaderPresetComp.ApplyChange(preset1, 1f, 1f);
 
@@ -385,10 +384,7 @@ namespace VelveTec
                     if (t > timeInColor1)
                     {
                         t = 0f;
-                        // The preset is applied when a color-1 phase ends and removed when a
-                        // color-2 phase ends, so after the first phase it is on during color-2
-                        // phases and off during color-1 phases.
-                        shaderPresetComp.ApplyChange(preset1, 1f, 1f);
+                        shaderPresetComp.RemoveChanges(preset1);
                         isColor1 = false;
                     }
                 }
@@ -397,7 +393,7 @@ namespace VelveTec
                     if (t > timeInColor2)
                     {
                         t = 0f;
-                        shaderPresetComp.RemoveChanges(preset1);
+                        shaderPresetComp.ApplyChange(preset1, 1f, 1f);
                         isColor1 = true;
                     }
                 }

@@ -77,6 +77,44 @@ namespace Visuals
             }
         }
 
+        // A hit flash turns its preset on in the first phase, off in the second, and on again in the
+        // third.
+        [Fact]
+        public void IntermittentFlashAlternatesFromItsFirstPhase()
+        {
+            TestWorld.Reset();
+            PixelShaderPresetsData previous = GlobalParam.ShaderPresetList;
+            try
+            {
+                var list = ScriptableObject.CreateInstance<PixelShaderPresetsData>();
+                list.presets = new[] { Preset("Normal", 0f, Color.white), Preset("Hit", 1f, Color.red) };
+                GlobalParam.ShaderPresetList = list;
+                Level.LevelScene.Managers();
+                var go = new GameObject("skeleton");
+                go.SetActive(false);
+                var rend = go.AddComponent<MeshRenderer>();
+                var material = new Material(Shader.Find("Spine/Skeleton"));
+                material.SetFloat("_Flash", 0.2f);
+                rend.sharedMaterial = material;
+                var presets = go.AddComponent<PixelShaderPresets>();
+                presets.overridePresets = new PixelShaderPresets.OverridePreset[0];
+                go.SetActive(true);
+                EngineHost.Step(2);
+
+                presets.StartCoroutine(VelveTec.TordeLinAnimation.IntermitentColors(presets, "Hit", 0.1f, 0.1f, 1f));
+                EngineHost.Step(2);
+                Assert.Equal(1f, rend.material.GetFloat("_Flash"), 3);
+                EngineHost.StepSeconds(0.15f);
+                Assert.Equal(0.2f, rend.material.GetFloat("_Flash"), 3);
+                EngineHost.StepSeconds(0.15f);
+                Assert.Equal(1f, rend.material.GetFloat("_Flash"), 3);
+            }
+            finally
+            {
+                GlobalParam.ShaderPresetList = previous;
+            }
+        }
+
         // The PlayMaker action that asks the target's animation-event handler to apply or remove a preset.
         private static ChangeSpineShaderPreset Change(GameObject target, string preset, float priority, bool remove)
         {
