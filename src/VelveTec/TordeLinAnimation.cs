@@ -138,8 +138,9 @@ namespace VelveTec
             param.toRot.SetRotation(Quaternion.Lerp(param.startRot, param.endRot, rat));
 
 
-            // ratio counts fixed-step seconds, independent of timeToRot.
-            ratio.value += Time.fixedDeltaTime;
+            // ratio reaches 1 after one second, or on the step that reaches endRot when timeToRot
+            // is longer.
+            ratio.value += Time.fixedDeltaTime / Mathf.Max(1f, param.timeToRot + Time.fixedDeltaTime);
         }
 
 

@@ -149,12 +149,14 @@ namespace Enemies
         }
 
         // A flying enemy's dash attack slows it with a strong drag while it lasts; once the attack
-        // is over the body has its own drag back, a drag of zero too.
+        // is over the body has its own drag back, a drag of zero too, and turns back upright over
+        // 1/rotationSpeed seconds, a turn of more than one second too.
         [Fact]
-        public void FlyingEnemyGetsItsDragBackAfterItsDashAttack()
+        public void FlyingEnemyGetsItsDragBackAndTurnsUprightAfterItsDashAttack()
         {
             TestWorld.Reset();
             EnemyBuilder.FightScene(1);
+            new GameObject("routines").AddComponent<FixedUpdateRoutine>();
             AI2DController bug = EnemyBuilder.GroundEnemy<EnemyFlyingStateMachine>("bug", Vector3.zero, 10f);
             EnemyBuilder.MeleeAttack(bug, 1f);
             bug.GetComponent<EnemyFight>().attackSets[0].type = EnemyAttackSetType.SpecialAttack;
@@ -162,12 +164,16 @@ namespace Enemies
             EngineHost.Step(2);
             EnemiesManager.MyInstance.playersList.Add(EnemyBuilder.GroundEnemy("target", new Vector3(6f, 0f, 0f)));
             bug.RigidB2D.drag = 0f;
+            bug.GetComponent<EnemyFlyingStateMachine>().specialAttack.rotationSpeed = 0.4f;
 
             bug.stateMachine.TransitionTo("Attack", new AttackStateParam { attackIndex = -1, attackSetIndex = 5, randomChoose = true });
             Assert.True(bug.stateMachine.IsStateActive("Attack"));
             Assert.Equal(10f, bug.RigidB2D.drag);
+            bug.SetRotation(90f);
             bug.stateMachine.TransitionTo("AfterAttack");
             Assert.Equal(0f, bug.RigidB2D.drag);
+            EngineHost.StepSeconds(3f);
+            Assert.Equal(0f, Mathf.DeltaAngle(0f, bug.RigidB2D.rotation), 1);
         }
 
         private static Wave Wave(Transform origin, GameObject enemy, int count)
