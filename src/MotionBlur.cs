@@ -189,21 +189,21 @@ public class MotionBlur : MonoBehaviour
 
 		foreach (BoneChain chain in boneChainsToBlur)
 		{
-			Vector3 bone1Pos = new Vector3(chain.spineBone[0].WorldX * transform.localScale.x, chain.spineBone[0].WorldY * transform.localScale.y);
-			Vector3 bone2Pos = new Vector3(chain.spineBone[1].WorldX * transform.localScale.x, chain.spineBone[1].WorldY * transform.localScale.y);
+			Vector3 bone1Pos = new Vector3(chain.spineBone[0].WorldX, chain.spineBone[0].WorldY);
+			Vector3 bone2Pos = new Vector3(chain.spineBone[1].WorldX, chain.spineBone[1].WorldY);
 
 			// Stores the centre from the last step, already in world space, before it is replaced.
 			chain.lastSpineBonePos[0] = chain.bonePositions[0, 1];
-			chain.bonePositions[0, 0] = bone1Pos - Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh * transform.localScale.x;
+			chain.bonePositions[0, 0] = bone1Pos - Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh;
 			chain.bonePositions[0, 1] = bone1Pos;
-			chain.bonePositions[0, 2] = bone1Pos + Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh * transform.localScale.x;
-			chain.bonePositions[0, 3] = bone1Pos + (bone1Pos - bone2Pos).normalized * chain.blendOffset * transform.localScale.x;
+			chain.bonePositions[0, 2] = bone1Pos + Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh;
+			chain.bonePositions[0, 3] = bone1Pos + (bone1Pos - bone2Pos).normalized * chain.blendOffset;
 
 			chain.lastSpineBonePos[1] = chain.bonePositions[1, 1];
-			chain.bonePositions[1, 0] = bone2Pos - Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh * transform.localScale.x;
+			chain.bonePositions[1, 0] = bone2Pos - Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh;
 			chain.bonePositions[1, 1] = bone2Pos;
-			chain.bonePositions[1, 2] = bone2Pos + Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh * transform.localScale.x;
-			chain.bonePositions[1, 3] = bone2Pos + (bone2Pos - bone1Pos).normalized * chain.blendOffset * transform.localScale.x;
+			chain.bonePositions[1, 2] = bone2Pos + Vector3.Cross(Vector3.forward, (bone2Pos - bone1Pos)).normalized * chain.witdh;
+			chain.bonePositions[1, 3] = bone2Pos + (bone2Pos - bone1Pos).normalized * chain.blendOffset;
 
 			// Convert to world space.
 

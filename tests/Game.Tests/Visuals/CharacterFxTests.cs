@@ -71,5 +71,31 @@ namespace Visuals
             EngineHost.StepSeconds(0.1f);
             Assert.False(follow.enabled);
         }
+
+        // A scaled character's blur strip sits on its bones: the scale is applied once, on the way
+        // to world space.
+        [Fact]
+        public void MotionBlurStripOfAScaledCharacterSitsOnItsBones()
+        {
+            TestWorld.Reset();
+            var data = new Spine.SkeletonData();
+            data.AddBone("root");
+            data.AddBone("hand", "root", 1f, 0f);
+            var skeleton = new Spine.Skeleton(data);
+            var body = new GameObject("body");
+            body.transform.position = new Vector3(10f, 0f, 0f);
+            body.transform.localScale = new Vector3(2f, 2f, 1f);
+            var blur = body.AddComponent<MotionBlur>();
+            var chain = new BoneChain { boneNames = new[] { "root", "hand" }, witdh = 0.5f };
+            chain.spineBone = new[] { skeleton.FindBone("root"), skeleton.FindBone("hand") };
+            chain.bonePositions = new Vector2[2, 4];
+            chain.lastSpineBonePos = new Vector2[2];
+            blur.boneChainsToBlur = new[] { chain };
+
+            blur.UpdateBonesPositionsAtCurrentFrameExtrapolate();
+
+            Assert.Equal(new Vector2(12f, 0f), chain.bonePositions[1, 1]);
+            Assert.Equal(new Vector2(12f, 1f), chain.bonePositions[1, 2]);
+        }
     }
 }
