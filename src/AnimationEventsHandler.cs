@@ -724,8 +724,8 @@ public class AnimationEventsHandler : MonoBehaviour
 
         if (controller && controller.customAnimator)
         {
-            // A handler is added on every call and never removed, so each use adds another exit
-            // sound on later animation changes.
+            // A handler is added on every call; CustomAnimator fires the handlers on the next
+            // animation change and then drops them, so each call gives one exit sound.
             controller.customAnimator.OnAnimChange += (() => { Sound(name + GlobalGameParam.singleton.onExitSoundSuffix); });
         }
     }

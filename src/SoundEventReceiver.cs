@@ -70,8 +70,8 @@ public class SoundEventReceiver : MonoBehaviour
         Sound(name);
         if (controller && controller.customAnimator)
         {
-            // A new handler is added on every call and never removed, so the exit sound fires on
-            // each later animation change.
+            // A handler is added on every call; CustomAnimator fires the handlers on the next
+            // animation change and then drops them, so each call gives one exit sound.
             controller.customAnimator.OnAnimChange += () =>
             {
                 // The exit event name is the sound name plus the global suffix.

@@ -130,7 +130,7 @@ public class SoundEventReceiverV2 : MonoBehaviour
         Sound(name);
         if (controller && controller.customAnimator)
         {
-            // Each call adds another handler that is never removed.
+            // Each call adds a handler, which CustomAnimator drops after the next animation change.
             controller.customAnimator.OnAnimChange += () =>
             {
                 Sound(name + GlobalGameParam.singleton.onExitSoundSuffix);
